@@ -1,0 +1,49 @@
+using System;
+using System.Web;
+
+namespace ValsaLia.Utils {
+    public class RequestUrlHelper {
+        /// <summary>
+        /// Every member reads HttpContext.Current, so it needs a live request.
+        /// </summary>
+        public static string GetHost() {
+            return HttpContext.Current.Request.Url.Host;
+        }
+
+        public static int GetPort() {
+            return HttpContext.Current.Request.Url.Port;
+        }
+
+        public static bool IsHttps() {
+            return HttpContext.Current.Request.Url.ToString().ToLower().Contains("https://");
+        }
+
+        public static string GetDomain(bool appendTrailingSlash = true) {
+            var schemePort = "";
+            var uri = HttpContext.Current.Request.Url;
+            if(uri.ToString().ToLower().Contains("https://")) {
+                schemePort = "https://";
+            } else {
+                schemePort = "http://";
+            }
+
+            schemePort += uri.Host;
+            var port = uri.Port;
+            switch(port) {
+                case 80:
+                    break;
+                case 443:
+                    break;
+                default:
+                    schemePort += ":" + port.ToString();
+                    break;
+            }
+
+            if(appendTrailingSlash) {
+                schemePort += "/";
+            }
+
+            return schemePort;
+        }
+    }
+}

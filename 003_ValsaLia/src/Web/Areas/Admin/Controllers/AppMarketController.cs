@@ -1,0 +1,113 @@
+namespace ValsaLia.Web.Areas.Admin.Controllers
+{
+    #region 引用系统命名空间
+    using System;
+    using System.IO;
+    using System.Web;
+    using System.Web.Mvc;
+    #endregion
+
+    #region 引用自定义命名空间
+    using ValsaLia.BLL;
+    using ValsaLia.Utils;
+    using ValsaLia.Web.UI;
+    using ValsaLia.Common;
+    using System.Net;
+    #endregion
+
+    /// <summary>
+    /// 类名：AppMarketController
+    /// 功能：应用市场
+    /// 创建日期：2015-09-06 23:12:39
+    /// </summary>
+    public class AppMarketController : BaseController
+    {
+        #region 初始化
+        
+
+        public AppMarketController()
+            : base("App/")//路径
+        {
+
+        }
+        #endregion
+
+        #region 首页
+        /// <summary>
+        /// 软件管理
+        /// </summary>
+        /// <returns></returns>
+        [HttpGet]
+        public ActionResult Index()
+        {
+            return View();
+        }
+        #endregion
+
+        #region 获得列表
+        /// <summary>
+        /// 获得数据列表
+        /// </summary>
+        /// <returns>返回应用列表的json格式数据</returns>
+        [HttpGet]
+        public JsonResult PageListData()
+        {
+            PageInfo pageInfo = new PageInfo();
+            pageInfo.PageSize = 15;
+            pageInfo.CurrentPage = StringHelper.Format<int>(Request.QueryString["currentPage"]);
+            var list = new AppMarketBLL().GetList(pageInfo, Request.QueryString["isfree"], Request.QueryString["keyword"], Request.QueryString["classifyId"]);
+            return Json(list, pageInfo);
+        }
+        #endregion
+
+        #region 安装
+        /// <summary>
+        /// 安装插件
+        /// </summary>
+        /// <param name="id">插件id</param>
+        /// <returns></returns>
+        [HttpPost]
+        public JsonResult Install(int id,string name)
+        {
+            var response = new AppMarketBLL().Install(id,name);
+            if (response.State == 1)
+            {
+                CommonHelper.RestartApplication();
+            }
+            return Json(response);
+        }
+        #endregion
+
+        #region 市场远程图片
+        /// <summary>
+        /// 市场远程图片
+        /// </summary>
+        /// <returns>返回url远程图片</returns>
+        [HttpGet]
+        public FileResult GetAppImage()
+        {
+            var url = Request.QueryString["path"];
+
+            if (string.IsNullOrEmpty(url))
+            {
+                return null;
+            }
+            FileResult file = null;
+            if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+            {
+                using (var imageStream = new MemoryStream())
+                {
+                    WebClient wc = new WebClient();
+                    var downloadImageStream = wc.OpenRead(url);//下载图片
+                    file = File(downloadImageStream, "image/png");
+                }
+            }
+            else
+            {
+                return null;
+            }
+            return file;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,21 @@
+using ValsaLia.BLL;
+using System;
+using System.Web;
+using System.Web.Mvc;
+
+namespace ValsaLia.Web.Areas.Admin.Controllers.Filter
+{
+    /// <summary>
+    /// 更新菜单权限缓存
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = true)]
+    public class UpdateMenuPermissionCacheAttribute : ActionFilterAttribute
+    {
+        public override void OnActionExecuted(ActionExecutedContext filterContext)
+        {
+            if (filterContext.HttpContext.Request.HttpMethod.Equals("POST",StringComparison.OrdinalIgnoreCase)) {
+                GetMenuPermissionBLL.UpdateCache();
+            }
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using ValsaLia.BLL;
+using ValsaLia.Common;
+using ValsaLia.Utils;
+using ValsaLia.Utils.ORM;
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data;
+using System.Web;
+
+namespace ValsaLia.Web.Areas.E.Controllers
+{
+    /// <summary>
+    /// 查询为下拉、选择链接框、单图上传、多图上传类型的字段的弹窗列表
+    /// </summary>
+    public class SelectData
+    {
+        private DataBaseContext _DbContext;
+        private string _ZdyCondition = "";
+        private string _Order = "";
+        private bool _CanContinue = true;
+        private string _DataSourceTable = "";
+        private string _DataSourceField = "";
+        private int? _SelectDataType = 0;
+        public SelectData()
+        {
+            _DbContext = DbHelper.DbContext();
+        }
+
+        /// <summary>
+        /// 列表数据
+        /// </summary>
+        /// <param name="form"></param>
+        /// <returns></returns>
+        public PopupDataSorce PageListData(NameValueCollection form, CurrentUser currentUser)
+        {
+            // Must run first: it loads the field settings into the instance fields and decides
+            // _CanContinue.
+            getFieldSet(form, currentUser);
+            if (_CanContinue)
+            {
+                PopupDataListBLL data = new PopupDataListBLL(_DbContext);
+                //树状结构
+                if (_SelectDataType == 1)
+                {
+                    // A SelectDataType of 1 shows the list as a tree; any other value shows it
+                    // flat.
+                    data.IsTreeList = true;
+                }
+                // The key column is always "id".
+                return data.PopupDataList(form, _DataSourceTable, "id", _DataSourceField, _Order, true, _ZdyCondition);
+            }
+
+            // Returns null when the field's data source is switched off or its table or text
+            // column is blank; callers must handle it.
+            return null;
+        }
+
+        /// <summary>
+        /// 获取字段配置
+        /// </summary>
+        /// <param name="form"></param>
+        /// <param name="currentUser"></param>
+        private void getFieldSet(NameValueCollection form, CurrentUser currentUser)
+        {
+            int fieldId = StringHelper.Format<int>(form["fieldId"]);
+            int uid = currentUser.Uid;
+            string userName = currentUser.UserName;
+
+            var fieldSet = new FieldBLL(_DbContext).GetData(fieldId);
+            if (fieldSet == null)
+            {
+                // Thrown when no field matches fieldId.
+                throw new Exception("无效的fieldid参数!");
+            }
+
+            _SelectDataType = fieldSet.SelectDataType;
+            string tableName = fieldSet.TableName;
+            string tableDesc = fieldSet.Name;
+            string fieldType = fieldSet.FieldType;
+            byte isShow = fieldSet.DatasourceOpen;
+            _DataSourceTable = fieldSet.DatasourceTable;
+            string key = "id";
+            _DataSourceField = fieldSet.TextField;
+            _Order = fieldSet.Orderby;
+            _ZdyCondition = fieldSet.ZdyCondition;
+
+            //每页条数
+            int pageSize = StringHelper.Format<int>(form["pagesize"]);
+            // Runs only when the form has no positive page size and the field's Pagesize is an
+            // integer. NameValueCollection keys ignore case, so removing "pageSize" also drops any
+            // "pagesize" entry and leaves a single value.
+            if (pageSize <= 0 && StringHelper.IsInt(fieldSet.Pagesize.ToString()))
+            {
+                form.Remove("pageSize");
+                form.Add("pageSize", fieldSet.Pagesize.ToString());
+            }
+            // The data source must be switched on (value 1) and have both a table and a text
+            // column.
+            if (isShow != 1 ||
+                !StringHelper.IsStr(_DataSourceTable) ||
+                !StringHelper.IsStr(key) ||
+                !StringHelper.IsStr(_DataSourceField))
+            {
+                _CanContinue = false;
+            }
+        }
+    }
+}

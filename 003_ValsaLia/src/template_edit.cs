@@ -1,0 +1,64 @@
+using System;
+using System.Data.OleDb;
+using System.Text;
+using System.Security.Cryptography;
+using System.Web;
+using System.Data.SqlClient;
+using System.IO.IsolatedStorage;
+using System.IO;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+
+
+namespace ValsaLia
+{
+public class template_edit : System.Web.UI.Page
+{
+　
+protected System.Web.UI.WebControls.TextBox Content;
+　　protected void Page_Load(Object src, EventArgs e)
+　　{
+	　　　　　　if (!Page.IsPostBack)
+	　　　　　　{
+	　　　　　　　　　　Master_Valicate master_check=new Master_Valicate();
+	　　　　　　　　　　master_check.Master_Check();
+
+
+
+	　　if (Request.QueryString["template"]!="")
+	　　{
+	　　　　　　LoadConfig();
+	　　}
+	　　}
+	}
+
+　　private void LoadConfig()
+　　{
+	　　　　 　　　　　string filename = Server.MapPath(Request.QueryString["template"]);
+	　　　　 　　　　　Encoding code = Encoding.GetEncoding("UTF-8");
+	　　　　 　　　　　FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
+	　　　　 　　　　　StreamReader sr = new StreamReader(fs, code);
+	　　　　 Content.Text = sr.ReadToEnd();
+	　　　　 　　　　　sr.Close();
+	　　　　 　　　　　fs.Close();
+	}
+　　protected void ValsaLia_Data_Update(Object src, EventArgs e)
+　　{
+	　　　　if (Request.QueryString["template"] != "")
+	　　　　{
+	　　　　　　　　　
+	　　　　　　string filename = Server.MapPath(Request.QueryString["template"]);
+	　　　　　　　　　Encoding code = Encoding.GetEncoding("UTF-8");
+	　　　　　　　　　FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write);
+	　　　　　　　　　StreamWriter sw = new StreamWriter(fs, code);
+	　　　　　　　　　sw.Write(Content.Text);
+	　　　　　　　　　sw.Flush();
+	　　　　　　　　　sw.Close();
+	　　　　　　　　　fs.Close();
+	　　　　　　　　　Response.Write("<script language=javascript>parent.postover('提交成功!');</script>");
+	　　　　　　　　　Response.End();
+	　　　　}
+	}
+}
+}
