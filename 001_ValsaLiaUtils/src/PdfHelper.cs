@@ -45,7 +45,7 @@ namespace ValsaLia.Utils
                     // 设置字体和文本大小
                     pdfContent.SetFontAndSize(bf, 20);
                     // 设置文本颜色为红色
-                    pdfContent.SetColorFill(BaseColor.RED);
+                    pdfContent.SetColorFill(BaseColor.Red);
                     // 计算文本位置，使其位于页面最右侧中间
                     // 计算 x 坐标，让文本距离右侧边缘 20
                     float x = reader.GetPageSizeWithRotation(i).Width - 20;

@@ -14,12 +14,12 @@ namespace ValsaLia.Utils
     {
         public static XmlDocument LoadXmlDocument(string xmlPath, bool cache = false)
         {
-            // The path is lowercased so the cache key is case-insensitive; this relies on a
-            // case-insensitive file system when loading.
-            xmlPath = IOHelper.MapPath(xmlPath).ToLower();
+            // Only the cache key is lowercased, so it is case-insensitive while the file is loaded
+            // by its real path.
+            xmlPath = IOHelper.MapPath(xmlPath);
             XmlDocument xmlDoc = null;
             //如果使用缓存，并且当前缓存中存在该xml对象
-            string xmlCacheKey = xmlPath;
+            string xmlCacheKey = xmlPath.ToLower();
 
             if (cache && CacheHelper.Contains(xmlCacheKey))
             {

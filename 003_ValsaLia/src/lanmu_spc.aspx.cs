@@ -1,6 +1,5 @@
 namespace ValsaLia
 {
-    using ValsaLia.Html;
     using System;
     using System.Configuration;
     using System.Data;

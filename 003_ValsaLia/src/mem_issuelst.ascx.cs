@@ -8,7 +8,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using ValsaLia.Conn;
 using System.Xml;
 
 namespace ValsaLia
@@ -39,7 +38,7 @@ namespace ValsaLia
 
         protected void Page_Load(object src, EventArgs e)
         {
-            Conn.Conn myconn = new Conn.Conn();
+            Conn myconn = new Conn();
 
             MyConn = myconn.OleDbConn();
             siteid = int.Parse(Request.QueryString["s"]);

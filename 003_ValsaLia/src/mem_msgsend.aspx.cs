@@ -7,14 +7,6 @@ using System.Web.UI.WebControls;
 using System.Text;
 using System.Data.OleDb;
 using System.Text.RegularExpressions;
-using ValsaLia.Md5;
-using ValsaLia.Conn;
-using ValsaLia.Thumbnai;
-using ValsaLia.Watermark;
-using ValsaLia.Log;
-using ValsaLia.Html;
-using ValsaLia.CommMethod;
-using ValsaLia.SendMessage;
 
 namespace ValsaLia
 {

@@ -567,5 +567,11 @@ namespace ValsaLia
             }
             return true;
         }
+
+        // Licence check whose body is not in the sources: it never passes.
+        private bool J1hZII0O2M()
+        {
+            return false;
+        }
     }
 }

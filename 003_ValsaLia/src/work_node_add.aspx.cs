@@ -4,9 +4,6 @@ using System.Web;
 using System.Web.Security;
 using System.Web.UI;
 using System.Data.OleDb;
-using ValsaLia.Conn;
-using ValsaLia.Md5;
-using ValsaLia.Log;
 
 namespace ValsaLia
 {

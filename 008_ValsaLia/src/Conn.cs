@@ -36,6 +36,11 @@ namespace ValsaLia
             return new OleDbConnection(sqlconn);
         }
 
+        public string Constr()
+        {
+            return OleDbConn().ConnectionString;
+        }
+
         /// <summary>
         /// 常用的随机密码生成1
         /// </summary>

@@ -224,6 +224,20 @@ namespace ValsaLia
 		}
 		#endregion
 
+		#region 生成文件
+		/// <param name="FileUrl">页面地址</param>
+		/// <param name="FileName">生成的文件</param>
+		public void Build_File(string FileUrl,string FileName)
+		{
+			System.Net.WebRequest myWebRequest=System.Net.WebRequest.Create(LocalUrl+FileUrl);
+			System.Net.WebResponse myWebResponse=myWebRequest.GetResponse();
+			System.IO.StreamReader sr=new System.IO.StreamReader(myWebResponse.GetResponseStream(),encoding);
+			string hd=sr.ReadToEnd();
+			sr.Close();
+			System.IO.File.WriteAllText(HttpContext.Current.Server.MapPath(FileName),hd,encoding);
+		}
+		#endregion
+
 
 			
 		private string Sql_Format(string str)

@@ -25,6 +25,10 @@ namespace ValsaLia
             }
             return sb.ToString();
         }
+        public string Jiami(string s)
+        {
+            return Get_Md5(s);
+        }
         /// <summary>
         /// 将md5格式数据转换为数字
         /// </summary>

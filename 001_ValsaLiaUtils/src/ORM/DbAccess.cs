@@ -11,7 +11,7 @@ namespace ValsaLia.Utils.ORM
     /// <summary>
     ///  微软access数据库操作类
     /// </summary>
-    internal class DbAccess : IDbInstance
+    internal class DbAccess
     {
 
         private string _Connstr;

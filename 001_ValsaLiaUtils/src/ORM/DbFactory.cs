@@ -6,11 +6,11 @@ namespace ValsaLia.Utils.ORM
         /// <summary>
         /// 工厂方法（创建IDbHelper的实例）
         /// </summary>
-        public static IDbInstance CreateDbInstance(DataBaseType dataBaseType)
+        public static IDbInstance CreateDbInstance(DataBaseType dataBaseType, string providerName = null, string connectionString = null)
         {
             switch (dataBaseType)
             {
-                case DataBaseType.MsSql: return new DbSqlServer();
+                case DataBaseType.MsSql: return new DbSqlServer(providerName, connectionString);
                 default: return null;
             }
         }

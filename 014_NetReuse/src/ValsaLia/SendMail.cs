@@ -10,7 +10,7 @@ namespace ValsaLia
     /// Mail sender configured per site language from the webset row; if no row matches, the
     /// settings stay null and Send returns false without sending.
     /// </summary>
-    public class SendMail
+    public class SendMail : NetReuse.Utils.SendMail
     {
         private string MailHost;
         private string Email;
@@ -19,6 +19,7 @@ namespace ValsaLia
         private string em_sign;
         private string fajian_name;
         private string SendWay;
+        public SendMail() { }
         public SendMail(string P_Language)
         {
             Conn PublicConn = new Conn();

@@ -122,3 +122,5 @@ namespace NetReuse.Utils
         }
     }
 }
+// menm_fbk.cs asks for this tool as global::SendMail.
+public class SendMail : NetReuse.Utils.SendMail { }

@@ -1,0 +1,27 @@
+#!/usr/bin/env bash
+# Build and test: installs what is missing, builds the solution, runs the tests under Mono and
+# prints "N passed, N failed". Exits non-zero on any failure.
+set -euo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
+
+need=()
+command -v mono >/dev/null || need+=(mono-complete)
+command -v fastcgi-mono-server4 >/dev/null || need+=(mono-fastcgi-server4)
+command -v nginx >/dev/null || need+=(nginx-light)
+if [ ${#need[@]} -gt 0 ]; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
+fi
+
+dotnet build ValsaLia.sln -nologo -v q -clp:ErrorsOnly
+
+runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+rc=0
+(cd tests/ValsaLia.Tests/bin/Debug && mono "$runner" ValsaLia.Tests.dll -xml "$PWD/results.xml" -noshadow) || rc=$?
+python3 - tests/ValsaLia.Tests/bin/Debug/results.xml <<'PY'
+import sys, xml.etree.ElementTree as ET
+a = ET.parse(sys.argv[1]).getroot().find("assembly")
+print(f"{a.get('passed')} passed, {int(a.get('failed')) + int(a.get('errors', 0))} failed, {a.get('skipped')} skipped")
+PY
+exit $rc
