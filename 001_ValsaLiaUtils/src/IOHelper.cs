@@ -39,6 +39,11 @@ namespace ValsaLia.Utils
 
         public static bool FileIsExists(string path) { return File.Exists(MapPath(path)); }
 
+        /// <summary>
+        /// 路径是否为存在的文件
+        /// </summary>
+        public static bool IsFile(this string path) { return !string.IsNullOrEmpty(path) && FileIsExists(path); }
+
         public static bool DirectoryIsExists(string path) { return Directory.Exists(MapPath(path)); }
 
         public static void CreateDirectory(string path) { Directory.CreateDirectory(MapPath(path)); }

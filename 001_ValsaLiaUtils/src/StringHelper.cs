@@ -19,7 +19,7 @@ namespace ValsaLia.Utils
         /// <summary>
         /// 转为 T；值为空或无法转换时转换 defaultValue，再不行返回 default(T)（string 为 ""）
         /// </summary>
-        public static T Format<T>(object value, string defaultValue = "")
+        public static T Format<T>(this object value, string defaultValue = "")
         {
             var result = Format(value, typeof(T), defaultValue);
             if (result == null) return typeof(T) == typeof(string) ? (T)(object)"" : default(T);
@@ -107,41 +107,41 @@ namespace ValsaLia.Utils
         #endregion
 
         #region 校验
-        public static bool IsStr(string str) { return BasicHelper.IsStr(str); }
-        public static bool IsInt(string str) { int v; return int.TryParse(str, out v); }
-        public static bool IsShort(string str) { short v; return short.TryParse(str, out v); }
-        public static bool IsByte(string str) { byte v; return byte.TryParse(str, out v); }
-        public static bool IsLong(string str) { long v; return long.TryParse(str, out v); }
-        public static bool IsDouble(string str) { double v; return double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out v); }
-        public static bool IsFloat(string str) { float v; return float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out v); }
-        public static bool IsNum(string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^-?\d+$"); }
-        public static bool IsDateTime(string str) { DateTime v; return !string.IsNullOrEmpty(str) && DateTime.TryParse(str, out v); }
-        public static bool IsDate(string str) { return IsDateTime(str); }
-        public static bool IsEmail(string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[\w.+-]+@[\w-]+(\.[\w-]+)+$"); }
-        public static bool IsMobile(string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^1[3-9]\d{9}$"); }
-        public static bool IsUrl(string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^https?://[^\s]+$", RegexOptions.IgnoreCase); }
-        public static bool IsVersion(string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^\d+(\.\d+){1,3}$"); }
+        public static bool IsStr(this string str) { return BasicHelper.IsStr(str); }
+        public static bool IsInt(this string str) { int v; return int.TryParse(str, out v); }
+        public static bool IsShort(this string str) { short v; return short.TryParse(str, out v); }
+        public static bool IsByte(this string str) { byte v; return byte.TryParse(str, out v); }
+        public static bool IsLong(this string str) { long v; return long.TryParse(str, out v); }
+        public static bool IsDouble(this string str) { double v; return double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out v); }
+        public static bool IsFloat(this string str) { float v; return float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out v); }
+        public static bool IsNum(this string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^-?\d+$"); }
+        public static bool IsDateTime(this string str) { DateTime v; return !string.IsNullOrEmpty(str) && DateTime.TryParse(str, out v); }
+        public static bool IsDate(this string str) { return IsDateTime(str); }
+        public static bool IsEmail(this string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[\w.+-]+@[\w-]+(\.[\w-]+)+$"); }
+        public static bool IsMobile(this string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^1[3-9]\d{9}$"); }
+        public static bool IsUrl(this string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^https?://[^\s]+$", RegexOptions.IgnoreCase); }
+        public static bool IsVersion(this string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^\d+(\.\d+){1,3}$"); }
         /// <summary>
         /// 用户名：字母、数字、下划线、汉字
         /// </summary>
-        public static bool IsUserName(string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[A-Za-z0-9_\u4e00-\u9fa5]+$"); }
-        public static bool IsIp(string str)
+        public static bool IsUserName(this string str) { return !string.IsNullOrEmpty(str) && Regex.IsMatch(str, @"^[A-Za-z0-9_\u4e00-\u9fa5]+$"); }
+        public static bool IsIp(this string str)
         {
             IPAddress ip;
             return !string.IsNullOrEmpty(str) && str.Split('.').Length == 4 && IPAddress.TryParse(str, out ip);
         }
-        public static bool IsBase64(string str)
+        public static bool IsBase64(this string str)
         {
             return !string.IsNullOrEmpty(str) && str.Length % 4 == 0 && Regex.IsMatch(str, @"^[A-Za-z0-9+/]*={0,2}$");
         }
         #endregion
 
         #region 编码
-        public static string Base64Encode(string str)
+        public static string Base64Encode(this string str)
         {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(str ?? ""));
         }
-        public static string Base64Decode(string str)
+        public static string Base64Decode(this string str)
         {
             if (!IsBase64(str)) return str;
             return Encoding.UTF8.GetString(Convert.FromBase64String(str));
@@ -152,7 +152,7 @@ namespace ValsaLia.Utils
         /// <summary>
         /// 逗号分隔的值去重，只保留能转为 T 的值（数字默认去掉 0）；为空时返回 defaultValue
         /// </summary>
-        public static string Unique<T>(string values, string defaultValue = "", bool canZero = false)
+        public static string Unique<T>(this string values, string defaultValue = "", bool canZero = false)
         {
             if (string.IsNullOrEmpty(values)) return defaultValue;
             var list = new List<string>();
@@ -168,7 +168,7 @@ namespace ValsaLia.Utils
             return list.Count == 0 ? defaultValue : string.Join(",", list);
         }
 
-        public static string Unique(string values)
+        public static string Unique(this string values)
         {
             return Unique<string>(values);
         }
@@ -201,7 +201,7 @@ namespace ValsaLia.Utils
         #endregion
 
         #region 其他
-        public static string FirstCharUpper(string str) { return BasicHelper.FirstCharUpper(str); }
+        public static string FirstCharUpper(this string str) { return BasicHelper.FirstCharUpper(str); }
 
         public static string NewGuid(string format = "D") { return Guid.NewGuid().ToString(format); }
 

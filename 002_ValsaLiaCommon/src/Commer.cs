@@ -286,7 +286,7 @@ namespace ValsaLia.Common
                 }
             }
             //将本地的附件删除
-            if (ftpConfig.removeLocalattach)
+            if (ftpConfig.RemoveLocalattach)
             {
                 IOHelper.DelFile(uploadDescriptor.SaveFilePath);
                 if (uploadDescriptor.ThumbnailPath != uploadDescriptor.SaveFilePath)

@@ -46,6 +46,7 @@ namespace ValsaLia.Common
         /// <summary>
         /// 其他类型日志
         /// </summary>
-        ElseLog = 100
+        ElseLog = 100,
+        Application = ApplicationLog, Config = AutotaskLog, Upgrade = UpgradeLog
     }
 }

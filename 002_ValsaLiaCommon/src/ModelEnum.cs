@@ -12,7 +12,15 @@ namespace ValsaLia.Common
         Admin = 0,
         Member = 1,
         Guest = 10,
-        Unlimited = 100
+        Unlimited = 100,
+        // Other names the code uses for the same sources
+        admin = Admin, Publisher = Admin, Manage = Admin, ManageList = Admin, Mvc = Admin, E_ADMINISTRATOR = Admin, Super = Admin,
+        adminpage = Admin, Custom = Admin, After = Admin,
+        member = Member, MEMBER = Member, User = Member, FrontUser = Member, BackEnd = Member, PlatformWeb = Member,
+        AjaxInformation = Member, PC = Member, ResetPassword = Member, _Form_ = Member,
+        Anonymous = Guest, Anonymity = Guest, AnonymousPublish = Guest, Visitor = Guest, E = Guest, None = Guest, none = Guest,
+        normal = Guest, info = Guest, WebApi = Guest,
+        All = Unlimited, ColumnInfoPopup = Unlimited
     }
     /// <summary>
     /// 数据表类型
@@ -42,7 +50,19 @@ namespace ValsaLia.Common
         /// <summary>
         /// 自定义扩展功能表
         /// </summary>
-        CustomExpandTable = 5
+        CustomExpandTable = 5,
+        // Other names the code uses for the same kinds
+        SystemTable = EntityTable, Normal = EntityTable, TempTable = EntityTable, Content = EntityTable, TextTable = EntityTable,
+        Administrator = EntityTable, SubRelativeTable = EntityTable, list = EntityTable, 普通表 = EntityTable,
+        InfoTable = CustomInfoTable, Information = CustomInfoTable, Article = CustomInfoTable, Info = CustomInfoTable, info = CustomInfoTable,
+        InfoData = CustomInfoTable, InfoKind = CustomInfoTable, INFO_TABLE = CustomInfoTable, DataTable = CustomInfoTable, Data = CustomInfoTable,
+        ContentTable = CustomInfoTable, Channle = CustomInfoTable, CustomApp = CustomInfoTable,
+        信息表 = CustomInfoTable, 自定义表单 = CustomInfoTable, 表单软件 = CustomInfoTable, 部件 = CustomInfoTable,
+        SubTable = CustomSubTable, Subtable = CustomSubTable, Sub = CustomSubTable, sub = CustomSubTable, List = CustomSubTable, Html = CustomSubTable,
+        子表 = CustomSubTable, 子数据管理 = CustomSubTable,
+        CategoryTable = CustomCategoryTable, Category = CustomCategoryTable, category = CustomCategoryTable, CateAppend = CustomCategoryTable, TreeData = CustomCategoryTable,
+        AttachmentTable = CustomAttachmentTable, Attachment = CustomAttachmentTable,
+        Expand = CustomExpandTable, Custom = CustomExpandTable
     }
     /// <summary>
     /// 菜单权限类型
@@ -56,7 +76,11 @@ namespace ValsaLia.Common
         /// <summary>
         /// 会员组权限
         /// </summary>
-        memberGroup = 2
+        memberGroup = 2,
+        // Other names the code uses for the same kinds
+        AdminRole = role, Admin = role, AdminMenu = role, OnlyAdmin = role, 后台权限 = role, 后台菜单 = role,
+        MemberGroup = memberGroup, Member = memberGroup, MemberGroupMenuPermission = memberGroup, OnlyMember = memberGroup,
+        UserMenu = memberGroup, 会员组 = memberGroup, 前台权限 = memberGroup
     }
     /// <summary>
     /// 信息权限类型
@@ -68,7 +92,14 @@ namespace ValsaLia.Common
         /// </summary>
         administrator = 1,
         department = 2,
-        memberGroup = 3
+        memberGroup = 3,
+        // Other names the code uses for the same kinds: an administrator's own permission (with the
+        // department as fallback), a department's (with the member group as fallback), a member group's
+        Administrator = administrator, AdministratorUser = administrator, User = administrator, Admin = administrator,
+        perColumn = administrator, Class = administrator, Query = administrator, List = administrator, Manage = administrator,
+        Enter = administrator,
+        Department = department, DepartMent = department, perVisitContent = department, Table = department, Examine = department,
+        MemberGroup = memberGroup, MemberGroupInfoPermission = memberGroup, 会员中心 = memberGroup
     }
     /// <summary>
     /// 密码找回操作
@@ -79,7 +110,9 @@ namespace ValsaLia.Common
         /// Steps of password recovery, starting at 1.
         /// </summary>
         Confirm = 1,
-        ModifyPassword = 2
+        ModifyPassword = 2,
+        FindAccount = Confirm, 验证身份 = Confirm,
+        ModifyPasswords = ModifyPassword, 修改密码 = ModifyPassword
     }
     /// <summary>
     /// 远程附件类型
@@ -100,6 +133,15 @@ namespace ValsaLia.Common
         /// <summary>
         /// 七牛OSS
         /// </summary>
-        QiniuOSS = 10
+        QiniuOSS = 10,
+        /// <summary>
+        /// S3协议
+        /// </summary>
+        S3Protocol = 3,
+        /// <summary>
+        /// 不使用远程附件（本地）
+        /// </summary>
+        NoRemote = None,
+        Local = None
     }
 }

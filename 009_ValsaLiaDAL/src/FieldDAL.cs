@@ -127,9 +127,9 @@ namespace ValsaLia.DAL
 
         private TableColumnInfo GetTableColumnInfo(string name, string valueType, int valueLength, string decimalAccuracy, string defaultValue)
         {
-            // Bingint is a fallback: a valueType matched by no case below keeps it, so unknown
+            // BigInt is a fallback: a valueType matched by no case below keeps it, so unknown
             // types become bigint columns.
-            TableColumnInfo colum = new TableColumnInfo(name, ColumnDataType.Bingint);
+            TableColumnInfo colum = new TableColumnInfo(name, ColumnDataType.BigInt);
             colum.DefaultValue = defaultValue;
             colum.Length = valueLength;
             colum.DecimalAccuracy = decimalAccuracy;
@@ -140,19 +140,19 @@ namespace ValsaLia.DAL
                     colum.DataType = ColumnDataType.Decimal;
                     break;
                 case "double":
-                    colum.DataType = ColumnDataType.Double;
+                    colum.DataType = ColumnDataType.Float;
                     break;
-                // single and float both map to Double.
+                // single and float both map to Float.
                 case "single":
                 case "float":
-                    colum.DataType = ColumnDataType.Double;
+                    colum.DataType = ColumnDataType.Float;
                     break;
                 case "bingint":
                 case "long":
-                    colum.DataType = ColumnDataType.Bingint;
+                    colum.DataType = ColumnDataType.BigInt;
                     break;
                 case "int":
-                    colum.DataType = ColumnDataType.Integer;
+                    colum.DataType = ColumnDataType.Int;
                     break;
                 case "short":
                 case "int16":
@@ -169,12 +169,12 @@ namespace ValsaLia.DAL
                 case "ntext":
                 case "nvarchar":
                 case "nvarchar(max)":
-                    colum.DataType = ColumnDataType.NVarchar;
+                    colum.DataType = ColumnDataType.NVarChar;
                     break;
                 case "varchar":
                 case "text":
                 case "varchar(max)":
-                    colum.DataType = ColumnDataType.Varchar;
+                    colum.DataType = ColumnDataType.VarChar;
                     break;
                 case "char":
                     colum.DataType = ColumnDataType.Char;
