@@ -32,7 +32,7 @@ namespace ValsaLia.Utils
             return _TModel;
         }
 
-        private static void RemoveCache()
+        public static void RemoveCache()
         {
             string configPath = ConfigFileAttributeHelper.GetConfigPath<T>();
             _TModel = XmlHelper.AllNodeValue<T>("configuration", configPath);

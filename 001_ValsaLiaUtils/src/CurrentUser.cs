@@ -35,6 +35,10 @@ namespace ValsaLia.Utils
         /// 定义员工部门ID
         /// </summary>
         public int DepartmentId { get; set; }
+        /// <summary>
+        /// 部门名称
+        /// </summary>
+        public string DepartmentName { get; set; }
 
         /// <summary>
         /// 是否超级管理员(默认不是)

@@ -55,10 +55,11 @@ namespace ValsaLia.Utils
         }
 
         /// <summary>
-        /// 下载网址内容保存为文件
+        /// 下载网址内容保存为文件，返回保存的路径
         /// </summary>
-        public void Save(string url, string filePath)
+        public string Save(string url, string filePath)
         {
+            var savePath = filePath;
             filePath = IOHelper.MapPath(filePath);
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             using (var response = CreateRequest(url, "GET").GetResponse())
@@ -67,6 +68,7 @@ namespace ValsaLia.Utils
             {
                 stream.CopyTo(file);
             }
+            return savePath;
         }
 
         private HttpWebRequest CreateRequest(string url, string method)

@@ -9,7 +9,7 @@ namespace ValsaLia.Utils
     /// Static helpers for converting key-value collections, paging lists and walking tree menus
     /// whose items link by value and parentValue.
     /// </summary>
-    public class IEnumerableHelper
+    public static class IEnumerableHelper
     {
         public static NameValueCollection FormatNameValueCollection(Dictionary<string, object> dictionary)
         {
@@ -39,7 +39,7 @@ namespace ValsaLia.Utils
         /// <summary>
         /// 对列表做分页
         /// </summary>
-        public static IEnumerable<object> Split(IEnumerable<object> dataList, PageInfo pageInfo)
+        public static IEnumerable<object> Split(this IEnumerable<object> dataList, PageInfo pageInfo)
         {
             int totalCount = dataList.Count();
             int page = pageInfo.CurrentPage;
@@ -59,7 +59,7 @@ namespace ValsaLia.Utils
         /// <summary>
         /// 对列表做分页
         /// </summary>
-        public static IEnumerable<T> Split<T>(IEnumerable<T> dataList, PageInfo pageInfo) where T : class
+        public static IEnumerable<T> Split<T>(this IEnumerable<T> dataList, PageInfo pageInfo) where T : class
         {
             int totalCount = dataList.Count();
             int page = pageInfo.CurrentPage;
@@ -82,7 +82,7 @@ namespace ValsaLia.Utils
         /// <param name="curentId">当前菜单Id</param>
         /// <param name="includeSelf">是否包含当前菜单</param>
         /// <returns>List</returns>
-        public static IEnumerable<int> GetParentValueList<T>(IEnumerable<T> sourceList, int curentId, bool includeSelf = true) where T : TreeOptionsItem
+        public static IEnumerable<int> GetParentValueList<T>(this IEnumerable<T> sourceList, int curentId, bool includeSelf = true) where T : TreeOptionsItem
         {
             var hashSet = new HashSet<int>();
             // Only the first item with the given value is used if values repeat. A parent cycle
@@ -129,7 +129,7 @@ namespace ValsaLia.Utils
         /// <param name="curentId">当前菜单Id</param>
         /// <param name="includeSelf">是否包含当前菜单</param>
         /// <returns>List</returns>
-        public static IEnumerable<string> GetParentLabelList<T>(IEnumerable<T> soruceList, int curentId, bool includeSelf = true) where T : TreeOptionsItem
+        public static IEnumerable<string> GetParentLabelList<T>(this IEnumerable<T> soruceList, int curentId, bool includeSelf = true) where T : TreeOptionsItem
         {
             var list = new List<string>();
             var current = soruceList.Where(c => c.value == curentId).FirstOrDefault();
@@ -175,7 +175,7 @@ namespace ValsaLia.Utils
         /// <param name="curentId">当前菜单Id</param>
         /// <param name="includeSelf">是否包含自己</param>
         /// <returns></returns>
-        public static IEnumerable<int> GetChildrenValueList<T>(IEnumerable<T> soruceList, int curentId, bool includeSelf = true) where T : TreeOptionsItem
+        public static IEnumerable<int> GetChildrenValueList<T>(this IEnumerable<T> soruceList, int curentId, bool includeSelf = true) where T : TreeOptionsItem
         {
             var hashSet = new HashSet<int>();
             var current = soruceList.Where(c => c.value == curentId).FirstOrDefault();
@@ -212,7 +212,7 @@ namespace ValsaLia.Utils
         /// <typeparam name="T">Type</typeparam>
         /// <param name="sourceList">原始菜单</param>
         /// <returns>List</returns>
-        public static IEnumerable<T> TransformTreeOptions<T>(IEnumerable<T> sourceList) where T : TreeOptionsItem
+        public static IEnumerable<T> TransformTreeOptions<T>(this IEnumerable<T> sourceList) where T : TreeOptionsItem
         {
             // Roots are the items whose parentValue is 0; an empty tree comes back as an empty
             // list rather than null.

@@ -12,6 +12,8 @@ namespace ValsaLia.Utils
         /// 第三方OpenId
         /// </summary>
         public string OpenId { get; set; }
+        public string Username { get; set; }
+        public string Password { get; set; }
 
         /// <summary>
         /// 系统Uid

@@ -102,6 +102,14 @@ namespace ValsaLia.Utils
         public static Type TransformValueType(string valueType)
         {
             if (string.IsNullOrEmpty(valueType)) return typeof(string);
+            switch (valueType.ToLower())
+            {
+                case "int": return typeof(int);
+                case "short": return typeof(short);
+                case "long": return typeof(long);
+                case "float": return typeof(float);
+                case "bool": return typeof(bool);
+            }
             return Type.GetType("System." + valueType, false, true) ?? typeof(string);
         }
         #endregion

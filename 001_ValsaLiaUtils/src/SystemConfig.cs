@@ -83,6 +83,10 @@ namespace ValsaLia.Utils
         /// </summary>
         public string AdminAuthenticationCode { get; set; }
         /// <summary>
+        /// 后台登录的第二重验证（mobile：手机验证码）
+        /// </summary>
+        public string TwoFA { get; set; }
+        /// <summary>
         /// 资源缓存持续时间(分钟) 默认10分钟
         /// </summary>
         public int ResourceCacheMinutes { get; set; } = 10;

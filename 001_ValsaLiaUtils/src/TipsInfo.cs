@@ -31,7 +31,7 @@ namespace ValsaLia.Utils
         /// <summary>
         /// 返回数据
         /// </summary>
-        public object Data { get; set; }
+        public dynamic Data { get; set; }
 
         /// <summary>
         /// 返回Else头

@@ -96,6 +96,38 @@ namespace ValsaLia.Utils
     }
 
     /// <summary>
+    /// TipsInfo.State 的取值
+    /// </summary>
+    public enum TipsState
+    {
+        Error = 0,
+        Success = 1
+    }
+
+    /// <summary>
+    /// 会员账号状态（pa_member.state）
+    /// </summary>
+    public enum UserState
+    {
+        Enable = 1
+    }
+
+    /// <summary>
+    /// 常量
+    /// </summary>
+    public static class AppConst
+    {
+        /// <summary>
+        /// 数据操作结果（TipsInfo.State）
+        /// </summary>
+        public enum DataState
+        {
+            Fail = 0,
+            Success = 1
+        }
+    }
+
+    /// <summary>
     /// http状态码
     /// </summary>
     public enum HttpCodeEnum

@@ -46,7 +46,6 @@ namespace ValsaLia.Common
         /// <summary>
         /// 其他类型日志
         /// </summary>
-        ElseLog = 100,
-        Application = ApplicationLog, Config = AutotaskLog, Upgrade = UpgradeLog
+        ElseLog = 100
     }
 }

@@ -62,7 +62,7 @@ namespace ValsaLia.BLL
                 throw new System.Exception("uid不是管理员!");
             }
             var infoTableBLL = new InfoTableBLL();
-            if (!infoTableBLL.IsExists(tableId, true))
+            if (!infoTableBLL.IsExists(tableId))
             {
                 throw new System.Exception("table_id不是信息表!");
             }

@@ -1,7 +1,6 @@
 using ValsaLia.Common;
 using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;
-using ValsaLia.Utils.ORM.Expressions;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using PopupDataClassify = ValsaLia.Utils.PopupDataClassify;
 
 namespace ValsaLia.BLL
 {
@@ -18,10 +19,10 @@ namespace ValsaLia.BLL
         public bool CanAdminAllColumn { get; set; }
 
         string _Table;
-        public ColumnBLL(DataBaseContext dbContext)
+        public ColumnBLL(DataBaseContext dbContext = null)
         {
             _Table = "pa_column";
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? DbHelper.DbContext();
         }
 
         #region 获取栏目相关

@@ -69,7 +69,7 @@ namespace ValsaLia.BLL
             }
 
             InfoTableBLL tableBLL = new InfoTableBLL();
-            if (!tableBLL.IsExists(tableId, true))
+            if (!tableBLL.IsExists(tableId))
             {
                 throw new System.Exception("tableid不是信息表!");
             }

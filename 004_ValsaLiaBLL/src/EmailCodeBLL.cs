@@ -1,6 +1,7 @@
 using ValsaLia.Common;
 using ValsaLia.Utils;
 using System;
+using EmailHelper = ValsaLia.Common.EmailHelper;
 
 namespace ValsaLia.BLL
 {

@@ -33,7 +33,7 @@ namespace ValsaLia.BLL
                 return null;
             }
             var checker = new CheckCrudParamsBLL(context);
-            checker.CheckTable();
+            checker.CheckTableParams();
             checker.CheckIds("ids");
             checker.CheckField();
             var table = context.Table;

@@ -11,7 +11,6 @@ using CsvHelper.Configuration;
 
 namespace ValsaLia.BLL {
     public partial class InfoDataExcelOperateBLL {
-        private AttachmentDataBLL _attachmentDataBLL;
 
         /// <summary>
         /// 格式化数据值

@@ -1,12 +1,8 @@
 using CsvHelper;
 using ValsaLia.Common;
 using ValsaLia.DAL;
-using ValsaLia.Model;
-using ValsaLia.Model.ColJson;
 using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;
-using ValsaLia.Utils.Safe;
-using ValsaLia.Utils.Upload;
 using System.Web;
 
 namespace ValsaLia.BLL

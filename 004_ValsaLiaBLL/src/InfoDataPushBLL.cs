@@ -2,7 +2,6 @@ using System;
 using ValsaLia.Utils;
 using ValsaLia.Common;
 using ValsaLia.Utils.ORM;
-using ValsaLia.Utils.ORM.Pagination;
 
 namespace ValsaLia.BLL
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValsaLia.Common;
-using ValsaLia.Utils.Extensions;
 using ValsaLia.Utils.ORM;
 using System.Data;
 

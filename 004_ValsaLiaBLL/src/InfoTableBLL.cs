@@ -14,10 +14,10 @@ namespace ValsaLia.BLL
         private DataBaseContext _DbContext;
         private string _Table;
 
-        public InfoTableBLL(DataBaseContext dbContext)
+        public InfoTableBLL(DataBaseContext dbContext = null)
         {
             _Table = "pa_info_table";
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? Common.DbHelper.DbContext();
         }
 
         public void Add(Common.MvcControllerContext context)

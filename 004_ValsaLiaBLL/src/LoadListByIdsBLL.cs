@@ -27,7 +27,7 @@ namespace ValsaLia.BLL
                 return null;
             }
             var bll= new CheckCrudParamsBLL(context);
-            bll.CheckTable();
+            bll.CheckTableParams();
             bll.CheckIds("ids");
             bll.CheckField();
             //数据表

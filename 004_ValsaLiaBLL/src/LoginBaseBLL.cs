@@ -173,7 +173,7 @@ namespace ValsaLia.BLL
         /// <summary>
         /// 更新登录信息
         /// </summary>
-        public void UpdateLoginInfo(int uid, string account, int intLogins)
+        public void UpdateLoginInfo(int uid, string account, int intLogins = 0)
         {
             string ip = CommonHelper.ClientIP();
 

@@ -75,7 +75,7 @@ namespace ValsaLia.BLL
                     nowIp = RequestIp;
                 }
                 else {
-                    nowIp = SysHelper.ClientIP();
+                    nowIp = StringHelper.GetClientIP();
                 }
                 if (ip != nowIp) {
                     return null;
@@ -95,7 +95,7 @@ namespace ValsaLia.BLL
             user.UserName = loginingUser.Username;
             user.MemberGroupId = loginingUser.MemberGroupId;
             user.DepartmentId = loginingUser.DepartmentId;
-            user.RoleId = loginingUser.RoleId;
+            user.RoleIds = loginingUser.RoleIds;
             user.IsSuperAdmin = loginingUser.IsSuperadmin == 1;
             user.Email = loginingUser.Email;
             user.Mobile = loginingUser.Mobile;
@@ -105,8 +105,8 @@ namespace ValsaLia.BLL
 
         public void Add(CurrentUser currentUser)
         {
-            string guid = SysHelper.NewGuid();
-            string ip = SysHelper.ClientIP();
+            string guid = StringHelper.NewGuid();
+            string ip = StringHelper.GetClientIP();
             bool multipleLogin = SystemConfig.Get().MultipleLogin;
             int uid = currentUser.Uid;
 
@@ -121,13 +121,13 @@ namespace ValsaLia.BLL
             double minutes = SystemConfig.Get().LoginedExpireMinutes;
             DateTime expireDate = timeNow.AddMinutes(minutes);
 
-            Dictionary<string, dynamic> d = new Dictionary<string, dynamic> () {
+            DbKeyValueList d = new DbKeyValueList() {
 					{"guid",guid},
 					{"uid",uid},
 					{"username",currentUser.UserName},
 					{"departmentId",currentUser.DepartmentId},
 					{"memberGroupId",currentUser.MemberGroupId},
-					{"roleId",currentUser.RoleId},
+					{"roleIds",currentUser.RoleIds},
 					{"isSuperadmin",currentUser.IsSuperAdmin},
 					{"thedate",DateTime.Parse(timeNow.ToString("yyyy-MM-dd HH:mm:ss"))},
 					{"updateDate",DateTime.Parse(timeNow.ToString("yyyy-MM-dd HH:mm:ss"))},
@@ -138,7 +138,7 @@ namespace ValsaLia.BLL
                     {"state",1}
 			};
             _DbContext.SetDbParamter(null);
-            ObsoleteMethod.Insert(_DbContext, _Table, d);
+            DbDataBasicMethod.Insert(_DbContext, _Table, d);
 
             //设置cookie
             BuildCurrentUserCookie(guid);
@@ -201,7 +201,7 @@ namespace ValsaLia.BLL
             d.Add("username", user.UserName);
             d.Add("departmentId", user.DepartmentId);
             d.Add("memberGroupId", user.MemberGroupId);
-            d.Add("roleId", user.RoleId);
+            d.Add("roleIds", user.RoleIds);
             d.Add("isSuperadmin", user.IsSuperAdmin ? 1 : 0);
             d.Add("email", user.Email);
             d.Add("mobile", user.Mobile);

@@ -27,12 +27,12 @@ namespace ValsaLia.BLL
         /// </summary>
         public bool CanReadSessionToken { get; set; }
 
-        public LoginingUserBLL(DataBaseContext dbContext)
+        public LoginingUserBLL(DataBaseContext dbContext = null)
         {
             _Table = "pa_logining_user";
             // The configured lifetime in minutes is read once, when this object is built.
             _LoginedExpireMinutes = StringHelper.Format<int>(ConfigModelBase<SystemConfig>.Get().LoginedExpireMinutes, "");
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? DbHelper.DbContext();
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace ValsaLia.BLL
             DateTime now = DateTime.Now;
             double m = ConfigModelBase<SystemConfig>.Get().LoginedExpireMinutes;
             DateTime expireDate = now.AddMinutes(m);
-            var db = new Dictionary<string, object>();
+            var db = new DbKeyValueList();
             db.Add("guid", guid);
             db.Add("uid", userId);
             db.Add("NickName", currentUser.NickName);
@@ -192,7 +192,7 @@ namespace ValsaLia.BLL
             _DbContext.SetDbParamter(null);
             // The inserted row's id is passed on to become the token, so the insert must succeed
             // before the token is built.
-            var effect = ObsoleteMethod.Insert(_DbContext, _Table, db, true);
+            var effect = DbDataBasicMethod.Insert(_DbContext, _Table, db, true);
             var usertoken = BuildCurrentUserCookie(effect);
             currentUser.UserToken = usertoken;
         }

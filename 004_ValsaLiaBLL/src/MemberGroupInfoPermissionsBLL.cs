@@ -77,7 +77,7 @@ namespace ValsaLia.BLL
                 throw new Exception("memberGroupId参数错误!");
             }
             InfoTableBLL infoTableBLL =  new InfoTableBLL();
-            if (!infoTableBLL.IsExists(tableId, true))
+            if (!infoTableBLL.IsExists(tableId))
             {
                 throw new Exception("tableid不是信息表!");
             }

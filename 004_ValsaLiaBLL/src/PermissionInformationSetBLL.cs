@@ -181,7 +181,7 @@ namespace ValsaLia.BLL
             IEnumerable<PermissionInformationModel> permissions = null;
 
             ColumnBLL columnBLL = new ColumnBLL(_DbContext);
-            IEnumerable<TreeOptionsItem> columns = columnBLL.GetInfoColumnOptions(infoTableId);
+            IEnumerable<TreeOptionsItem> columns = columnBLL.GetInfoColumnOptions(infoTableId, null, FromEnum.All);
 
             using (DataBaseContext context = this._DbContext)
             {

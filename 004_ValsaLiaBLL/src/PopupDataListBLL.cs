@@ -3,6 +3,7 @@ using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;
 using System.Collections.Specialized;
 using System.Linq;
+using PopupDataClassify = ValsaLia.Utils.PopupDataClassify;
 
 namespace ValsaLia.BLL
 {

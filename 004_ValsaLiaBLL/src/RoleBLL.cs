@@ -12,10 +12,10 @@ namespace ValsaLia.BLL
 
 		private DataBaseContext _DbContext;
 
-		public RoleBLL(DataBaseContext dbContext)
+		public RoleBLL(DataBaseContext dbContext = null)
 		{
 			_Table = "pa_role";
-			_DbContext = dbContext;
+			_DbContext = dbContext ?? DbHelper.DbContext();
 		}
 
 		public void DeleteRelative(int roldId)
@@ -88,6 +88,22 @@ namespace ValsaLia.BLL
 				});
 			}
 			return list;
+		}
+
+		/// <summary>
+		/// 是否为超级管理员角色（roleType 为 0，普通管理员角色为 1）
+		/// </summary>
+		public bool IsSuperAdmin(int roleId)
+		{
+			return GetList().Any(c => c.Id == roleId && c.RoleType == 0);
+		}
+
+		/// <summary>
+		/// 超级管理员角色的 id，没有时为 0
+		/// </summary>
+		public int SuperAdminRoleId()
+		{
+			return GetList().Where(c => c.RoleType == 0).Select(c => (int)c.Id).FirstOrDefault();
 		}
 
 		public bool IsExists(int roleId)

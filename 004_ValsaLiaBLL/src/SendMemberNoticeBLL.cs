@@ -4,6 +4,8 @@ using ValsaLia.Utils.ORM;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using EmailHelper = ValsaLia.Common.EmailHelper;
+using SmsHelper = ValsaLia.Common.SmsHelper;
 
 namespace ValsaLia.BLL
 {

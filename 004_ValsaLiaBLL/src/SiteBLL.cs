@@ -19,10 +19,10 @@ namespace ValsaLia.BLL
         private string _Table;
         private DataBaseContext _DbContext;
 
-        public SiteBLL(DataBaseContext dbContext)
+        public SiteBLL(DataBaseContext dbContext = null)
         {
             this._Table = "pa_site";
-            this._DbContext = dbContext;
+            this._DbContext = dbContext ?? DbHelper.DbContext();
         }
 
         public IEnumerable<dynamic> GetList()

@@ -1,5 +1,6 @@
 using ValsaLia.Common;
 using ValsaLia.Utils;
+using SmsHelper = ValsaLia.Common.SmsHelper;
 
 namespace ValsaLia.BLL
 {

@@ -220,8 +220,8 @@ namespace ValsaLia.BLL
                 // The state and parentId set here are the values written for the matching rows.
                 keyValue.Add("state",1);
                 keyValue.Add("parentId", parentId);
-                dbContext.SetDbParamter(new KeyValue<int,string>(0,parentGuid));
-                int id = DbDataBasicMethod.Update(dbContext, subTableName, keyValue, "[state]=@state and parentGuid=@parengGuid");
+                dbContext.SetDbParamter(new { parengGuid = parentGuid });
+                int id = DbDataBasicMethod.Update(dbContext, subTableName, keyValue, "[state]=0 and parentGuid=@parengGuid");
             }
 
         }

@@ -77,7 +77,7 @@ namespace ValsaLia.BLL
                     if (!string.IsNullOrEmpty(item))
                     {
                         tagId = AddTag(item);
-                        TipsInfo item2 = tdBLL.AddTagData(tagId, infoId);
+                        tdBLL.AddTagData(tagId, infoId);
                     }
                 }
             }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ValsaLia.Utils.XmlHelper;
 using ValsaLia.Utils.ORM;
 using ValsaLia.Utils;
 

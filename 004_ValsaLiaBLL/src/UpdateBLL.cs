@@ -12,7 +12,7 @@ namespace ValsaLia.BLL
 
             CheckCrudParamsBLL checkCrudParamsBLL = new CheckCrudParamsBLL(context);
             // Validates the id before it is read; the update below relies on it.
-            checkCrudParamsBLL.CheckId();
+            checkCrudParamsBLL.CheckIdParams();
             // Parsing as int keeps the where clause down to a plain number.
             var Id = StringHelper.Format<int>(context.Data["id"], "");
 

@@ -31,10 +31,10 @@ namespace ValsaLia.BLL {
             try {
                 int res = DbDataBasicMethod.Delete(context, tablename, "thedate<@expire_date");
                 if (res > 0) {
-                    LogHelper.SaveLog(LogTypeEnum.Config, "删除" + expire.ToString() + "天前的日志,删除数：" + res.ToString(), null, "", "");
+                    LogHelper.SaveLog(WebLogTypeEnum.Task, "删除" + expire.ToString() + "天前的日志,删除数：" + res.ToString(), null, "", "");
                 }
             } catch (Exception ex) {
-                LogHelper.SaveLog(LogTypeEnum.Config, "删除" + expire.ToString() + "天前的日志出错，错误" + ex.Message, null, "", "");
+                LogHelper.SaveLog(WebLogTypeEnum.Task, "删除" + expire.ToString() + "天前的日志出错，错误" + ex.Message, null, "", "");
             }
             // Set even after a failed delete, so the next attempt waits a full period.
             _LastTime = newTime;

@@ -137,6 +137,11 @@ namespace ValsaLia.DAL
         /// </summary>
         /// <param name="tableName"></param>
         /// <returns></returns>
+        public bool Add(DataBaseContext dbContext, System.Collections.Specialized.NameValueCollection data, TableTypeEnum tableType)
+        {
+            return Add(dbContext, data["name"], data["remark"], tableType);
+        }
+
         public bool Add(DataBaseContext dbContext, string tableName, string remark, TableTypeEnum tableType = TableTypeEnum.list)
         {
             // Only category and info create tables. Any other type, including the default list,

@@ -8,7 +8,7 @@ namespace ValsaLia.Utils.ORM
     /// <summary>
     /// 参数帮助
     /// </summary>
-    public class DbKeyValueList : IEnumerator
+    public class DbKeyValueList : IEnumerator, IEnumerable
     {
         private List<DbParameterInfo> _DbParameterInfoList;
         public DbKeyValueList()
@@ -48,6 +48,11 @@ namespace ValsaLia.Utils.ORM
         {
             Reset();
             return this;
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
 
         public DbParameterInfo Current

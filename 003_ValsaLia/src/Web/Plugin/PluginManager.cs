@@ -69,7 +69,7 @@ namespace ValsaLia.Web.Plugin
             }
             catch (Exception err)
             {
-                LogHelper.SaveLog(LogTypeEnum.Application, err.Message);
+                LogHelper.SaveLog(WebLogTypeEnum.Application, err.Message);
             }
             _Plugins.Remove(pluginName);
         }

@@ -50,7 +50,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             tips = bll.DownLoadUpgradePackage(package, version);
             // The log records the BLL message whether the download succeeded or failed; version
             // may be null if the form omits it.
-            LogHelper.SaveLog(LogTypeEnum.Upgrade, "下载" + version + "升级文件(" + tips.Msg + ")", CurrentUser, "", "");
+            LogHelper.SaveLog(WebLogTypeEnum.在线升级日志, "下载" + version + "升级文件(" + tips.Msg + ")", CurrentUser, "", "");
             return Json(tips);
         }
 
