@@ -16,6 +16,16 @@ fi
 
 dotnet build ValsaLia.sln -nologo -v q -clp:ErrorsOnly
 
+# The SQL Server replacement on its own port, with a fresh data folder
+run=$(mktemp -d)
+pids=()
+cleanup() { for p in "${pids[@]}"; do kill "$p" 2>/dev/null || true; done; rm -rf "$run"; }
+trap cleanup EXIT
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14331 "$run/db" > "$run/sql.log" 2>&1 &
+pids+=($!)
+for _ in $(seq 50); do (echo > /dev/tcp/127.0.0.1/14331) 2>/dev/null && break; sleep 0.2; done
+export VALSALIA_TEST_SQL=127.0.0.1,14331
+
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 rc=0
 (cd tests/ValsaLia.Tests/bin/Debug && mono "$runner" ValsaLia.Tests.dll -xml "$PWD/results.xml" -noshadow) || rc=$?

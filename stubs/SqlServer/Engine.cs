@@ -85,7 +85,7 @@ CREATE VIEW IF NOT EXISTS syscolumns AS
         {
             conn?.Dispose();
             InTx = false;
-            var c = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = FileOf(db), Pooling = false }.ToString());
+            var c = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = FileOf(db), Pooling = false, DefaultTimeout = 10 }.ToString());
             c.Open();
             conn = c;
             Db = db;
@@ -686,9 +686,9 @@ CREATE VIEW IF NOT EXISTS syscolumns AS
         public static bool TryDate(string s, out DateTime dt)
         {
             string[] formats = { DateFormat, "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss.FFFFFFF", "yyyy-MM-dd HH:mm:ss.FFFFFFF" };
+            // The invariant parse also reads the culture-formatted dates the project may write (12/13/2026 10:00:00 AM, 2026/12/13 10:00:00).
             return DateTime.TryParseExact(s, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt)
-                   || DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt)
-                   || DateTime.TryParse(s, CultureInfo.GetCultureInfo("zh-CN"), DateTimeStyles.None, out dt);
+                   || DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt);
         }
 
         void AlterTable(List<Tok> t)
@@ -807,9 +807,8 @@ CREATE VIEW IF NOT EXISTS syscolumns AS
 
         void SelectInto(List<Tok> t)
         {
-            int into = IndexAtTop(t, "INTO");
             var nt = NoDbo(t);
-            into = IndexAtTop(nt, "INTO");
+            int into = IndexAtTop(nt, "INTO");
             string target = nt[into + 1].T;
             var rest = nt.GetRange(into + 2, nt.Count - into - 2); // FROM ...
             var select = nt.GetRange(0, into);
@@ -890,7 +889,7 @@ CREATE VIEW IF NOT EXISTS syscolumns AS
             string file = FileOf(db);
             if (!File.Exists(file)) throw new SqlError("Could not locate entry in sysdatabases for database '" + db + "'.");
             if (File.Exists(path)) File.Delete(path);
-            using (var src = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Pooling = false }.ToString()))
+            using (var src = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Pooling = false, DefaultTimeout = 10 }.ToString()))
             {
                 src.Open();
                 using (var cmd = src.CreateCommand())

@@ -237,6 +237,7 @@ namespace SqlServerStandIn
         static bool IsBoundary(string first, Tok k, Tok prev, bool seenSet)
         {
             if (k.K != TK.Word) return false;
+            bool ddl = first == "create" || first == "alter";
             switch (k.T.ToLowerInvariant())
             {
                 case "select":
@@ -245,15 +246,16 @@ namespace SqlServerStandIn
                 case "insert":
                 case "delete":
                 case "update":
-                    return !prev.Is("ON") && !prev.Is("FOR") && first != "create";
+                    return !(ddl && (prev.Is("ON") || prev.Is("FOR"))); // FOREIGN KEY .. ON DELETE CASCADE
                 case "set":
-                    return !(first == "update" && !seenSet) && first != "alter" && !prev.Is("ON") && !prev.Is("DELETE") && !prev.Is("UPDATE");
+                    return !(first == "update" && !seenSet) && first != "alter" && !(ddl && (prev.Is("DELETE") || prev.Is("UPDATE")));
                 case "drop":
-                    return first != "alter";
+                case "alter":
+                    return first != "alter"; // ALTER TABLE t DROP COLUMN / ALTER COLUMN
                 case "exec":
                 case "execute":
                     return first != "insert";
-                case "create": case "alter": case "use": case "backup": case "restore": case "dbcc": case "truncate":
+                case "create": case "use": case "backup": case "restore": case "dbcc": case "truncate":
                 case "declare": case "print": case "if": case "begin": case "else": case "while": case "return":
                 case "go": case "checkpoint": case "commit": case "rollback": case "raiserror":
                     return true;

@@ -86,7 +86,8 @@ namespace SqlServerStandIn
             foreach (var c in cols)
             {
                 I32(0);                                              // user type
-                U16(c.Type.Identity ? 0x10 : 0x09);                  // identity, or nullable + updateability unknown
+                // Always nullable: for a column without that flag SqlClient expects the fixed-length types (INT4, ..).
+                U16(c.Type.Identity ? 0x11 : 0x09);                  // + identity, or + updateability unknown
                 var t = c.Type;
                 switch (t.K)
                 {
@@ -139,8 +140,9 @@ namespace SqlServerStandIn
                 case SK.Decimal:
                 {
                     decimal d = Math.Round(ToDecimal(v), t.Scale, MidpointRounding.AwayFromZero);
-                    var bi = new BigInteger(Math.Abs(d) * (decimal)Math.Pow(10, t.Scale));
-                    var mag = bi.ToByteArray();
+                    int[] bits = decimal.GetBits(d);
+                    var mantissa = (BigInteger)(uint)bits[0] | (BigInteger)(uint)bits[1] << 32 | (BigInteger)(uint)bits[2] << 64;
+                    var mag = (mantissa * BigInteger.Pow(10, Math.Max(0, t.Scale - ((bits[3] >> 16) & 0xFF)))).ToByteArray();
                     B(17); B(d < 0 ? 0 : 1);
                     for (int i = 0; i < 16; i++) B(i < mag.Length ? mag[i] : 0);
                     break;
@@ -402,7 +404,7 @@ namespace SqlServerStandIn
                     {
                         case 0x12: Send(Prelogin()); break;
                         case 0x10: Login(payload); break;
-                        case 0x01: Request(status, w => engine.Run(new PayloadReader(payload).AllHeadersText(payload), null, w), false); break;
+                        case 0x01: Request(status, w => engine.Run(BatchText(payload), null, w), false); break;
                         case 0x03: Request(status, w => Rpc(payload, w), true); break;
                         case 0x0E: Request(status, w => Transaction(payload, w), false); break;
                         case 0x06: { var w = new TokenWriter(); w.Done(TokenWriter.DoneAttn, 0, 0); Send(w.Finish(false)); break; }
@@ -417,6 +419,14 @@ namespace SqlServerStandIn
                 engine?.Dispose();
                 client.Close();
             }
+        }
+
+        /// <summary>The SQL text of a SQLBatch payload (after ALL_HEADERS).</summary>
+        static string BatchText(byte[] payload)
+        {
+            var r = new PayloadReader(payload);
+            r.SkipAllHeaders();
+            return Encoding.Unicode.GetString(payload, r.Pos, payload.Length - r.Pos);
         }
 
         (byte type, byte status, byte[] payload) ReadMessage()
@@ -451,7 +461,6 @@ namespace SqlServerStandIn
 
         void Send(byte[] data)
         {
-            if (Environment.GetEnvironmentVariable("TDS_DUMP") != null) File.AppendAllText("/tmp/sqltest/dump.txt", BitConverter.ToString(data) + "\n");
             int max = packetSize - 8, pos = 0;
             do
             {
@@ -608,13 +617,4 @@ namespace SqlServerStandIn
         }
     }
 
-    static class PayloadText
-    {
-        /// <summary>The SQL text of a SQLBatch payload (after ALL_HEADERS).</summary>
-        public static string AllHeadersText(this PayloadReader r, byte[] payload)
-        {
-            r.SkipAllHeaders();
-            return Encoding.Unicode.GetString(payload, r.Pos, payload.Length - r.Pos);
-        }
-    }
 }
