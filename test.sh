@@ -16,15 +16,13 @@ fi
 
 dotnet build ValsaLia.sln -nologo -v q -clp:ErrorsOnly
 
-# The SQL Server replacement on its own port, with a fresh data folder
+# The site (and the SQL Server replacement) on their own ports, from a temporary copy of the web root
 run=$(mktemp -d)
-pids=()
-cleanup() { for p in "${pids[@]}"; do kill "$p" 2>/dev/null || true; done; rm -rf "$run"; }
+cleanup() { RUN_DIR="$run" ./stop.sh; rm -rf "$run"; }
 trap cleanup EXIT
-dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14331 "$run/db" > "$run/sql.log" 2>&1 &
-pids+=($!)
+RUN_DIR="$run" FCGI_PORT=19000 SQL_PORT=14331 ./start.sh 18080 > /dev/null
 for _ in $(seq 50); do (echo > /dev/tcp/127.0.0.1/14331) 2>/dev/null && break; sleep 0.2; done
-export VALSALIA_TEST_SQL=127.0.0.1,14331
+export VALSALIA_TEST_SQL=127.0.0.1,14331 VALSALIA_TEST_SITE=http://127.0.0.1:18080
 
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 rc=0

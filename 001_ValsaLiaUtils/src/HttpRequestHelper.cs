@@ -9,6 +9,15 @@ using System.Web;
 namespace ValsaLia.Utils
 {
     /// <summary>
+    /// 操作结果：State 1 成功，0 失败
+    /// </summary>
+    public class ResultState
+    {
+        public int State { get; set; }
+        public string Msg { get; set; }
+    }
+
+    /// <summary>
     /// HTTP 请求（GET/POST 表单、保存到文件）
     /// </summary>
     public class HttpRequestHelper
@@ -69,6 +78,34 @@ namespace ValsaLia.Utils
                 stream.CopyTo(file);
             }
             return savePath;
+        }
+
+        /// <summary>
+        /// 把站点内的文件以附件形式输出到当前响应，saveAs 为下载的文件名
+        /// </summary>
+        public ResultState Download(string file, string saveAs, int bufferSize)
+        {
+            var path = IOHelper.MapPath(file);
+            if (!File.Exists(path) || !path.StartsWith(IOHelper.MapPath("/"), StringComparison.OrdinalIgnoreCase))
+            {
+                return new ResultState { State = 0, Msg = "文件不存在" };
+            }
+            var response = HttpContext.Current.Response;
+            response.Clear();
+            response.ContentType = IOHelper.GetContentType(Path.GetExtension(path));
+            response.AddHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(string.IsNullOrEmpty(saveAs) ? Path.GetFileName(path) : saveAs));
+            using (var stream = File.OpenRead(path))
+            {
+                response.AddHeader("Content-Length", stream.Length.ToString());
+                var buffer = new byte[bufferSize];
+                int read;
+                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0 && response.IsClientConnected)
+                {
+                    response.OutputStream.Write(buffer, 0, read);
+                }
+            }
+            response.Flush();
+            return new ResultState { State = 1 };
         }
 
         private HttpWebRequest CreateRequest(string url, string method)

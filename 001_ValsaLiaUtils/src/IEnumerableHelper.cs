@@ -11,7 +11,7 @@ namespace ValsaLia.Utils
     /// </summary>
     public static class IEnumerableHelper
     {
-        public static NameValueCollection FormatNameValueCollection(Dictionary<string, object> dictionary)
+        public static NameValueCollection FormatNameValueCollection(this Dictionary<string, object> dictionary)
         {
             NameValueCollection nameValue = new NameValueCollection();
             foreach (KeyValuePair<string, object> item in dictionary)

@@ -258,8 +258,9 @@ namespace ValsaLia.Utils
         /// <summary>
         /// 当前会话 ID
         /// </summary>
-        public static string SessionId()
+        public static string SessionId(HttpContextBase httpContext = null)
         {
+            if (httpContext != null) return httpContext.Session?.SessionID ?? "";
             return HttpContext.Current?.Session?.SessionID ?? "";
         }
         #endregion

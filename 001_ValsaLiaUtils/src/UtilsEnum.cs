@@ -128,6 +128,25 @@ namespace ValsaLia.Utils
     }
 
     /// <summary>
+    /// 栏目类型（pa_column.columnType）
+    /// </summary>
+    public enum ColumnTypeEnum
+    {
+        OnePage = 0,
+        Data = 1,
+        Home = 2,
+        Link = 3
+    }
+
+    /// <summary>
+    /// 连接字符串名（web.config connectionStrings）
+    /// </summary>
+    public enum DbConnectionEnum
+    {
+        Default
+    }
+
+    /// <summary>
     /// http状态码
     /// </summary>
     public enum HttpCodeEnum

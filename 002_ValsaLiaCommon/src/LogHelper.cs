@@ -9,6 +9,11 @@ namespace ValsaLia.Common
         /// <summary>
         /// 记录日志
         /// </summary>
+        public static void SaveLog(System.Type source, WebLogTypeEnum webLogTypeEnum, string message, CurrentUser user, string url, string ip)
+        {
+            SaveLog(webLogTypeEnum, message, user, url, ip);
+        }
+
         public static void SaveLog(WebLogTypeEnum WebLogTypeEnum, string message, CurrentUser user = null, string url = "", string ip = "")
         {
             Task.Run(() =>

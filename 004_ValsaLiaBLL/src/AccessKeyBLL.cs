@@ -11,10 +11,10 @@ namespace ValsaLia.BLL
         DataBaseContext _DbContext;
         string _Table;
 
-        public AccessKeyBLL(DataBaseContext dbContext)
+        public AccessKeyBLL(DataBaseContext dbContext = null)
         {
             _Table = "pa_accessKey";
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? DbHelper.DbContext();
         }
 
         public string GetAccessKeySecret(string accessKeyId, out string authorizations)

@@ -6,10 +6,10 @@ namespace ValsaLia.BLL
 {
     public class AdminMenuBLL : MenuBaseBLL
     {
-        public AdminMenuBLL(DataBaseContext dbContext)
+        public AdminMenuBLL(DataBaseContext dbContext = null)
         {
             _Table = "pa_admin_menu";
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? Common.DbHelper.DbContext();
         }
 
         /// <summary>

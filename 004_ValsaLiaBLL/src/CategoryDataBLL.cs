@@ -8,9 +8,9 @@ namespace ValsaLia.BLL
     {
         private DataBaseContext _DbContext;
         private string _CategoryTable;
-        public CategoryDataBLL(string categoryTable, DataBaseContext dbContext)
+        public CategoryDataBLL(string categoryTable, DataBaseContext dbContext = null)
         {
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? Common.DbHelper.DbContext();
             _CategoryTable = categoryTable;
             CategoryTableBLL bll = new CategoryTableBLL(_DbContext);
             // An unregistered category table is nulled so the reads below return empty instead of

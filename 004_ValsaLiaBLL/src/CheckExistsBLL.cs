@@ -17,7 +17,7 @@ namespace ValsaLia.BLL
         /// Checks each field in the dictionary (key is the field name, value is its display name)
         /// and stops at the first failure, returning that result.
         /// </summary>
-        public TipsInfo CheckExists(MvcControllerContext context, Dictionary<string, string> checkRepeatFieldsDic, int id, NameValueCollection form, string checkExixtsWhere)
+        public TipsInfo CheckExists(MvcControllerContext context, Dictionary<string, string> checkRepeatFieldsDic, int id, NameValueCollection form, string checkExixtsWhere = null)
         {
             var retObj = context.TipsInfo;
             var table = context.Table;
@@ -42,7 +42,7 @@ namespace ValsaLia.BLL
         /// <summary>
         /// A blank or whitespace-only value fails as required before any database lookup happens.
         /// </summary>
-        TipsInfo CheckExists(MvcControllerContext context, int id, string fieldRemarkName, string field, string fieldValue, string CheckExixtsWhere = "")
+        public TipsInfo CheckExists(MvcControllerContext context, int id, string fieldRemarkName, string field, string fieldValue, string CheckExixtsWhere = "")
         {
             _DbContext = context.DbContext;
             var table = context.Table;

@@ -19,9 +19,9 @@ namespace ValsaLia.BLL
         /// 子实例化
         /// </summary>
         /// <param name="dbContext"></param>
-        public DepartmentBLL(DataBaseContext dbContext)
+        public DepartmentBLL(DataBaseContext dbContext = null)
         {
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? DbHelper.DbContext();
         }
         /// <summary>
         /// 获取列表

@@ -24,9 +24,9 @@ namespace ValsaLia.BLL
         /// same instance.
         /// </summary>
         TipsInfo tipsInfo = new TipsInfo();
-        public EntitiesBLL(DataBaseContext dbContext)
+        public EntitiesBLL(DataBaseContext dbContext = null)
         {
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? DbHelper.DbContext();
         }
 
         public IEnumerable<dynamic> List(MvcControllerContext context)

@@ -12,9 +12,9 @@ namespace ValsaLia.BLL
     public class FieldBLL
     {
         private DataBaseContext _DbContext;
-        public FieldBLL(DataBaseContext dbContext)
+        public FieldBLL(DataBaseContext dbContext = null)
         {
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? DbHelper.DbContext();
         }
 
         public IEnumerable<FieldModel> GetList()
@@ -449,6 +449,12 @@ namespace ValsaLia.BLL
         /// 得到字段选项，如果是联动菜单则返回第1级别
         /// </summary>
         /// <returns>The field options.</returns>
+        public IEnumerable<dynamic> GetFieldOptions(CurrentUser user, string table, string fieldName, int infoId, bool isList = false)
+        {
+            dynamic field = GetData(table, fieldName);
+            return field == null ? new List<dynamic>() : GetFieldOptions(user, (int)field.Id, infoId, isList);
+        }
+
         public IEnumerable<dynamic> GetFieldOptions(CurrentUser user, int fieldId, int infoId,bool isList=false)
         {
             var options = new List<dynamic>();

@@ -27,7 +27,7 @@ namespace ValsaLia.BLL
         /// <param name="rootPath">根目录</param>
         /// <param name="currentPath">当前目录</param>
         /// <param name="keyWord">关键字</param>
-        public IEnumerable<DirectoryItemInfo> List(string rootPath, string currentPath, string keyWord, Func<IEnumerable<DirectoryItemInfo>, IEnumerable<DirectoryItemInfo>> func = null)
+        public IEnumerable<DirectoryItemInfo> List(string rootPath, string currentPath = "", string keyWord = null, Func<IEnumerable<DirectoryItemInfo>, IEnumerable<DirectoryItemInfo>> func = null)
         {
             if (currentPath != "")
             {

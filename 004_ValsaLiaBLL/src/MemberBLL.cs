@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using ValsaLia.Common;
 using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;
@@ -95,6 +97,26 @@ namespace ValsaLia.BLL
                 user.RoleIds = administrator.RoleIds ?? "";
             }
             return user;
+        }
+
+        public CurrentUser GetUser(string username)
+        {
+            int uid = GetUid(username);
+            return uid > 0 ? GetUser(uid) : null;
+        }
+
+        /// <summary>
+        /// ids（以“,”隔开）对应会员的选项：值为 id，文字为用户名
+        /// </summary>
+        public IEnumerable<OptionsItem> GetSelectedOptions(string ids)
+        {
+            ids = StringHelper.Unique<int>(ids);
+            if (string.IsNullOrEmpty(ids))
+            {
+                return new List<OptionsItem>();
+            }
+            return QueryToDynamic.Query(_DbContext, _Table, "[id],[username]", "id in(" + ids + ")")
+                .Select(c => new OptionsItem { value = c.Id, label = c.Username }).ToList();
         }
 
         /// <summary>

@@ -14,10 +14,10 @@ namespace ValsaLia.BLL
     {
         private DataBaseContext _DbContext;
         private string _Table;
-        public MemberGroupBLL(DataBaseContext dbContext)
+        public MemberGroupBLL(DataBaseContext dbContext = null)
         {
             _Table = "pa_member_group";
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? DbHelper.DbContext();
         }
         public IEnumerable<dynamic> GetList()
         {

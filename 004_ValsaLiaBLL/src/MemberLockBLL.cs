@@ -20,10 +20,10 @@ namespace ValsaLia.BLL
         /// 会员锁定业务逻辑类 构造函数
         /// </summary>
         /// <param name="dbContext">数据库操作上下文</param>
-        public MemberLockBLL(DataBaseContext dbContext)
+        public MemberLockBLL(DataBaseContext dbContext = null)
         {
             _Table = "pa_member_lock";
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? DbHelper.DbContext();
             _LoginProtect = ConfigModelBase<SystemConfig>.Get().LoginProtect;
             _LoginLockTimes = ConfigModelBase<SystemConfig>.Get().LoginLockErrorTimes;
             _LoginLockMinutes = ConfigModelBase<SystemConfig>.Get().LoginLockMinutes;

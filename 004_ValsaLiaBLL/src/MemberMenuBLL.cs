@@ -8,11 +8,11 @@ namespace ValsaLia.BLL
 	public class MemberMenuBLL : MenuBaseBLL
 	{
 
-		public MemberMenuBLL(DataBaseContext dbContext)
+		public MemberMenuBLL(DataBaseContext dbContext = null)
 			: base()
 		{
 			_Table = "pa_member_menu";
-			_DbContext = dbContext;
+			_DbContext = dbContext ?? DbHelper.DbContext();
 		}
 
 		//添加默认菜单

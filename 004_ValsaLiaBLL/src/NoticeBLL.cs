@@ -12,9 +12,9 @@ namespace ValsaLia.BLL
     public class NoticeBLL
     {
         private DataBaseContext _DbContext;
-        public NoticeBLL(DataBaseContext dbContext)
+        public NoticeBLL(DataBaseContext dbContext = null)
         {
-            _DbContext = dbContext;
+            _DbContext = dbContext ?? DbHelper.DbContext();
         }
 
         /// <summary>

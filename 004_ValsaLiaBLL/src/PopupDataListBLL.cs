@@ -42,7 +42,7 @@ namespace ValsaLia.BLL
         /// <param name="isPaging">是否分页</param>
         /// <param name="zdyCondition">自定义条件</param>
         /// <returns></returns>
-        public PopupDataSorce PopupDataList(NameValueCollection form, string table, string valueField, string lableField, string orderBy, bool isPaging = true, string zdyCondition = null)
+        public PopupDataSorce PopupDataList(NameValueCollection form, string table, string valueField, string lableField, string orderBy = null, bool isPaging = true, string zdyCondition = null)
         {
             PopupDataSorce popupDataSorceModel = new PopupDataSorce();
             

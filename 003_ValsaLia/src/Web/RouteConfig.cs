@@ -48,7 +48,7 @@ namespace ValsaLia.Web
             routes.MapRoute(
                 name: "ERoute",
                 url: "e/{controller}/{action}/{id}",
-                defaults: new { partName = "ERoute", controller = "Index", action = UrlParameter.Optional, culture = "E", areaName = "Areas/E" },
+                defaults: new { partName = "ERoute", controller = "Index", action = UrlParameter.Optional, culture = "E", rootViewDirectory = "Areas/E" },
                 namespaces: new string[] { "ValsaLia.Web.Areas.E.Controllers" }
             );
 
@@ -70,7 +70,7 @@ namespace ValsaLia.Web
             routes.MapRoute(
                 name: "AdminRoute",
                 url: adminPath + "{controller}/{action}",
-                defaults: new { partName = "AdminRoute", controller = "Default", action = "Index", culture = "Admin", areaName = "Areas/Admin" },
+                defaults: new { partName = "AdminRoute", controller = "Default", action = "Index", culture = "Admin", rootViewDirectory = "Areas/Admin" },
                 constraints: new { host = new DomainConstraint(adminDomain) },
                 namespaces: new string[] { "ValsaLia.Web.Areas.Admin.Controllers" }
             );
@@ -90,7 +90,7 @@ namespace ValsaLia.Web
             routes.MapRoute(
               name: "MemberRoute",
               url: memberPath + "{controller}/{action}/{id}",
-              defaults: new { partName = "MemberRoute", controller = "Default", action = "Index", id = UrlParameter.Optional, culture = "Member", areaName = "Areas/Member" },
+              defaults: new { partName = "MemberRoute", controller = "Default", action = "Index", id = UrlParameter.Optional, culture = "Member", rootViewDirectory = "Areas/Member" },
               constraints: new { host = new DomainConstraint(memberDomain) },
               namespaces: new string[] { "ValsaLia.Web.Areas.Member.Controllers" }
             );
@@ -151,7 +151,7 @@ namespace ValsaLia.Web
             routes.MapRoute(
                 name: "SiteRoute" + id,
                 url: defaultFile,
-                defaults: new { partName = "SiteRoute" + id, urlPath = urlPath, domain = domain, id = id, directory = directory, controller = "Default", action = "Index", templatedirectory = templateDirectory },
+                defaults: new { partName = "SiteRoute" + id, urlPrefix = urlPath, domain = domain, siteId = id, directory = directory, controller = "Default", action = "Index", siteTemplateDirectory = templateDirectory },
                 constraints: new { host = new DomainConstraint(domain), column = new ColumnConstraint() },
                 namespaces: new string[] { "ValsaLia.Web.Controllers" }
             );

@@ -460,7 +460,7 @@ namespace ValsaLia.Web.Controllers
 
             //页面seo设置
             string siteTitleName = infoRow.Title + "-" + _SiteName;
-            var detailSeoRow = new InfoSeoSetBLL(_InfoTable, _DbContext).GetData(DetailId);
+            dynamic detailSeoRow = new InfoSeoSetBLL(_InfoTable, _DbContext).GetData(DetailId);
             if (detailSeoRow != null)
             {
                 //如果内容单独设置了seo

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web.Mvc;
 
+using SiteCustomerRoute = ValsaLia.BLL.SiteCustomerRoute;
+
 namespace ValsaLia.Web.Controllers
 {
     public class DefaultController : BaseController

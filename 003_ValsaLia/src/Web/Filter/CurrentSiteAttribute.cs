@@ -20,7 +20,7 @@ namespace ValsaLia.Web.Filter
             {
                 TipsInfo tips = new TipsInfo
                 {
-                    State = (int)TipsCodeEnum.Fail,
+                    State = (int)TipsState.Error,
                     Msg = msg,
                     HttpCode = HttpCodeEnum.Forbidden
                 };

@@ -8,7 +8,7 @@ using ValsaLia.BLL;
 using ValsaLia.Common;
 using ValsaLia.Utils;
 
-namespace ValsaLia.Web.Plugin
+namespace ValsaLia.Web
 {
     public class PluginDescriptor
     {

@@ -46,7 +46,7 @@ namespace ValsaLia.Web.WebApi
             AppInstallBLL appBLL = new AppInstallBLL();
 
             Action<string> LocalInstallFunca = PluginManager.PluginInitialize;
-            string text = appBLL.RomoteInstall(Model, LocalInstallFunca);
+            TipsInfo text = appBLL.RomoteInstall(Model, LocalInstallFunca);
             return JsonHelper.JsonParse<TipsInfo>(text);
         }
 

@@ -126,7 +126,7 @@ namespace ValsaLia.Web.WebApi
 
             // A zero id from the name lookup returns null instead of JSON.
             if (tabelId == 0) return null;
-            var list = bll.GetInfoColumnOptions(tabelId);
+            var list = bll.GetInfoColumnOptions(tabelId, null, FromEnum.All);
             return JsonHelper.JsonParse(list);
         }
 

@@ -3,6 +3,8 @@ namespace ValsaLia.Web.WebApi
     using System.Web;
     using ValsaLia.Common;
     using ValsaLia.Utils;
+    using EmailHelper = ValsaLia.Common.EmailHelper;
+    using SmsHelper = ValsaLia.Common.SmsHelper;
 
     public class SendNoticeApi
     {

@@ -5,7 +5,6 @@ using ValsaLia.Web.Filter;
 using ValsaLia.Web.Areas.Member.Controllers;
 using System.Web.Mvc;
 using ValsaLia.BLL;
-using UserInfo = ValsaLia.Web.Areas.Member.Controllers.UserInfo;
 
 namespace ValsaLia.Web.Areas.Controllers
 {

@@ -6,7 +6,6 @@ using ValsaLia.Utils;
 using ValsaLia.Web.Filter;
 using ValsaLia.Utils.ORM;
 using ValsaLia.Web.Controllers;
-using ValsaLia.Web.Areas.Admin.Models;
 
 namespace ValsaLia.Web.Areas.Admin.Controllers
 {

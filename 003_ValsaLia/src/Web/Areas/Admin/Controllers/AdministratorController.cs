@@ -3,7 +3,7 @@ using ValsaLia.Common;
 using ValsaLia.Utils;
 using System.Collections.Specialized;
 using System.Web.Mvc;
-using ValsaLia.Web.Areas.Admin.Controllers.Filter;
+using ValsaLia.Web.Filter;
 using System.Collections.Generic;
 using ValsaLia.Web.Controllers;
 using ValsaLia.Web.Filter;

@@ -10,7 +10,6 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
     #region 引用自定义命名空间
     using ValsaLia.BLL;
     using ValsaLia.Utils;
-    using ValsaLia.Web.UI;
     using ValsaLia.Common;
     using System.Net;
     #endregion

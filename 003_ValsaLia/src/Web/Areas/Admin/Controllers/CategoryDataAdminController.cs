@@ -3,7 +3,7 @@ using System.Web.Mvc;
 using ValsaLia.Utils;
 using ValsaLia.BLL;
 using ValsaLia.Common;
-using ValsaLia.Web.Areas.Admin.Controllers.Filter;
+using ValsaLia.Web.Filter;
 using ValsaLia.Web.Filter;
 
 namespace ValsaLia.Web.Areas.Admin.Controllers

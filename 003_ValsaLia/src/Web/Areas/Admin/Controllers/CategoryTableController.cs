@@ -4,7 +4,7 @@ using ValsaLia.Utils;
 using ValsaLia.BLL;
 using ValsaLia.Common;
 using ValsaLia.Utils.ORM;
-using ValsaLia.Web.Areas.Admin.Controllers.Filter;
+using ValsaLia.Web.Filter;
 using ValsaLia.Web.Filter;
 
 namespace ValsaLia.Web.Areas.Admin.Controllers

@@ -6,12 +6,10 @@ using System.Web.Mvc;
 using ValsaLia.Common;
 using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;
-using ValsaLia.Utils.Grid;
 using ValsaLia.BLL;
 using System.Collections.Specialized;
 using System.Web.Routing;
 using ValsaLia.Web.Filter;
-using ValsaLia.Web.Models;
 
 namespace ValsaLia.Web.Areas.Admin.Controllers
 {

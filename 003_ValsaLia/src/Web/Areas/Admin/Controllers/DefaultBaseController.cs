@@ -121,7 +121,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             }
             else
             {
-                table = HttpContext.Current.Request.QueryString["table"];
+                table = System.Web.HttpContext.Current.Request.QueryString["table"];
                 MvcContext.Table = table;
             }
 

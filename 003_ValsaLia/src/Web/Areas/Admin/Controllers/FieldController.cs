@@ -6,14 +6,11 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.UI;
 using ValsaLia.BLL;
-using ValsaLia.BLL.Common;
-using ValsaLia.Model;
 using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;
-using ValsaLia.Web.Areas.Admin.Controllers.Filter;
+using ValsaLia.Web.Filter;
 using ValsaLia.Common;
 using ValsaLia.Web.Filter;
-using ValsaLia.Utils.PageFunction;
 
 namespace ValsaLia.Web.Areas.Admin.Controllers
 {
@@ -111,7 +108,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         private void OnIndexExecuting()
         {
             //根据fieldId查询子表名
-            string tableName = HttpContext.Current.Request.QueryString["table"];
+            string tableName = System.Web.HttpContext.Current.Request.QueryString["table"];
             // A missing or non-numeric fieldId formats to 0, which keeps the table name taken from
             // the query string.
             int fieldId = Request.QueryString["fieldId"].Format<int>();
@@ -128,7 +125,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         {
             // Fields are listed in their display order.
             MvcContext.ListOrder = "xuhao asc";
-            string tableName = HttpContext.Current.Request.QueryString["table"];
+            string tableName = System.Web.HttpContext.Current.Request.QueryString["table"];
             if (!tableName.IsStr())
             {
                 throw new Exception("无效的table参数");

@@ -479,7 +479,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             dynamic currentUser = this.ViewBag.CurrentUser;
 
             var bll = new InfoDataExcelOperateBLL(tableAlias, MvcContext.DbContext);
-            object result = bll.Import(tableName, currentUser, importExcelDto);
+            object result = bll.DataImport(tableName, currentUser, importExcelDto);
             return Json(result);
         }
     }

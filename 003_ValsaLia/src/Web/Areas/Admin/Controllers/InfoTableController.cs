@@ -7,13 +7,10 @@ using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.Mvc;
 using ValsaLia.BLL;
-using ValsaLia.BLL.Common;
 using ValsaLia.Common;
-using ValsaLia.Model;
 using ValsaLia.Utils;
-using ValsaLia.Utils.Filter;
 using ValsaLia.Utils.ORM;
-using ValsaLia.Web.Areas.Admin.Controllers.Filter;
+using ValsaLia.Web.Filter;
 using ValsaLia.Web.Filter;
 using System.Text.RegularExpressions;
 
@@ -110,7 +107,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
                     for (int i = 0; i < idStrArray.Length; i++)
                     {
                         tips = dal.Delete(int.Parse(idStrArray[i]));
-                        if (tips.State == E_State.失败)
+                        if (tips.State == (int)TipsState.Error)
                         {
                             return Json(tips);
                         }
@@ -141,7 +138,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             // underscores are allowed.
             if (string.IsNullOrEmpty(table) || !Regex.IsMatch(table, "^[A-Za-z0-9_]+$"))
             {
-                tips.State = E_State.失败;
+                tips.State = (int)TipsState.Error;
                 tips.Msg = "无效的table参数";
             }
             else
@@ -273,7 +270,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
                 tip = bll.CopyTable(MvcContext);
                 // The copy is committed only on success and rolled back otherwise, so a half-built
                 // table copy is not left behind.
-                if (tip.State == E_State.成功)
+                if (tip.State == (int)TipsState.Success)
                 {
                     MvcContext.DbContext.TransactionCommit();
                 }

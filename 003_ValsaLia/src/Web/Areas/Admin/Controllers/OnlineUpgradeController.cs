@@ -3,7 +3,6 @@ using System;
 using System.Web.Mvc;
 using ValsaLia.Utils;
 using ValsaLia.Common;
-using ValsaLia.Utils.Serialize;
 
 namespace ValsaLia.Web.Areas.Admin.Controllers
 {

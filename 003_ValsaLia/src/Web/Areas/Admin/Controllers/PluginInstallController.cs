@@ -9,7 +9,6 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
     #region 引用自定义命名空间
     using ValsaLia.BLL;
     using ValsaLia.Utils;
-    using ValsaLia.Web.UI;
     using ValsaLia.Common;
     #endregion
 

@@ -16,7 +16,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         [HttpGet]
         public ActionResult Index(string pluginName)
         {
-            PluginInfo info = new GetPluginsBLL().GetPluginInfo(pluginName);
+            PluginInfo info = GetPluginsBLL.GetPluginInfo(pluginName);
             ViewBag.PluginInfo = info;
             return View();
         }

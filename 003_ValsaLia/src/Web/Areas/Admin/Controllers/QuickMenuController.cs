@@ -1,6 +1,6 @@
 using ValsaLia.Common; 
 using ValsaLia.Utils;
-using ValsaLia.Web.Areas.Admin.Controllers.Filter;
+using ValsaLia.Web.Filter;
 using System.Web;
 using System.Web.Mvc;
 

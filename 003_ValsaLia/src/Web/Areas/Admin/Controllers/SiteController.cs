@@ -1,5 +1,4 @@
 using ValsaLia.BLL;
-using ValsaLia.BLL.Business;
 using ValsaLia.Common;
 using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;

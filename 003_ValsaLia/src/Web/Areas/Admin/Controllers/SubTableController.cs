@@ -5,9 +5,8 @@ using ValsaLia.Utils.ORM;
 using System.Collections.Generic;
 using ValsaLia.Web.Controllers;
 using ValsaLia.Web.Filter;
-using ValsaLia.Web.Areas.Admin.Controllers.Filter;
+using ValsaLia.Web.Filter;
 using ValsaLia.BLL;
-using ValsaLia.Web.Areas.Admin.Models;
 
 namespace ValsaLia.Web.Areas.Admin.Controllers
 {

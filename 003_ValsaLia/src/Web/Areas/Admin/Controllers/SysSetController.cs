@@ -7,6 +7,9 @@ using ValsaLia.Utils;
 using ValsaLia.Common;
 using ValsaLia.BLL;
 
+using EmailHelper = ValsaLia.Common.EmailHelper;
+using SmsHelper = ValsaLia.Common.SmsHelper;
+
 namespace ValsaLia.Web.Areas.Admin.Controllers
 {
     /// <summary>

@@ -80,7 +80,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
                 else if (webApi.CheckSignature && StringHelper.DomainFormat(systemConfig.Domain, false).Split(':')[0].Equals("localhost", StringComparison.OrdinalIgnoreCase) == false)
                 {
                     TipsInfo tipsInfo = WebApiHelper.CheckSignature(request, localAccessKeySecret, systemConfig.TimestampInterval);
-                    if (tipsInfo.State == (int)TipsStateEnum.Error)
+                    if (tipsInfo.State == (int)TipsState.Error)
                     {
                         Error(filterContext, tipsInfo.Msg);
                         return;

@@ -41,7 +41,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
                 DbContext = DbHelper.DbContext(),
             };
             var defaultValue = StringHelper.Format(_validateValue, (Type)StringHelper.TransformValueType(fieldInfo.ValueType));
-            tips = bll.CheckExists(context, id, fieldInfo.Remark, fieldInfo.Name, defaultValue);
+            tips = bll.CheckExists(context, id, fieldInfo.Remark, fieldInfo.Name, StringHelper.Format(defaultValue, ""));
             return Json(tips);
         }
 

@@ -2,7 +2,6 @@ using ValsaLia.BLL;
 using ValsaLia.Common;
 using ValsaLia.Utils;
 using ValsaLia.Web.Areas.E.Controllers.UEditor.Filter;
-using ValsaLia.Web.Areas.S.Controllers.Backend;
 using UEditor;
 using System;
 using System.Data;

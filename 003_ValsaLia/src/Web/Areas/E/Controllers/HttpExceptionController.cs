@@ -16,7 +16,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
             SiteBLL siteBLL = new SiteBLL(DbHelper.DbContext());
             int siteId = 0;
             string dir = Request.RawUrl.Split('/')[1];
-            string TemplateDirectory = siteBLL.GetTemplateDirectory(DomainName, dir, out siteId);
+            string TemplateDirectory = siteBLL.GetTemplateDirectory(DomainName, dir, ref siteId);
             string viewFileName = "HttpNotFound";
             Response.StatusCode = 404;
             if (TemplateDirectory != null)

@@ -22,7 +22,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
             token = StringHelper.Base64Decode(token);
             mobile = StringHelper.Base64Decode(mobile);
             tips = CheckToken(token);
-            if (tips.State == (int)TipsStateEnum.Error)
+            if (tips.State == (int)TipsState.Error)
                 return Json(tips);
 
 
@@ -30,7 +30,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
             dynamic currentUser = this.ViewBag.CurrentUser;
 
             tips = smsCodeBLL.Send(mobile);
-            if (tips.State == (int)TipsStateEnum.Success)
+            if (tips.State == (int)TipsState.Success)
             {
                 LogHelper.SaveLog(typeof(LogHelper), WebLogTypeEnum.Insert, "短信验证码请求" + mobile, currentUser, Request.RawUrl, CommonHelper.ClientIP());
             }
@@ -48,7 +48,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
             string[] attach = (form["attach"] ?? "").Split(',');
             if (attach.Length != 2)
             {
-                tips.State = (int)TipsStateEnum.Error;
+                tips.State = (int)TipsState.Error;
                 tips.Msg = "请填写账号和密码!";
                 return Json(tips);
             }
@@ -57,14 +57,14 @@ namespace ValsaLia.Web.Areas.E.Controllers
             string password = attach[1];
             if (string.IsNullOrEmpty(username))
             {
-                tips.State = (int)TipsStateEnum.Error;
+                tips.State = (int)TipsState.Error;
                 tips.Msg = "账号填写错误!";
                 return Json(tips);
             }
 
             if (string.IsNullOrEmpty(password))
             {
-                tips.State = (int)TipsStateEnum.Error;
+                tips.State = (int)TipsState.Error;
                 tips.Msg = "密码填写错误!";
                 return Json(tips);
             }
@@ -83,21 +83,21 @@ namespace ValsaLia.Web.Areas.E.Controllers
                 dynamic member = QueryToDynamic.QueryFirst(dbContext, "pa_member", "mobile", $"username=@username and password=@password");
                 if (member == null)
                 {
-                    tips.State = (int)TipsStateEnum.Error;
+                    tips.State = (int)TipsState.Error;
                     tips.Msg = "账号或密码填写错误!";
                     return Json(tips);
                 }
                 mobile = member.Mobile;
                 if (!StringHelper.IsMobile(mobile))
                 {
-                    tips.State = (int)TipsStateEnum.Error;
+                    tips.State = (int)TipsState.Error;
                     tips.Msg = "当前账号还未绑定手机!";
                     return Json(tips);
                 }
             }
             else
             {
-                tips.State = (int)TipsStateEnum.Error;
+                tips.State = (int)TipsState.Error;
                 tips.Msg = "账号填写错误!";
                 return Json(tips);
             }
@@ -105,7 +105,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
             dynamic currentUser = this.ViewBag.CurrentUser;
 
             tips = smsCodeBLL.Send(mobile);
-            if (tips.State == (int)TipsStateEnum.Success)
+            if (tips.State == (int)TipsState.Success)
             {
                 tips.Data = new { mobile = mobile };
                 LogHelper.SaveLog(typeof(LogHelper), WebLogTypeEnum.Insert, "短信验证码请求" + mobile, currentUser, Request.RawUrl, CommonHelper.ClientIP());

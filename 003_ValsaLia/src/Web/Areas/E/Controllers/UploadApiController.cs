@@ -1,7 +1,6 @@
 using ValsaLia.BLL;
 using ValsaLia.Common;
 using ValsaLia.Utils;
-using ValsaLia.Web.Areas.S.Controllers.Backend;
 using System;
 using System.Linq;
 using System.Web;

@@ -246,7 +246,7 @@ namespace ValsaLia.Web.Areas.Member.Controllers
                         // Each id is moved to state -3 one at a time under the member's uid
                         // condition.
                         tipsInfo = bll.Recycle(MvcContext, -3);
-                        if (tipsInfo.State == DbProcessType.Error)
+                        if (tipsInfo.State == (int)TipsState.Error)
                         {
                             // The loop stops at the first error, but the transaction is still
                             // committed, so items recycled before the error remain recycled and

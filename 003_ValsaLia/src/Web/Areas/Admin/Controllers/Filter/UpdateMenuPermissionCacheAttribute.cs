@@ -3,7 +3,7 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 
-namespace ValsaLia.Web.Areas.Admin.Controllers.Filter
+namespace ValsaLia.Web.Filter
 {
     /// <summary>
     /// 更新菜单权限缓存

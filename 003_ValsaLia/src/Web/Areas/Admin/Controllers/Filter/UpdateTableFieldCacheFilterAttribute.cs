@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
 
-namespace ValsaLia.Web.Areas.Admin.Controllers.Filter
+namespace ValsaLia.Web.Filter
 {
     /// <summary>
     /// 更新表单缓存过滤器

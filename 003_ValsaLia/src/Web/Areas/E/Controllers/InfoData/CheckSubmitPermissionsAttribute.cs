@@ -8,6 +8,9 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Web.Mvc;
 
+using EmailHelper = ValsaLia.Common.EmailHelper;
+using SmsHelper = ValsaLia.Common.SmsHelper;
+
 namespace ValsaLia.Web.Areas.E.Controllers.InfoData
 {
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = false)]
@@ -29,7 +32,7 @@ namespace ValsaLia.Web.Areas.E.Controllers.InfoData
 
         public override void OnActionExecuted(ActionExecutedContext filterContext)
         {
-            string table = filterContext.RequestContext.HttpContext.Request.QueryString["table"].Format("");
+            string table = StringHelper.Format(filterContext.RequestContext.HttpContext.Request.QueryString["table"], "");
             NameValueCollection nvc = filterContext.HttpContext.Request.Form;
 
             TipsInfo tips = (TipsInfo)(filterContext.Result as JsonResult).Data;
@@ -87,7 +90,7 @@ namespace ValsaLia.Web.Areas.E.Controllers.InfoData
         {
             DataBaseContext db = DbHelper.DbContext();
             InfoTableBLL infoTableBLL = new InfoTableBLL(db);
-            string table = filterContext.RequestContext.HttpContext.Request.QueryString["table"].Format("");
+            string table = StringHelper.Format(filterContext.RequestContext.HttpContext.Request.QueryString["table"], "");
             if (string.IsNullOrEmpty(table))
             {
                 this.NoPermission(filterContext, "url中的table参数未定义!");
@@ -109,7 +112,7 @@ namespace ValsaLia.Web.Areas.E.Controllers.InfoData
             //验证码验证
             if (infodata.VerificationCode == 1)
             {
-                string code = nvc["VerificationCode"].Format("");
+                string code = StringHelper.Format(nvc["VerificationCode"], "");
                 VerificationCodeBLL vcodebll = new VerificationCodeBLL();
                 resultTips = vcodebll.Validate(code);
                 if (resultTips.State == 0)

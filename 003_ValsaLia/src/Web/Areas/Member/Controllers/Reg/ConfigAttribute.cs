@@ -32,7 +32,7 @@ namespace ValsaLia.Web.Areas.Member.Controllers.Reg
             var fieldBLL = new FieldBLL(dao);
             // Custom fields are loaded only when ShowCustomField is exactly 1; otherwise an empty
             // list is set so the view can still enumerate FieldData.
-            var fieldData = configData.ShowCustomField == 1 ? fieldBLL.GetFieldList("pa_member", "add", null, FromEnum._Form_) : new System.Collections.Generic.List<dynamic>();
+            var fieldData = configData.ShowCustomField == 1 ? (System.Collections.Generic.IEnumerable<dynamic>)fieldBLL.GetFieldList("pa_member", "add", null, FromEnum._Form_) : new System.Collections.Generic.List<dynamic>();
             filterContext.Controller.ViewBag.FieldData = fieldData;//自定义字段
             // Only groups with CanReg equal to 1 are offered, ordered by Rank ascending.
             var groupData = groupBLL.GetList().Where(c => c.CanReg == 1).OrderBy(c => c.Rank);

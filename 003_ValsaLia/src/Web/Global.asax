@@ -1,0 +1,1 @@
+<%@ Application Inherits="ValsaLia.Web.MvcApplication" Language="C#" %>
