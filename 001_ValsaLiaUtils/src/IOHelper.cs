@@ -22,19 +22,38 @@ namespace ValsaLia.Utils
         }
 
         /// <summary>
-        /// 虚拟路径转物理路径；已是站点下的物理路径时原样返回
+        /// 虚拟路径转物理路径；已是站点下的物理路径时原样返回。站点路径不区分大小写（/config 即 /Config），
+        /// 在区分大小写的文件系统上取已存在的同名目录和文件
         /// </summary>
         public static string MapPath(string path)
         {
             if (string.IsNullOrEmpty(path)) return RootPath;
             path = path.Replace('\\', '/');
             var root = RootPath.Replace('\\', '/');
-            if (path.StartsWith(root + "/", StringComparison.OrdinalIgnoreCase) || path.Equals(root, StringComparison.OrdinalIgnoreCase) || (Path.IsPathRooted(path) && !path.StartsWith("/")))
+            if (path.StartsWith(root + "/", StringComparison.OrdinalIgnoreCase) || path.Equals(root, StringComparison.OrdinalIgnoreCase))
+            {
+                return MatchCase(root, path.Substring(root.Length));
+            }
+            if (Path.IsPathRooted(path) && !path.StartsWith("/"))
             {
                 return path;
             }
-            path = path.TrimStart('~').TrimStart('/');
-            return Path.Combine(RootPath, path);
+            return MatchCase(root, path.TrimStart('~'));
+        }
+
+        private static string MatchCase(string root, string relativePath)
+        {
+            var result = root;
+            foreach (var segment in relativePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var next = Path.Combine(result, segment);
+                if (!File.Exists(next) && !Directory.Exists(next) && Directory.Exists(result))
+                {
+                    next = Directory.EnumerateFileSystemEntries(result).FirstOrDefault(c => Path.GetFileName(c).Equals(segment, StringComparison.OrdinalIgnoreCase)) ?? next;
+                }
+                result = next;
+            }
+            return relativePath.EndsWith("/") ? result + "/" : result;
         }
 
         public static bool FileIsExists(string path) { return File.Exists(MapPath(path)); }

@@ -136,6 +136,9 @@ namespace ValsaLia.Web.Install.Controllers
             System.Configuration.Configuration config = System.Web.Configuration.WebConfigurationManager.OpenWebConfiguration("~");
             config.AppSettings.Settings["InstallEnabled"].Value = "false";
             config.Save(ConfigurationSaveMode.Modified);
+            // Saving through the configuration API does not restart the application on Mono, so it is
+            // restarted here, once this page has been sent, to start installed.
+            System.Threading.Tasks.Task.Delay(1000).ContinueWith(t => HttpRuntime.UnloadAppDomain());
             ViewBag.AdminUrl = firstAdminPath;
             return View();
         }

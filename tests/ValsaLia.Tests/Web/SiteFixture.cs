@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using Xunit;
+
+namespace ValsaLia.Tests.Web
+{
+    [CollectionDefinition("site")]
+    public class SiteCollection : ICollectionFixture<SiteFixture>
+    {
+    }
+
+    // The site that test.sh starts, shared by the tests that go through HTTP. It keeps what the site
+    // answered before it was installed, then walks the installer once (with a refused step of each
+    // kind first) the way a browser does, and keeps the answers for the tests.
+    public class SiteFixture
+    {
+        public const string AdminName = "admin";
+        public const string AdminPassword = "admin123";
+        public const string AdminPath = "admin";
+
+        private readonly object _Lock = new object();
+
+        public SiteFixture()
+        {
+            using (var browser = TestSite.Browser())
+            {
+                var response = browser.GetAsync(TestSite.Url("/")).Result;
+                FirstPageUrl = response.RequestMessage.RequestUri.AbsolutePath;
+                FirstPage = response.Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        public string FirstPageUrl { get; private set; }
+        public string FirstPage { get; private set; }
+        public string UnreachableDatabaseAnswer { get; private set; }
+        public string SetConfigAnswer { get; private set; }
+        public string WeakPasswordAnswer { get; private set; }
+        public string SetAdminerAnswer { get; private set; }
+        public string OverPage { get; private set; }
+
+        public void EnsureInstalled()
+        {
+            lock (_Lock)
+            {
+                if (OverPage != null) return;
+                using (var browser = TestSite.Browser())
+                {
+                    browser.GetAsync(TestSite.Url("/Initialization/Install/Step3/")).Result.EnsureSuccessStatusCode();
+                    var config = new Dictionary<string, string>
+                    {
+                        { "dbServer", "127.0.0.1,1" }, { "dbName", "valsalia_test" }, { "dbUser", "sa" }, { "dbPass", "test" },
+                        { "Domain", TestSite.Url("") }, { "AdminPath", AdminPath }, { "DomainConstraint", "" }
+                    };
+                    UnreachableDatabaseAnswer = Post(browser, "/Initialization/Install/SetConfig/", config);
+                    config["dbServer"] = Environment.GetEnvironmentVariable("VALSALIA_TEST_SQL") ?? "127.0.0.1,14331";
+                    SetConfigAnswer = Post(browser, "/Initialization/Install/SetConfig/", config);
+                    WeakPasswordAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", "12" } });
+                    SetAdminerAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", AdminPassword } });
+                    OverPage = browser.GetAsync(TestSite.Url("/Initialization/Install/Over/")).Result.Content.ReadAsStringAsync().Result;
+                }
+                System.Threading.Thread.Sleep(3000);
+            }
+        }
+
+        public static string Post(HttpClient browser, string path, Dictionary<string, string> form)
+        {
+            return browser.PostAsync(TestSite.Url(path), new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+        }
+    }
+}
