@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Start: builds if needed, starts the SQL Server replacement, fastcgi-mono-server4 and nginx on
-# 127.0.0.1 and prints the URL. The site runs from a copy of the web root in .run/site, so the
+# 127.0.0.1 and prints the URL. Browse it as localhost: the installer records that domain, and the
+# code lets the site's own pages call its Web API without a signature only when the domain is localhost. The site runs from a copy of the web root in .run/site, so the
 # checkout's Web.config stays uninstalled; delete .run to start over with the installer.
 #   ./start.sh [port]          (default 8080; fastcgi on 9000, SQL Server replacement on 14330)
 set -euo pipefail
@@ -61,4 +62,4 @@ http {
 NGINX
 mkdir -p "$run/nginx-tmp"
 nginx -c "$run/nginx.conf"
-echo "http://127.0.0.1:$port/"
+echo "http://localhost:$port/"

@@ -15,6 +15,7 @@ namespace ValsaLia.Web
     {
         protected void Application_Start()
         {
+            System.Web.Hosting.HostingEnvironment.RegisterVirtualPathProvider(new CaseInsensitiveVirtualPathProvider());
             ViewEngines.Engines.Clear();
             ViewEngines.Engines.Add(new CustomRazorViewEngine());
             System.Web.WebPages.DisplayModeProvider.Instance.Modes.Insert(0, new System.Web.WebPages.DefaultDisplayMode("Mobile")

@@ -48,7 +48,7 @@ namespace ValsaLia.Web
             routes.MapRoute(
                 name: "ERoute",
                 url: "e/{controller}/{action}/{id}",
-                defaults: new { partName = "ERoute", controller = "Index", action = UrlParameter.Optional, culture = "E", rootViewDirectory = "Areas/E" },
+                defaults: new { partName = "ERoute", controller = "Index", action = UrlParameter.Optional, id = UrlParameter.Optional, culture = "E", rootViewDirectory = "Areas/E" },
                 namespaces: new string[] { "ValsaLia.Web.Areas.E.Controllers" }
             );
 

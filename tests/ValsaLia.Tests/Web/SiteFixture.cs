@@ -50,7 +50,7 @@ namespace ValsaLia.Tests.Web
                     var config = new Dictionary<string, string>
                     {
                         { "dbServer", "127.0.0.1,1" }, { "dbName", "valsalia_test" }, { "dbUser", "sa" }, { "dbPass", "test" },
-                        { "Domain", TestSite.Url("") }, { "AdminPath", AdminPath }, { "DomainConstraint", "" }
+                        { "Domain", TestSite.Url("").Replace("127.0.0.1", "localhost") }, { "AdminPath", AdminPath }, { "DomainConstraint", "" }
                     };
                     UnreachableDatabaseAnswer = Post(browser, "/Initialization/Install/SetConfig/", config);
                     config["dbServer"] = Environment.GetEnvironmentVariable("VALSALIA_TEST_SQL") ?? "127.0.0.1,14331";
