@@ -102,7 +102,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             int Uid = StringHelper.Format<int>(MvcContext.Data["uid"], "");
             // The edited admin's role, sites or groups may have changed, so their cached login
             // data is reloaded.
-            new LoginingUserBLL().UpdateData(Uid);
+            new LoginingUserBLL(MvcContext.DbContext).UpdateData(Uid);
         }
 
         /// <summary>

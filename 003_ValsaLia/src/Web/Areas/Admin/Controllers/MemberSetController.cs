@@ -73,7 +73,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
 			string content = XmlHelper.NodeValue("/configuration/content", "/Config/MemberRegAgreement.config");
 			// Escapes double quotes so the text can sit inside a double-quoted string in the view.
 			content = content.Replace("\"", "\\\"");
-			return View(content);
+			return View((object)content);
 		}
 		[HttpPost]
 		public ActionResult RegAgreement(FormCollection form) {

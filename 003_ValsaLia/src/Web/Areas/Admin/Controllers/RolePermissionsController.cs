@@ -2,6 +2,8 @@ using ValsaLia.BLL;
 using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;
 using System;
+using System.Linq;
+using ValsaLia.Common;
 using System.Web;
 using System.Web.Mvc;
 namespace ValsaLia.Web.Areas.Admin.Controllers
@@ -16,6 +18,25 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         {
             IndexViewExecuting = OnGetDataing;
             EditExecuting = SetMenuIds;
+            EditExecuted = SetMenuPermission;
+        }
+
+        /// <summary>
+        /// 后台框架与权限过滤器按角色读取 pa_permission_menu / pa_permission_menu_item（GetMenuPermissionBLL），所选菜单与菜单项同样存入
+        /// </summary>
+        private void SetMenuPermission()
+        {
+            int roleId = StringHelper.Format<int>(DbContext.GetField(MvcContext.Table, "roleId", "id=" + StringHelper.Format<int>(MvcContext.Data["id"], "")), "");
+            string menuIds = "," + MvcContext.Data["MenuIds"] + ",", menuItemIds = "," + MvcContext.Data["MenuItemIds"] + ",";
+            var items = new AdminMenuItemBLL(DbContext).GetList().ToList();
+            var tree = new AdminMenuBLL(DbContext).GetList().Select(m => new MenuTreeModel
+            {
+                Id = (int)m.Id,
+                Checked = menuIds.Contains("," + m.Id + ","),
+                MenuItem = items.Where(i => i.MenuId == m.Id).Select(i => new MenuItemModel { Id = (int)i.Id, MenuId = (int)i.MenuId, Checked = menuItemIds.Contains("," + i.Id + ",") }).ToList()
+            }).ToList();
+            new PermissionMenuSetBLL(MenuPermissionType.AdminRole, DbContext).SaveSet(roleId, tree);
+            GetMenuPermissionBLL.UpdateCache();
         }
 
         private void SetMenuIds()

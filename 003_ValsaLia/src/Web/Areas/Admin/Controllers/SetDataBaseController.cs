@@ -87,7 +87,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             MvcContext.Data = data;
             DetailBLL detailBll = new DetailBLL();
             var pageJson = JsonHelper.JsonParse(detailBll.Detail(MvcContext));
-            return View(pageJson);
+            return View((object)pageJson);
         }
 
         /// <summary>
