@@ -55,11 +55,33 @@ namespace ValsaLia.Tests.Web
                     UnreachableDatabaseAnswer = Post(browser, "/Initialization/Install/SetConfig/", config);
                     config["dbServer"] = Environment.GetEnvironmentVariable("VALSALIA_TEST_SQL") ?? "127.0.0.1,14331";
                     SetConfigAnswer = Post(browser, "/Initialization/Install/SetConfig/", config);
+                    WaitFor("/Initialization/Install/Step4/", "第四步");
                     WeakPasswordAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", "12" } });
                     SetAdminerAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", AdminPassword } });
                     OverPage = browser.GetAsync(TestSite.Url("/Initialization/Install/Over/")).Result.Content.ReadAsStringAsync().Result;
                 }
-                System.Threading.Thread.Sleep(3000);
+                System.Threading.Thread.Sleep(2000);
+                WaitFor("/" + AdminPath + "/login/", "后台登录");
+            }
+        }
+
+        // The installer's steps rewrite Web.config, which restarts the site: wait until it answers again.
+        private static void WaitFor(string path, string text)
+        {
+            for (var i = 0; i < 40; i++)
+            {
+                using (var browser = TestSite.Browser())
+                {
+                    browser.Timeout = TimeSpan.FromSeconds(15);
+                    try
+                    {
+                        if (browser.GetAsync(TestSite.Url(path)).Result.Content.ReadAsStringAsync().Result.Contains(text)) return;
+                    }
+                    catch (AggregateException)
+                    {
+                    }
+                }
+                System.Threading.Thread.Sleep(1000);
             }
         }
 
