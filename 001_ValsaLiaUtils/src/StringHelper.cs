@@ -35,7 +35,7 @@ namespace ValsaLia.Utils
         }
 
         /// <summary>
-        /// 转为指定类型；值为空或无法转换时转换 defaultValue，再不行返回该类型的默认值
+        /// 转为指定类型；值为空或无法转换时转换 defaultValue，再不行返回该类型的默认值（日期为当前时间）
         /// </summary>
         public static object Format(object value, Type type, string defaultValue = "")
         {
@@ -43,6 +43,9 @@ namespace ValsaLia.Utils
             object result;
             if (TryConvert(value, type, out result)) return result;
             if (TryConvert(defaultValue, type, out result)) return result;
+            // An empty date is the current time, as a datetime column's getdate() default gives:
+            // DateTime.MinValue is outside SQL Server's datetime range.
+            if (type == typeof(DateTime)) return DateTime.Now;
             return type.IsValueType ? Activator.CreateInstance(type) : null;
         }
 
