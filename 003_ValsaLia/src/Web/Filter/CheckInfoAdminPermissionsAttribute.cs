@@ -18,6 +18,7 @@ namespace ValsaLia.Web.Filter
             CurrentUser currentUser = filterContext.Controller.ViewBag.CurrentUser;
             if (currentUser == null || currentUser.IsSuperAdmin)
             {
+                GetCount(filterContext);
                 return;
             }
             DataBaseContext dbContext = DbHelper.DbContext();
@@ -34,6 +35,7 @@ namespace ValsaLia.Web.Filter
             switch (filterContext.ActionDescriptor.ActionName.ToLower())
             {
                 case "add":
+                case "infoadd":
                     if (permissions.CanAdd == 0)
                     {
                         NoPermission(filterContext, "对不起，您没有添加信息的权限！");
@@ -42,6 +44,7 @@ namespace ValsaLia.Web.Filter
                     filterContext.Controller.ViewBag.DefaultState = permissions.AddDefaultState;
                     break;
                 case "edit":
+                case "infoedit":
                     if (isPost && permissions.CanEdit == 0)
                     {
                         NoPermission(filterContext, "对不起，您的账户没有修改权限!");
@@ -65,6 +68,33 @@ namespace ValsaLia.Web.Filter
                 filterContext.Controller.ViewBag.FilterListParam = listParam;
                 filterContext.Controller.ViewBag.FilterListWhere = " and [uid]=@filterUid";
             }
+            GetCount(filterContext);
+        }
+
+        /// <summary>
+        /// GetCount 读取的待审、返工、退稿数量（只管理自己发布的信息时只数自己的）
+        /// </summary>
+        private void GetCount(ActionExecutingContext filterContext)
+        {
+            if (filterContext.ActionDescriptor.ActionName.ToLower() != "getcount")
+            {
+                return;
+            }
+            DataBaseContext dbContext = DbHelper.DbContext();
+            string table = StringHelper.Format<string>(filterContext.HttpContext.Request.QueryString["table"]);
+            if (!new InfoTableBLL(dbContext).IsExists(table))
+            {
+                return;
+            }
+            string where = "isSubColumnData=0";
+            if (filterContext.Controller.ViewBag.FilterListWhere != null)
+            {
+                dbContext.AddDbParamter("filterUid", ((CurrentUser)filterContext.Controller.ViewBag.CurrentUser).Uid);
+                where += filterContext.Controller.ViewBag.FilterListWhere;
+            }
+            dbContext.ExecutedInitDbParamter = false;
+            Func<int, int> count = state => (int)DbDataBasicMethod.GetField(dbContext, table, "count(id) as co", where + " and [state]=" + state);
+            filterContext.Controller.ViewBag.CountData = new { countI = count(0), countS = count(-1), countO = count(-2) };
         }
 
         private void NoPermission(ActionExecutingContext filterContext, string msg)
