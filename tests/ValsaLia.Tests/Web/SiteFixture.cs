@@ -54,8 +54,13 @@ namespace ValsaLia.Tests.Web
                     };
                     UnreachableDatabaseAnswer = Post(browser, "/Initialization/Install/SetConfig/", config);
                     config["dbServer"] = Environment.GetEnvironmentVariable("VALSALIA_TEST_SQL") ?? "127.0.0.1,14331";
-                    SetConfigAnswer = Post(browser, "/Initialization/Install/SetConfig/", config);
-                    WaitFor("/Initialization/Install/Step4/", "第四步");
+                    // The step rewrites Web.config, and the restart that follows can cut its own answer short: a
+                    // browser would send it again.
+                    for (var i = 0; i < 3 && (SetConfigAnswer ?? "").IndexOf("State", StringComparison.Ordinal) < 0; i++)
+                    {
+                        SetConfigAnswer = Post(browser, "/Initialization/Install/SetConfig/", config);
+                        WaitFor("/Initialization/Install/Step4/", "第四步");
+                    }
                     WeakPasswordAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", "12" } });
                     SetAdminerAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", AdminPassword } });
                     OverPage = browser.GetAsync(TestSite.Url("/Initialization/Install/Over/")).Result.Content.ReadAsStringAsync().Result;
