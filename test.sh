@@ -21,9 +21,9 @@ run=$(mktemp -d)
 cleanup() { RUN_DIR="$run" ./stop.sh; rm -rf "$run"; }
 trap cleanup EXIT
 site_port=${TEST_SITE_PORT:-18080} sql_port=${TEST_SQL_PORT:-14331}
-RUN_DIR="$run" FCGI_PORT=${TEST_FCGI_PORT:-19000} SQL_PORT=$sql_port ./start.sh $site_port > /dev/null
+SMTP_PORT=$((site_port + 5)) SMS_PORT=$((site_port + 6)) API_PORT=$((site_port + 7)) RUN_DIR="$run" FCGI_PORT=${TEST_FCGI_PORT:-19000} SQL_PORT=$sql_port ./start.sh $site_port > /dev/null
 for _ in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$sql_port) 2>/dev/null && break; sleep 0.2; done
-export VALSALIA_TEST_SQL=127.0.0.1,$sql_port VALSALIA_TEST_SITE=http://127.0.0.1:$site_port
+export VALSALIA_TEST_SQL=127.0.0.1,$sql_port VALSALIA_TEST_SITE=http://127.0.0.1:$site_port VALSALIA_TEST_OUTSIDE=$run/outside
 
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 rc=0

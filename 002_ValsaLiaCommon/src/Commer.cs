@@ -345,6 +345,8 @@ namespace ValsaLia.Common
         public static void RestartApplication()
         {
             File.SetLastWriteTime(IOHelper.MapPath("/Web.config"), DateTime.Now);
+            // Mono does not recycle on that change: unloaded once the current answer has been sent.
+            System.Threading.Tasks.Task.Delay(1000).ContinueWith(t => System.Web.HttpRuntime.UnloadAppDomain());
         }
         /// <summary>
 		/// 自定义的程序集

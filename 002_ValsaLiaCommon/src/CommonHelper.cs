@@ -488,6 +488,9 @@ namespace ValsaLia.Common
             // Changing Web.config's timestamp makes ASP.NET recycle the application domain.
             // In-process sessions and static caches, such as the domain mappings, are lost.
             File.SetLastWriteTime(IOHelper.MapPath("/Web.config"), DateTime.Now);
+            // Mono does not recycle on that change, so the application is unloaded too, once the
+            // current answer has been sent.
+            System.Threading.Tasks.Task.Delay(1000).ContinueWith(t => HttpRuntime.UnloadAppDomain());
         }
 
         /// <summary>

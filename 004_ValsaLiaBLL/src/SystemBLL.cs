@@ -111,6 +111,8 @@ namespace ValsaLia.BLL
             if (hasUpdate)
             {
                 cfg.Save(ConfigurationSaveMode.Modified);
+                // Saving through the configuration API does not restart the application on Mono.
+                CommonHelper.RestartApplication();
             }
             else
             {

@@ -41,6 +41,11 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             {
                 new MemberLockBLL(context.DbContext).RecordErrorTimes(form["account"], FromEnum.Admin, Request.Browser.Browser);
             }
+            else if (tipsInfo.State == 1)
+            {
+                // the login log (logType 6, as MyLogin's LoginLog lists it) in the web log
+                LogHelper.SaveLog(WebLogTypeEnum.管理后台, "管理员" + form["account"] + "登录成功", tipsInfo.Data as CurrentUser, Request.RawUrl, CommonHelper.ClientIP());
+            }
             return Json(tipsInfo);
         }
 
