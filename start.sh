@@ -56,6 +56,16 @@ http {
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_read_timeout 300;
       fastcgi_pass 127.0.0.1:$fcgi;
+      # An unknown path gets the site's not-found page, as IIS httpErrors would give it.
+      fastcgi_intercept_errors on;
+      error_page 404 /e/HttpException/NotFound/;
+    }
+    location /e/HttpException/ {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_read_timeout 300;
+      fastcgi_pass 127.0.0.1:$fcgi;
     }
   }
 }

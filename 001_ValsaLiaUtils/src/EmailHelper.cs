@@ -33,7 +33,7 @@ namespace ValsaLia.Utils
                 using (var client = new SmtpClient(setting.Host, setting.Port))
                 {
                     message.From = new MailAddress(setting.UserName, setting.DisplayName ?? "", Encoding.UTF8);
-                    message.To.Add(mailTo.Replace(';', ','));
+                    message.To.Add((mailTo ?? "").Replace(';', ','));
                     if (!string.IsNullOrEmpty(mailCC)) message.CC.Add(mailCC.Replace(';', ','));
                     if (!string.IsNullOrEmpty(mailReply)) message.ReplyToList.Add(mailReply);
                     message.Subject = mailSubject;

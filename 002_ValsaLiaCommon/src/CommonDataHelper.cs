@@ -265,9 +265,9 @@ namespace ValsaLia.Common
             // only its own id, its parent id and the chosen field aliased as label.
             return IEnumerableHelper.TransformTreeOptions(QueryToDynamic.Query(context, table, $"[id],[parentId],[{fieldName}] as [label]", condition, orderBy).Select(c => new TreeOptionsItem()
             {
-                parentValue = c.parentId,
-                value = c.id,
-                label = c.label,
+                parentValue = c.ParentId,
+                value = c.Id,
+                label = c.Label,
             }));
         }
         #endregion
@@ -290,8 +290,8 @@ namespace ValsaLia.Common
 
             return QueryToDynamic.Query(context, table, $"[id],[{fieldName}] as [label]", condition, orderBy).Select(c => new OptionsItem()
             {
-                value = c.id,
-                label = c.label,
+                value = c.Id,
+                label = c.Label,
             });
         }
         #endregion
@@ -326,9 +326,9 @@ namespace ValsaLia.Common
             var dataList = QueryToDynamic.Query(context, table, $"[id],[{fieldName}] as [label],[parentId]", condition, orderBy)
                 .Select(c => new TreeOptionsItem()
                 {
-                    value = c.id,
-                    label = c.label,
-                    parentValue = c.parentId
+                    value = c.Id,
+                    label = c.Label,
+                    parentValue = c.ParentId
                 });
 
             var renderList = new List<TreeOptionsItem>();

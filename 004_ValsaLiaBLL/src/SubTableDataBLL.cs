@@ -30,6 +30,7 @@ namespace ValsaLia.BLL
         /// <param name="fieldId"></param>
         public SubTableDataBLL(int fieldId)
         {
+            _DbContext = DbHelper.DbContext();
             FieldBLL fieldBLL = new FieldBLL(_DbContext);
             FieldModel field = fieldBLL.GetData(fieldId);
             if (field == null)

@@ -88,7 +88,7 @@ namespace ValsaLia.Utils.ORM
         /// </summary>
         public static bool IsExists(this DataBaseContext dbContext, string table, string field, object value, string condition = null)
         {
-            dbContext.AddDbParamter(field, value ?? DBNull.Value);
+            dbContext.AddDbParamter(field, value);
             var where = "[" + field + "]=@" + field + (string.IsNullOrWhiteSpace(condition) ? "" : " and " + condition);
             return IsExists(dbContext, table, where);
         }
@@ -102,7 +102,7 @@ namespace ValsaLia.Utils.ORM
             foreach (DbParameterInfo item in data)
             {
                 fields.Add(item.Key);
-                dbContext.AddDbParamter(item.Key, item.Value ?? DBNull.Value, item.Size);
+                dbContext.AddDbParamter(item.Key, item.Value, item.Size);
             }
             var sql = "insert into [" + table + "](" + string.Join(",", fields.Select(c => "[" + c + "]")) + ") values(" + string.Join(",", fields.Select(c => "@" + c)) + ")";
             if (!returnIdentity) return Execute(dbContext, sql);
@@ -118,7 +118,7 @@ namespace ValsaLia.Utils.ORM
             var sql = BuildSqlHelper.CreateUpdateSql(table, data, condition, out dbParamters);
             foreach (DbParameterInfo item in dbParamters)
             {
-                dbContext.AddDbParamter(item.Key, item.Value ?? DBNull.Value, item.Size);
+                dbContext.AddDbParamter(item.Key, item.Value, item.Size);
             }
             return Execute(dbContext, sql);
         }

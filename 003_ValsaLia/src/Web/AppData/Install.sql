@@ -140,6 +140,9 @@ CREATE TABLE [dbo].[pa_info_table](
 	[orderby] [nvarchar](100) NULL DEFAULT (N'id desc'),
 	[pagesize] [int] NULL DEFAULT (20),
 	[templateDetail] [nvarchar](100) NULL,
+	[guestSubmit] [tinyint] NULL DEFAULT (0),
+	[verificationCode] [tinyint] NULL DEFAULT (0),
+	[submitDefaultState] [int] NULL DEFAULT (0),
  CONSTRAINT [PK_pa_info_table] PRIMARY KEY CLUSTERED ([id] ASC)
 ) ON [PRIMARY]
 GO

@@ -48,7 +48,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
                     var siteConfig = ConfigModelBase<SystemConfig>.Get();
                     return new ContentResult() { Content = siteConfig.Domain + filePath };
                 }
-                return File(filePath, "image/png");
+                return File(IOHelper.MapPath(filePath), "image/png");
             }
         }
     }
