@@ -43,6 +43,9 @@ namespace ValsaLia.Utils
             object result;
             if (TryConvert(value, type, out result)) return result;
             if (TryConvert(defaultValue, type, out result)) return result;
+            // A date with no value is the current time (as a column's getdate() default gives), never
+            // DateTime.MinValue, which SQL Server's datetime cannot hold.
+            if (type == typeof(DateTime)) return DateTime.Now;
             return type.IsValueType ? Activator.CreateInstance(type) : null;
         }
 

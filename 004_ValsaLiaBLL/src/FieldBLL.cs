@@ -523,7 +523,7 @@ namespace ValsaLia.BLL
                                 val = StringHelper.Format<byte>(value);
                             }
 
-                            options.Add(new { text = text, value = val });
+                            options.Add(new { label = text, value = val });
                         }
                     }
 

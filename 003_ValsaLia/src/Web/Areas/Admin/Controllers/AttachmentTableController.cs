@@ -44,6 +44,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         [HttpPost]
         public override JsonResult Add(FormCollection form)
         {
+            MvcContext.Data = form;
             this.CheckExists(); 
             TipsInfo tipsInfo = MvcContext.TipsInfo;
             if (tipsInfo.State == 1)

@@ -121,7 +121,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
 
             // The edit view reuses the "Add" view and fills it from the parsed JSON detail.
             var m = JsonHelper.JsonParse(Bll.Detail(table));
-            return View("Add", m);
+            return View("Add", (object)m);
         }
         /// <summary>
         /// 提交编辑

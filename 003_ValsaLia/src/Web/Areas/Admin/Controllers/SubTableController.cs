@@ -23,6 +23,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         public override JsonResult Delete(FormCollection form)
         {
             // The id comes from MvcContext.Data, not from the form argument.
+            MvcContext.Data.Add(form);
             var id = StringHelper.Format<int>(MvcContext.Data["id"], "");
             var result= new SubTableBLL(MvcContext.DbContext).Delete(id);
             return Json(result);
