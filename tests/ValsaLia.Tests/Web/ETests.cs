@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
-using ValsaLia.Tests.Support;
 using Xunit;
 
 namespace ValsaLia.Tests.Web
@@ -154,13 +153,11 @@ namespace ValsaLia.Tests.Web
         [Fact]
         public void An_sms_code_reaches_the_sms_service_and_validates_once()
         {
-            using (var sms = new SmsSink())
             using (var browser = TestSite.Browser())
             {
                 Assert.Contains("\"State\":0", SiteFixture.Post(browser, "/e/SmsCode/Send/", Form("token", B64("forged"), "mobile", B64("13800138000"))));
                 Assert.Contains("\"State\":1", SiteFixture.Post(browser, "/e/SmsCode/Send/", Form("token", Token(browser, "SmsCode"), "mobile", B64("13800138000"))));
-                string query;
-                Assert.True(sms.Received.TryTake(out query, 10000));
+                var query = Outside.Received("sms", "13800138000");
                 Assert.Contains("PhoneNumbers=13800138000", query);
                 var code = Regex.Match(query, "\"code\":\"(\\d+)\"").Groups[1].Value;
                 Assert.Contains("输入错误", SiteFixture.Post(browser, "/e/SmsCode/Validate/", Form("mobile", "13800138000", "smsCode", "0")));
@@ -171,15 +168,10 @@ namespace ValsaLia.Tests.Web
         [Fact]
         public void An_email_code_reaches_the_mail_server_and_validates()
         {
-            using (var smtp = new SmtpSink())
             using (var browser = TestSite.Browser())
             {
                 Assert.Contains("\"State\":1", SiteFixture.Post(browser, "/e/EmailCode/Send/", Form("token", Token(browser, "EmailCode"), "email", B64("guest@example.com"))));
-                string mail;
-                Assert.True(smtp.Received.TryTake(out mail, 10000));
-                Assert.Contains("guest@example.com", mail);
-                var body = Regex.Split(mail.Replace("\r", ""), "\n\n")[1].Trim();
-                var code = Regex.Match(Encoding.UTF8.GetString(Convert.FromBase64String(body)), "\\d{4,}").Value;
+                var code = Outside.MailCode("guest@example.com");
                 Assert.Contains("\"State\":1", SiteFixture.Post(browser, "/e/EmailCode/Validate/", Form("email", "guest@example.com", "emailCode", code)));
             }
         }

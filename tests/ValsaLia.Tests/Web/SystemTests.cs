@@ -38,19 +38,6 @@ namespace ValsaLia.Tests.Web
             return SiteFixture.Post(browser, path, form ?? new Dictionary<string, string>());
         }
 
-        // What a stand-in saved (stubs/OutsideServices), waiting a little for it to arrive.
-        private static string Received(string prefix, string marker)
-        {
-            var folder = Environment.GetEnvironmentVariable("VALSALIA_TEST_OUTSIDE");
-            for (int i = 0; i < 50; i++)
-            {
-                var text = Directory.Exists(folder) ? Directory.GetFiles(folder, prefix + "-*").Select(File.ReadAllText).FirstOrDefault(c => c.Contains(marker)) : null;
-                if (text != null) return text;
-                Thread.Sleep(200);
-            }
-            return null;
-        }
-
         // The settings form as the page fills it (every section's current values), with some changed.
         private static Dictionary<string, string> SettingsForm(HttpClient browser, Dictionary<string, string> changes)
         {
@@ -152,7 +139,7 @@ namespace ValsaLia.Tests.Web
                 var to = "check-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
                 var sent = Post(browser, Admin("SysSet/EmailTest/"), new Dictionary<string, string> { { "email", to }, { "title", "测试邮件" }, { "content", "hello" } });
                 Assert.Contains("\"State\":1", sent);
-                Assert.Contains("RCPT TO:<" + to + ">", Received("mail", to));
+                Assert.Contains("RCPT TO:<" + to + ">", Outside.Received("mail", to));
             }
         }
 
@@ -165,7 +152,7 @@ namespace ValsaLia.Tests.Web
                 var mobile = "139" + new Random().Next(10000000, 99999999);
                 var sent = Post(browser, Admin("SysSet/SmsTest/"), new Dictionary<string, string> { { "mobile", mobile }, { "content", "SMS_0001" }, { "paramString", "{\"code\":\"4321\"}" } });
                 Assert.Contains("\"State\":1", sent);
-                var sms = Received("sms", "PhoneNumbers=" + mobile);
+                var sms = Outside.Received("sms", "PhoneNumbers=" + mobile);
                 Assert.Contains("TemplateCode=SMS_0001", sms);
                 Assert.Contains("TemplateParam={\"code\":\"4321\"}", sms);
             }
