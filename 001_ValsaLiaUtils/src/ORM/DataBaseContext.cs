@@ -245,7 +245,7 @@ namespace ValsaLia.Utils.ORM
             if (DbParamterList == null) DbParamterList = new DynamicParameters();
             // Size -1 is passed straight to Dapper, and the parameter's direction and type are
             // left for Dapper to infer.
-            DbParamterList.Add(paramterName, value, null, null, size);
+            DbParamterList.Add(paramterName, value == DBNull.Value ? null : value, null, null, size);
         }
         #endregion
         #region 设置SQL参数

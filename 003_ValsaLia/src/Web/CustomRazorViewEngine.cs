@@ -113,6 +113,11 @@ namespace ValsaLia.Web
                     strArea = controllerContext.RouteData.Values["siteId"].ToString() + ":" + controllerContext.Controller.ViewBag.ViewFilePath;
                 }
             }
+            //Admin/Member/E 路由的视图根目录（同名控制器的视图分开缓存）
+            else if (controllerContext.RouteData.Values.ContainsKey("rootViewDirectory"))
+            {
+                strArea = controllerContext.RouteData.GetRequiredString("rootViewDirectory");
+            }
 
             if (!controllerContext.RouteData.DataTokens.ContainsKey("area"))
             {
