@@ -182,11 +182,13 @@ namespace ValsaLia.Tests.Web
         {
             using (var browser = AdminTests.LoggedIn())
             {
-                Assert.Contains("\"State\":1", Post(browser, Admin("SysSet/Restart/")));
+                var starts = Regex.Matches(Get(browser, Admin("WebLog/PageListData/?pagesize=500")), "触发Application_Start方法").Count;
+                // Mono's watcher on Web.config may unload the application before the answer is sent.
+                try { Post(browser, Admin("SysSet/Restart/")); } catch (AggregateException) { }
                 WaitForRestart();
-                var log = Get(browser, Admin("WebLog/PageListData/?pagesize=50"));
+                var log = Get(browser, Admin("WebLog/PageListData/?pagesize=500"));
                 Assert.Contains("触发了Application重启请求", log);
-                Assert.Contains("触发Application_Start方法", log);
+                Assert.True(Regex.Matches(log, "触发Application_Start方法").Count > starts);
             }
         }
 
