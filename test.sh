@@ -23,7 +23,9 @@ trap cleanup EXIT
 site_port=${TEST_SITE_PORT:-18080} sql_port=${TEST_SQL_PORT:-14331}
 RUN_DIR="$run" FCGI_PORT=${TEST_FCGI_PORT:-19000} SQL_PORT=$sql_port ./start.sh $site_port > /dev/null
 for _ in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$sql_port) 2>/dev/null && break; sleep 0.2; done
-export VALSALIA_TEST_SQL=127.0.0.1,$sql_port VALSALIA_TEST_SITE=http://127.0.0.1:$site_port
+# The scheduled tasks run every 2 seconds here; the interval is read when the program starts.
+sed -i 's#<autoTaskInterval>[0-9]*<#<autoTaskInterval>2<#' "$run/site/Config/System.config"
+export VALSALIA_TEST_SQL=127.0.0.1,$sql_port VALSALIA_TEST_SITE=http://127.0.0.1:$site_port VALSALIA_TEST_SITE_ROOT="$run/site"
 
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 rc=0
