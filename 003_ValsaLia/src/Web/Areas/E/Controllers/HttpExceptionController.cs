@@ -12,7 +12,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
         public ActionResult NotFound()
         {
             //先获取站点域名
-            string DomainName = RequestUrlHelper.GetDomain();
+            string DomainName = RequestUrlHelper.GetDomain(false);
             SiteBLL siteBLL = new SiteBLL(DbHelper.DbContext());
             int siteId = 0;
             string dir = Request.RawUrl.Split('/')[1];
