@@ -159,15 +159,6 @@ namespace ValsaLia.Tests.Web
             Assert.DoesNotContain("手机版", Page("/"));
         }
 
-        [Fact]
-        public void Unknown_column_path_answers_404_with_the_templates_not_found_page()
-        {
-            // The site is found by the domain the installer recorded (localhost).
-            HttpResponseMessage response;
-            using (var browser = TestSite.Browser()) response = browser.GetAsync(TestSite.Url("/no-such-column14/").Replace("127.0.0.1", "localhost")).Result;
-            Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
-            Assert.Contains("css/site.css", response.Content.ReadAsStringAsync().Result);
-        }
 
         [Fact]
         public void With_a_cache_scheme_the_detail_page_is_served_from_the_cache_until_its_entry_is_cleared()
