@@ -50,10 +50,10 @@ namespace ValsaLia.Tests.Web
                 "\",\"templateDetail\":\"detail\"},\"seoSet\":{\"title\":\"\",\"keywords\":\"\",\"description\":\"\"},\"columnContent\":{}}"));
         }
 
-        private static string Article(HttpClient browser, string columnId, string title, string tags, string action = "InfoAdd", string id = "0")
+        private static string Article(HttpClient browser, string columnId, string title, string tags, string action = "InfoAdd", string id = "0", string files = "")
         {
             return Id(PostJson(browser, Admin("InfoData/" + action + "/?table=" + Table), "{\"formData\":{\"id\":" + id + ",\"guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"columnId\":" + columnId + ",\"title\":\"" + title +
-                "\",\"content\":\"" + title + "的正文\",\"thedate\":\"2024-05-06 07:08:09\",\"state\":1},\"seoSet\":{\"Title\":\"\",\"Keywords\":\"\",\"Description\":\"\"},\"templateSet\":{\"TemplateDetail\":\"\"},\"urlSet\":{\"ZdyPath\":\"\",\"ZdyUrl\":\"\"},\"subColumnIds\":[],\"tags\":\"" + tags + "\"}"));
+                "\",\"files\":\"" + files + "\",\"content\":\"" + title + "的正文\",\"thedate\":\"2024-05-06 07:08:09\",\"state\":1},\"seoSet\":{\"Title\":\"\",\"Keywords\":\"\",\"Description\":\"\"},\"templateSet\":{\"TemplateDetail\":\"\"},\"urlSet\":{\"ZdyPath\":\"\",\"ZdyUrl\":\"\"},\"subColumnIds\":[],\"tags\":\"" + tags + "\"}"));
         }
 
         // Content model, home column (if the site has none), a list column with three articles, and a
@@ -71,7 +71,19 @@ namespace ValsaLia.Tests.Web
                     Column(browser, tableId, "首页", "", 0, "index");
                 }
                 var column = Column(browser, tableId, "前台新闻", Table, 1, "list");
-                var first = Article(browser, column, "第一篇前台文章", "前台标签");
+                // A files field, and one file uploaded for the first article.
+                Assert.Contains("\"State\":1", SiteFixture.Post(browser, Admin("Field/Add/"), new Dictionary<string, string>
+                {
+                    { "guid", Guid.NewGuid().ToString("N") }, { "tableName", Table }, { "name", "files" }, { "remark", "附件" }, { "fieldType", "files" }, { "valueType", "nvarchar" }, { "valueLength", "250" }, { "adminCanAdd", "1" }, { "adminCanEdit", "1" }
+                }));
+                var bytes = Encoding.UTF8.GetBytes("front file");
+                var md5 = BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(bytes)).Replace("-", "").ToLower();
+                var upload = new MultipartFormDataContent();
+                foreach (var pair in new Dictionary<string, string> { { "fileType", "files" }, { "tableName", Table }, { "fieldName", "files" }, { "chunksCount", "1" }, { "chunkIdx", "0" }, { "fileMd5", md5 }, { "chunkMd5", md5 }, { "fileName", "front.txt" } })
+                    upload.Add(new StringContent(pair.Value), pair.Key);
+                upload.Add(new ByteArrayContent(bytes), "data", "front.txt");
+                var file = Regex.Match(browser.PostAsync(TestSite.Url("/e/UploadApi/Index/"), upload).Result.Content.ReadAsStringAsync().Result, "\"Id\":(\\d+)").Groups[1].Value;
+                var first = Article(browser, column, "第一篇前台文章", "前台标签", files: file);
                 Article(browser, column, "第二篇前台文章", "");
                 var third = Article(browser, column, "第三篇前台文章", "");
                 var cacheId = Id(SiteFixture.Post(browser, Admin("HttpCacheSolution/Add/"), new Dictionary<string, string>
@@ -127,13 +139,14 @@ namespace ValsaLia.Tests.Web
         }
 
         [Fact]
-        public void Detail_page_shows_title_content_and_tags_and_its_script_counts_a_click()
+        public void Detail_page_shows_title_content_tags_and_attachments_and_its_script_counts_a_click()
         {
             var path = "/" + Table + "/" + _Ids[0] + ".cshtml";
             var page = Page(path);
             Assert.Contains("<h1>第一篇前台文章</h1>", page);
             Assert.Contains("第一篇前台文章的正文", page);
             Assert.Contains("<li>前台标签</li>", page);
+            Assert.Contains(">front.txt</a>", page);
             Assert.Contains("/e/InfoData/AddClicks/", page);
             using (var browser = TestSite.Browser())
             {
