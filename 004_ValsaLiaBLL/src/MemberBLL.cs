@@ -142,11 +142,7 @@ namespace ValsaLia.BLL
         /// </summary>
         public void BindEmail(string email, int uid)
         {
-            var data = new DbKeyValueList();
-            data.Add("email", email);
-            data.Add("emailState", 1);
-            _DbContext.AddDbParamter("uid", uid);
-            DbDataBasicMethod.Update(_DbContext, _Table, data, "id=@uid");
+            Bind("email", email, uid);
             new LoginingUserBLL(_DbContext).UpdateEmail(email, uid);
         }
 
@@ -155,12 +151,18 @@ namespace ValsaLia.BLL
         /// </summary>
         public void BindMobile(string mobile, int uid)
         {
+            Bind("mobile", mobile, uid);
+            new LoginingUserBLL(_DbContext).UpdateMobile(mobile, uid);
+        }
+
+        // Saves the field's value and marks it verified ({field}State = 1).
+        private void Bind(string field, string value, int uid)
+        {
             var data = new DbKeyValueList();
-            data.Add("mobile", mobile);
-            data.Add("mobileState", 1);
+            data.Add(field, value);
+            data.Add(field + "State", 1);
             _DbContext.AddDbParamter("uid", uid);
             DbDataBasicMethod.Update(_DbContext, _Table, data, "id=@uid");
-            new LoginingUserBLL(_DbContext).UpdateMobile(mobile, uid);
         }
 
         /// <summary>
