@@ -139,7 +139,7 @@ namespace ValsaLia.Tests.Web
             }
         }
 
-        private static string Token(HttpClient browser, string controller)
+        internal static string Token(HttpClient browser, string controller)
         {
             var token = Regex.Match(Get(browser, "/e/" + controller + "/Send/"), "\"token\":\"([^\"]+)\"").Groups[1].Value;
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(token));

@@ -51,10 +51,9 @@ namespace ValsaLia.Tests.Web
         // The e-mail code the site sends to the address (GET a token, POST it with the address, both Base64).
         private static string EmailCode(HttpClient browser, string email)
         {
-            var token = Regex.Match(Get(browser, "/e/EmailCode/Send/"), "\"token\":\"([^\"]+)\"").Groups[1].Value;
             var sent = SiteFixture.Post(browser, "/e/EmailCode/Send/", new Dictionary<string, string>
             {
-                { "token", Convert.ToBase64String(Encoding.UTF8.GetBytes(token)) }, { "email", Convert.ToBase64String(Encoding.UTF8.GetBytes(email)) }
+                { "token", ETests.Token(browser, "EmailCode") }, { "email", Convert.ToBase64String(Encoding.UTF8.GetBytes(email)) }
             });
             Assert.Contains("\"State\":1", sent);
             return Outside.MailCode(email);
