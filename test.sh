@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Build and test: installs what is missing, builds the solution, runs the tests under Mono and
-# prints "N passed, N failed". Exits non-zero on any failure.
+# prints "N passed, N failed". Exits non-zero on any failure. Arguments go to the xunit runner (e.g. -class NAME).
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
@@ -29,7 +29,7 @@ export VALSALIA_TEST_SQL=127.0.0.1,$sql_port VALSALIA_TEST_SITE=http://127.0.0.1
 
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 rc=0
-(cd tests/ValsaLia.Tests/bin/Debug && mono "$runner" ValsaLia.Tests.dll -xml "$PWD/results.xml" -noshadow) || rc=$?
+(cd tests/ValsaLia.Tests/bin/Debug && mono "$runner" ValsaLia.Tests.dll "$@" -xml "$PWD/results.xml" -noshadow) || rc=$?
 python3 - tests/ValsaLia.Tests/bin/Debug/results.xml <<'PY'
 import sys, xml.etree.ElementTree as ET
 a = ET.parse(sys.argv[1]).getroot().find("assembly")
