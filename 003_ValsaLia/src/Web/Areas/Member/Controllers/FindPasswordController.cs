@@ -49,7 +49,7 @@ namespace ValsaLia.Web.Areas.Member.Controllers
             ViewBag.FindUser = FindPasswordBLL.GetCurrentTask(FindPasswordActEnum.验证身份);
             if (ViewBag.FindUser == null)
             {
-                return RedirectToAction("index", new { controller = "Member" });
+                return RedirectToRoute("MemberRoute", new { controller = "Default", action = "Index" });
             }
             return View();
         }
@@ -73,7 +73,7 @@ namespace ValsaLia.Web.Areas.Member.Controllers
             ViewBag.FindUser = FindPasswordBLL.GetCurrentTask(FindPasswordActEnum.修改密码);
             if (ViewBag.FindUser == null)
             {
-                return RedirectToAction("index", new { controller = "Member" });
+                return RedirectToRoute("MemberRoute", new { controller = "Default", action = "Index" });
             }
             return View();
         }

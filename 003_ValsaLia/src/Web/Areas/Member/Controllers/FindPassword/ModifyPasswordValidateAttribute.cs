@@ -71,7 +71,7 @@ namespace ValsaLia.Web.Areas.Member.Controllers.FindPassword
             else
             {
                 filterContext.RouteData.DataTokens["area"] = "Member";
-                filterContext.Result = new RedirectToRouteResult(new RouteValueDictionary(new { area = "Member", controller = "FindPassword", action = "Index" }));
+                filterContext.Result = new RedirectToRouteResult("MemberRoute", new RouteValueDictionary(new { controller = "FindPassword", action = "Index" }));
             }
         }
     }
