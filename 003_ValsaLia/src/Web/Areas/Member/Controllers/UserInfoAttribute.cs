@@ -27,7 +27,7 @@ namespace ValsaLia.Web.Areas.Member.Controllers
 
             // Fixed profile columns are always read; each edit field's Name is appended, so a
             // field named like a fixed column appears twice.
-            string columns = "Id,Username,MemberGroupId,DepartmentId,RegDate,LastDate,RegIp,LastIp,Logins,State,Avatar,MobileState,EmailState,NickName";
+            string columns = "Id,Username,MemberGroupId,DepartmentId,RegDate,LastDate,RegIp,LastIp,Logins,State,Avatar,MobileState,EmailState,NickName,Guid";
             foreach (dynamic item in fields)
             {
                 columns += ("," + item.Name);
