@@ -36,6 +36,11 @@ namespace ValsaLia.Web.Areas.Member.Controllers
             {
                 new MemberLockBLL(context.DbContext).RecordErrorTimes(form["account"], FromEnum.Member, Request.Browser.Browser);
             }
+            else if (tipsInfo.State == 1)
+            {
+                // the login log (logType 6) that MyLogin's LoginLogList lists, as the admin login writes it
+                LogHelper.SaveLog(WebLogTypeEnum.管理后台, "会员" + form["account"] + "登录成功", tipsInfo.Data as CurrentUser, Request.RawUrl, CommonHelper.ClientIP());
+            }
             return Json(tipsInfo);
         }
 
