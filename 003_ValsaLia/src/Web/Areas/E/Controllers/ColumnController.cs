@@ -76,7 +76,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
                 return Json(null);
             }
             var arrIds = ids.Split(',');
-            data = QueryToDynamic.CacheQuery(dbContext, _Table, c => arrIds.Contains(((string)c.id))).ToList();
+            data = QueryToDynamic.CacheQuery(dbContext, _Table, c => arrIds.Contains((string)c.Id.ToString())).ToList();
             data = Select(data);
             return Json(data);
         }
