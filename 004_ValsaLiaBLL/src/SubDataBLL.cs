@@ -212,7 +212,8 @@ namespace ValsaLia.BLL
                 sqlWhere += " and parentId=@parentId ";
             }
             _MvcConetxt.SqlCondition = sqlWhere;
-
+            // keeps uid/parentId through the checks' queries (EditDAL turns it back on)
+            _MvcConetxt.DbContext.ExecutedInitDbParamter = false;
             return edit.Edit(_MvcConetxt);
         }
         internal static TipsInfo AddAllChildSubData(MvcControllerContext parentContext, int parentId, string postTye = "add")
