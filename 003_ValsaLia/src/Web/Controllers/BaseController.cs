@@ -384,7 +384,6 @@ namespace ValsaLia.Web.Controllers
             if (ColumnId == 0)
             {
                 ColumnData = columnBLL.GetHomeData(SiteId);
-                ColumnId = ColumnData.Id;
             }
             else
             {
@@ -392,7 +391,6 @@ namespace ValsaLia.Web.Controllers
                 if (ColumnData == null)
                 {
                     ColumnData = columnBLL.GetHomeData(SiteId);
-                    ColumnId = ColumnData.Id;
                 }
             }
 
@@ -402,6 +400,7 @@ namespace ValsaLia.Web.Controllers
                 ColumnId = 0;
                 return; 
             }
+            ColumnId = ColumnData.Id;
 
             // Only ColumnId is replaced from the query string here, and ColumnData still holds the
             // column found above. A result of 0 stops the method.
