@@ -276,7 +276,7 @@ namespace ValsaLia.DAL
                         {
                             fieldVal = HttpUtility.HtmlEncode(fieldVal);
                         }
-                        if (valueLength < 4000)
+                        if (valueLength >= 0 && valueLength < 4000)
                         {
                             if (fieldVal.Length > valueLength) //避免错误：将截断字符串或二进制数据
                             {

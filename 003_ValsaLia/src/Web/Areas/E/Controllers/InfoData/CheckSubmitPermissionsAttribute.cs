@@ -32,6 +32,7 @@ namespace ValsaLia.Web.Areas.E.Controllers.InfoData
 
         public override void OnActionExecuted(ActionExecutedContext filterContext)
         {
+            if (filterContext.Exception != null) return; // no TipsInfo: the action's error stands
             string table = StringHelper.Format(filterContext.RequestContext.HttpContext.Request.QueryString["table"], "");
             NameValueCollection nvc = filterContext.HttpContext.Request.Form;
 
