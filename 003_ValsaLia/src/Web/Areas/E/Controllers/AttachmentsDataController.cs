@@ -24,7 +24,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
                 return 0;
             }
             dynamic fieldInfo = new FieldBLL().GetData(_fieldId);
-            AttachmentDataBLL bll = new AttachmentDataBLL(fieldInfo.TableName);
+            AttachmentDataBLL bll = new AttachmentDataBLL(new AttachmentTableBLL(DbHelper.DbContext()).GetNameByParentTable(fieldInfo.TableName));
             return bll.Count(parentId);
         }
     }
