@@ -85,7 +85,7 @@ namespace ValsaLia.Utils
         /// </summary>
         public ResultState Download(string file, string saveAs, int bufferSize)
         {
-            var path = IOHelper.MapPath(file);
+            var path = Path.GetFullPath(IOHelper.MapPath(file));
             if (!File.Exists(path) || !path.StartsWith(IOHelper.MapPath("/"), StringComparison.OrdinalIgnoreCase))
             {
                 return new ResultState { State = 0, Msg = "文件不存在" };
