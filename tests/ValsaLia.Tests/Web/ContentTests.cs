@@ -94,6 +94,7 @@ namespace ValsaLia.Tests.Web
                     ",\"xuhao\":2,\"show\":1},\"templateSet\":{\"template\":\"list\",\"templateDetail\":\"detail\"},\"seoSet\":{\"title\":\"\",\"keywords\":\"\",\"description\":\"\"},\"columnContent\":{}}");
                 Assert.Contains("\"State\":1", edited);
                 Assert.Contains("公司动态", Get(browser, Admin("Column/Edit/?id=" + id)));
+                Assert.Contains("\"id\":" + id + ",", Get(browser, "/e/Column/GetList/?tableId=" + TableId(browser) + "&uid=1"));
 
                 var seo = PostJson(browser, Admin("Column/ContentSet/"), "{\"columnId\":" + id + ",\"seoSet\":{\"title\":\"动态标题\",\"keywords\":\"动态\",\"description\":\"公司的动态\"},\"columnContent\":{}}");
                 Assert.Contains("\"State\":1", seo);

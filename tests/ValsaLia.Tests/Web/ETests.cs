@@ -34,7 +34,8 @@ namespace ValsaLia.Tests.Web
         }
 
         // Set up once through the admin: an info table "etest" open to guest posts, a sub-table field
-        // with one field of its own, and a select field whose data source is pa_member_group.
+        // with one field of its own, a select field whose data source is pa_member_group, and a field
+        // of unlimited length that guests fill.
         public static Dictionary<string, string> Content()
         {
             lock (_Lock)
@@ -49,6 +50,8 @@ namespace ValsaLia.Tests.Web
                     Assert.Contains("\"State\":1", SiteFixture.Post(admin, "/admin/Field/Add/", Form("guid", "ef2", "tableName", "etest", "name", "grp", "remark", "Group",
                         "fieldType", "select", "valueType", "int", "valueLength", "-1", "datasourceOpen", "1", "datasourceTable", "pa_member_group", "valueField", "id",
                         "textField", "name", "selectDataType", "2", "pagesize", "10", "xuhao", "10")));
+                    Assert.Contains("\"State\":1", SiteFixture.Post(admin, "/admin/Field/Add/", Form("guid", "ef4", "tableName", "etest", "name", "num", "remark", "Num",
+                        "fieldType", "text", "valueType", "int", "valueLength", "-1", "anonymousCanAdd", "1", "adminCanAdd", "1", "xuhao", "11")));
                     var subTableName = Regex.Matches(Get(admin, "/e/api/index/?method=CommonData.GetList&table=pa_sub_table"), "pa_subtable_\\d+").Cast<Match>().Last().Value;
                     Assert.Contains("\"State\":1", SiteFixture.Post(admin, "/admin/Field/Add/", Form("guid", "ef3", "tableName", subTableName, "name", "spec", "remark", "Spec",
                         "fieldType", "text", "valueType", "nvarchar", "valueLength", "50", "adminCanAdd", "1", "adminCanEdit", "1", "anonymousCanAdd", "1", "xuhao", "1")));
@@ -108,6 +111,7 @@ namespace ValsaLia.Tests.Web
                 var download = admin.GetAsync(TestSite.Url("/e/Download/Index/?file=" + src + "&name=hi.txt")).Result;
                 Assert.Equal("hello world!", download.Content.ReadAsStringAsync().Result);
                 Assert.Contains("hi.txt", download.Content.Headers.ContentDisposition.ToString());
+                Assert.Equal(404, (int)admin.GetAsync(TestSite.Url("/e/Download/Index/?file=/../../../../../../../../../../etc/passwd")).Result.StatusCode);
             }
         }
 
@@ -187,10 +191,16 @@ namespace ValsaLia.Tests.Web
                 var sub = "fieldId=" + content["itemsField"] + "&parentId=" + parentId;
                 Assert.Contains("name=\"guid\"", Get(admin, "/e/SubData/Add/?" + sub));
                 Assert.Contains("\"State\":1", SiteFixture.Post(admin, "/e/SubData/Add/", Form("fieldId", content["itemsField"], "parentId", parentId, "parentGuid", parentGuid, "guid", "s7", "spec", "red")));
-                Assert.Contains("\"RecordCount\":1", Get(admin, "/e/SubData/PageListData/?" + sub));
+                var rows = Get(admin, "/e/SubData/PageListData/?" + sub);
+                Assert.Contains("\"RecordCount\":1", rows);
+                var rowId = Regex.Match(rows, "\"Id\":(\\d+)").Groups[1].Value;
+                Assert.Contains("\"State\":1", SiteFixture.Post(admin, "/e/SubData/Edit/", Form("fieldId", content["itemsField"], "parentId", parentId, "parentGuid", "", "guid", "s8", "Id", rowId, "Spec", "blue")));
+                Assert.Contains("\"Spec\":\"blue\"", Get(admin, "/e/SubData/Edit/?" + sub + "&id=" + rowId));
                 Assert.Contains("附属信息", Get(admin, "/e/SubData/Index/?" + sub));
                 Assert.Equal("1", Get(admin, "/e/SubData/Count/?_fieldId=" + content["itemsField"] + "&parentId=" + parentId));
 
+                var back = admin.GetAsync(TestSite.Url("/e/Auth/Index/?redirectUrl=" + Uri.EscapeDataString(TestSite.Url("/e/HttpException/Forbidden/")))).Result;
+                Assert.Contains("usertoken=", back.RequestMessage.RequestUri.Query);
                 admin.DefaultRequestHeaders.Add("X-Requested-With", "XMLHttpRequest");
                 var select = "fieldId=" + content["grpField"];
                 Assert.Contains("普通会员组", Get(admin, "/e/SelectData/ListData/?" + select));
@@ -214,6 +224,7 @@ namespace ValsaLia.Tests.Web
             using (var guest = TestSite.Browser())
             {
                 Assert.Contains("url中的table参数未定义", SiteFixture.Post(guest, "/e/InfoData/Add/", Form("title", "x")));
+                Assert.Contains("未登录或登录超时", Get(guest, "/e/Auth/Index/?redirectUrl=/"));
                 var posted = GuestPost(guest, "来自访客的投稿");
                 Assert.Contains("\"State\":1", posted);
                 var id = Regex.Match(posted, "\"Data\":(\\d+)").Groups[1].Value;

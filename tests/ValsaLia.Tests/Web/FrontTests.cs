@@ -147,6 +147,11 @@ namespace ValsaLia.Tests.Web
             Assert.Contains("第一篇前台文章的正文", page);
             Assert.Contains("<li>前台标签</li>", page);
             Assert.Contains(">front.txt</a>", page);
+            using (var admin = AdminTests.LoggedIn())
+            {
+                var field = Regex.Match(ETests.Get(admin, "/e/api/index/?method=CustomerField.GetList"), "\"Id\":(\\d+),\"TableName\":\"" + Table + "\",\"Name\":\"files\"").Groups[1].Value;
+                Assert.Equal("1", ETests.Get(admin, "/e/AttachmentsData/Count/?_fieldId=" + field + "&parentId=" + _Ids[0]));
+            }
             Assert.Contains("/e/InfoData/AddClicks/", page);
             using (var browser = TestSite.Browser())
             {

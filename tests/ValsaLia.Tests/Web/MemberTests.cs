@@ -90,6 +90,8 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("会员登录", Get(browser, "/member/login/"));
                 Assert.Contains("账号或密码输入错误", Login(browser, name, "wrong123"));
                 Assert.Contains("\"State\":1", Login(browser, name, "member123"));
+                System.Threading.Thread.Sleep(1000); // the login log is written in the background
+                Assert.Contains("\"Message\":\"会员" + name + "登录成功\"", Get(browser, "/member/MyLogin/LoginLogList/"));
                 Assert.Contains("账户安全", Get(browser, "/member/"));
                 Assert.Contains("欢迎，" + name, Get(browser, "/member/Default/Home/"));
             }
@@ -128,6 +130,19 @@ namespace ValsaLia.Tests.Web
         }
 
         [Fact]
+        public void Member_saves_a_nickname_on_the_own_account_page()
+        {
+            using (var browser = TestSite.Browser())
+            {
+                var name = Register(browser);
+                Assert.Contains("name=\"guid\"", Get(browser, "/member/MyLogin/UserInfo/"));
+                var guid = Regex.Match(Get(browser, "/member/MyLogin/GetInfo/"), "\"Guid\":\"([^\"]+)\"").Groups[1].Value;
+                Assert.Contains("\"State\":1", SiteFixture.Post(browser, "/member/MyLogin/ModifyInfo/", new Dictionary<string, string> { { "guid", guid }, { "nickName", "昵" + name } }));
+                Assert.Contains("\"NickName\":\"昵" + name + "\"", Get(browser, "/member/MyLogin/GetInfo/"));
+            }
+        }
+
+        [Fact]
         public void Member_binds_an_email_with_the_code_sent_to_it()
         {
             using (var browser = TestSite.Browser())
@@ -154,6 +169,7 @@ namespace ValsaLia.Tests.Web
             }
             using (var browser = TestSite.Browser())
             {
+                Assert.Equal(200, (int)browser.GetAsync(TestSite.Url("/member/FindPassword/Confirm/")).Result.StatusCode);
                 Assert.Contains("找回密码", Get(browser, "/member/FindPassword/"));
                 Assert.Contains("\"State\":1", SiteFixture.Post(browser, "/member/FindPassword/", new Dictionary<string, string> { { "account", name } }));
                 Assert.Contains("验证身份：" + name, Get(browser, "/member/FindPassword/Confirm/"));
