@@ -59,11 +59,22 @@ namespace ValsaLia.Tests.Web
                     for (var i = 0; i < 3 && (SetConfigAnswer ?? "").IndexOf("State", StringComparison.Ordinal) < 0; i++)
                     {
                         SetConfigAnswer = Post(browser, "/Initialization/Install/SetConfig/", config);
-                        WaitFor("/Initialization/Install/Step4/", "第四步");
+                        // The restart comes a moment after the answer: Step3 shows the database once the site reads the new Web.config.
+                        WaitFor("/Initialization/Install/Step3/", config["dbName"]);
                     }
                     WeakPasswordAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", "12" } });
-                    SetAdminerAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", AdminPassword } });
-                    OverPage = browser.GetAsync(TestSite.Url("/Initialization/Install/Over/")).Result.Content.ReadAsStringAsync().Result;
+                    // Mono may restart the site a second time after that save and cut this step short too: a browser
+                    // would send it again, keeping the account the first send may have made.
+                    for (var i = 0; i < 3 && (SetAdminerAnswer ?? "").IndexOf("State", StringComparison.Ordinal) < 0; i++)
+                    {
+                        if (i > 0) WaitFor("/Initialization/Install/Step3/", config["dbName"]);
+                        SetAdminerAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", AdminPassword }, { "updateSameUser", i > 0 ? "true" : "" } });
+                    }
+                    for (var i = 0; i < 3 && (OverPage ?? "").IndexOf("/" + AdminPath + "/login/", StringComparison.Ordinal) < 0; i++)
+                    {
+                        if (i > 0) System.Threading.Thread.Sleep(3000);
+                        OverPage = browser.GetAsync(TestSite.Url("/Initialization/Install/Over/")).Result.Content.ReadAsStringAsync().Result;
+                    }
                 }
                 System.Threading.Thread.Sleep(2000);
                 WaitFor("/" + AdminPath + "/login/", "后台登录");
