@@ -157,8 +157,9 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("\"RegSuccessLogin\":1", page);
                 Assert.Contains("\"HomeLink\":\"/member/home10/\"", page);
 
-                Assert.Contains("\"State\":1", Post(admin, "MemberSet/RegAgreement/", new Dictionary<string, string> { { "content", "请遵守本站的\"使用协议\"。" } }));
-                Assert.Contains("form.content.value = \"请遵守本站的\\\"使用协议\\\"。\"", Get(admin, "MemberSet/RegAgreement/"));
+                var agreement = "请遵守本站的\"使用协议\"。\r\n第二行\r\n第三行";
+                Assert.Contains("\"State\":1", Post(admin, "MemberSet/RegAgreement/", new Dictionary<string, string> { { "content", agreement } }));
+                Assert.Contains(">" + agreement + "</textarea>", System.Net.WebUtility.HtmlDecode(Get(admin, "MemberSet/RegAgreement/")));
             }
         }
 

@@ -71,8 +71,6 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
 		[HttpGet]
 		public ActionResult RegAgreement() {
 			string content = XmlHelper.NodeValue("/configuration/content", "/Config/MemberRegAgreement.config");
-			// Escapes double quotes so the text can sit inside a double-quoted string in the view.
-			content = content.Replace("\"", "\\\"");
 			return View((object)content);
 		}
 		[HttpPost]
