@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using ValsaLia.Utils.ORM;
 using Xunit;
 
 namespace ValsaLia.Tests.Web
@@ -49,13 +50,20 @@ namespace ValsaLia.Tests.Web
             return Regex.Match(added, "\"Data\":(\\d+)").Groups[1].Value;
         }
 
-        // The member becomes an ordinary administrator of role 1 (the installer's ordinary role).
-        private static void MakeAdministrator(HttpClient admin, string uid)
+        // The member becomes an ordinary administrator of the role (by default role 1, the installer's ordinary role).
+        private static void MakeAdministrator(HttpClient admin, string uid, string roleId = "1")
         {
             Assert.Contains("\"State\":1", Post(admin, "Administrator/Add/", new Dictionary<string, string>
             {
-                { "uids", uid }, { "isSuperAdmin", "0" }, { "roleIds", "1" }, { "remark", "" }, { "adminSiteIds", "1" }, { "adminMemberGroupIds", "" }
+                { "uids", uid }, { "isSuperAdmin", "0" }, { "roleIds", roleId }, { "remark", "" }, { "adminSiteIds", "1" }, { "adminMemberGroupIds", "" }
             }));
+        }
+
+        private static string AddRole(HttpClient admin, string name)
+        {
+            var added = Post(admin, "Role/Add/", new Dictionary<string, string> { { "name", name }, { "remark", "" }, { "roleType", "1" } });
+            Assert.Contains("\"State\":1", added);
+            return Regex.Match(added, "\"Data\":(\\d+)").Groups[1].Value;
         }
 
         [Fact]
@@ -76,15 +84,33 @@ namespace ValsaLia.Tests.Web
         }
 
         [Fact]
-        public void Ordinary_administrator_opens_only_the_menu_its_role_was_given()
+        public void Roles_are_added_renamed_and_deleted_and_an_ordinary_administrator_opens_only_the_menu_its_role_was_given()
         {
+            string deleted;
             using (var admin = AdminTests.LoggedIn())
             {
-                MakeAdministrator(admin, AddMember(admin, "editor10", "editor123"));
-                var page = Get(admin, "RolePermissions/Index/?roleId=1");
-                var id = Regex.Match(page, "name=\"id\" value=\"(\\d+)\"").Groups[1].Value;
-                // Menu 19 is 会员设置, items 153-156 its actions (AppData/Install.sql).
-                Assert.Contains("\"State\":1", Post(admin, "RolePermissions/Edit/", new Dictionary<string, string> { { "id", id }, { "MenuIds", "19" }, { "MenuItemIds", "153,154,155,156" } }));
+                Assert.Contains("<title>角色</title>", Get(admin, "Role/Index/"));
+                var role = AddRole(admin, "角色10");
+                deleted = AddRole(admin, "角色11");
+                Assert.Contains("\"State\":1", Post(admin, "Role/Edit/", new Dictionary<string, string> { { "id", role }, { "name", "编辑角色10" }, { "remark", "" }, { "roleType", "1" } }));
+                var list = Get(admin, "Role/ListData/");
+                Assert.Contains("\"Id\":" + deleted + ",\"Name\":\"角色11\"", list);
+                Assert.Contains("\"Id\":" + role + ",\"Name\":\"编辑角色10\"", list);
+                foreach (var roleId in new[] { role, deleted })
+                {
+                    var id = Regex.Match(Get(admin, "RolePermissions/Index/?roleId=" + roleId), "name=\"id\" value=\"(\\d+)\"").Groups[1].Value;
+                    // Menu 19 is 会员设置, items 153-156 its actions (AppData/Install.sql).
+                    Assert.Contains("\"State\":1", Post(admin, "RolePermissions/Edit/", new Dictionary<string, string> { { "id", id }, { "MenuIds", "19" }, { "MenuItemIds", "153,154,155,156" } }));
+                }
+                MakeAdministrator(admin, AddMember(admin, "editor10", "editor123"), role);
+                Assert.Contains("\"State\":1", Post(admin, "Role/Delete/", new Dictionary<string, string> { { "ids", deleted } }));
+                Assert.DoesNotContain("角色11", Get(admin, "Role/ListData/"));
+            }
+            // The frame and the permission filter read a role's menus from these two tables.
+            using (var db = TestDb.Context("valsalia_test"))
+            {
+                Assert.Empty(db.Query("pa_permission_menu", "id", "roleId=" + deleted));
+                Assert.Empty(db.Query("pa_permission_menu_item", "id", "roleId=" + deleted));
             }
             using (var editor = LogIn("editor10", "editor123"))
             {
