@@ -59,6 +59,8 @@ namespace ValsaLia.Tests.Web
                     for (var i = 0; i < 3 && (SetConfigAnswer ?? "").IndexOf("State", StringComparison.Ordinal) < 0; i++)
                     {
                         SetConfigAnswer = Post(browser, "/Initialization/Install/SetConfig/", config);
+                        // The restart comes a moment after the answer: the next step must not reach the site before it.
+                        System.Threading.Thread.Sleep(2000);
                         WaitFor("/Initialization/Install/Step4/", "第四步");
                     }
                     WeakPasswordAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", "12" } });
