@@ -32,7 +32,7 @@ namespace ValsaLia.Tests.Web
             return browser.GetAsync(TestSite.Url(path)).Result.Content.ReadAsStringAsync().Result;
         }
 
-        private static string PostJson(HttpClient browser, string path, string json)
+        public static string PostJson(HttpClient browser, string path, string json)
         {
             var content = new StringContent(json, Encoding.UTF8, "application/json");
             return browser.PostAsync(TestSite.Url(path), content).Result.Content.ReadAsStringAsync().Result;
@@ -43,7 +43,7 @@ namespace ValsaLia.Tests.Web
             return SiteFixture.Post(browser, path, form);
         }
 
-        private static string Id(string tips)
+        public static string Id(string tips)
         {
             return Regex.Match(tips, "\"Data\":(\\d+)").Groups[1].Value;
         }
@@ -66,7 +66,7 @@ namespace ValsaLia.Tests.Web
             }
         }
 
-        private static string AddColumn(HttpClient browser, string name, string path)
+        public static string AddColumn(HttpClient browser, string name, string path)
         {
             return PostJson(browser, Admin("Column/ColumnAdd/"), "{\"column\":{\"guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"siteId\":1,\"parentId\":0,\"name\":\"" + name + "\",\"path\":\"" + path +
                 "\",\"columnType\":1,\"tableId\":" + TableId(browser) + ",\"xuhao\":1,\"show\":1},\"templateSet\":{\"template\":\"\",\"templateDetail\":\"\"},\"seoSet\":{\"title\":\"\",\"keywords\":\"\",\"description\":\"\"},\"columnContent\":{}}");

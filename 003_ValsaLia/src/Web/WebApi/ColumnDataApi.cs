@@ -18,7 +18,7 @@ namespace ValsaLia.Web.WebApi
         /// </summary>
         /// <param name="requestBase">HttpRequestBase对象</param>
         /// <returns>栏目表数据列表</returns>
-        [WebApi("Column.GetList", "获取栏目数据列表")]
+        // Not registered: the name Column.GetList is answered by ColumnApi.GetList, once.
         public static string GetList(HttpRequestBase requestBase)
         {
             var q = requestBase.QueryString;
@@ -39,7 +39,7 @@ namespace ValsaLia.Web.WebApi
                 tableId = bll.GetTableId(table);
             }
             var columnType = StringHelper.Format<int>(q["columnType"]); //栏目类型
-            var l = ColumnBLL.GetList();
+            var l = new ColumnBLL().GetList();
             if (siteId > 0)
                 l = l.Where(c => c.SiteId == siteId);
             // The filter is applied whenever parentId parses as an integer, so parentId=0 selects
@@ -98,7 +98,7 @@ namespace ValsaLia.Web.WebApi
         {
             var id = StringHelper.Format<int>(requestBase.QueryString["id"]); //栏目ID
             if (id <= 0) return "";
-            dynamic contentModel = new ColumnContentSetBLL().Get(id, true);
+            dynamic contentModel = new ColumnContentSetBLL(DbHelper.DbContext()).Get(id, true);
 
             return JsonHelper.JsonParse(contentModel);
         }

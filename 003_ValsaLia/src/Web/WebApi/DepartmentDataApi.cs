@@ -7,7 +7,7 @@ namespace ValsaLia.Web.WebApi
 {
     public class DepartmentDataApi
     {
-        [WebApi("Department.GetList", "获取部门数据列表")]
+        // Not registered: the name Department.GetList is answered by DepartmentApi.GetList, once.
         public static string GetList(HttpRequestBase requestBase)
         {
             var Query = requestBase.QueryString;

@@ -13,7 +13,7 @@ namespace ValsaLia.Web.WebApi
         /// <summary>
         /// 获取会员组数据列表
         /// </summary> 
-        [WebApi("MemberGroup.GetList", "获取会员组数据列表")]
+        // Not registered: the name MemberGroup.GetList is answered by MemberGroupApi.GetList, once.
         public static string GetList(HttpRequestBase requestBase)
         {
             NameValueCollection query = requestBase.QueryString;

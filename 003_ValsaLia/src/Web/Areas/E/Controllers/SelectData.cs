@@ -8,7 +8,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Web;
 
-namespace ValsaLia.Web.Areas.E.Controllers
+namespace ValsaLia.BLL
 {
     /// <summary>
     /// 查询为下拉、选择链接框、单图上传、多图上传类型的字段的弹窗列表
@@ -32,7 +32,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
         /// </summary>
         /// <param name="form"></param>
         /// <returns></returns>
-        public PopupDataSorce PageListData(NameValueCollection form, CurrentUser currentUser)
+        public PopupDataSorce PageListData(NameValueCollection form, CurrentUser currentUser, bool isPaging = true, string sqlCondition = "")
         {
             // Must run first: it loads the field settings into the instance fields and decides
             // _CanContinue.
@@ -48,12 +48,75 @@ namespace ValsaLia.Web.Areas.E.Controllers
                     data.IsTreeList = true;
                 }
                 // The key column is always "id".
-                return data.PopupDataList(form, _DataSourceTable, "id", _DataSourceField, _Order, true, _ZdyCondition);
+                string condition = StringHelper.IsStr(_ZdyCondition) && StringHelper.IsStr(sqlCondition) ? "(" + _ZdyCondition + ") and (" + sqlCondition + ")" : _ZdyCondition + sqlCondition;
+                return data.PopupDataList(form, _DataSourceTable, "id", _DataSourceField, _Order, isPaging, condition);
             }
 
             // Returns null when the field's data source is switched off or its table or text
             // column is blank; callers must handle it.
             return null;
+        }
+
+        /// <summary>
+        /// 读取列表（不分页）
+        /// </summary>
+        public IEnumerable<object> ListData(NameValueCollection query, CurrentUser currentUser, string sqlCondition)
+        {
+            return PageListData(new NameValueCollection(query), currentUser, false, sqlCondition)?.Data ?? new List<object>();
+        }
+
+        /// <summary>
+        /// 读取分页列表，分页信息写入p
+        /// </summary>
+        public IEnumerable<object> PageListData(NameValueCollection query, PageInfo p, CurrentUser currentUser)
+        {
+            var result = PageListData(new NameValueCollection(query), currentUser);
+            if (result?.PageInfo != null)
+            {
+                p.PageSize = result.PageInfo.PageSize;
+                p.CurrentPage = result.PageInfo.CurrentPage;
+                p.RecordCount = result.PageInfo.RecordCount;
+                p.PageCount = result.PageInfo.PageCount;
+            }
+            return result?.Data ?? new List<object>();
+        }
+
+        /// <summary>
+        /// 读取已选值（query["ids"]），树状结构显示完整路径
+        /// </summary>
+        public IEnumerable<object> LoadList(NameValueCollection query, CurrentUser currentUser)
+        {
+            getFieldSet(new NameValueCollection(query), currentUser);
+            string ids = StringHelper.Unique<int>(query["ids"]);
+            if (!_CanContinue || string.IsNullOrEmpty(ids))
+            {
+                return new List<object>();
+            }
+            if (_SelectDataType == 1)
+            {
+                return CommonDataHelper.GetFullPathOptions(currentUser, _DataSourceTable, _DataSourceField, "[id] in (" + ids + ")", _Order);
+            }
+            return CommonDataHelper.GetOptions(currentUser, _DataSourceTable, _DataSourceField, "[id] in (" + ids + ")", _Order);
+        }
+
+        /// <summary>
+        /// 选择页读取的字段配置
+        /// </summary>
+        public dynamic GetField(int fieldId)
+        {
+            var field = new FieldBLL(_DbContext).GetData(fieldId);
+            return new
+            {
+                field.Name,
+                field.FieldType,
+                DatasourceShowType = field.SelectDataType,
+                DatasourceTable = field.DatasourceTable ?? "",
+                DatasourceValueField = StringHelper.IsStr(field.ValueField) ? field.ValueField : "id",
+                DatasourceTextField = field.TextField ?? "",
+                DatasourceTextFieldName = field.TextFieldName,
+                DatasourceMultiLevel = field.IsMultiLevelTable,
+                DatasourceOnlySelectFinal = field.OnlySelectFinal
+            };
         }
 
         /// <summary>
