@@ -62,7 +62,12 @@ namespace ValsaLia.Tests.Web
                         WaitFor("/Initialization/Install/Step4/", "第四步");
                     }
                     WeakPasswordAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", "12" } });
-                    SetAdminerAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", AdminPassword } });
+                    // The restart after SetConfig can also come while this step runs, and cut it short: sent again too.
+                    for (var i = 0; i < 3 && (SetAdminerAnswer ?? "").IndexOf("State", StringComparison.Ordinal) < 0; i++)
+                    {
+                        SetAdminerAnswer = Post(browser, "/Initialization/Install/SetAdminer/", new Dictionary<string, string> { { "username", AdminName }, { "password", AdminPassword } });
+                        WaitFor("/Initialization/Install/Step4/", "第四步");
+                    }
                     OverPage = browser.GetAsync(TestSite.Url("/Initialization/Install/Over/")).Result.Content.ReadAsStringAsync().Result;
                 }
                 System.Threading.Thread.Sleep(2000);
