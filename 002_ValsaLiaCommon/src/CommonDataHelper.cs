@@ -338,7 +338,7 @@ namespace ValsaLia.Common
             var cacheDataList = QueryToDynamic.CacheQuery(context, table).Select(c => new TreeOptionsItem()
             {
                 value = c.Id,
-                label = ((IDictionary<string, dynamic>)c)[fieldName],
+                label = ((IDictionary<string, dynamic>)c)[StringHelper.FirstCharUpper(fieldName)],
                 parentValue = c.ParentId,
             });
 

@@ -123,9 +123,9 @@ namespace ValsaLia.BLL
                 {
                     var dataselect = data.Select(c => new TreeOptionsItem
                     {
-                        value = c.value,
-                        label = c.label,
-                        parentValue = c.parentId
+                        value = c.Value,
+                        label = c.Label,
+                        parentValue = c.ParentId
                     });
                     var dataselectTree = Utils.IEnumerableHelper.TransformTreeOptions(dataselect);
                     popupDataSorceModel.Data = dataselectTree;
