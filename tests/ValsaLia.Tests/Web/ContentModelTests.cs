@@ -46,9 +46,13 @@ namespace ValsaLia.Tests.Web
             return Regex.Match(answer, "\"Data\":(\\d+)").Groups[1].Value;
         }
 
-        private static void AddModel(HttpClient browser, string name)
+        // Posts the model form (InfoTable/Add.cshtml) to Add, or to Edit when id is given.
+        private static string AddModel(HttpClient browser, string name, string id = "", string guestSubmit = "0", string verificationCode = "0", string submitDefaultState = "0")
         {
-            Assert.Contains("\"State\":1", Post(browser, "InfoTable/Add/", "name", name, "remark", name + "模型", "siteId", "1", "xuhao", "1", "urlSymbol", name, "orderby", "id desc", "pagesize", "20"));
+            var answer = Post(browser, "InfoTable/" + (id == "" ? "Add/" : "Edit/"), "id", id, "sourceTable", "", "name", name, "remark", name + "模型", "siteId", "1", "xuhao", "1", "urlSymbol", name, "orderby", "id desc", "pagesize", "20",
+                "templateDetail", "", "guestSubmit", guestSubmit, "verificationCode", verificationCode, "submitDefaultState", submitDefaultState);
+            Assert.Contains("\"State\":1", answer);
+            return Regex.Match(answer, "\"Data\":(\\d+)").Groups[1].Value;
         }
 
         private static string FieldId(HttpClient browser, string table, string field)
@@ -139,6 +143,42 @@ namespace ValsaLia.Tests.Web
 
                 var tree = Get(browser, "CategoryDataAdmin/ListData/?table=cm_cate&expandKeys=" + topId);
                 Assert.Matches("\"Name\":\"电器\".*\"Children\":\\[\\{[^\\]]*\"Level\":2,\"ParentId\":" + topId + "[^\\]]*\"Name\":\"电视\"", tree);
+            }
+        }
+
+        [Fact]
+        public void A_model_opened_to_guests_on_its_form_asks_for_the_picture_code_and_files_guest_posts_in_its_default_state()
+        {
+            using (var browser = AdminTests.LoggedIn())
+            using (var guest = TestSite.Browser())
+            {
+                Assert.Contains("name=\"submitDefaultState\"", Get(browser, "InfoTable/Add/"));
+                var id = AddModel(browser, "cm_guest", "", "1", "1", "-1");
+                var post = new Dictionary<string, string> { { "guid", Guid.NewGuid().ToString("N") }, { "title", "访客留言" }, { "thedate", "2026-01-02 03:04:05" } };
+                Assert.Contains("验证码输入错误", SiteFixture.Post(guest, "/e/InfoData/Add/?table=cm_guest", post));
+                AddModel(browser, "cm_guest", id, "1", "0", "-1");
+                Assert.Contains("\"State\":1", SiteFixture.Post(guest, "/e/InfoData/Add/?table=cm_guest", post));
+                Assert.Contains("\"State\":-1", Get(browser, "InfoData/PageListData/?table=cm_guest"));
+            }
+        }
+
+        [Fact]
+        public void A_select_field_fed_from_a_category_table_on_its_form_lists_the_tree()
+        {
+            using (var browser = AdminTests.LoggedIn())
+            {
+                Assert.Contains("name=\"isMultiLevelTable\"", Get(browser, "Field/Add/?table=cm_pick"));
+                AddModel(browser, "cm_pick");
+                Post(browser, "CategoryTable/Add/", "name", "cm_kind", "remark", "类别");
+                var top = Regex.Match(Post(browser, "CategoryDataAdmin/Add/?table=cm_kind", "name", "家电", "parentId", "0", "isFinal", "0", "state", "1", "xuhao", "1"), "\"Data\":(\\d+)").Groups[1].Value;
+                Post(browser, "CategoryDataAdmin/Add/?table=cm_kind", "name", "冰箱", "parentId", top, "isFinal", "1", "state", "1", "xuhao", "1");
+                Assert.Contains("\"State\":1", Post(browser, "Field/Add/", "id", "", "valueLengthOld", "", "decimalAccuracyOld", "", "defaultValueOld", "", "tableName", "cm_pick", "name", "kind", "remark", "类别",
+                    "fieldType", "select", "valueType", "int", "valueLength", "-1", "decimalAccuracy", "", "defaultValue", "", "items", "", "subTableType", "", "maxNum", "0", "fieldTip", "",
+                    "mustItem", "0", "adminCanAdd", "1", "adminCanEdit", "1", "adminListItem", "1", "memberCanAdd", "0", "anonymousCanAdd", "0", "datasourceOpen", "1", "datasourceTable", "cm_kind",
+                    "valueField", "id", "textField", "name", "textFieldName", "", "selectDataType", "1", "zdyCondition", "", "orderby", "id asc", "pagesize", "10", "isMultiLevelTable", "1", "onlySelectFinal", "0", "xuhao", "5"));
+                browser.DefaultRequestHeaders.Add("X-Requested-With", "XMLHttpRequest");
+                var tree = browser.GetAsync(TestSite.Url("/e/SelectData/ListData/?fieldId=" + FieldId(browser, "cm_pick", "kind"))).Result.Content.ReadAsStringAsync().Result;
+                Assert.Contains("\"label\":\"家电\",\"value\":" + top + ",\"disabled\":false,\"parentValue\":0,\"children\":[{\"label\":\"冰箱\"", tree);
             }
         }
 

@@ -186,6 +186,12 @@ namespace ValsaLia.Tests.Web
                 {
                     { "MemberGroupId", "1" }, { "InfoTableId", tableId }, { "Open", "1" }, { "CanAdd", "1" }, { "CanEdit", "1" }, { "CanDelete", "1" }, { "AddDefaultState", "0" }, { "EditDefaultState", "0" }
                 }));
+                // A field the field form opens to members.
+                Assert.Contains("name=\"memberCanAdd\"", Get(admin, "/" + SiteFixture.AdminPath + "/Field/Add/?table=" + table));
+                Assert.Contains("\"State\":1", SiteFixture.Post(admin, "/" + SiteFixture.AdminPath + "/Field/Add/", new Dictionary<string, string>
+                {
+                    { "guid", Guid.NewGuid().ToString("N") }, { "tableName", table }, { "name", "phone" }, { "remark", "电话" }, { "fieldType", "text" }, { "valueType", "nvarchar" }, { "valueLength", "50" }, { "memberCanAdd", "1" }
+                }));
             }
             using (var browser = TestSite.Browser())
             {
@@ -193,6 +199,7 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("?table=" + table, Get(browser, "/member/"));
                 var query = "/?table=" + table;
                 var emptyModel = Get(browser, "/member/InfoData/Add" + query);
+                Assert.Contains("<label>电话 <input name=\"phone\" />", emptyModel);
                 var thedate = Regex.Match(emptyModel, "\"Thedate\":\"([^\"]+)\"").Groups[1].Value;
                 var added = PostJson(browser, "/member/InfoData/Add" + query, "{\"formData\":{\"guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"title\":\"我的投稿\",\"content\":\"正文\",\"thedate\":\"" + thedate + "\",\"State\":\"1\"},\"seoSet\":{}}");
                 Assert.Contains("\"State\":1", added);
