@@ -47,8 +47,8 @@ namespace ValsaLia.BLL
                     // flat.
                     data.IsTreeList = true;
                 }
-                // The key column is always "id".
                 string condition = StringHelper.IsStr(_ZdyCondition) && StringHelper.IsStr(sqlCondition) ? "(" + _ZdyCondition + ") and (" + sqlCondition + ")" : _ZdyCondition + sqlCondition;
+                // The key column is always "id".
                 return data.PopupDataList(form, _DataSourceTable, "id", _DataSourceField, _Order, isPaging, condition);
             }
 
