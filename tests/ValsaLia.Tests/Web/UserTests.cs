@@ -106,11 +106,12 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("\"State\":1", Post(admin, "Role/Delete/", new Dictionary<string, string> { { "ids", deleted } }));
                 Assert.DoesNotContain("角色11", Get(admin, "Role/ListData/"));
             }
-            // The frame and the permission filter read a role's menus from these two tables.
+            // The frame and the permission filter read a role's menus from the first two tables; the third keeps its form.
             using (var db = TestDb.Context("valsalia_test"))
             {
                 Assert.Empty(db.Query("pa_permission_menu", "id", "roleId=" + deleted));
                 Assert.Empty(db.Query("pa_permission_menu_item", "id", "roleId=" + deleted));
+                Assert.Empty(db.Query("pa_role_permissions", "id", "roleId=" + deleted));
             }
             using (var editor = LogIn("editor10", "editor123"))
             {

@@ -14,11 +14,12 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         }
 
         /// <summary>
-        /// 删除角色时同时删除其菜单权限
+        /// 删除角色时同时删除其菜单权限及角色权限表单记录
         /// </summary>
         void DeleteRelative()
         {
             new RoleBLL(MvcContext.DbContext).DeleteRelative(MvcContext.DetailId);
+            new RolePermissionsBLL().DeleteByRoleId(MvcContext.DetailId);
         }
     }
 }
