@@ -93,6 +93,7 @@ namespace ValsaLia.Tests.Web
                 Assert.DoesNotContain("会员组", frame);
                 Assert.Contains("<title>会员设置</title>", Get(editor, "MemberSet/Index/"));
                 Assert.Contains("/e/HttpException/Forbidden/", Get(editor, "MemberGroup/Index/"));
+                Assert.Contains("/e/HttpException/Forbidden/", Get(editor, "Member/Index/"));
             }
         }
 
