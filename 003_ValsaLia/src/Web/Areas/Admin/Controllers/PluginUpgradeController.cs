@@ -18,6 +18,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         {
             PluginInfo info = GetPluginsBLL.GetPluginInfo(pluginName);
             ViewBag.PluginInfo = info;
+            ViewBag.Plugins = GetPluginsBLL.GetList();
             return View();
         }
 
