@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using Xunit;
@@ -52,6 +53,28 @@ namespace ValsaLia.Tests.Web
                 var loggedOut = browser.GetAsync(TestSite.Url(Admin("Login/Logout/"))).Result;
                 Assert.Contains("后台登录", loggedOut.Content.ReadAsStringAsync().Result);
                 Assert.DoesNotContain("栏目管理", Get(browser, Admin("")));
+            }
+        }
+
+        [Fact]
+        public void Frame_links_each_content_model_to_its_list_shows_folders_as_headings_and_reaches_the_plugin_member_and_file_screens()
+        {
+            using (var browser = LoggedIn())
+            {
+                Assert.Contains("\"State\":1", SiteFixture.Post(browser, Admin("InfoTable/Add/"), new Dictionary<string, string>
+                {
+                    { "guid", Guid.NewGuid().ToString("N") }, { "name", "frame8" }, { "remark", "框架8" }, { "siteId", "1" }, { "urlSymbol", "frame8" }, { "orderby", "id desc" }, { "pagesize", "2" }
+                }));
+                var frame = Get(browser, Admin(""));
+                Assert.Contains("<li>我的应用<ul>", frame);
+                Assert.DoesNotContain("href=\"/admin///\"", frame);
+                foreach (var screen in new[] { "InfoData/Index/?table=frame8", "Member/Index/", "PluginAdmin/Index/", "TemplateManager/Index/", "FileManager/Index/", "PluginUpgrade/Index/" })
+                {
+                    Assert.Contains("href=\"/admin/" + screen + "\"", frame);
+                    Assert.Contains("<title>", Get(browser, Admin(screen)));
+                }
+                // Upgrades go by plugin: the menu row's page leads to each installed plugin's.
+                Assert.Contains("<h1>应用升级</h1>", Get(browser, Admin("PluginUpgrade/Index/")));
             }
         }
 
