@@ -128,6 +128,7 @@ namespace ValsaLia.Tests.Web
             var compiled = CodeDomProvider.CreateProvider("CSharp").CompileAssemblyFromFile(options, Path.Combine(source, "HelloPlugin.cs"));
             Assert.False(compiled.Errors.HasErrors);
             File.Copy(Path.Combine(source, "Description.config"), Path.Combine(folder, "Description.config"));
+            File.Copy(Path.Combine(source, "MenuItem.Config"), Path.Combine(folder, "MenuItem.Config"));
             Directory.CreateDirectory(Path.Combine(folder, "Views", "Hello"));
             File.Copy(Path.Combine(source, "Views", "Hello", "Index.cshtml"), Path.Combine(folder, "Views", "Hello", "Index.cshtml"));
             var zip = folder + ".zip";
@@ -173,6 +174,11 @@ namespace ValsaLia.Tests.Web
             using (var browser = TestSite.Browser())
             {
                 Assert.Contains("Hello from the example plugin", browser.GetAsync(TestSite.Url("/p/Hello/Hello/Index/")).Result.Content.ReadAsStringAsync().Result);
+            }
+            using (var browser = AdminTests.LoggedIn())
+            {
+                // The menu of the plugin's MenuItem.Config, under 我的应用 in the admin frame, leads to that page.
+                Assert.Matches("<li>我的应用<ul>\\s*<li><a href=\"/p/Hello/Hello/Index/\" target=\"main\">Hello</a>", browser.GetAsync(Admin("")).Result.Content.ReadAsStringAsync().Result);
             }
             Act("Close");
             Assert.True(Restarted(() => Status("/p/Hello/Hello/Index/") == 404), "disabled");
