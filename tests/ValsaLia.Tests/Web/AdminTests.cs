@@ -23,9 +23,10 @@ namespace ValsaLia.Tests.Web
             return "/" + SiteFixture.AdminPath + "/" + path;
         }
 
-        public static HttpClient LoggedIn(string password = SiteFixture.AdminPassword)
+        public static HttpClient LoggedIn(string password = SiteFixture.AdminPassword, int seconds = 180)
         {
             var browser = TestSite.Browser();
+            browser.Timeout = TimeSpan.FromSeconds(seconds);
             var answer = SiteFixture.Post(browser, Admin("login/"), new Dictionary<string, string> { { "account", SiteFixture.AdminName }, { "password", password } });
             Assert.Contains("\"State\":1", answer);
             return browser;

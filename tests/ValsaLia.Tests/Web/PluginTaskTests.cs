@@ -185,9 +185,11 @@ namespace ValsaLia.Tests.Web
             Act("Uninstall");
             Assert.True(Restarted(() =>
             {
+                // Polling starts as the program unloads, and a request that reaches it then gets no answer:
+                // each poll gives up after 15 seconds, not the browser's three minutes that used up the wait.
                 try
                 {
-                    using (var browser = AdminTests.LoggedIn())
+                    using (var browser = AdminTests.LoggedIn(seconds: 15))
                     {
                         var list = browser.GetAsync(Admin("PluginAdmin/Index/")).Result.Content.ReadAsStringAsync().Result;
                         return list.Contains("已安装的插件") && !list.Contains("<td>Hello</td>");
