@@ -128,6 +128,7 @@ namespace ValsaLia.Tests.Web
             var compiled = CodeDomProvider.CreateProvider("CSharp").CompileAssemblyFromFile(options, Path.Combine(source, "HelloPlugin.cs"));
             Assert.False(compiled.Errors.HasErrors);
             File.Copy(Path.Combine(source, "Description.config"), Path.Combine(folder, "Description.config"));
+            File.Copy(Path.Combine(source, "MenuItem.Config"), Path.Combine(folder, "MenuItem.Config"));
             Directory.CreateDirectory(Path.Combine(folder, "Views", "Hello"));
             File.Copy(Path.Combine(source, "Views", "Hello", "Index.cshtml"), Path.Combine(folder, "Views", "Hello", "Index.cshtml"));
             var zip = folder + ".zip";
@@ -174,14 +175,21 @@ namespace ValsaLia.Tests.Web
             {
                 Assert.Contains("Hello from the example plugin", browser.GetAsync(TestSite.Url("/p/Hello/Hello/Index/")).Result.Content.ReadAsStringAsync().Result);
             }
+            using (var browser = AdminTests.LoggedIn())
+            {
+                // The menu of the plugin's MenuItem.Config, under 我的应用 in the admin frame, leads to that page.
+                Assert.Matches("<li>我的应用<ul>\\s*<li><a href=\"/p/Hello/Hello/Index/\" target=\"main\">Hello</a>", browser.GetAsync(Admin("")).Result.Content.ReadAsStringAsync().Result);
+            }
             Act("Close");
             Assert.True(Restarted(() => Status("/p/Hello/Hello/Index/") == 404), "disabled");
             Act("Uninstall");
             Assert.True(Restarted(() =>
             {
+                // Polling starts as the program unloads, and a request that reaches it then gets no answer:
+                // each poll gives up after 15 seconds, not the browser's three minutes that used up the wait.
                 try
                 {
-                    using (var browser = AdminTests.LoggedIn())
+                    using (var browser = AdminTests.LoggedIn(seconds: 15))
                     {
                         var list = browser.GetAsync(Admin("PluginAdmin/Index/")).Result.Content.ReadAsStringAsync().Result;
                         return list.Contains("已安装的插件") && !list.Contains("<td>Hello</td>");
