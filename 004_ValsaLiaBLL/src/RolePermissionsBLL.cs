@@ -13,10 +13,10 @@ namespace ValsaLia.BLL
         private string _Table;
         private DataBaseContext _DbContext;
 
-        public RolePermissionsBLL()
+        public RolePermissionsBLL(DataBaseContext dbContext = null)
         {
             _Table = "pa_role_permissions";
-            _DbContext = DbHelper.DbContext();
+            _DbContext = dbContext ?? DbHelper.DbContext();
         }
 
         public void DeleteByRoleId(int roleId)

@@ -19,7 +19,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         void DeleteRelative()
         {
             new RoleBLL(MvcContext.DbContext).DeleteRelative(MvcContext.DetailId);
-            new RolePermissionsBLL().DeleteByRoleId(MvcContext.DetailId);
+            new RolePermissionsBLL(MvcContext.DbContext).DeleteByRoleId(MvcContext.DetailId);
         }
     }
 }
