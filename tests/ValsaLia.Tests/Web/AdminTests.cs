@@ -72,7 +72,11 @@ namespace ValsaLia.Tests.Web
                 foreach (var screen in new[] { "InfoData/Index/?table=frame8", "Member/Index/", "PluginAdmin/Index/", "TemplateManager/Index/", "FileManager/Index/", "PluginUpgrade/Index/" })
                 {
                     Assert.Contains("href=\"/admin/" + screen + "\"", frame);
-                    Assert.Contains("<title>", Get(browser, Admin(screen)));
+                }
+                foreach (System.Text.RegularExpressions.Match link in System.Text.RegularExpressions.Regex.Matches(frame, "href=\"(/admin/[^\"]*)\" target=\"main\""))
+                {
+                    var answer = browser.GetAsync(TestSite.Url(link.Groups[1].Value)).Result;
+                    Assert.True(answer.IsSuccessStatusCode && !answer.RequestMessage.RequestUri.AbsolutePath.Contains("HttpException"), link.Groups[1].Value);
                 }
                 // Upgrades go by plugin: the menu row's page leads to each installed plugin's.
                 Assert.Contains("<h1>应用升级</h1>", Get(browser, Admin("PluginUpgrade/Index/")));
