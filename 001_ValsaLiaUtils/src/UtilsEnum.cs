@@ -132,10 +132,10 @@ namespace ValsaLia.Utils
     /// </summary>
     public enum ColumnTypeEnum
     {
-        OnePage = 0,
+        Home = 0,
         Data = 1,
-        Home = 2,
-        Link = 3
+        Link = 2,
+        OnePage = 3
     }
 
     /// <summary>
