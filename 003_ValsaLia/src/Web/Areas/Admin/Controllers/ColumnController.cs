@@ -513,8 +513,13 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         {
             var db = MvcContext.DbContext;
             var bll = new ColumnBLL(db);
-            Int32 id = MvcContext.DetailId;
-            bll.DeleteRelative(id);
+            // Delete runs this before it reads the ids, so they are read here the same way.
+            string ids = StringHelper.Unique<int>(MvcContext.Data["ids"], "", true);
+            if (string.IsNullOrEmpty(ids)) ids = StringHelper.Unique<int>(MvcContext.Data["id"], "", true);
+            foreach (var id in ids.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                bll.DeleteRelative(int.Parse(id));
+            }
         }
         #endregion
 
