@@ -87,7 +87,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             // Unknown or missing ids show the error view instead of an empty settings form.
             if (!bll.IsExists(columnid))
             {
-                return View("Error", "无效的Id参数");
+                return View("Error", (object)"无效的Id参数");
             }
             ViewBag.ColumnId = columnid;
             GetRelativeSet(columnid);
