@@ -16,7 +16,7 @@ namespace ValsaLia.BLL
             : base("pa_column_content_set", dbContext)
         {
         }
-        public void Set(NameValueCollection form, CurrentUser currentUser, int columnId)
+        public TipsInfo Set(NameValueCollection form, CurrentUser currentUser, int columnId)
         {
             // A missing record yields null, which becomes 0 and selects the add path below.
             int id = (int?)DbDataBasicMethod.GetField(_DbContext, Table, "id", "ColumnId=" + columnId) ?? 0;
@@ -35,20 +35,22 @@ namespace ValsaLia.BLL
                 IncludeAttachments = true,
                 TableType = TableTypeEnum.普通表
             };
+            TipsInfo tips;
             if (id > 0)
             {
                 EditBLL bll = new EditBLL();
                 context.DetailId = id;
-                bll.Edit(context);
+                tips = bll.Edit(context);
             }
             else
             {
                 AddBLL bll = new AddBLL();
-                bll.Add(context);
+                tips = bll.Add(context);
             }
             // Cached reads from Get(columnId, true) would otherwise keep returning the old
             // settings.
             RemoveCache();
+            return tips;
         }
 
         /// <summary>

@@ -91,6 +91,8 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             }
             ViewBag.ColumnId = columnid;
             GetRelativeSet(columnid);
+            // A column without a content row gets the empty model, so the form still lists the fields.
+            ViewBag.ContentSet = ViewBag.ContentSet ?? JsonHelper.JsonParse<object>(new ColumnContentSetBLL(MvcContext.DbContext).getEmptyModel());
             return View();
         }
 
@@ -115,9 +117,8 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
 
             // This action writes content and SEO settings only. Template settings are left as they
             // are.
-            new ColumnContentSetBLL(db).Set(columnContentDictionary.FormatNameValueCollection(), MvcContext.CurrentUser, columnId);
             new ColumnSeoSetBLL(db).Set(seoDictionary.FormatNameValueCollection(), columnId);
-            return Json(tipsinfo);
+            return Json(new ColumnContentSetBLL(db).Set(columnContentDictionary.FormatNameValueCollection(), MvcContext.CurrentUser, columnId));
         }
 
         #endregion
