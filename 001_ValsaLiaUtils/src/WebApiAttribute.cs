@@ -20,7 +20,7 @@ namespace ValsaLia.Utils
         /// <param name="checkSignature">是否验证签名</param>
         /// <param name="remark">说明</param>
         /// <param name="isPublic">是否公开</param>
-        public WebApiAttribute(string name, string httpMethod, bool checkSignature, string remark, bool isPublic = false)
+        public WebApiAttribute(string name, string httpMethod, bool checkSignature, string remark, bool isPublic = true)
         {
             Name = name;
             HttpMethod = httpMethod;
