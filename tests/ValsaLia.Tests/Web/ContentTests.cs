@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using ValsaLia.Utils.ORM;
 using Xunit;
 
 namespace ValsaLia.Tests.Web
@@ -72,10 +73,10 @@ namespace ValsaLia.Tests.Web
                 "\",\"columnType\":1,\"tableId\":" + TableId(browser) + ",\"xuhao\":1,\"show\":1},\"templateSet\":{\"template\":\"\",\"templateDetail\":\"\"},\"seoSet\":{\"title\":\"\",\"keywords\":\"\",\"description\":\"\"},\"columnContent\":{}}");
         }
 
-        private static string AddArticle(HttpClient browser, string columnId, string title)
+        private static string AddArticle(HttpClient browser, string columnId, string title, string subColumnIds = "")
         {
             return PostJson(browser, Admin("InfoData/InfoAdd/?table=" + Table), "{\"formData\":{\"guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"columnId\":" + columnId + ",\"title\":\"" + title +
-                "\",\"content\":\"正文\",\"thedate\":\"2024-05-06 07:08:09\",\"state\":1},\"seoSet\":{\"Title\":\"\",\"Keywords\":\"\",\"Description\":\"\"},\"templateSet\":{\"TemplateDetail\":\"\"},\"urlSet\":{\"ZdyPath\":\"\",\"ZdyUrl\":\"\"},\"subColumnIds\":[],\"tags\":\"\"}");
+                "\",\"content\":\"正文\",\"thedate\":\"2024-05-06 07:08:09\",\"state\":1},\"seoSet\":{\"Title\":\"\",\"Keywords\":\"\",\"Description\":\"\"},\"templateSet\":{\"TemplateDetail\":\"\"},\"urlSet\":{\"ZdyPath\":\"\",\"ZdyUrl\":\"\"},\"subColumnIds\":[" + subColumnIds + "],\"tags\":\"\"}");
         }
 
         [Fact]
@@ -95,9 +96,15 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("\"State\":1", edited);
                 Assert.Contains("公司动态", Get(browser, Admin("Column/Edit/?id=" + id)));
 
-                var seo = PostJson(browser, Admin("Column/ContentSet/"), "{\"columnId\":" + id + ",\"seoSet\":{\"title\":\"动态标题\",\"keywords\":\"动态\",\"description\":\"公司的动态\"},\"columnContent\":{}}");
+                Post(browser, Admin("Field/Add/"), new Dictionary<string, string> { { "guid", Guid.NewGuid().ToString("N") }, { "tableName", "pa_column_content_set" }, { "name", "intro8" }, { "remark", "简介" }, { "fieldType", "text" }, { "valueType", "nvarchar" }, { "valueLength", "50" }, { "adminCanAdd", "1" }, { "adminCanEdit", "1" } });
+                Assert.Contains("\"Intro8\"", Get(browser, Admin("Column/ContentSet/?id=" + id)));
+                var seo = PostJson(browser, Admin("Column/ContentSet/"), "{\"columnId\":" + id + ",\"seoSet\":{\"title\":\"动态标题\",\"keywords\":\"动态\",\"description\":\"公司的动态\"},\"columnContent\":{\"Guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"Intro8\":\"栏目简介\"}}");
                 Assert.Contains("\"State\":1", seo);
-                Assert.Contains("动态标题", Get(browser, Admin("Column/ContentSet/?id=" + id)));
+                var contentSet = Get(browser, Admin("Column/ContentSet/?id=" + id));
+                Assert.Contains("动态标题", contentSet);
+                Assert.Contains("栏目简介", contentSet);
+                Assert.Contains("Guid参数错误", PostJson(browser, Admin("Column/ContentSet/"), "{\"columnId\":" + id + ",\"seoSet\":{},\"columnContent\":{}}"));
+                Assert.Contains("无效的Id参数", Get(browser, Admin("Column/ContentSet/?id=999999")));
                 Assert.Contains("无效的栏目Id", PostJson(browser, Admin("Column/ContentSet/"), "{\"columnId\":999999,\"seoSet\":{},\"columnContent\":{}}"));
 
                 Assert.Contains("\"State\":1", Post(browser, Admin("Column/SetMultiple/"), new Dictionary<string, string> { { "ids", id }, { "_Target", "true" }, { "target", "_blank" } }));
@@ -105,6 +112,29 @@ namespace ValsaLia.Tests.Web
 
                 Assert.Contains("\"State\":1", Post(browser, Admin("Column/Delete/"), new Dictionary<string, string> { { "id", id } }));
                 Assert.DoesNotContain("\"Id\":" + id + ",", Get(browser, Admin("Column/ListData/")));
+                using (var db = TestDb.Context("valsalia_test"))
+                {
+                    Assert.Null(db.GetField("pa_column_seo_set", "id", "columnId=" + id));
+                    Assert.Null(db.GetField("pa_column_template_set", "id", "columnId=" + id));
+                }
+            }
+        }
+
+        [Fact]
+        public void Column_added_with_the_forms_home_type_lists_as_home_and_serves_the_site_root()
+        {
+            using (var browser = AdminTests.LoggedIn())
+            {
+                var home = Regex.Match(Get(browser, Admin("Column/Add/")), "<option value=\"(\\d+)\">首页</option>").Groups[1].Value;
+                var id = Regex.Match(Get(browser, Admin("Column/ListData/")), "\"Id\":(\\d+),[^{}]*\"ColumnType\":" + home + ",").Groups[1].Value;
+                if (id == "")
+                {
+                    id = Id(PostJson(browser, Admin("Column/ColumnAdd/"), "{\"column\":{\"guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"siteId\":1,\"parentId\":0,\"name\":\"首页\",\"path\":\"\",\"columnType\":" + home +
+                        ",\"tableId\":0,\"xuhao\":0,\"show\":1},\"templateSet\":{\"template\":\"index\",\"templateDetail\":\"\"},\"seoSet\":{\"title\":\"\",\"keywords\":\"\",\"description\":\"\"},\"columnContent\":{}}"));
+                }
+                Assert.Matches("\"Id\":" + id + ",[^{}]*\"_ColumnType\":\"首页\"", Get(browser, Admin("Column/ListData/")));
+                PostJson(browser, Admin("Column/ContentSet/"), "{\"columnId\":" + id + ",\"seoSet\":{\"title\":\"首页八\",\"keywords\":\"\",\"description\":\"\"},\"columnContent\":{\"Guid\":\"" + Guid.NewGuid().ToString("N") + "\"}}");
+                Assert.Contains("<title>首页八</title>", Get(browser, "/"));
             }
         }
 
@@ -162,6 +192,37 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("\"State\":1", Post(browser, Admin("InfoData/Delete/?table=" + Table), new Dictionary<string, string> { { "ids", id } }));
                 Assert.DoesNotContain("改过的文章", Get(browser, Admin("InfoData/PageListData/?table=" + Table)));
                 Assert.Contains("无效的table参数", Get(browser, Admin("InfoData/PageListData/?table=no_such_table")));
+            }
+        }
+
+        [Fact]
+        public void Content_list_page_2_shows_entries_that_are_not_on_page_1()
+        {
+            using (var browser = AdminTests.LoggedIn())
+            {
+                var key = Regex.Match(Get(browser, Admin("InfoData/Index/?table=" + Table)), "q.set\\('(\\w+)', page\\)").Groups[1].Value;
+                var column = Id(AddColumn(browser, "分页栏目", "paging8"));
+                for (int i = 1; i <= 3; i++) AddArticle(browser, column, "分页文章" + i);
+                var list = Admin("InfoData/PageListData/?table=" + Table + "&title=" + Uri.EscapeDataString("分页文章") + "&" + key + "=");
+                var second = Regex.Match(Get(browser, list + "2"), "分页文章\\d").Value;
+                Assert.NotEqual("", second);
+                Assert.DoesNotContain(second, Get(browser, list + "1"));
+            }
+        }
+
+        [Fact]
+        public void Article_in_two_columns_stays_in_both_after_an_edit_from_its_page()
+        {
+            using (var browser = AdminTests.LoggedIn())
+            {
+                var main = Id(AddColumn(browser, "主栏目", "main8"));
+                var extra = Id(AddColumn(browser, "副栏目", "extra8"));
+                var id = Id(AddArticle(browser, main, "两栏文章", extra));
+                var ids = Regex.Match(Get(browser, Admin("InfoData/Edit/?table=" + Table + "&id=" + id)), "subColumnIds = \\[([\\d,]*)\\]").Groups[1].Value;
+                Assert.Contains(extra, ids.Split(','));
+                Assert.Contains("\"State\":1", PostJson(browser, Admin("InfoData/InfoEdit/?table=" + Table), "{\"formData\":{\"id\":" + id + ",\"guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"columnId\":" + main +
+                    ",\"title\":\"两栏文章\",\"content\":\"正文\",\"thedate\":\"2024-05-06 07:08:09\",\"state\":1},\"seoSet\":{\"Title\":\"\",\"Keywords\":\"\",\"Description\":\"\"},\"templateSet\":{\"TemplateDetail\":\"\"},\"urlSet\":{\"ZdyPath\":\"\",\"ZdyUrl\":\"\"},\"subColumnIds\":[" + ids + "],\"tags\":\"\"}"));
+                Assert.Matches("subColumnIds = \\[[\\d,]*\\b" + extra + "\\b", Get(browser, Admin("InfoData/Edit/?table=" + Table + "&id=" + id)));
             }
         }
 
@@ -254,7 +315,15 @@ namespace ValsaLia.Tests.Web
         {
             using (var browser = AdminTests.LoggedIn())
             {
-                Assert.Contains("/Templates/default/", Get(browser, Admin("TemplateManager/Index/")));
+                var index = Get(browser, Admin("TemplateManager/Index/"));
+                Assert.Contains("/Templates/default/", index);
+                var siteId = Regex.Match(index, "data.siteId = '(\\d+)'").Groups[1].Value;
+                foreach (var step in new[] { "AddFile/?name=t8.txt", "AddDirectory/?name=d8", "Rename/?oldName=t8.txt&newName=t9.txt&type=1", "Delete/?name=t9.txt&type=1", "Delete/?name=d8&type=0" })
+                {
+                    var form = new Dictionary<string, string> { { "path", "" }, { "siteId", siteId } };
+                    foreach (var pair in step.Substring(step.IndexOf('?') + 1).Split('&')) form[pair.Split('=')[0]] = pair.Split('=')[1];
+                    Assert.Contains("\"State\":1", Post(browser, Admin("TemplateManager/" + step.Substring(0, step.IndexOf('?'))), form));
+                }
                 Assert.Contains("{\"text\":\"default\"}", Get(browser, Admin("TemplateManager/TemplatesDirectoryList/")));
                 Assert.Contains("/Templates/default/", Get(browser, Admin("TemplateManager/ListData/")));
                 Assert.Contains("当前页面所在站点已切换", Post(browser, Admin("TemplateManager/AddFile/"), new Dictionary<string, string> { { "siteId", "999" }, { "name", "x.cshtml" } }));

@@ -262,6 +262,17 @@ namespace ValsaLia.Tests.Web
         }
 
         [Fact]
+        public void Web_api_list_shows_the_public_methods_but_not_the_admin_only_ones()
+        {
+            using (var browser = AdminTests.LoggedIn())
+            {
+                var list = Get(browser, Admin("WebApiAdmin/ApiList/?pagesize=1000"));
+                Assert.Contains("\"Name\":\"Site.GetList\"", list);
+                Assert.DoesNotContain("\"Name\":\"MemberPermissions.Validate\"", list);
+            }
+        }
+
+        [Fact]
         public void Page_cache_solution_is_added_and_a_repeated_name_is_refused()
         {
             using (var browser = AdminTests.LoggedIn())
