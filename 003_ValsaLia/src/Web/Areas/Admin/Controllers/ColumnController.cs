@@ -87,10 +87,12 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             // Unknown or missing ids show the error view instead of an empty settings form.
             if (!bll.IsExists(columnid))
             {
-                return View("Error", "无效的Id参数");
+                return View("Error", (object)"无效的Id参数");
             }
             ViewBag.ColumnId = columnid;
             GetRelativeSet(columnid);
+            // A column without a content row gets the empty model, so the form still lists the fields.
+            ViewBag.ContentSet = ViewBag.ContentSet ?? JsonHelper.JsonParse<object>(new ColumnContentSetBLL(MvcContext.DbContext).getEmptyModel());
             return View();
         }
 
@@ -115,9 +117,8 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
 
             // This action writes content and SEO settings only. Template settings are left as they
             // are.
-            new ColumnContentSetBLL(db).Set(columnContentDictionary.FormatNameValueCollection(), MvcContext.CurrentUser, columnId);
             new ColumnSeoSetBLL(db).Set(seoDictionary.FormatNameValueCollection(), columnId);
-            return Json(tipsinfo);
+            return Json(new ColumnContentSetBLL(db).Set(columnContentDictionary.FormatNameValueCollection(), MvcContext.CurrentUser, columnId));
         }
 
         #endregion
@@ -513,8 +514,13 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         {
             var db = MvcContext.DbContext;
             var bll = new ColumnBLL(db);
-            Int32 id = MvcContext.DetailId;
-            bll.DeleteRelative(id);
+            // Delete runs this before it reads the ids, so they are read here the same way.
+            string ids = StringHelper.Unique<int>(MvcContext.Data["ids"], "", true);
+            if (string.IsNullOrEmpty(ids)) ids = StringHelper.Unique<int>(MvcContext.Data["id"], "", true);
+            foreach (var id in ids.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                bll.DeleteRelative(int.Parse(id));
+            }
         }
         #endregion
 
