@@ -157,9 +157,9 @@ namespace ValsaLia.Utils.ORM
                             columnLength = 100;
                         }
 
-                        // nvarchar takes at most 4000 as a number; anything longer switches to
-                        // (max), e.g. 5000 gives "(max)".
-                        if (columnLength <= 4000)
+                        // nvarchar takes at most 4000 as a number; anything longer, or -1 (max),
+                        // switches to (max), e.g. 5000 gives "(max)".
+                        if (columnLength > 0 && columnLength <= 4000)
                         {
                             result = "(" + columnLength.ToString() + ")";
                         }
@@ -178,8 +178,8 @@ namespace ValsaLia.Utils.ORM
                         }
 
                         // varchar takes at most 8000 as a number, because each character is a
-                        // single byte here.
-                        if (columnLength <= 8000)
+                        // single byte here; -1 means max.
+                        if (columnLength > 0 && columnLength <= 8000)
                         {
                             result = "(" + columnLength.ToString() + ")";
                         }

@@ -50,8 +50,8 @@ namespace ValsaLia.Tests.Web
                     Assert.Contains("\"State\":1", SiteFixture.Post(admin, "/admin/Field/Add/", Form("guid", "ef2", "tableName", "etest", "name", "grp", "remark", "Group",
                         "fieldType", "select", "valueType", "int", "valueLength", "-1", "datasourceOpen", "1", "datasourceTable", "pa_member_group", "valueField", "id",
                         "textField", "name", "selectDataType", "2", "pagesize", "10", "xuhao", "10")));
-                    Assert.Contains("\"State\":1", SiteFixture.Post(admin, "/admin/Field/Add/", Form("guid", "ef4", "tableName", "etest", "name", "num", "remark", "Num",
-                        "fieldType", "text", "valueType", "int", "valueLength", "-1", "anonymousCanAdd", "1", "adminCanAdd", "1", "xuhao", "11")));
+                    Assert.Contains("\"State\":1", SiteFixture.Post(admin, "/admin/Field/Add/", Form("guid", "ef4", "tableName", "etest", "name", "memo", "remark", "Memo",
+                        "fieldType", "text", "valueType", "nvarchar(max)", "valueLength", "-1", "anonymousCanAdd", "1", "adminCanAdd", "1", "xuhao", "11")));
                     var subTableName = Regex.Matches(Get(admin, "/e/api/index/?method=CommonData.GetList&table=pa_sub_table"), "pa_subtable_\\d+").Cast<Match>().Last().Value;
                     Assert.Contains("\"State\":1", SiteFixture.Post(admin, "/admin/Field/Add/", Form("guid", "ef3", "tableName", subTableName, "name", "spec", "remark", "Spec",
                         "fieldType", "text", "valueType", "nvarchar", "valueLength", "50", "adminCanAdd", "1", "adminCanEdit", "1", "anonymousCanAdd", "1", "xuhao", "1")));
@@ -69,7 +69,7 @@ namespace ValsaLia.Tests.Web
 
         private static string GuestPost(HttpClient browser, string title)
         {
-            return SiteFixture.Post(browser, "/e/InfoData/Add/?table=etest", Form("guid", Guid.NewGuid().ToString("N"), "title", title, "content", "body", "thedate", "2026-01-02 03:04:05"));
+            return SiteFixture.Post(browser, "/e/InfoData/Add/?table=etest", Form("guid", Guid.NewGuid().ToString("N"), "title", title, "content", "body", "thedate", "2026-01-02 03:04:05", "memo", new string('m', 5000)));
         }
 
         private static string Md5(byte[] data)
