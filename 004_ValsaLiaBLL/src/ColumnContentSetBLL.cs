@@ -26,7 +26,7 @@ namespace ValsaLia.BLL
                 // column it already has.
                 form.Add("columnId", columnId.ToString());
             }
-            MvcControllerContext context = new MvcControllerContext(null)
+            MvcControllerContext context = new MvcControllerContext(_DbContext)
             {
                 CurrentUser = currentUser,
                 Data = form,

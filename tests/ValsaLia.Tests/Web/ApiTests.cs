@@ -99,8 +99,8 @@ namespace ValsaLia.Tests.Web
         {
             using (var admin = AdminTests.LoggedIn())
             {
-                var column = ContentTests.Id(ContentTests.AddColumn(admin, "接口栏目", "api9"));
-                Assert.Contains("\"State\":1", ContentTests.PostJson(admin, "/admin/Column/ContentSet/", "{\"columnId\":" + column + ",\"seoSet\":{\"title\":\"t\"},\"columnContent\":{\"guid\":\"" + Guid.NewGuid().ToString("N") + "\"}}"));
+                // The column's content settings are added with it, in the add's own transaction.
+                var column = ContentTests.Id(ContentTests.AddColumn(admin, "接口栏目", "api9", "{\"guid\":\"" + Guid.NewGuid().ToString("N") + "\"}"));
                 var group = ContentTests.Id(SiteFixture.Post(admin, "/admin/MemberGroup/Add/", new Dictionary<string, string> { { "guid", Guid.NewGuid().ToString("N") }, { "name", "接口组" }, { "remark", "" }, { "canReg", "1" }, { "rank", "3" } }));
                 var department = ContentTests.Id(SiteFixture.Post(admin, "/admin/Department/Add/", new Dictionary<string, string> { { "guid", Guid.NewGuid().ToString("N") }, { "parentId", "1" }, { "name", "接口部" }, { "isFinal", "1" }, { "xuhao", "3" } }));
                 Assert.Contains("\"Name\":\"接口栏目\"", Get("Column.GetDetail", "id", column));

@@ -67,10 +67,10 @@ namespace ValsaLia.Tests.Web
             }
         }
 
-        public static string AddColumn(HttpClient browser, string name, string path)
+        public static string AddColumn(HttpClient browser, string name, string path, string columnContent = "{}")
         {
             return PostJson(browser, Admin("Column/ColumnAdd/"), "{\"column\":{\"guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"siteId\":1,\"parentId\":0,\"name\":\"" + name + "\",\"path\":\"" + path +
-                "\",\"columnType\":1,\"tableId\":" + TableId(browser) + ",\"xuhao\":1,\"show\":1},\"templateSet\":{\"template\":\"\",\"templateDetail\":\"\"},\"seoSet\":{\"title\":\"\",\"keywords\":\"\",\"description\":\"\"},\"columnContent\":{}}");
+                "\",\"columnType\":1,\"tableId\":" + TableId(browser) + ",\"xuhao\":1,\"show\":1},\"templateSet\":{\"template\":\"\",\"templateDetail\":\"\"},\"seoSet\":{\"title\":\"\",\"keywords\":\"\",\"description\":\"\"},\"columnContent\":" + columnContent + "}");
         }
 
         private static string AddArticle(HttpClient browser, string columnId, string title, string subColumnIds = "")
