@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using ValsaLia.Common;
+using ValsaLia.DAL;
 using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;
 
@@ -41,6 +42,11 @@ namespace ValsaLia.BLL
                 EditBLL bll = new EditBLL();
                 context.DetailId = id;
                 tips = bll.Edit(context);
+                // A settings row without content fields has nothing to edit, which is no refusal.
+                if (tips.State == 0 && tips.Msg == EditDAL.NothingToEdit)
+                {
+                    tips = new TipsInfo();
+                }
             }
             else
             {

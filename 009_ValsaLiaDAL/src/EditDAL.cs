@@ -8,6 +8,7 @@ namespace ValsaLia.DAL
 {
     public class EditDAL : AddEditBase
     {
+        public const string NothingToEdit = "没有可编辑的字段!";
         /// <summary>
         /// 读取表输入框获取的数据，返回提示信息
         /// 请用SqlText传SqlCondition 注入代码格式，不然要注入两遍条件
@@ -57,7 +58,7 @@ namespace ValsaLia.DAL
             if (_DbKeyValueList.Count == 0)
             {
                 result.State = 0;
-                result.Msg = "没有可编辑的字段!";
+                result.Msg = NothingToEdit;
                 return result;
             }
 
