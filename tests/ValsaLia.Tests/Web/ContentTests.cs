@@ -97,13 +97,14 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("公司动态", Get(browser, Admin("Column/Edit/?id=" + id)));
                 Assert.Contains("\"id\":" + id + ",", Get(browser, "/e/Column/GetList/?tableId=" + TableId(browser) + "&uid=1"));
 
-                var contentId = "";
+                string contentId = "", page = "";
                 foreach (var title in new[] { "栏目标题", "栏目新标题" })
                 {
                     Assert.Contains("\"State\":1", PostJson(browser, Admin("Column/ContentSet/"), "{\"columnId\":" + id + ",\"seoSet\":{\"title\":\"" + title + "\"},\"columnContent\":{" + contentId + "\"Guid\":\"" + Guid.NewGuid().ToString("N") + "\"}}"));
-                    contentId = "\"Id\":" + Regex.Match(Get(browser, Admin("Column/ContentSet/?id=" + id)), "columnContent: \\{[^}]*\"Id\":(\\d+)").Groups[1].Value + ",";
+                    page = Get(browser, Admin("Column/ContentSet/?id=" + id));
+                    contentId = "\"Id\":" + Regex.Match(page, "columnContent: \\{[^}]*\"Id\":(\\d+)").Groups[1].Value + ",";
                 }
-                Assert.Contains("栏目新标题", Get(browser, Admin("Column/ContentSet/?id=" + id)));
+                Assert.Contains("栏目新标题", page);
                 Post(browser, Admin("Field/Add/"), new Dictionary<string, string> { { "guid", Guid.NewGuid().ToString("N") }, { "tableName", "pa_column_content_set" }, { "name", "intro8" }, { "remark", "简介" }, { "fieldType", "text" }, { "valueType", "nvarchar" }, { "valueLength", "50" }, { "adminCanAdd", "1" }, { "adminCanEdit", "1" } });
                 Assert.Contains("\"Intro8\"", Get(browser, Admin("Column/ContentSet/?id=" + id)));
                 var seo = PostJson(browser, Admin("Column/ContentSet/"), "{\"columnId\":" + id + ",\"seoSet\":{\"title\":\"动态标题\",\"keywords\":\"动态\",\"description\":\"公司的动态\"},\"columnContent\":{" + contentId + "\"Guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"Intro8\":\"栏目简介\"}}");
