@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
@@ -340,7 +341,19 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("当前页面所在站点已切换", Post(browser, Admin("TemplateManager/AddFile/"), new Dictionary<string, string> { { "siteId", "999" }, { "name", "x.cshtml" } }));
 
                 Assert.Contains("模板安装", Get(browser, Admin("FileManager/TemplateInstall/")));
-                Assert.Contains("\"State\":1", Post(browser, Admin("FileManager/ClearTemp/"), new Dictionary<string, string> { { "expire", "60" } }));
+                // ClearTemp counts hours: with 1, what under /upload/~temp/ is two hours old goes (Mono dates it by its write time) and a new file stays
+                var temp = Path.Combine(Environment.GetEnvironmentVariable("VALSALIA_TEST_SITE_ROOT"), "Upload", "~temp");
+                var oldDirectory = Directory.CreateDirectory(Path.Combine(temp, "old8")).FullName;
+                var oldFile = Path.Combine(temp, "old8.txt");
+                var newFile = Path.Combine(temp, "new8.txt");
+                File.WriteAllText(oldFile, "old");
+                File.WriteAllText(Path.Combine(oldDirectory, "in.txt"), "old");
+                File.WriteAllText(newFile, "new");
+                File.SetLastWriteTime(oldFile, DateTime.Now.AddHours(-2));
+                Directory.SetLastWriteTime(oldDirectory, DateTime.Now.AddHours(-2));
+                Assert.Contains("\"State\":1", Post(browser, Admin("FileManager/ClearTemp/"), new Dictionary<string, string> { { "expire", "1" } }));
+                Assert.True(PluginTaskTests.Within(10, () => !File.Exists(oldFile) && !Directory.Exists(oldDirectory)));
+                Assert.True(File.Exists(newFile));
                 Assert.Contains("\"Name\":\"Templates\"", Get(browser, Admin("FileManager/ListData/")));
                 Assert.Contains("请选择要删除的文件或文件夹！", Post(browser, Admin("FileManager/Delete/"), new Dictionary<string, string> { { "name", "" } }));
             }

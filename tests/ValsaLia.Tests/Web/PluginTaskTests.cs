@@ -28,7 +28,7 @@ namespace ValsaLia.Tests.Web
             return TestDb.Context("valsalia_test");
         }
 
-        private static bool Within(int seconds, Func<bool> done)
+        internal static bool Within(int seconds, Func<bool> done)
         {
             for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(500))
             {

@@ -57,7 +57,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         /// <summary>
         /// 清空临时目录
         /// </summary>
-        /// <param name="expire">文件超时时间，单位分种，小于等于0，则清理所有临时文件</param>
+        /// <param name="expire">文件超时时间，单位小时，小于等于0，则按10小时</param>
         /// <returns></returns>
         [HttpPost]
         public JsonResult ClearTemp(int expire)
