@@ -49,10 +49,13 @@ namespace ValsaLia.Utils.BLL
 
                         ti = deleteChild(parentTable, id);
                     }
-                    _DbContext.DbSet<T>().Delete(id);
+                    if (ti.State == 1)
+                    {
+                        _DbContext.DbSet<T>().Delete(id);
+                    }
                 }
 
-                if (Executed != null)
+                if (ti.State == 1 && Executed != null)
                 {
                     ti = Executed(model);
                 }
