@@ -181,7 +181,7 @@ namespace ValsaLia.Utils.BLL
         {
             foreach (ModelFieldMapped searchOpation in _DbContext.DbSet<T>().ModelFieldMappingList.Where(c => c.IsSearchMapped))
             {
-                string paramValue = form[searchOpation.PropertyName];
+                string paramValue = form[searchOpation.PropertyName] ?? "";
                 if (searchOpation.SearchMappedDescriptor.SearchIgnoreEmpty && string.IsNullOrEmpty(paramValue))
                 {
                     continue;
