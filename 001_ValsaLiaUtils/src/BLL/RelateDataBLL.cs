@@ -105,9 +105,9 @@ namespace ValsaLia.Utils.BLL
             {
                 return new List<subModelType>();
             }
-            // Example: relateKey "Id" with values 3, 7, 9 gives "Id in 3,7,9". The ints are joined
+            // Example: relateKey "Id" with values 3, 7, 9 gives "Id in (3,7,9)". The ints are joined
             // straight into the text rather than bound as parameters.
-            string newRelateValue = relateKey + " in " + String.Join(",", valueList);
+            string newRelateValue = relateKey + " in (" + String.Join(",", valueList) + ")";
             string newSqlCondition = newRelateValue;
             if (!string.IsNullOrEmpty(sqlCondition))
             {
