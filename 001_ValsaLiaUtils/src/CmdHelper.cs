@@ -28,11 +28,12 @@ namespace ValsaLia.Utils
             try
             {
                 process.Start();
-                outPut = process.StandardOutput.ReadToEnd();
-                error = process.StandardError.ReadToEnd();
                 // Sends exit on standard input so an interactive shell ends instead of waiting for
                 // input.
                 process.StandardInput.WriteLine("exit");
+                var errorTask = process.StandardError.ReadToEndAsync();
+                outPut = process.StandardOutput.ReadToEnd();
+                error = errorTask.Result;
                 process.WaitForExit();
             }
             catch(Exception ex)
@@ -63,6 +64,8 @@ namespace ValsaLia.Utils
             try
             {
                 process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 process.StandardInput.WriteLine("exit");
                 process.WaitForExit();
             }
@@ -102,6 +105,8 @@ namespace ValsaLia.Utils
                 // -x turns off sqlcmd scripting-variable substitution, so $( ) text in the script
                 // is left as written.
                 cmdString += " -x";
+                // -r0 sends error messages of severity 11 or higher to standard error.
+                cmdString += " -r0";
                 string outPut;
                 string error;
                 ProcessStartInfo processStartInfo = new ProcessStartInfo { FileName = "sqlcmd.exe", Arguments = cmdString };
