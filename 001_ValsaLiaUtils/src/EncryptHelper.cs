@@ -166,7 +166,7 @@ namespace ValsaLia.Utils
                 byte[] tempKey, tempIV;
                 if (key.Length < 8)
                 {
-                    for (var i = 0; i < 8 - key.Length; key += "0", i++) ;
+                    key = key.PadRight(8, '0');
                 }
                 tempKey = Encoding.UTF8.GetBytes(key.Substring(0, 8));
                 tempIV = Encoding.UTF8.GetBytes(key.Insert(0, "w").Substring(0, 8));
@@ -201,14 +201,14 @@ namespace ValsaLia.Utils
                 byte[] buffer = Convert.FromBase64String(EncValue);
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    if (key == null)
+                    if (string.IsNullOrEmpty(key))
                     {
                         key = "ValsaLia";
                     }
-                    //如果小于8位 则使用固定值
+                    //如果小于8位 则用0补足
                     if (key.Length < 8)
                     {
-                        key = "ValsaLia";
+                        key = key.PadRight(8, '0');
                     }
                     byte[] tempKey, tempIV;
                     tempKey = Encoding.UTF8.GetBytes(key.Substring(0, 8));
