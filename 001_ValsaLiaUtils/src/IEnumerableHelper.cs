@@ -103,7 +103,7 @@ namespace ValsaLia.Utils
                 if (subList.Count() > 0)
                 {
                     hashSet.Add(parent.value);
-                    foreach (var subItem in subList)
+                    foreach (var subItem in subList.Reverse())
                     {
                         hashSet.Add(subItem);
                     }
@@ -148,7 +148,7 @@ namespace ValsaLia.Utils
                 if (subList.Count() > 0)
                 {
                     list.Add(parent.label);
-                    foreach (var subItem in subList)
+                    foreach (var subItem in subList.Reverse())
                     {
                         list.Add(subItem);
                     }

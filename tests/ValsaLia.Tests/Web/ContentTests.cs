@@ -166,6 +166,13 @@ namespace ValsaLia.Tests.Web
                 var list = Get(browser, Admin("Column/ListData/"));
                 Assert.Matches("\"Id\":" + parent + ",[^{]*\"Xuhao\":7", list);
                 Assert.Contains("\"Id\":" + child + ",\"SiteId\":1,\"ParentId\":" + parent + ",", Get(browser, Admin("Column/ListData/?parentId=" + parent)));
+
+                // Four levels deep, the path option lists the ancestors from the top down.
+                var grand = Id(AddColumn(browser, "孙栏目", "grand8"));
+                var great = Id(AddColumn(browser, "曾孙栏目", "great8"));
+                Post(browser, Admin("CommonMethod/Transfer/?table=pa_column"), new Dictionary<string, string> { { "ids", grand }, { "targetId", child } });
+                Post(browser, Admin("CommonMethod/Transfer/?table=pa_column"), new Dictionary<string, string> { { "ids", great }, { "targetId", grand } });
+                Assert.Contains(">父栏目>子栏目>孙栏目>曾孙栏目\"", Get(browser, Admin("Column/GetColumnPathOptions/?value=" + great)));
             }
         }
 
