@@ -206,8 +206,8 @@ namespace ValsaLia.Utils
             watermarkImagePath = IOHelper.MapPath(watermarkImagePath);
             if (!File.Exists(watermarkImagePath))
                 return imagePath;
-            // Positions outside 2 to 9 fall back to 9.
-            if (posiotion > 9 || posiotion <= 1)
+            // Positions outside 1 to 9 fall back to 9.
+            if (posiotion > 9 || posiotion < 1)
                 posiotion = 9;
             // Alpha is kept in 1 to 10. It is divided by 10 into the watermark's opacity, so 2
             // gives 0.2.

@@ -45,8 +45,8 @@ namespace ValsaLia.Utils
             set
             {
                 _Posiotion = value;
-                // Same range as BuildWatermark: values outside 2 to 9 become 9.
-                if (_Posiotion > 9 || _Posiotion <= 1)
+                // Same range as BuildWatermark: values outside 1 to 9 become 9.
+                if (_Posiotion > 9 || _Posiotion < 1)
                     _Posiotion = 9;
             }
         }
