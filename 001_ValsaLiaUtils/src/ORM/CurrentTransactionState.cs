@@ -16,9 +16,9 @@ namespace ValsaLia.Utils.ORM
         /// </summary>
         Beign = 1,
         /// <summary>
-        /// 已提交为1
+        /// 已提交为3
         /// </summary>
-        Commited = 1,
+        Commited = 3,
         /// <summary>
         /// 已回滚为2
         /// </summary>
