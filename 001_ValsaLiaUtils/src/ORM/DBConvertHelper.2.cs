@@ -38,9 +38,8 @@ namespace ValsaLia.Utils.ORM
         {
             var key = parameterInfo.Key;
             var value = parameterInfo.Value;
-            // A null value becomes an empty string, so it takes the default branch as a string
-            // parameter rather than DBNull.
-            if (value == null) value = "";
+            // A null value becomes DBNull, so it takes the default branch and is sent as NULL.
+            if (value == null) value = DBNull.Value;
             // Keys without a leading "@" get one. An empty key throws at Substring.
             if (key.Substring(0, 1) != "@") key = "@" + key;
             DbParameter parameter = null;
@@ -142,9 +141,16 @@ namespace ValsaLia.Utils.ORM
                     }
                     break;
                 default:
-                    // The default case always builds a SqlParameter, even for Access. Size is
-                    // applied only in this branch.
-                    parameter = new SqlParameter(key, value);
+                    // The default case builds an OleDbParameter for Access and a SqlParameter
+                    // otherwise. Size is applied only in this branch.
+                    if (dataBaseType == DataBaseType.Access)
+                    {
+                        parameter = new OleDbParameter(key, value);
+                    }
+                    else
+                    {
+                        parameter = new SqlParameter(key, value);
+                    }
                     if (parameterInfo.Size > 0)
                     {
                         parameter.Size = parameterInfo.Size;
@@ -241,6 +247,7 @@ namespace ValsaLia.Utils.ORM
             catch
             {
                 dr.Close();
+                throw;
             }
             return dyn;
         }
@@ -272,6 +279,7 @@ namespace ValsaLia.Utils.ORM
             catch
             {
                 dr.Close();
+                throw;
             }
             return model;
         }
@@ -305,6 +313,7 @@ namespace ValsaLia.Utils.ORM
             catch
             {
                 dr.Close();
+                throw;
             }
             return list;
         }
@@ -336,6 +345,7 @@ namespace ValsaLia.Utils.ORM
             catch
             {
                 dr.Close();
+                throw;
             }
             return list;
         }
@@ -394,9 +404,8 @@ namespace ValsaLia.Utils.ORM
                     return booleanValue;
                 case "datetime":
                     DateTime dateTimeValue;
-                    // A null or unparsable date becomes the current time, not a null or minimum
-                    // value.
-                    if (!DateTime.TryParse(value.ToString(), out dateTimeValue)) dateTimeValue = DateTime.Now;
+                    // A null or unparsable date becomes null.
+                    if (!DateTime.TryParse(value.ToString(), out dateTimeValue)) return null;
                     return dateTimeValue;
                 default:
                     return value;
