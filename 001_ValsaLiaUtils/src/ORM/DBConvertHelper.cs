@@ -32,8 +32,8 @@ namespace ValsaLia.Utils.ORM
         }
         /// <summary>
         /// Picks the provider type from the value's runtime type name, matched case-sensitively
-        /// against the labels below. A null value is sent as an empty string rather than DBNull, so
-        /// it lands in the default branch.
+        /// against the labels below. A null value is sent as DBNull, so it lands in the default
+        /// branch.
         /// </summary>
         private static DbParameter GetDbParameter(DbParameterInfo parameterInfo, DataBaseType dataBaseType)
         {
@@ -41,7 +41,7 @@ namespace ValsaLia.Utils.ORM
             var paramValue = parameterInfo.Value;
             if (paramValue == null)
             {
-                paramValue = string.Empty;
+                paramValue = DBNull.Value;
             }
             // A name without a leading @ gets one, so "id" becomes "@id". An empty name throws
             // here, because Substring(0, 1) needs at least one character.
@@ -151,7 +151,14 @@ namespace ValsaLia.Utils.ORM
                 default:
                     // Every other type, strings and booleans included, gets its type inferred from
                     // the value. A Size above zero fixes the length.
-                    param = new SqlParameter(paramName, paramValue);
+                    if (dataBaseType == DataBaseType.Access)
+                    {
+                        param = new OleDbParameter(paramName, paramValue);
+                    }
+                    else
+                    {
+                        param = new SqlParameter(paramName, paramValue);
+                    }
                     //Access里面有长文本的变量，需要定义长度
                     if (parameterInfo.Size > 0) param.Size = parameterInfo.Size;
                     break;
@@ -210,8 +217,8 @@ namespace ValsaLia.Utils.ORM
         }
         /// <summary>
         /// Reads only the first row and then closes the reader. Returns null when the reader is
-        /// null, closed or has no rows, and also when reading fails, since the catch swallows the
-        /// error.
+        /// null, closed or has no rows. When reading fails the reader is closed and the error is
+        /// rethrown.
         /// </summary>
         public static dynamic ConvertToDynamic(IDataReader dr)
         {
@@ -234,6 +241,7 @@ namespace ValsaLia.Utils.ORM
             {
                 //必须调用close
                 dr.Close();
+                throw;
             }
             return m;
         }
@@ -263,12 +271,13 @@ namespace ValsaLia.Utils.ORM
             {
                 //必须调用close
                 dr.Close();
+                throw;
             }
             return t;
         }
         /// <summary>
-        /// Reads every row and then closes the reader. On an error the rows read so far are
-        /// returned and the exception is swallowed.
+        /// Reads every row and then closes the reader. On an error the reader is closed and the
+        /// exception is rethrown.
         /// </summary>
         public static IEnumerable<ExpandoObject> ConvertToList(IDataReader dr)
         {
@@ -291,6 +300,7 @@ namespace ValsaLia.Utils.ORM
             {
                 //必须调用close
                 dr.Close();
+                throw;
             }
             return list;
         }
@@ -320,6 +330,7 @@ namespace ValsaLia.Utils.ORM
             {
                 //必须调用close
                 dr.Close();
+                throw;
             }
           
             return list;
