@@ -354,7 +354,7 @@ namespace ValsaLia.Utils.ORM
         public void CreateTable(string name, IEnumerable<TableColumnInfo> dataColumnInfoList)
         {
             var sb = new StringBuilder();
-            sb.Append("create table [" + name + "]([id] [int]  primary key ID(1,1) NOT NULL");
+            sb.Append("create table [" + name + "]([id] AUTOINCREMENT(1,1) primary key NOT NULL");
             var dataCI = new TableColumnInfoTransform();
             dataCI.DateTimeDefault = "now()";
             foreach (var item in dataColumnInfoList)
@@ -426,10 +426,17 @@ namespace ValsaLia.Utils.ORM
             var sql = $"alter table [{table}] drop constraint " + field;
             try
             {
-                this.Execute(sql, null);
+                CreateCommand();
+                _Command.CommandText = sql;
+                _Command.ExecuteNonQuery();
+                EndCommand();
             }
             catch
             {
+                if (_Command != null)
+                {
+                    EndCommand();
+                }
             }
         }
     }
