@@ -31,10 +31,10 @@ namespace ValsaLia.Utils.ORM
             string sqlNew = null;
             try
             {
-                // The script is split on lines that start with GO, with at most one whitespace
-                // character on each side. For example "A\nGO\nB" runs as the two batches "A" and
-                // "B".
-                foreach (string sql in Regex.Split(sqlScript.Trim(), "^\\s?GO\\s?", RegexOptions.Multiline))
+                // The script is split on lines that start with GO as a whole word, with at most one
+                // whitespace character on each side. For example "A\nGO\nB" runs as the two batches
+                // "A" and "B".
+                foreach (string sql in Regex.Split(sqlScript.Trim(), "^\\s?GO\\b\\s?", RegexOptions.Multiline))
                 {
                     sqlNew = sql.Trim();
                     if (sqlNew.StartsWith("/*"))
@@ -58,6 +58,11 @@ namespace ValsaLia.Utils.ORM
                 if (!isTran) dbContext.TransactionRollback();
                 // Only the message is kept. The SQL error number and stack are lost.
                 throw new Exception(sqle.Message);
+            }
+            catch (Exception)
+            {
+                if (!isTran) dbContext.TransactionRollback();
+                throw;
             }
         }
         #endregion
@@ -355,29 +360,31 @@ namespace ValsaLia.Utils.ORM
         public static void CopyTable(this DataBaseContext dbContext, string sourceTable, string targetTable, bool copyData = false)
         {
             var schema = dbContext.Schema;
+            // Each "]" is doubled so a name cannot close the bracket early. The schema and the
+            // table name are bracketed apart.
+            var quotedSourceTable = (sourceTable ?? "").Replace("]", "]]");
+            var quotedTargetTable = (targetTable ?? "").Replace("]", "]]");
+            var sourcePrefix = string.IsNullOrEmpty(schema) ? "" : "[" + schema.Replace("]", "]]") + "].";
+            var targetPrefix = string.IsNullOrEmpty(schema) ? "[dbo]." : sourcePrefix;
             if (!string.IsNullOrEmpty(schema))
             {
                 sourceTable = schema + "." + sourceTable;
                 targetTable = schema + "." + targetTable;
             }
-            // Each "]" is doubled so a name cannot close the bracket early. Any "schema." prefix
-            // added above ends up inside the brackets as part of the name.
-            var quotedSourceTable = (sourceTable ?? "").Replace("]", "]]");
-            var quotedTargetTable = (targetTable ?? "").Replace("]", "]]");
             // SELECT INTO with "where 1=2" copies only the column layout and no rows. Either way,
-            // the target is always created under dbo.
-            var sql = "select * into [dbo].[" + quotedTargetTable + "]  from [" + quotedSourceTable + "]";
+            // the target is created under dbo when no Schema is set.
+            var sql = "select * into " + targetPrefix + "[" + quotedTargetTable + "]  from " + sourcePrefix + "[" + quotedSourceTable + "]";
             if (!copyData) sql += " where 1=2";
             DbDataBasicMethod.Execute(dbContext, sql);
 
             // The source must have a column named id. SELECT INTO copies no primary key, so one is
             // added here on id.
-            sql = "ALTER TABLE [dbo].[" + quotedTargetTable + "] ADD CONSTRAINT [PK_" + quotedTargetTable + "_id] PRIMARY KEY(id)";
+            sql = "ALTER TABLE " + targetPrefix + "[" + quotedTargetTable + "] ADD CONSTRAINT [PK_" + quotedTargetTable + "_id] PRIMARY KEY(id)";
             DbDataBasicMethod.Execute(dbContext, sql);
             var qhDbContext = dbContext.DbInstance;
-            // The schema read uses targetTable, which already carries the schema prefix, and
-            // GetSchemaTable adds it again.
-            var dtTargetTable = GetSchemaTable(dbContext, targetTable);
+            // The schema read uses targetTable, which already carries the schema prefix, so the
+            // instance is called directly.
+            var dtTargetTable = qhDbContext.GetSchemaTable(targetTable);
             for (int i = 0; i < dtTargetTable.Columns.Count; i++)
             {
                 var dataColumn = dtTargetTable.Columns[i];
@@ -432,9 +439,9 @@ namespace ValsaLia.Utils.ORM
                 }
                 if (tableColumn != null)
                 {
-                    // targetTable already holds the schema prefix, and AlterColumnDefaultValue
-                    // prefixes it a second time.
-                    dbContext.AlterColumnDefaultValue(targetTable, tableColumn);
+                    // targetTable already holds the schema prefix, so the instance is called
+                    // directly.
+                    qhDbContext.AlterColumnDefaultValue(targetTable, tableColumn);
                 }
             }
         }
@@ -455,15 +462,13 @@ namespace ValsaLia.Utils.ORM
             {
                 table = schema + "." + table;
             }
-            // The cache key uses the schema-prefixed name, but includeId is not part of the key.
-            // The first call's choice is returned for 600 seconds, whichever includeId later
-            // callers pass.
-            string cacheKey = "TableFields_" + table;
+            // The cache key uses the schema-prefixed name, with "_id" added when includeId is
+            // true.
+            string cacheKey = "TableFields_" + table + (includeId ? "_id" : "");
             if (CacheHelper.Contains(cacheKey)) return CacheHelper.Get<IEnumerable<string>>(cacheKey);
             List<string> fields = new List<string>();
-            // The table is prefixed again here by GetSchemaTable, so with a schema set it becomes
-            // "schema.schema.table".
-            DataTable schemaTable = dbContext.GetSchemaTable(table);
+            // The table already holds the schema prefix, so the instance is called directly.
+            DataTable schemaTable = dbContext.DbInstance.GetSchemaTable(table);
             for (int i = 0; i < schemaTable.Columns.Count; i++)
             {
                 var columnName = schemaTable.Columns[i].ColumnName;
@@ -488,6 +493,7 @@ namespace ValsaLia.Utils.ORM
             // key written by GetTableFields.
             var cacheKey = "TableFields_" + table;
             if (CacheHelper.Contains(cacheKey)) CacheHelper.Remove(cacheKey);
+            if (CacheHelper.Contains(cacheKey + "_id")) CacheHelper.Remove(cacheKey + "_id");
         }
         #endregion
     }
