@@ -32,10 +32,10 @@ namespace ValsaLia.Utils.ORM
                 string s = null;
                 try
                 {
-                    // The pattern is multiline, so GO splits only where it starts a line, with at
-                    // most one whitespace character before and after it. For example, "A\nGO\nB"
-                    // gives the batches "A" and "B", while "SELECT 1 GO" stays whole.
-                    foreach (var v in System.Text.RegularExpressions.Regex.Split(sqlScript.Trim(), "^\\s?GO\\s?", System.Text.RegularExpressions.RegexOptions.Multiline))
+                    // The pattern is multiline, so GO splits only where it starts a line as a whole
+                    // word, with at most one whitespace character before and after it. For example,
+                    // "A\nGO\nB" gives the batches "A" and "B", while "SELECT 1 GO" stays whole.
+                    foreach (var v in System.Text.RegularExpressions.Regex.Split(sqlScript.Trim(), "^\\s?GO\\b\\s?", System.Text.RegularExpressions.RegexOptions.Multiline))
                     {
                         s = v.Trim();
                         if (s.StartsWith("/*"))
@@ -63,12 +63,20 @@ namespace ValsaLia.Utils.ORM
                 {
                     // Only the transaction opened here is rolled back. The SqlException comes back
                     // out as a plain Exception with the same message, so callers cannot read its
-                    // SQL error number. Other exception types are not caught in this method.
+                    // SQL error number. Other exception types are rethrown as they are.
                     if (!isBeginTran)
                     {
                         dbContext.TransactionRollback();
                     }
                     throw new Exception(ex.Message);
+                }
+                catch (Exception)
+                {
+                    if (!isBeginTran)
+                    {
+                        dbContext.TransactionRollback();
+                    }
+                    throw;
                 }
             }
         }
@@ -271,18 +279,20 @@ namespace ValsaLia.Utils.ORM
         public static void CopyTable(this DataBaseContext dbContext, string sourceTable, string targetTable, bool copyData = false)
         {
             var schema = dbContext.Schema;
+            var sourcePrefix = "";
+            var targetPrefix = "[dbo].";
             if (!string.IsNullOrEmpty(schema))
             {
-                sourceTable = schema + "." + sourceTable;
-                targetTable = schema + "." + targetTable;
+                sourcePrefix = "[" + EscapeIdentifier(schema) + "].";
+                targetPrefix = sourcePrefix;
             }
-            string sql = "select * into [dbo].[" + EscapeIdentifier(targetTable) + "]  from [" + EscapeIdentifier(sourceTable) + "]"; ;
+            string sql = "select * into " + targetPrefix + "[" + EscapeIdentifier(targetTable) + "]  from " + sourcePrefix + "[" + EscapeIdentifier(sourceTable) + "]"; ;
             //仅仅复制表结构，不复制数据
             if(!copyData)
                 sql += " where 1=2";
             DbDataBasicMethod.Execute(dbContext,sql);
             //设置主键
-            sql = "ALTER TABLE [dbo].[" + EscapeIdentifier(targetTable) + "] ADD CONSTRAINT [PK_" + EscapeIdentifier(targetTable) + "_id] PRIMARY KEY(id)";
+            sql = "ALTER TABLE " + targetPrefix + "[" + EscapeIdentifier(targetTable) + "] ADD CONSTRAINT [PK_" + EscapeIdentifier(targetTable) + "_id] PRIMARY KEY(id)";
             DbDataBasicMethod.Execute(dbContext, sql);
             var dbInstance = dbContext.DbInstance;
             var dbSchemaTable = dbContext.GetSchemaTable(targetTable);
@@ -364,7 +374,7 @@ namespace ValsaLia.Utils.ORM
                 return CacheHelper.Get<IEnumerable<string>>(cacheKey);
             }
             var list = new List<string>();
-            var dbSchemaTable = dbContext.GetSchemaTable(table);
+            var dbSchemaTable = dbContext.DbInstance.GetSchemaTable(table);
             for (var i = 0; i < dbSchemaTable.Columns.Count; i++)
             {
                 var column = dbSchemaTable.Columns[i];
