@@ -180,7 +180,7 @@ namespace ValsaLia.Utils.ORM
 
             // The result is 1 when at least one row matches and 0 otherwise. Any other value is
             // treated as not found.
-            string sql = "if exists(select top 1 * from [" + tableName + "] " + BuildSqlHelper.FormatCondition(condition) + ") select 1 else select 0";
+            string sql = "if exists(select top 1 * from " + (string.IsNullOrEmpty(_Schema) ? "" : "[" + _Schema + "].") + "[" + _TableName + "] " + BuildSqlHelper.FormatCondition(condition) + ") select 1 else select 0";
             var count = SqlMapper.ExecuteScalar<int>(_IDbConnection, sql, param, _IDbTransaction, commandTimeout: _CommandTimeout);
             DisposeDbParamter();
 
@@ -413,9 +413,9 @@ namespace ValsaLia.Utils.ORM
                 tableName = _Schema + "." + tableName;
             }
 
-            // The qualified name is wrapped in a single pair of brackets, as in [schema.table].
+            // The schema and table are bracketed separately, as in [schema].[table].
             // This is the same form used by IsExists and the condition-based Delete.
-            string sql = "delete from [" + tableName + "] where [id]=@id";
+            string sql = "delete from " + (string.IsNullOrEmpty(_Schema) ? "" : "[" + _Schema + "].") + "[" + _TableName + "] where [id]=@id";
 
             return SqlMapper.Execute(_IDbConnection, sql, new { id = id }, _IDbTransaction, _CommandTimeout);
         }
@@ -444,7 +444,7 @@ namespace ValsaLia.Utils.ORM
                 tableName = _Schema + "." + tableName;
             }
 
-            string sql = "delete from [" + tableName + "] " + condition;
+            string sql = "delete from " + (string.IsNullOrEmpty(_Schema) ? "" : "[" + _Schema + "].") + "[" + _TableName + "] " + condition;
 
             return SqlMapper.Execute(_IDbConnection, sql, param, _IDbTransaction, _CommandTimeout);
         }
@@ -473,7 +473,7 @@ namespace ValsaLia.Utils.ORM
                 tableName = _Schema + "." + tableName;
             }
 
-            string sql = "update [" + tableName + "] set [" + field + "]=@field " + condition;
+            string sql = "update " + (string.IsNullOrEmpty(_Schema) ? "" : "[" + _Schema + "].") + "[" + _TableName + "] set [" + field + "]=@field " + condition;
             // Holds only when both the caller argument and the shared parameters are null. In that
             // case a fresh set is created that carries just @field.
             if (param == null)//无参数转字段参数
@@ -482,7 +482,7 @@ namespace ValsaLia.Utils.ORM
                 param.Add("field", fieldValue);
 
             }
-            else if (param.ParameterNames.Where(c => c.Equals(field, System.StringComparison.OrdinalIgnoreCase)).FirstOrDefault() == null)//有参数，但不存在对应的参数（转字段参数）
+            else if (param.ParameterNames.Where(c => c.Equals("field", System.StringComparison.OrdinalIgnoreCase)).FirstOrDefault() == null)//有参数，但不存在对应的参数（转字段参数）
             {
                 param.Add("field", fieldValue);
             }
