@@ -239,7 +239,7 @@ namespace ValsaLia.Utils.ORM
         {
             var strSql = new StringBuilder();
             strSql.Append(
-                "create table [dbo].[" + name + "]([id] [int] primary key ID(1,1) NOT NULL");
+                "create table [dbo].[" + name + "]([id] [int] primary key IDENTITY(1,1) NOT NULL");
             var transform = new TableColumnInfoTransform();
             foreach (var tableColumnInfo in tableColumnInfoList)
             {
