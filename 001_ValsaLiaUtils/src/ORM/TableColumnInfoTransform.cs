@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace ValsaLia.Utils.ORM
 {
@@ -270,12 +271,12 @@ namespace ValsaLia.Utils.ORM
                     }
             }
 
-            // Date and Time are not in the switch above, so their defaults pass through unquoted
-            // as given.
+            // Date and Time are not in the switch above, so their defaults are quoted by
+            // FormatFieldValue as given.
             columnDefaultValue = FormatFieldValue(columnDefaultValue, dbDataType);
-            // Numeric results come back boxed and are printed with ToString, so a Decimal default
-            // of "abc" becomes "Default (0)".
-            result = " Default (" + columnDefaultValue?.ToString() + ")";
+            // Numeric results come back boxed and are printed with the invariant culture, so a
+            // Decimal default of "abc" becomes "Default (0)".
+            result = " Default (" + Convert.ToString(columnDefaultValue, CultureInfo.InvariantCulture) + ")";
             return result;
         }
 
@@ -357,13 +358,22 @@ namespace ValsaLia.Utils.ORM
                     else
                     {
                         DateTime dateTimeResult = DateTime.Now;
-                        // When parsing fails, TryParse sets the result to DateTime.MinValue and
-                        // not to the DateTime.Now set before it.
-                        DateTime.TryParse(value.ToString(), out dateTimeResult);
-                        // The literal uses the current culture's date format, so the output
-                        // depends on the machine's regional settings.
-                        return "'" + dateTimeResult.ToString() + "'";
+                        // When parsing fails, the current time is used instead of DateTime.MinValue.
+                        if (!DateTime.TryParse(value.ToString(), out dateTimeResult))
+                        {
+                            dateTimeResult = DateTime.Now;
+                        }
+                        // The literal uses an ISO 8601 format, so the output does not depend on
+                        // the machine's regional settings.
+                        return "'" + dateTimeResult.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) + "'";
                     }
+                case ColumnDataType.Date:
+                case ColumnDataType.Time:
+                    if (value.ToString() == "getdate()")
+                    {
+                        return "getdate()";
+                    }
+                    return "'" + value.ToString().Replace("'", "''") + "'";
                 default:
                     return value;
             }
