@@ -272,6 +272,27 @@ namespace ValsaLia.Utils
 
             var query = GetQueryString(queryString);
             string url = this.Api;
+            var signData = new Dictionary<string, string>(queryString);
+            int queryIndex = url.IndexOf("?");
+            if (queryIndex >= 0)
+            {
+                var embedded = HttpUtility.ParseQueryString(url.Substring(queryIndex + 1));
+                foreach (string key in embedded.AllKeys)
+                {
+                    if (string.IsNullOrEmpty(key))
+                    {
+                        continue;
+                    }
+                    if (signData.ContainsKey(key))
+                    {
+                        signData[key] = embedded[key] + "," + signData[key];
+                    }
+                    else
+                    {
+                        signData.Add(key, embedded[key]);
+                    }
+                }
+            }
             // An Api that already carries a query string gets the new parameters joined with an
             // ampersand instead of a second question mark.
             if (url.IndexOf("?") < 0)
@@ -292,10 +313,9 @@ namespace ValsaLia.Utils
             headerData.Add("AccessKeyId", _AccessKeyId);
             headerData.Add("SignatureNonce", signatureNonce);
             headerData.Add("Timestamp", timeStamp);
-            // Only the parameters in the dictionary are signed; any query already embedded in Api
-            // is not, and CheckSignature reads the whole query string, so the two sides differ for
-            // such URLs.
-            headerData.Add("Signature", GetSignature(_AccessKeyId, _AccessKeySecret, query.Item2, signatureNonce, timeStamp));
+            // The parameters in the dictionary and any query already embedded in Api are signed
+            // together, matching the whole query string that CheckSignature reads.
+            headerData.Add("Signature", GetSignature(_AccessKeyId, _AccessKeySecret, GetQueryString(signData).Item2, signatureNonce, timeStamp));
             if (this.HeaderDictionary != null)
             {
                 foreach (var item in HeaderDictionary)
@@ -428,7 +448,9 @@ namespace ValsaLia.Utils
             {
                 // The signature is cached before it is verified, so a request with a bad signature
                 // also occupies its cache slot.
-                CacheHelper.Add(signatureCacheKey, "", timestampInterval);
+                // A timestamp stays valid for up to twice the window from now, plus the truncated
+                // seconds, so the entry must outlive that span.
+                CacheHelper.Add(signatureCacheKey, "", timestampInterval * 2 + 1);
             }
             else
             {
