@@ -96,9 +96,9 @@ namespace ValsaLia.Utils
                     IOHelper.CreateDirectory(deDirectory);
                 }
 
-                // Arguments are unquoted, so paths with spaces split into separate arguments; -y
+                // Arguments are quoted so paths with spaces stay whole; -y
                 // answers yes to all prompts, overwriting existing files.
-                var processArg = $@"x {zipFileName} {deDirectory} -y";
+                var processArg = $@"x ""{zipFileName}"" ""{deDirectory}"" -y";
                 CmdHelper.RunCmd(new ProcessStartInfo
                 {
                     FileName = processFilePath,
