@@ -1,3 +1,4 @@
+using System.IO;
 using Aspose.Words;
 using Aspose.Words.Saving;
 
@@ -5,7 +6,7 @@ namespace ValsaLia.Utils
 {
     public class WordHelper
     {
-        public static void DocToHtml(string wordFile)
+        public static string DocToHtml(string wordFile)
         {
             wordFile = IOHelper.MapPath(wordFile);
             Document doc = new Document(wordFile);
@@ -14,7 +15,9 @@ namespace ValsaLia.Utils
             // Each call writes into a new GUID folder under /upload/~temp/, so concurrent
             // conversions never overwrite each other.
             string htmlPath = IOHelper.MapPath("/upload/~temp/" + StringHelper.NewGuid("N") + "/doc.html");
+            Directory.CreateDirectory(Path.GetDirectoryName(htmlPath));
             doc.Save(htmlPath, saveOptions);
+            return htmlPath;
         }
     }
 }
