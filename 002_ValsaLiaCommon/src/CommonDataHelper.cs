@@ -207,7 +207,7 @@ namespace ValsaLia.Common
                         // reused for the rest.
                         list = list ?? QueryToDynamic.CacheQuery(context, table);
 
-                        var parentModel = list.Where(c => c.Id == id).FirstOrDefault();
+                        var parentModel = list.Where(c => c.Id == StringHelper.Format<int>(id)).FirstOrDefault();
 
                         // The first id with no matching row stops the loop, so later ids are never
                         // looked up.
@@ -285,6 +285,14 @@ namespace ValsaLia.Common
         /// <returns></returns>
         public static IEnumerable<OptionsItem> GetOptions(CurrentUser user, string table, string fieldName = "name", string condition = "", string orderBy = "id asc", object dbParams = null)
         {
+            if (!string.IsNullOrEmpty(condition))
+            {
+                condition = condition.Replace("{uid}", user.Uid.ToString())
+                    .Replace("{tableName}", table)
+                    .Replace("{fieldName}", fieldName)
+                    .Replace("{username}", (user.UserName ?? "").Replace("'", "''"));
+            }
+
             var context = DbHelper.DbContext();
             context.SetDbParamter(dbParams);
 
