@@ -69,12 +69,7 @@ namespace ValsaLia.Common
             // A name with no extension gives an empty string here, which then becomes "." below
             // and matches no list entry.
             string fileInfoExt = System.IO.Path.GetExtension(fileName);
-            // Only the first 50 characters of the base name are searched for the ";", "0x00" and
-            // "％00" markers.
-            if (fileNameOutExt.Length > 50)
-            {
-                fileNameOutExt = fileNameOutExt.Substring(0, 50);
-            }
+            // The whole base name is searched for the ";", "0x00" and "％00" markers.
             if (fileNameOutExt.IndexOf(";") >= 0 || fileNameOutExt.IndexOf("0x00") >= 0 || fileNameOutExt.IndexOf("％00") >= 0)
             {
                 return false;
