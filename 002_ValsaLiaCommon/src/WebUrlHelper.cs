@@ -19,6 +19,10 @@ namespace ValsaLia.Common
         /// </summary>
         private static Dictionary<int, string> _SiteUrlPrefixNoDomainDictionary = new Dictionary<int, string>();
         /// <summary>
+        /// 缓存字典的访问锁
+        /// </summary>
+        private static readonly object _CacheLock = new object();
+        /// <summary>
         /// 站点URL前缀，站点ID为KEY、站点URL前缀为值（含域名HTTP://www.XXXX.com）
         /// </summary>
         private static Dictionary<int, string> _SiteUrlPrefixHasDomainDictionary = new Dictionary<int, string>();
@@ -28,12 +32,15 @@ namespace ValsaLia.Common
         /// <param name="siteId"></param>
         public static void RemoveSiteUrlPrefixDicKey(int siteId)
         {
-            // Both prefix caches are filled per site independently; removal is guarded on the
-            // domain cache only, so a prefix cached only without domain stays in place.
-            if (_SiteUrlPrefixHasDomainDictionary.ContainsKey(siteId))
+            // Both prefix caches are filled per site independently, so the site is removed from
+            // whichever of them holds it.
+            lock (_CacheLock)
             {
-                _SiteUrlPrefixNoDomainDictionary.Remove(siteId);
-                _SiteUrlPrefixHasDomainDictionary.Remove(siteId);
+                if (_SiteUrlPrefixHasDomainDictionary.ContainsKey(siteId) || _SiteUrlPrefixNoDomainDictionary.ContainsKey(siteId))
+                {
+                    _SiteUrlPrefixNoDomainDictionary.Remove(siteId);
+                    _SiteUrlPrefixHasDomainDictionary.Remove(siteId);
+                }
             }
         }
         #endregion
@@ -49,9 +56,12 @@ namespace ValsaLia.Common
         /// <param name="columnId"></param>
         public static void RemoveColumnUrlDicKey(int columnId)
         {
-            if (_ColumnUrlDictionary.ContainsKey(columnId))
+            lock (_CacheLock)
             {
-                _ColumnUrlDictionary.Remove(columnId);
+                if (_ColumnUrlDictionary.ContainsKey(columnId))
+                {
+                    _ColumnUrlDictionary.Remove(columnId);
+                }
             }
         }
         #endregion
@@ -73,9 +83,12 @@ namespace ValsaLia.Common
                 sDic = _SiteUrlPrefixNoDomainDictionary;
             }
 
-            if (sDic.ContainsKey(siteId))
+            lock (_CacheLock)
             {
-                return sDic[siteId];
+                if (sDic.ContainsKey(siteId))
+                {
+                    return sDic[siteId];
+                }
             }
             var cSiteId = QueryToDynamic.CacheQuery(DbHelper.DbContext(), "pa_site", (item) => item.Id == siteId).FirstOrDefault();
             if (cSiteId == null)
@@ -117,7 +130,10 @@ namespace ValsaLia.Common
             try
             {
                 //加入缓存（效能优化的时候加入）
-                sDic.Add(siteId, urlPrefix);
+                lock (_CacheLock)
+                {
+                    sDic.Add(siteId, urlPrefix);
+                }
             }
             catch
             {
@@ -136,9 +152,12 @@ namespace ValsaLia.Common
         public static string GetColumnUrl(int columnId, bool includeDomain = false)
         {
             //从缓存中取出
-            if (!includeDomain && _ColumnUrlDictionary.ContainsKey(columnId))
+            lock (_CacheLock)
             {
-                return _ColumnUrlDictionary[columnId];
+                if (!includeDomain && _ColumnUrlDictionary.ContainsKey(columnId))
+                {
+                    return _ColumnUrlDictionary[columnId];
+                }
             }
 
             dynamic col = QueryToDynamic.CacheQuery(DbHelper.DbContext(), "pa_column", (item) => item.Id == columnId).FirstOrDefault();
@@ -172,7 +191,10 @@ namespace ValsaLia.Common
                 //加入缓存（效能优化的时候加入）
                 if (!includeDomain)
                 {
-                    _ColumnUrlDictionary.Add(columnId, url);
+                    lock (_CacheLock)
+                    {
+                        _ColumnUrlDictionary.Add(columnId, url);
+                    }
                 }
             }
             catch
@@ -192,6 +214,11 @@ namespace ValsaLia.Common
         /// <returns></returns>
         public static string GetInfoUrl(string table, int siteId, int infoId, bool includeDomain = false)
         {
+            return GetInfoUrl(table, siteId, infoId, includeDomain, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
+        }
+
+        private static string GetInfoUrl(string table, int siteId, int infoId, bool includeDomain, HashSet<string> visited)
+        {
 
 
             var context = DbHelper.DbContext();
@@ -200,6 +227,10 @@ namespace ValsaLia.Common
             // A zero or negative site or article id yields null rather than an empty string,
             // unlike the other getters.
             if (siteId <= 0 || infoId <= 0)
+            {
+                return null;
+            }
+            if (!visited.Add(table + ":" + infoId))
             {
                 return null;
             }
@@ -243,9 +274,9 @@ namespace ValsaLia.Common
 
                     // A custom address of the form {table:id} redirects to an article in another
                     // table; the domain is included only when that table belongs to a different
-                    // site, so links across sites stay absolute. The recursion stops only when the
-                    // target's own custom address is not another {table:id} reference.
-                    return GetInfoUrl(table, toSiteId, infoId, (toSiteId != siteId));
+                    // site, so links across sites stay absolute. A chain of references that returns
+                    // to an article already visited gives null.
+                    return GetInfoUrl(table, toSiteId, infoId, (toSiteId != siteId), visited);
                 }
                 else
                 {

@@ -2,6 +2,7 @@ using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -173,8 +174,17 @@ namespace ValsaLia.BLL
         /// <param name="includeDomain">是否包含域名</param>
         public static string GetInfoUrl(DataBaseContext dbContext, string table, string urlSymbol, int siteId, int infoId, bool includeDomain = false)
         {
+            return GetInfoUrl(dbContext, table, urlSymbol, siteId, infoId, includeDomain, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
+        }
+
+        private static string GetInfoUrl(DataBaseContext dbContext, string table, string urlSymbol, int siteId, int infoId, bool includeDomain, HashSet<string> visited)
+        {
             // Non-positive ids give null, while a missing site or column elsewhere gives "".
             if (siteId <= 0 || infoId <= 0)
+            {
+                return null;
+            }
+            if (!visited.Add(table + ":" + infoId))
             {
                 return null;
             }
@@ -213,9 +223,9 @@ namespace ValsaLia.BLL
                     int newSiteId = tableModel.SiteId;
                     // A reference resolves through the referenced table's site and url symbol; the
                     // domain is included only when that site differs from the current one, so
-                    // cross-site links stay absolute. There is no guard against a reference that
-                    // leads back to itself.
-                    string newZdyPath = GetInfoUrl(dbContext, table, tableModel.UrlSymbol, newSiteId, infoId, siteId != newSiteId);
+                    // cross-site links stay absolute. A reference that leads back to an item
+                    // already visited gives null.
+                    string newZdyPath = GetInfoUrl(dbContext, table, tableModel.UrlSymbol, newSiteId, infoId, siteId != newSiteId, visited);
                     return newZdyPath;
                 }
                 else

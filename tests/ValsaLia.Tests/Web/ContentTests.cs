@@ -194,12 +194,14 @@ namespace ValsaLia.Tests.Web
                 Assert.DoesNotContain("第一篇文章", Get(browser, Admin("InfoData/PageListData/?table=" + Table + "&page=1&title=" + Uri.EscapeDataString("没有这篇"))));
 
                 var edited = PostJson(browser, Admin("InfoData/InfoEdit/?table=" + Table), "{\"formData\":{\"id\":" + id + ",\"guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"columnId\":" + column +
-                    ",\"title\":\"改过的文章\",\"content\":\"新正文\",\"thedate\":\"2024-05-06 07:08:09\",\"state\":0},\"seoSet\":{\"Title\":\"文章SEO\",\"Keywords\":\"\",\"Description\":\"\"},\"templateSet\":{\"TemplateDetail\":\"\"},\"urlSet\":{\"ZdyPath\":\"\",\"ZdyUrl\":\"\"},\"subColumnIds\":[],\"tags\":\"标签八\"}");
+                    ",\"title\":\"改过的文章\",\"content\":\"新正文\",\"thedate\":\"2024-05-06 07:08:09\",\"state\":0},\"seoSet\":{\"Title\":\"文章SEO\",\"Keywords\":\"\",\"Description\":\"\"},\"templateSet\":{\"TemplateDetail\":\"\"},\"urlSet\":{\"ZdyPath\":\"\",\"ZdyUrl\":\"{" + Table + ":" + id + "}\"},\"subColumnIds\":[],\"tags\":\"标签八\"}");
                 Assert.Contains("\"State\":1", edited);
                 var form = Get(browser, Admin("InfoData/Edit/?table=" + Table + "&id=" + id));
                 Assert.Contains("改过的文章", form);
                 Assert.Contains("标签八", form);
                 Assert.Contains("\"countI\":1", Get(browser, Admin("InfoData/GetCount/?table=" + Table)));
+                // A custom address that refers to the article itself gives no address.
+                Assert.Contains("无效的参数", Get(browser, "/e/Preview/Info/?table=" + Table + "&id=" + id));
 
                 Assert.Contains("\"State\":1", Post(browser, Admin("InfoData/Recycle/?table=" + Table), new Dictionary<string, string> { { "ids", id } }));
                 Assert.Contains("改过的文章", Get(browser, Admin("InfoData/PageListData/?table=" + Table + "&state=-3")));
