@@ -75,7 +75,7 @@ namespace ValsaLia
             {
                 if (IsIntNum(((TextBox)List.Items[i].FindControl("Tb_spending")).Text) == false)
                 {
-                    break;
+                    continue;
                 }
                 string tb_name = InputFilter(((TextBox)List.Items[i].FindControl("Tb_sendway")).Text.Trim());
                 int tb_spending = int.Parse((((TextBox)List.Items[i].FindControl("Tb_spending")).Text.Trim()));
