@@ -127,6 +127,8 @@ namespace ValsaLia
                 }
                 else
                 {
+                    dr.Close();
+                    InsSqlConn.Close();
                     HttpContext.Current.Response.Write("<script type='text/javascript'>alert('非法登录!');top.location.href='login.aspx';</script>");
                     HttpContext.Current.Response.End();
                 }
@@ -149,6 +151,8 @@ namespace ValsaLia
                 dr = iCommand.ExecuteReader();
                 if (!dr.Read())
                 {
+                    dr.Close();
+                    InsSqlConn.Close();
                     HttpContext.Current.Response.Write("<script type='text/javascript'>alert('当前站点您没有管理权限!');top.location.href='login.aspx';</script>");
                     HttpContext.Current.Response.End();
 

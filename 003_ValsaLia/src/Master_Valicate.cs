@@ -207,6 +207,8 @@ namespace ValsaLia
                 }
                 else
                 {
+                    theReader.Close();
+                    Sconne.Close();
                     HttpContext.Current.Response.Write("<script type='text/javascript'>alert('非法登录!');top.location.href='login.aspx';</script>");
                     HttpContext.Current.Response.End();
                 }
@@ -220,6 +222,8 @@ namespace ValsaLia
                 theReader = myoCmd.ExecuteReader();
                 if (!theReader.Read())
                 {
+                    theReader.Close();
+                    Sconne.Close();
                     HttpContext.Current.Response.Write("<script type='text/javascript'>alert('当前站点您没有管理权限!');top.location.href='login.aspx';</script>");
                     HttpContext.Current.Response.End();
                 }
