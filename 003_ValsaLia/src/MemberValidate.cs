@@ -155,10 +155,13 @@ namespace ValsaLia
             Conn conn = new Conn();
             OleDbConnection objconn = conn.OleDbConn();
             objconn.Open();
+            OleDbDataReader odrd = null;
+            try
+            {
             string sql = "select username,mtype_id,login_key,department_id from pa_member where id=?";
             OleDbCommand cmd = new OleDbCommand(sql, objconn);
             cmd.Parameters.AddWithValue("@id", int.Parse(uid));
-            OleDbDataReader odrd = cmd.ExecuteReader();
+            odrd = cmd.ExecuteReader();
             if (odrd.Read())
             {
                 // These fields are set only when a row is found. Otherwise they keep their earlier
@@ -171,8 +174,12 @@ namespace ValsaLia
                 m_DepartmentId = int.Parse(odrd["department_id"].ToString());
                 m_Valicate = odrd["login_key"].ToString();
             }
-            odrd.Close();
-            objconn.Close();
+            }
+            finally
+            {
+                if (odrd != null) odrd.Close();
+                objconn.Close();
+            }
         }
         /// <summary>
         /// 清除缓存信息
