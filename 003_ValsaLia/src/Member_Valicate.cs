@@ -26,20 +26,30 @@ namespace ValsaLia
             Conn conn = new Conn();
             OleDbConnection connection = conn.OleDbConn();
             connection.Open();
-            string str = "select username,mtype_id,login_key,department_id from pa_member where id=?";
-            OleDbCommand command = new OleDbCommand(str, connection);
-            command.Parameters.AddWithValue("?", int.Parse(e));
-            OleDbDataReader reader = command.ExecuteReader();
-            if (reader.Read())
+            OleDbDataReader reader = null;
+            try
             {
-                this.UID = int.Parse(e);
-                this.userName = reader["username"].ToString();
-                this.memberTypeId = int.Parse(reader["mtype_id"].ToString());
-                this.departmentId = int.Parse(reader["department_id"].ToString());
-                this.login_key = reader["login_key"].ToString();
+                string str = "select username,mtype_id,login_key,department_id from pa_member where id=?";
+                OleDbCommand command = new OleDbCommand(str, connection);
+                command.Parameters.AddWithValue("?", int.Parse(e));
+                reader = command.ExecuteReader();
+                if (reader.Read())
+                {
+                    this.UID = int.Parse(e);
+                    this.userName = reader["username"].ToString();
+                    this.memberTypeId = int.Parse(reader["mtype_id"].ToString());
+                    this.departmentId = int.Parse(reader["department_id"].ToString());
+                    this.login_key = reader["login_key"].ToString();
+                }
             }
-            reader.Close();
-            connection.Close();
+            finally
+            {
+                if (reader != null)
+                {
+                    reader.Close();
+                }
+                connection.Close();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
