@@ -207,9 +207,9 @@ namespace System.Web.Mvc.Html
             }
 
             // Conditions built from objParams come first and the caller's sqlCondition is appended
-            // with "and". A null sqlCondition is simply replaced.
+            // with "and". A null or empty sqlCondition is simply replaced.
             string conditons = string.Join(" and ", conditonList);
-            if (sqlCondition == null)
+            if (string.IsNullOrEmpty(sqlCondition))
             {
                 sqlCondition = conditons;
             }
@@ -226,12 +226,15 @@ namespace System.Web.Mvc.Html
             foreach (IDictionary<string, object> item in data)
             {
                 //特殊处理文件
-                string domain = item["Domain"] as string;
+                string domain = item.ContainsKey("Domain") ? item["Domain"] as string : null;
                 if (!string.IsNullOrEmpty(domain))
                 {
-                    string url = item["Path"] as string;
-                    item["Path"] = domain + url;
-                    string thumbnail = item["Thumbnail"] as string;
+                    if (item.ContainsKey("Path"))
+                    {
+                        string url = item["Path"] as string;
+                        item["Path"] = domain + url;
+                    }
+                    string thumbnail = item.ContainsKey("Thumbnail") ? item["Thumbnail"] as string : null;
                     if (!string.IsNullOrEmpty(thumbnail))
                     {
                         item["Thumbnail"] = domain + thumbnail;

@@ -198,7 +198,7 @@ namespace System.Web.Mvc.Html
             // example, "parentId=@parentId and state=@State" plus "size>10" gives
             // "parentId=@parentId and state=@State and size>10". When nothing was built, the
             // caller's condition is used alone.
-            if (sqlCondition == null) { sqlCondition = condition; }
+            if (string.IsNullOrEmpty(sqlCondition)) { sqlCondition = condition; }
             else
             {
                 if (!string.IsNullOrEmpty(condition))
@@ -209,16 +209,19 @@ namespace System.Web.Mvc.Html
             dynamic dyn = HtmlHelperGetDataMethod.GetDataList(context, pageInfo, showNumber, table, fields, sqlCondition, param, sqlParamters, orderby);
             // Rows that have a Domain value get it prefixed to Path and to a non-empty Thumbnail.
             // Domain "D" with Path "/up/a.jpg" becomes "D/up/a.jpg". The returned rows are
-            // modified in place, and the loop reads Domain, Path and Thumbnail by key on every
-            // row.
+            // modified in place, and Domain, Path and Thumbnail are only read when the row has
+            // them.
             foreach (IDictionary<string, dynamic> d in dyn)
             {
-                string domain = d["Domain"];
+                string domain = d.ContainsKey("Domain") ? d["Domain"] : null;
                 if (!string.IsNullOrEmpty(domain))
                 {
-                    string path = d["Path"];
-                    d["Path"] = domain + path;
-                    string thumbnail = d["Thumbnail"];
+                    if (d.ContainsKey("Path"))
+                    {
+                        string path = d["Path"];
+                        d["Path"] = domain + path;
+                    }
+                    string thumbnail = d.ContainsKey("Thumbnail") ? d["Thumbnail"] : null;
                     if (!string.IsNullOrEmpty(thumbnail))
                     {
                         d["Thumbnail"] = domain + thumbnail;
