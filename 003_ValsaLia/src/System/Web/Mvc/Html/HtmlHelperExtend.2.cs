@@ -27,9 +27,9 @@ namespace System.Web.Mvc.Html
         /// <returns></returns>
         public static IHtmlString RawModel(this HtmlHelper htmlHelper, object value)
         {
-            // Calls ToString on the value as it stands, so a null value throws here instead of
-            // reaching the "{}" fallback in the string overload.
-            string jsonString = value.ToString();
+            // A string is passed on as given; any other value is serialized to JSON, and null
+            // reaches the "{}" fallback in the string overload.
+            string jsonString = value as string ?? (value == null ? null : JsonHelper.JsonParse(value));
             return RawModel(htmlHelper, jsonString);
         }
 
