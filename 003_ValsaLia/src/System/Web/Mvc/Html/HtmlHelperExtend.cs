@@ -23,9 +23,8 @@ namespace System.Web.Mvc.Html
         /// <returns></returns>
         public static IHtmlString RawModel(this HtmlHelper htmlHelper, object value)
         {
-            // Only whatever ToString returns is written, so the caller must pass an object whose
-            // ToString already yields JSON.
-            var str = value.ToString();
+            // A string is written as given; any other model is serialized to JSON, and null gives "{}".
+            var str = value as string ?? (value == null ? null : JsonHelper.JsonParse(value));
             return RawModel(htmlHelper, str);
         }
 
