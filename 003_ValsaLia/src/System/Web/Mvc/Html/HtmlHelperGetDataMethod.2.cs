@@ -425,9 +425,9 @@ namespace System.Web.Mvc.Html
             var files = attachmentDataBLL.GetDataList(field.Name, parentId, "state,name,src,thumbnail,xuhao,id", "xuhao asc");
             if (files.Count() == 0)
             {
-                // When there are no files this returns an empty string, but bad ids or a missing
-                // field return "[]". Page scripts reading this value must handle both.
-                return "";
+                // When there are no files this returns "[]", the same as bad ids or a missing
+                // field.
+                return "[]";
             }
             return JsonHelper.JsonParse(files);
         }
