@@ -446,7 +446,7 @@ namespace System.Web.Mvc.Html
             // Only these six columns are read, ordered by xuhao ascending, so the client sees
             // attachments in their stored display order.
             IEnumerable<dynamic> list = new AttachmentDataBLL(new AttachmentTableBLL(dbContext).GetNameByParentTable(field.TableName), dbContext).GetDataList(field.Name, parentId, "state,name,src,thumbnail,xuhao,id", "xuhao asc", null);
-            if (list.Count() == 0) return "";
+            if (list.Count() == 0) return "[]";
             return JsonHelper.JsonParse(list);
         }
         #endregion
