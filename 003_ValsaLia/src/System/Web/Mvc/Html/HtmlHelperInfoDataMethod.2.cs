@@ -748,9 +748,9 @@ namespace System.Web.Mvc.Html
             }
             DataBaseContext dbContext = DbHelper.DbContext();
 
-            // This returns the sequence of matching cached rows, not a single row. An unknown
+            // This returns the first matching cached row, or null when none matches. An unknown
             // table name makes CacheQuery throw.
-            return QueryToDynamic.CacheQuery(dbContext, infoTable).Where(c => c.Id == infoId);
+            return QueryToDynamic.CacheQuery(dbContext, infoTable).Where(c => c.Id == infoId).FirstOrDefault();
 
         }
 
