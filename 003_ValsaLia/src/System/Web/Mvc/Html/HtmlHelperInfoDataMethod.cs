@@ -613,7 +613,7 @@ namespace System.Web.Mvc.Html
         #region 从数据表缓存中读取单条记录
 
         /// <summary>
-        /// Returns the sequence of cached rows with that Id, not a single row. No State filter is
+        /// Returns the first cached row with that Id, or null if there is none. No State filter is
         /// applied here.
         /// </summary>
         public static dynamic InfoCacheData(this HtmlHelper htmlHelper, string infoTable, int infoId)
@@ -621,7 +621,7 @@ namespace System.Web.Mvc.Html
             if (string.IsNullOrEmpty(infoTable) || infoId <= 0)
                 return null;
             DataBaseContext dbContext = DbHelper.DbContext();
-            return QueryToDynamic.CacheQuery(dbContext, infoTable, null).Where(c => c.Id == infoId);
+            return QueryToDynamic.CacheQuery(dbContext, infoTable, null).Where(c => c.Id == infoId).FirstOrDefault();
         }
         #endregion
 
