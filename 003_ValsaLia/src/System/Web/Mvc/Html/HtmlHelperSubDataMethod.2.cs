@@ -186,11 +186,10 @@ namespace System.Web.Mvc.Html
 
             //增加额外查询条件
             string conditions = string.Join(" and ", condition);
-            // A null sqlCondition is replaced by the built filters. An empty string is not null,
-            // so it is joined as "filters and " with nothing after it unless the filter list is
-            // also empty. Example: filters "parentId=@parentId and state=@State" with sqlCondition
+            // A null sqlCondition is replaced by the built filters. An empty string is treated
+            // the same as null. Example: filters "parentId=@parentId and state=@State" with sqlCondition
             // "Uid>0" give "parentId=@parentId and state=@State and Uid>0".
-            if (sqlCondition == null)
+            if (string.IsNullOrEmpty(sqlCondition))
             {
                 sqlCondition = conditions;
             }
