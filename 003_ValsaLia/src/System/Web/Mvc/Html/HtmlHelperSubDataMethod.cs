@@ -125,7 +125,7 @@ namespace System.Web.Mvc.Html
             // example, ParentId=5 with "a.fklanmu=25" gives "parentId=@parentId and state=@State
             // and a.fklanmu=25".
             string condition = string.Join(" and ", listCon);
-            if (sqlCondition == null)
+            if (string.IsNullOrEmpty(sqlCondition))
             {
                 sqlCondition = condition;
             }
