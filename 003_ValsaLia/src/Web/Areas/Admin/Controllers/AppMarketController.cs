@@ -12,6 +12,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
     using ValsaLia.Utils;
     using ValsaLia.Common;
     using System.Net;
+    using System.Net.Sockets;
     #endregion
 
     /// <summary>
@@ -94,6 +95,12 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             FileResult file = null;
             if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
+                Uri uri, market;
+                bool isMarket = Uri.TryCreate(ConfigModelBase<CmsConfig>.Get().PluginMarketApi, UriKind.Absolute, out market);
+                if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || !(isMarket && string.Equals(uri.Authority, market.Authority, StringComparison.OrdinalIgnoreCase) || IsPublicHost(uri.DnsSafeHost)))
+                {
+                    return null;
+                }
                 using (var imageStream = new MemoryStream())
                 {
                     WebClient wc = new WebClient();
@@ -106,6 +113,47 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
                 return null;
             }
             return file;
+        }
+
+        /// <summary>
+        /// 判断主机是否只解析到公网地址
+        /// </summary>
+        private static bool IsPublicHost(string host)
+        {
+            IPAddress[] addresses;
+            try
+            {
+                addresses = Dns.GetHostAddresses(host);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            if (addresses.Length == 0)
+            {
+                return false;
+            }
+            foreach (var address in addresses)
+            {
+                var ip = address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address;
+                if (IPAddress.IsLoopback(ip) || ip.IsIPv6LinkLocal || ip.IsIPv6SiteLocal || ip.Equals(IPAddress.Any) || ip.Equals(IPAddress.IPv6Any))
+                {
+                    return false;
+                }
+                byte[] b = ip.GetAddressBytes();
+                if (ip.AddressFamily == AddressFamily.InterNetwork)
+                {
+                    if (b[0] == 10 || b[0] == 127 || b[0] == 0 || (b[0] == 169 && b[1] == 254) || (b[0] == 172 && b[1] >= 16 && b[1] <= 31) || (b[0] == 192 && b[1] == 168) || (b[0] == 100 && b[1] >= 64 && b[1] <= 127))
+                    {
+                        return false;
+                    }
+                }
+                else if (ip.AddressFamily == AddressFamily.InterNetworkV6 && (b[0] & 0xfe) == 0xfc)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
         #endregion
     }
