@@ -91,6 +91,9 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("\"State\":1", added);
                 var id = Id(added);
                 Assert.Contains("访问路径已经存在", AddColumn(browser, "重复", "company8"));
+                // Several lines add one column each; a blank line of a CRLF text adds none.
+                AddColumn(browser, "多行甲\\r\\n\\r\\n多行乙", "multi8");
+                Assert.Matches("\"Name\":\"多行乙\",[^{}]*\"Path\":\"multi8_2\"", Get(browser, Admin("Column/ListData/")));
 
                 var edited = PostJson(browser, Admin("Column/ColumnEdit/"), "{\"column\":{\"id\":" + id + ",\"guid\":\"" + Guid.NewGuid().ToString("N") + "\",\"siteId\":1,\"parentId\":0,\"name\":\"公司动态\",\"path\":\"company8\",\"columnType\":1,\"tableId\":" + TableId(browser) +
                     ",\"xuhao\":2,\"show\":1},\"templateSet\":{\"template\":\"list\",\"templateDetail\":\"detail\"},\"seoSet\":{\"title\":\"\",\"keywords\":\"\",\"description\":\"\"},\"columnContent\":{}}");

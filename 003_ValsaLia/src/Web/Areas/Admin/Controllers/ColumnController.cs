@@ -156,7 +156,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
                     int z = 1;
                     foreach (var v in nameArray)
                     {
-                        if (!String.IsNullOrEmpty(v))
+                        if (!String.IsNullOrWhiteSpace(v))
                         {
 
                             // Trim also removes the "\r" left by "\r\n" line breaks. Empty lines
