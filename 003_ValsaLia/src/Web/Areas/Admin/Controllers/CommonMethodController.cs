@@ -145,7 +145,11 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             using (_DbContext) {
                 _DbContext.TransactionBegin();
                 result = setFieldBLL.SetField(_MvcContext);
-                _DbContext.TransactionCommit();
+                if (result.State == 1) {
+                    _DbContext.TransactionCommit();
+                } else {
+                    _DbContext.TransactionRollback();
+                }
             }
             
             return Json(result);
@@ -189,9 +193,11 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         [HttpGet]
         public JsonResult GetQrCode()
         {
-            DataBaseContext DbContext = DbHelper.DbContext();
             string strData = "";
-            string url = InfoDataUrlBLL.GetInfoUrl(base.Request,DbContext);
+            string url;
+            using (DataBaseContext DbContext = DbHelper.DbContext()) {
+                url = InfoDataUrlBLL.GetInfoUrl(base.Request,DbContext);
+            }
             TipsInfo tipsInfo = new TipsInfo();
             if (!string.IsNullOrEmpty(url)) {
                 url += "?from=qrcode";
