@@ -400,6 +400,10 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
                 {
                     AddExecuted?.Invoke();
                 }
+                else
+                {
+                    return Json(result);
+                }
 
                 db.TransactionCommit();
             }
