@@ -245,7 +245,10 @@ namespace ValsaLia.Web.WebApi
             {
                 mvcContext.DbContext.TransactionBegin();
                 TipsInfo tipsInfo = BLL.Add(mvcContext);
-                mvcContext.DbContext.TransactionCommit();
+                if (tipsInfo.State == 1)
+                {
+                    mvcContext.DbContext.TransactionCommit();
+                }
                 return JsonHelper.JsonParse(tipsInfo);
             }
         }

@@ -170,7 +170,10 @@ namespace ValsaLia.Web.WebApi
                     columnbll.CopyColumn(CopySiteId, context.DetailId);
                 }
 
-                DbContext.TransactionCommit();
+                if (TipsInfo.State == 1)
+                {
+                    DbContext.TransactionCommit();
+                }
             }
             if (TipsInfo.State == 1)
             {
@@ -341,7 +344,7 @@ namespace ValsaLia.Web.WebApi
             }
             else
             {
-                DicRequest["dommain"] = "";
+                DicRequest["domain"] = "";
             }
 
             //验证唯一性

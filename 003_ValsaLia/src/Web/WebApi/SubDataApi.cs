@@ -59,7 +59,10 @@ namespace ValsaLia.Web.WebApi
             {
                 dbContext.TransactionBegin();
                 var result = new AddBLL().Add(mvcContext);
-                dbContext.TransactionCommit();
+                if (result.State == 1)
+                {
+                    dbContext.TransactionCommit();
+                }
                 return JsonHelper.JsonParse(result);
             }
         }

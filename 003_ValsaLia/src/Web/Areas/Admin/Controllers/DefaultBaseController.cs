@@ -346,6 +346,10 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
                 {
                     AddExecuted?.Invoke();
                 }
+                else
+                {
+                    return Json(tipsInfo);
+                }
                 dbContext.TransactionCommit();
             }
             tipsInfo = MvcContext.TipsInfo;
