@@ -66,6 +66,9 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         [ValidateInput(false)]
         public override JsonResult Edit(FormCollection form)
         {
+            //用于限制只能修改当前账户的搜藏夹菜单
+            this.MvcContext.SqlCondition = "[uid]=@uid";
+            this.MvcContext.DbContext.AddDbParamter("uid", this.CurrentUser.Uid);
             return base.Edit(form);
         }
 
