@@ -158,7 +158,6 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             return Json(tipsInfo);
         }
 
-        [NotCheckMenuItemPermissions]
         [HttpPost]
         public JsonResult RemoteAttachmentUpdate()
         {
