@@ -149,7 +149,10 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
                             break;
                         }
                     }
-                    dbContext.TransactionCommit();
+                    if (tipInfo.State != 0)
+                    {
+                        dbContext.TransactionCommit();
+                    }
                 }
             }
             return Json(new TipsInfo());
