@@ -186,7 +186,10 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
                             break;
                         }
                     }
-                    db.TransactionCommit();
+                    if (tipsInfo.State != 0)
+                    {
+                        db.TransactionCommit();
+                    }
                 }
             }
             return Json(new TipsInfo());
