@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Mvc;
 using ValsaLia.BLL;
@@ -77,7 +78,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
 
             };
             string callback = Request.QueryString["callback"];
-            if (!string.IsNullOrEmpty(callback))
+            if (!string.IsNullOrEmpty(callback) && Regex.IsMatch(callback, @"^[A-Za-z_$][A-Za-z0-9_$]*(\.[A-Za-z_$][A-Za-z0-9_$]*)*$"))
                 return JavaScript(string.Format("{0}({1})", callback, JsonHelper.JsonParse(json)));
             return Json(json, JsonRequestBehavior.AllowGet);
         }
