@@ -3,6 +3,7 @@ using ValsaLia.Common;
 using ValsaLia.Utils;
 using ValsaLia.Utils.ORM;
 using System.Web.Mvc;
+using System.Text.RegularExpressions;
 
 namespace ValsaLia.Web.Areas.E.Controllers
 {
@@ -66,6 +67,10 @@ namespace ValsaLia.Web.Areas.E.Controllers
             var result = new { token = token, user = currentUser, nickName = nickName, avatar = avatar, text = text, msg = msg };
 
             var callback = Request.QueryString["callback"];
+            if (!string.IsNullOrEmpty(callback) && !Regex.IsMatch(callback, @"^[A-Za-z_$][\w$]*(\.[A-Za-z_$][\w$]*)*$"))
+            {
+                return new HttpStatusCodeResult(400);
+            }
             if (!string.IsNullOrEmpty(callback))
             {
                 return JavaScript(string.Format("{0}({1})", callback, JsonHelper.JsonParse(result)));
