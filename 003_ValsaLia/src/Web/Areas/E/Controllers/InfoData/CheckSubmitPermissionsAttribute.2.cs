@@ -121,7 +121,7 @@ namespace ValsaLia.Web.Areas.E.Controllers.InfoData
             var request = filterContext.HttpContext.Request;
             var form = request.Form;//必须用form 而不能用params
             var VerificationCode = search.VerificationCode;
-            var result = new TipsInfo();
+            var result = new TipsInfo { State = 1 };
             if (VerificationCode == 1)
             {
                 var code = StringHelper.Format<string>(form["VerificationCode"], "");
