@@ -72,6 +72,16 @@ namespace ValsaLia.Web.Areas.E.Controllers
             string mobile = "";
             if (StringHelper.IsMobile(username))
             {
+                DataBaseContext mobileContext = DbHelper.DbContext();
+                mobileContext.AddDbParamter("mobile", username);
+                mobileContext.AddDbParamter("password", EncryptHelper.MD5(password));
+                dynamic mobileMember = QueryToDynamic.QueryFirst(mobileContext, "pa_member", "mobile", $"mobile=@mobile and password=@password");
+                if (mobileMember == null)
+                {
+                    tips.State = (int)TipsState.Error;
+                    tips.Msg = "账号或密码填写错误!";
+                    return Json(tips);
+                }
                 mobile = username;
             }
             else if (StringHelper.IsUserName(username))
