@@ -28,7 +28,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
             string field = StringHelper.Format<string>(form["field"], ""); // 修改的字段
 
             string[] idsArray = StringHelper.Unique<int>(ids, "").Split(',');
-            string[] valuesArray = StringHelper.Unique<int>(values, "").Split(',');
+            string[] valuesArray = values.Split(',');
 
             if (idsArray.Length != valuesArray.Length)
             {
@@ -44,11 +44,12 @@ namespace ValsaLia.Web.Areas.E.Controllers
             for (int i = 0; i < idsArray.Length; i++)
             {
                 int id;
-                if (!int.TryParse(idsArray[i], out id))
+                int value;
+                if (!int.TryParse(idsArray[i], out id) || !int.TryParse(valuesArray[i], out value))
                 {
                     continue;
                 }
-                DbDataBasicMethod.Update(_DbContext, table, field, valuesArray[i], "id=" + id);
+                DbDataBasicMethod.Update(_DbContext, table, field, value.ToString(), "id=" + id);
             }
             DbCacheHelper.Remove(table);
             return null;
