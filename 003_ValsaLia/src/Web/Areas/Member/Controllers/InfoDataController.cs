@@ -146,9 +146,11 @@ namespace ValsaLia.Web.Areas.Member.Controllers
                 {
                     new InfoSeoSetBLL(MvcContext.Table, dbContext).Set(seoSet, id);
                 }
-                // Commit is reached whatever State the returned tipsInfo carries; only an
-                // exception skips it.
-                dbContext.TransactionCommit();//提交事务
+                // Only a successful add is committed; Dispose rolls back a failed one.
+                if (tipsInfo.State == 1)
+                {
+                    dbContext.TransactionCommit();//提交事务
+                }
                 return Json(tipsInfo);
             }
         }
@@ -202,7 +204,7 @@ namespace ValsaLia.Web.Areas.Member.Controllers
                 TipsInfo tipsInfo = bll.Edit(MvcContext);
                 int id = MvcContext.DetailId;
                 MemberPublicConfig config = ConfigModelBase<MemberPublicConfig>.Get();
-                if (config.SeoSetEnabled == 1)
+                if (config.SeoSetEnabled == 1 && tipsInfo.State != (int)TipsState.Error)
                 {
                     new InfoSeoSetBLL(MvcContext.Table, dbContext).Set(seoSet, id);
                 }
