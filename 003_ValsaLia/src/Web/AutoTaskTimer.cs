@@ -39,30 +39,36 @@ namespace ValsaLia.Web
             // Stopped during a pass so a slow pass never overlaps the next tick; restarted once
             // all tasks have run.
             _Timer.Stop();
-            GetAutoTaskMethod();
-            foreach (var method in _MethodList)
+            try
             {
-                object result = null;
-                try
+                GetAutoTaskMethod();
+                foreach (var method in _MethodList)
                 {
-                    // Task methods are called as static with no arguments; one that takes
-                    // parameters throws and is logged as name:message.
-                    result = method.Invoke(null, null);
-                }
-                catch (Exception ex)
-                {
-                    // Invoke wraps a task's exception in TargetInvocationException, so this is the
-                    // wrapper's message.
-                    result = method.Name + ":" + ex.Message;
-                }
-                if (result != null) //方法有返回值视为需要记录日志
-                {
-                    // A task must return string or nothing; any other non-null return value fails
-                    // this cast.
-                    LogHelper.SaveLog(WebLogTypeEnum.Task, (string)result);
+                    object result = null;
+                    try
+                    {
+                        // Task methods are called as static with no arguments; one that takes
+                        // parameters throws and is logged as name:message.
+                        result = method.Invoke(null, null);
+                    }
+                    catch (Exception ex)
+                    {
+                        // Invoke wraps a task's exception in TargetInvocationException, so this is the
+                        // wrapper's message.
+                        result = method.Name + ":" + ex.Message;
+                    }
+                    if (result != null) //方法有返回值视为需要记录日志
+                    {
+                        // A task must return string or nothing; any other non-null return value fails
+                        // this cast.
+                        LogHelper.SaveLog(WebLogTypeEnum.Task, (string)result);
+                    }
                 }
             }
-            _Timer.Start();
+            finally
+            {
+                _Timer.Start();
+            }
         }
 
         private static List<MethodInfo> _MethodList;
