@@ -18,14 +18,14 @@ namespace ValsaLia.Web.Controllers
     [AttributeUsage(AttributeTargets.Method, Inherited = false)]
     public class ApiFilterAttribute : ActionFilterAttribute
     {
-        string _AccessKeyId;
-        string _AccessKeySecret;
-        string _Timestamp;
-        string _SignatureNonce;
-        string _Signature;
-        string _Method;
-        string _Authorizations;
-        bool _IsSystemAccessKey = false;
+        [ThreadStatic] static string _AccessKeyId;
+        [ThreadStatic] static string _AccessKeySecret;
+        [ThreadStatic] static string _Timestamp;
+        [ThreadStatic] static string _SignatureNonce;
+        [ThreadStatic] static string _Signature;
+        [ThreadStatic] static string _Method;
+        [ThreadStatic] static string _Authorizations;
+        [ThreadStatic] static bool _IsSystemAccessKey = false;
 
         public override void OnActionExecuting(ActionExecutingContext filterContext)
         {
