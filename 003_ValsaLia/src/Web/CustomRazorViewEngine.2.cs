@@ -50,6 +50,8 @@ namespace ValsaLia.Web
                 "~/Views/Shared/{0}.cshtml",
         };
 
+        private readonly object _FindViewLock = new object();
+
 
 
         /// <summary>
@@ -64,6 +66,8 @@ namespace ValsaLia.Web
 
         public override ViewEngineResult FindPartialView(ControllerContext controllerContext, string partialViewName, bool useCache)
         {
+            lock (_FindViewLock)
+            {
             FileExtensions = new string[] { "cshtml"};
             if (controllerContext.RouteData.Values.ContainsKey("siteTemplateDirectory"))
             {
@@ -78,10 +82,13 @@ namespace ValsaLia.Web
             setCacheArea(controllerContext, partialViewName, true);
 
             return base.FindPartialView(controllerContext, partialViewName, useCache);
+            }
         }
 
         public override ViewEngineResult FindView(ControllerContext controllerContext, string viewName, string masterName, bool useCache)
         {
+            lock (_FindViewLock)
+            {
             FileExtensions = new string[] { "cshtml" };
 
             if (controllerContext.RouteData.Values.ContainsKey("siteTemplateDirectory"))
@@ -101,6 +108,7 @@ namespace ValsaLia.Web
             setCacheArea(controllerContext, viewName);
 
             return base.FindView(controllerContext, viewName, masterName, useCache);
+            }
         }
 
         /// <summary>
@@ -136,8 +144,8 @@ namespace ValsaLia.Web
             {
                 if (isPartial)
                 {
-                    ViewContext viewContext = (ViewContext)controllerContext;
-                    strArea = viewContext.RouteData.Values["siteId"].ToString()+":" + viewContext.ViewBag.ViewFilePath;
+                    ViewContext viewContext = controllerContext as ViewContext;
+                    strArea = controllerContext.RouteData.Values["siteId"].ToString()+":" + (viewContext != null ? viewContext.ViewBag.ViewFilePath : controllerContext.Controller.ViewBag.ViewFilePath);
                 }
                 else
                 {
@@ -196,8 +204,8 @@ namespace ValsaLia.Web
             string[] formats = new string[array.Length];
             array.CopyTo(formats, 0);
 
-            var viewContext = (ViewContext)controllerContext;  //用于获取视图体动态模板路径
-            string classifyViewDirectory = (string)viewContext.ViewBag.ClassifyViewDirectory;
+            ControllerContext viewContext = controllerContext;  //用于获取视图体动态模板路径
+            string classifyViewDirectory = (string)(controllerContext is ViewContext ? ((ViewContext)controllerContext).ViewBag.ClassifyViewDirectory : controllerContext.Controller.ViewBag.ClassifyViewDirectory);
             string rootViewDirectory = "";
 
             if (string.IsNullOrEmpty(classifyViewDirectory))
