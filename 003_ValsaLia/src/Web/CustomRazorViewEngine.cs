@@ -27,6 +27,7 @@ namespace ValsaLia.Web
                                                             "~/{rootViewDirectory}/Views/Model/{0}.cshtml",
                                                             "~/Views/Shared/{0}.cshtml"
                                                           }; 
+        private readonly object _LocationFormatsLock = new object();
 
         public CustomRazorViewEngine()
         {
@@ -35,43 +36,48 @@ namespace ValsaLia.Web
 
         public override ViewEngineResult FindPartialView(ControllerContext controllerContext, string partialViewName, bool useCache)
         {
-            FileExtensions = new[] { "cshtml" };
-
-            if (controllerContext.RouteData.Values.ContainsKey("siteTemplateDirectory"))
+            lock (_LocationFormatsLock)
             {
-                PartialViewLocationFormats = UpdatePartialLocationFormats(controllerContext, _SitePartialViewLocationFormats);
-            }
-            else
-            {
-                PartialViewLocationFormats = UpdatePartialLocationFormats(controllerContext, _ViewLocationFormats);
-            }
-            AreaPartialViewLocationFormats = PartialViewLocationFormats;
-            //放入缓存区域
-            setCacheArea(controllerContext, partialViewName, true);
+                FileExtensions = new[] { "cshtml" };
 
-            return base.FindPartialView(controllerContext, partialViewName, useCache);
+                if (controllerContext.RouteData.Values.ContainsKey("siteTemplateDirectory"))
+                {
+                    PartialViewLocationFormats = UpdatePartialLocationFormats(controllerContext, _SitePartialViewLocationFormats);
+                }
+                else
+                {
+                    PartialViewLocationFormats = UpdatePartialLocationFormats(controllerContext, _ViewLocationFormats);
+                }
+                AreaPartialViewLocationFormats = PartialViewLocationFormats;
+                //放入缓存区域
+                setCacheArea(controllerContext, partialViewName, true);
+
+                return base.FindPartialView(controllerContext, partialViewName, useCache);
+            }
         }
 
         public override ViewEngineResult FindView(ControllerContext controllerContext, string viewName, string masterName, bool useCache)
         {
-            FileExtensions = new[] { "cshtml" };
-
-            if (controllerContext.RouteData.Values.ContainsKey("siteTemplateDirectory"))
+            lock (_LocationFormatsLock)
             {
-                ViewLocationFormats = UpdateLocationFormats(controllerContext, _SiteViewLocationFormats);
-            }
-            else
-            {
-                ViewLocationFormats = UpdateLocationFormats(controllerContext, _ViewLocationFormats);
-            }
-            MasterLocationFormats = ViewLocationFormats;
-            AreaViewLocationFormats = ViewLocationFormats;
-            AreaMasterLocationFormats = ViewLocationFormats;
+                FileExtensions = new[] { "cshtml" };
 
-            setCacheArea(controllerContext, viewName, false);
-            
-            return base.FindView(controllerContext, viewName, masterName, useCache);
-            
+                if (controllerContext.RouteData.Values.ContainsKey("siteTemplateDirectory"))
+                {
+                    ViewLocationFormats = UpdateLocationFormats(controllerContext, _SiteViewLocationFormats);
+                }
+                else
+                {
+                    ViewLocationFormats = UpdateLocationFormats(controllerContext, _ViewLocationFormats);
+                }
+                MasterLocationFormats = ViewLocationFormats;
+                AreaViewLocationFormats = ViewLocationFormats;
+                AreaMasterLocationFormats = ViewLocationFormats;
+
+                setCacheArea(controllerContext, viewName, false);
+                
+                return base.FindView(controllerContext, viewName, masterName, useCache);
+            }
         }
         /// <summary>
         /// 设置试图输出输出缓存Area
@@ -103,7 +109,7 @@ namespace ValsaLia.Web
             //模板标签生成
             else if (controllerContext.RouteData.Values.ContainsKey("siteTemplateDirectory"))
             {
-                if (isPartial)
+                if (isPartial && controllerContext is ViewContext)
                 {
                     ViewContext viewContext = (ViewContext)controllerContext;
                     strArea = controllerContext.RouteData.Values["siteId"].ToString() + ":" + viewContext.ViewBag.ViewFilePath;
@@ -184,7 +190,11 @@ namespace ValsaLia.Web
             string[] newLocations = new string[array.Length];
             array.CopyTo(newLocations, 0);
 
-            ViewContext viewContext = (ViewContext)controllerContext;
+            ViewContext viewContext = controllerContext as ViewContext;
+            if (viewContext == null)
+            {
+                return UpdateLocationFormats(controllerContext, array);
+            }
             string classifyViewDirectory = viewContext.ViewBag.ClassifyViewDirectory;
             string rootDirectory = "";
 
