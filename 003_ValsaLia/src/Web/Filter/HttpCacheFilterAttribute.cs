@@ -23,10 +23,19 @@ namespace ValsaLia.Web.Filter
             {
                 // Only ViewResult objects are ever stored by OnActionExecuted, so this cast
                 // matches what the cache holds.
-                var viewCacheResult = (ViewResult)viewCache;
-                // The stored ViewResult is shared by every request that hits this key, so the
-                // current user is copied in before it renders, or the page would show whoever
-                // filled the cache.
+                var cachedResult = (ViewResult)viewCache;
+                // The stored ViewResult is shared by every request that hits this key, so each
+                // request renders its own copy with the current user set, or the page would show
+                // whoever filled the cache.
+                var viewCacheResult = new ViewResult
+                {
+                    ViewName = cachedResult.ViewName,
+                    MasterName = cachedResult.MasterName,
+                    View = cachedResult.View,
+                    ViewData = new ViewDataDictionary(cachedResult.ViewData),
+                    TempData = cachedResult.TempData,
+                    ViewEngineCollection = cachedResult.ViewEngineCollection
+                };
                 viewCacheResult.ViewBag.CurrentUser = filterContext.Controller.ViewBag.CurrentUser;
                 filterContext.Controller.ViewBag.ColumnId = viewCacheResult.ViewBag.ColumnId;
                 // Setting Result here short-circuits the action; OnActionExecuted still runs for
