@@ -334,6 +334,10 @@ namespace ValsaLia.Web.Install.Controllers
                         #region 添加管理员
                         AddBLL dataBLL = new AddBLL();
                         tipsInfo = dataBLL.Add(context);
+                        if (tipsInfo.State != 1)
+                        {
+                            return tipsInfo;
+                        }
                         uid = context.DetailId;
                         #endregion
                     }
