@@ -64,9 +64,12 @@ namespace ValsaLia.Web
             foreach (var file in files)
             {
                 var pluginDllFile = Path.Combine(tempPluginFolder.FullName, file.Name);
-                // Copy without overwrite throws if a DLL with the same file name is already in
-                // /AppData/Bin.
-                File.Copy(file.FullName, pluginDllFile);
+                // A DLL with the same file name already in /AppData/Bin is reused rather than
+                // copied again.
+                if (!File.Exists(pluginDllFile))
+                {
+                    File.Copy(file.FullName, pluginDllFile);
+                }
                 assemblies.Add(Assembly.LoadFrom(pluginDllFile));
             }
 

@@ -51,7 +51,10 @@ namespace ValsaLia.Web.Plugin
                     foreach (var pif in pluginFiles)
                     {
                         string tempPluginFile = Path.Combine(tempPluginFolder.FullName, pif.Name);
-                        File.Copy(pif.FullName, tempPluginFile);
+                        if (!File.Exists(tempPluginFile))
+                        {
+                            File.Copy(pif.FullName, tempPluginFile);
+                        }
                         assemblies.Add(Assembly.LoadFrom(tempPluginFile));
                     }
                     //加载完成插件后执行移除操作，动态移除菜单、数据表等
