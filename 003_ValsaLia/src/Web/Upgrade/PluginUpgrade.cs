@@ -37,7 +37,7 @@ namespace ValsaLia.Web.Upgrade
                 string currentVersion = GetCurrentVersion(pluginName);
                 if (currentVersion == null)
                 {
-                    return;
+                    continue;
                 }
                 Upgrade(pluginName);
             }
@@ -64,7 +64,7 @@ namespace ValsaLia.Web.Upgrade
                 return;
             }
             DirectoryInfo dInfo = new DirectoryInfo(HostingEnvironment.MapPath(upgradeFloderPath));
-            var versionList = dInfo.GetDirectories().OrderBy(p => p.Name).ToArray(); ;
+            var versionList = dInfo.GetDirectories().OrderBy(p => new Version(p.Name)).ToArray(); ;
             PluginAdminBLL pa = new PluginAdminBLL();
             var dataBaseContext = DbHelper.DbContext();
             foreach (var version in versionList)
