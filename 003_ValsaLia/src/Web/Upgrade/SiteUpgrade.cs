@@ -50,7 +50,7 @@ namespace ValsaLia.Web.Upgrade
             //遍历更新目录
             var dir = new System.IO.DirectoryInfo(HostingEnvironment.MapPath(updatepath));
             //读取所有子目录
-            var dirs = dir.GetDirectories().OrderBy(c => c.Name).ToArray();
+            var dirs = dir.GetDirectories().OrderBy(c => ParseVersion(c.Name)).ThenBy(c => c.Name).ToArray();
             //遍历目录
             foreach (var item in dirs)
             {
@@ -66,8 +66,8 @@ namespace ValsaLia.Web.Upgrade
                     //高则升级，等则忽略
                     if (tempVersion > version)
                     {
-                        // Version objects compare numerically, so 1.10 is newer than 1.9 even
-                        // though the name sort above puts "1.10" first.
+                        // Version objects compare numerically, so 1.10 is newer than 1.9, in
+                        // line with the version sort above.
                         var onlineUpgradeBLL = new OnlineUpgradeBLL();
                         //升级数据库
                         onlineUpgradeBLL.RunSqlScript(item.FullName, dbHelper);
@@ -122,6 +122,12 @@ namespace ValsaLia.Web.Upgrade
         private string GetCurrentVersion()
         {
             return CommonHelper.GetCurrentVersion(true);
+        }
+
+        private static Version ParseVersion(string name)
+        {
+            Version parsed;
+            return Version.TryParse(name, out parsed) ? parsed : null;
         }
         
 
