@@ -83,7 +83,8 @@ namespace ValsaLia.Web
                 {
                     return;
                 }
-                if (sysConfig.CrossDomain.IndexOf(origin, StringComparison.OrdinalIgnoreCase) >= 0)
+                if (Array.Exists(crossConfig.Split(new[] { ',', ';', ' ', '|', '\r', '\n', '\t' }, StringSplitOptions.RemoveEmptyEntries),
+                    d => string.Equals(d.Trim().TrimEnd('/'), origin, StringComparison.OrdinalIgnoreCase)))
                 {
                     var response = filterContext.HttpContext.Response;
                     // With Allow-Credentials set to true, browsers reject a wildcard origin, so
