@@ -91,9 +91,12 @@ namespace ValsaLia.Web.WebApi
                 string domain = dataItem["Domain"];
                 if (!string.IsNullOrEmpty(domain))
                 {
-                    string path = dataItem["Path"];
-                    dataItem["Path"] = domain + path;
-                    string thumbnail = dataItem["Thumbnail"];
+                    if (dataItem.ContainsKey("Path"))
+                    {
+                        string path = dataItem["Path"];
+                        dataItem["Path"] = domain + path;
+                    }
+                    string thumbnail = dataItem.ContainsKey("Thumbnail") ? dataItem["Thumbnail"] : null;
                     if (!string.IsNullOrEmpty(thumbnail))
                     {
                         dataItem["Thumbnail"] = domain + thumbnail;

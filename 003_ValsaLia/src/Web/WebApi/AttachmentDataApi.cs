@@ -104,9 +104,12 @@ namespace ValsaLia.Web.WebApi
                 string domain = dic["Domain"];
                 if (!string.IsNullOrEmpty(domain))
                 {
-                    string path = dic["Path"];
-                    dic["Path"] = domain + path;
-                    string thumbnail = dic["Thumbnail"];
+                    if (dic.ContainsKey("Path"))
+                    {
+                        string path = dic["Path"];
+                        dic["Path"] = domain + path;
+                    }
+                    string thumbnail = dic.ContainsKey("Thumbnail") ? dic["Thumbnail"] : null;
                     if (!string.IsNullOrEmpty(thumbnail))
                     {
                         dic["Thumbnail"] = domain + thumbnail;
