@@ -7,7 +7,7 @@ using ValsaLia.Utils.ORM;
 
 namespace ValsaLia.Web.WebApi
 {
-    public class ColumnApi
+    public partial class ColumnApi
     {
         /// <summary>
         /// 根据id获取栏目表(pa_column)匹配行数据，id参数通过uri地址传递
