@@ -5,7 +5,7 @@ using ValsaLia.Common;
 
 namespace ValsaLia.Web.WebApi
 {
-    public class CustomerFieldApi
+    public partial class CustomerFieldApi
     {
         /// <summary>
         /// 读取自定义字段表(pa_field)的所有数据列表
