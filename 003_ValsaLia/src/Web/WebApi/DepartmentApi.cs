@@ -9,7 +9,7 @@ namespace ValsaLia.Web.WebApi
     /// Every endpoint here opens its own database context per call and answers with either a JSON
     /// string or an empty string.
     /// </summary>
-    public class DepartmentApi
+    public partial class DepartmentApi
     {
         /// <summary>
         ///根据id参数获取部门名称,若不存在，则输出空值
