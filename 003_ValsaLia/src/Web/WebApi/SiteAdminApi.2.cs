@@ -341,7 +341,7 @@ private static CurrentUser GetCurrentUser(HttpRequestBase requestBase, DataBaseC
          }
          else
          {
-             formData["dommain"] = ""; //站点域名为空串的存储有问题，所以直接替换掉
+             formData["domain"] = ""; //站点域名为空串的存储有问题，所以直接替换掉
          }
          var checkExistsbll = new CheckExistsBLL();
          //判断目录、域名是否重复
