@@ -69,6 +69,8 @@ namespace ValsaLia
             Conn ConnStr = new Conn();
             conn = ConnStr.OleDbConn();
             conn.Open();
+            try
+            {
 
             if (Request.Form["tijiao"] == "yes")
             {
@@ -86,7 +88,11 @@ namespace ValsaLia
                 Bind_Options();//取出栏目和模型选项
                 Show_Permissions();//栏目权限设置
             }
-            conn.Close();
+            }
+            finally
+            {
+                conn.Close();
+            }
         }
 
         void Show_Permissions()//栏目权限设置
@@ -159,7 +165,7 @@ namespace ValsaLia
             OleDbDataAdapter sda;
 
             //基本模型选项卡
-            SQLString = "select * from pa_table where site_ids like '%" + SiteId + "%' order by xuhao";
+            SQLString = "select * from pa_table where site_ids like '%," + SiteId + ",%' order by xuhao";
             ds = new DataSet();
             sda = new OleDbDataAdapter(SQLString, conn);
             sda.Fill(ds, "tb");
