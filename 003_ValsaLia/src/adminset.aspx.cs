@@ -29,12 +29,10 @@ namespace ValsaLia
 
         public void Page_Load(Object src, EventArgs e)
         {
+            Valicate myvalicate = new Valicate();
+            myvalicate.Master_Check();
             if (!this.Page.IsPostBack)
             {
-                Valicate myvalicate = new Valicate();
-                myvalicate.Master_Check();
-                Conn myconn = new Conn();
-                this.ViewState["constr"] = myconn.Constr();
                 P_Language = System.Configuration.ConfigurationManager.AppSettings["Language"].ToString().ToLower();
                 BindGrid();
                 string name = Request.Cookies["Master"].Values["UserName"].ToString();
@@ -50,7 +48,7 @@ namespace ValsaLia
                     pal2.Visible = true;
                 }
                 string delname = Request.QueryString["delusername"];
-                if (delname != null)
+                if (delname != null && name == "admin")
                 {
                     if (delname == "admin")
                     {
@@ -141,7 +139,7 @@ namespace ValsaLia
         public void update_pass()
         {
             Md5 mymd5 = new Md5();
-            OleDbConnection conn = new OleDbConnection((string)this.ViewState["constr"]);
+            OleDbConnection conn = new OleDbConnection(new Conn().Constr());
             DataSet myds = new DataSet();
             string sql = "select * from login where username=?";
             OleDbDataAdapter apt = new OleDbDataAdapter(sql, conn);
@@ -163,7 +161,7 @@ namespace ValsaLia
         public void Add_admin()
         {
             Md5 mymd5 = new Md5();
-            OleDbConnection conn = new OleDbConnection((string)this.ViewState["constr"]);
+            OleDbConnection conn = new OleDbConnection(new Conn().Constr());
             string sql = "select  * from login where username=?";
             OleDbCommand com = new OleDbCommand(sql, conn);
             com.Parameters.AddWithValue("@username", Addusername.Text);
@@ -200,7 +198,7 @@ namespace ValsaLia
 
         public void Del_Data(string name)
         {
-            OleDbConnection conn = new OleDbConnection((string)this.ViewState["constr"]);
+            OleDbConnection conn = new OleDbConnection(new Conn().Constr());
             conn.Open();
             string strsql = "delete from login where username=?";
             OleDbCommand dcmd = new OleDbCommand(strsql, conn);
@@ -213,7 +211,7 @@ namespace ValsaLia
 
         private System.Collections.ICollection CreateTable()
         {
-            OleDbConnection conn = new OleDbConnection((string)this.ViewState["constr"]);
+            OleDbConnection conn = new OleDbConnection(new Conn().Constr());
             DataSet myds = new DataSet();
             string sql = "select  * from login order by id";
             OleDbDataAdapter myda = new OleDbDataAdapter(sql, conn);
