@@ -49,7 +49,7 @@ namespace ValsaLia
 
         public void Change_Language(Object src, EventArgs e)
         {
-            String L = System.Web.HttpContext.Current.Request.Cookies["Language"].Value;
+            String L = System.Web.HttpContext.Current.Request.Cookies["Language"] != null ? System.Web.HttpContext.Current.Request.Cookies["Language"].Value : null;
             if (L == "cn")
             {
                 L = "en";
