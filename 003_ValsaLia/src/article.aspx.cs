@@ -59,11 +59,17 @@ namespace ValsaLia
             Conn myconn = new Conn();
             string constr = myconn.Constr();
             conn = new OleDbConnection(constr);
-            conn.Open();
-            Get_Lanmu3Id();
-            GetTags();
-            Get_Lanmu();
-            conn.Close();
+            try
+            {
+                conn.Open();
+                Get_Lanmu3Id();
+                GetTags();
+                Get_Lanmu();
+            }
+            finally
+            {
+                conn.Close();
+            }
         }
 
         public void Get_Lanmu()
@@ -322,9 +328,9 @@ namespace ValsaLia
             switch (s)
             {
                 case "1":
-                    return "/" + P_Language + "/articleinfo/detail_" + MenuId + "_" + Lanmu3Id + "_" + Id + ".html";
+                    return "/" + Uri.EscapeDataString(P_Language ?? "") + "/articleinfo/detail_" + MenuId + "_" + Lanmu3Id + "_" + Id + ".html";
                 default:
-                    return "/index.aspx?menuid=" + MenuId + "&type=articleinfo&lanmuid=" + Lanmu3Id + "&infoid=" + Id + "&language=" + P_Language;
+                    return "/index.aspx?menuid=" + MenuId + "&type=articleinfo&lanmuid=" + Lanmu3Id + "&infoid=" + Id + "&language=" + Uri.EscapeDataString(P_Language ?? "");
             }
         }
 
