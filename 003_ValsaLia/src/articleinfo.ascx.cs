@@ -65,14 +65,20 @@ namespace ValsaLia
             Conn c = new Conn();
             string contr = c.Constr();
             conn = new OleDbConnection(contr);
-            conn.Open();
+            try
+            {
+                conn.Open();
 
-            Get_Lanmu3Id();
-            GetTags();
-            Get_Lanmu();
-            Get_info();
-            Add_click();
-            conn.Close();
+                Get_Lanmu3Id();
+                GetTags();
+                Get_Lanmu();
+                Get_info();
+                Add_click();
+            }
+            finally
+            {
+                conn.Close();
+            }
         }
         //取得信息内容
         public void Get_info()
@@ -310,9 +316,9 @@ namespace ValsaLia
             switch (MyUrlRewrite)
             {
                 case "1"://伪静态方式
-                    return "/" + P_Language + "/articleinfo/detail_" + MenuId + "_" + LanmuId + "_" + Id + ".html";
+                    return "/" + Uri.EscapeDataString(P_Language ?? "") + "/articleinfo/detail_" + Uri.EscapeDataString(MenuId ?? "") + "_" + LanmuId + "_" + Id + ".html";
                 default:
-                    return "/index.aspx?menuid=" + MenuId + "&type=articleinfo&lanmuid=" + LanmuId + "&infoid=" + Id + "&language=" + P_Language;
+                    return "/index.aspx?menuid=" + Uri.EscapeDataString(MenuId ?? "") + "&type=articleinfo&lanmuid=" + LanmuId + "&infoid=" + Id + "&language=" + Uri.EscapeDataString(P_Language ?? "");
             }
         }
 
