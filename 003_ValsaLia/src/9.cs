@@ -15,14 +15,15 @@ namespace ValsaLia
 		public TextBox Add_Name;
 		public TextBox Add_xuhao;
 		OleDbConnection conn;
+		string constr;
 		public void Page_Load(Object src,EventArgs e)
 		{
+			Valicate Valicate = new Valicate();
+			Valicate.Master_Check();
+			Conn Conn_str=new Conn();
+			constr=Conn_str.Constr();
 			if(!Page.IsPostBack)
 			{
-				Valicate Valicate = new Valicate();
-				Valicate.Master_Check();
-				Conn Conn_str=new Conn();
-				ViewState["constr"]=Conn_str.Constr();
 				Data_Bind();
 			}
 			else
@@ -32,7 +33,7 @@ namespace ValsaLia
 		}
 		private ICollection CreateTable()
 		{
-			conn=new OleDbConnection((string)ViewState["constr"]);
+			conn=new OleDbConnection(constr);
 			DataSet ds=new DataSet();
 			string mysql="select  * from style where thetype='template' order by xuhao";
 			OleDbDataAdapter myAdapter=new OleDbDataAdapter(mysql,conn);
@@ -47,7 +48,7 @@ namespace ValsaLia
 		}
 		public void Get_Used_Nav(DropDownList Dl,int Id)
 		{
-			conn=new OleDbConnection((string)ViewState["constr"]);
+			conn=new OleDbConnection(constr);
 			DataSet ds=new DataSet();
 			string SQL="select lanmu1+'>'+name  as site from template where template_style="+Id+" order by lanmu1id,id";
 			OleDbDataAdapter myAdapter=new OleDbDataAdapter(SQL,conn);
@@ -65,7 +66,7 @@ namespace ValsaLia
 		}
 		public void Data_Update(Object src,EventArgs e)
 		{
-			conn=new OleDbConnection((string)ViewState["constr"]);
+			conn=new OleDbConnection(constr);
 			conn.Open();
 			string Name,Xuhao,sql;
 			int Xh,Uid;
@@ -108,7 +109,7 @@ namespace ValsaLia
 				Xh=0;
 			}
 			string sql="Insert into  style(name,thetype,xuhao) values('"+Name+"','template',"+Xh+")";
-			conn=new OleDbConnection((string)ViewState["constr"]);
+			conn=new OleDbConnection(constr);
 			conn.Open();
 			OleDbCommand cmd=new OleDbCommand(sql,conn);
 			cmd.ExecuteNonQuery();
@@ -119,7 +120,7 @@ namespace ValsaLia
 		public void Data_Delete(Object sender, DataListCommandEventArgs e) 
 		{
 			int Uid=int.Parse(((Label)e.Item.FindControl("Lb_id")).Text);
-			conn=new OleDbConnection((string)ViewState["constr"]);
+			conn=new OleDbConnection(constr);
 			conn.Open();
 			string sql="delete from style where id="+Uid;
 			OleDbCommand cmd=new OleDbCommand(sql,conn);
@@ -171,14 +172,15 @@ namespace ValsaLia
     	public TextBox T_content_style;
     	public TextBox T_list_style;
     	public TextBox T_pic_style;
+		string constr;
     	public void Page_Load(Object src,EventArgs e)
 		{
+			Valicate Valicate = new Valicate();
+			Valicate.Master_Check();
+			Conn Conn_str=new Conn();
+			constr=Conn_str.Constr();
 			if(!Page.IsPostBack)
 			{
-				Valicate Valicate = new Valicate();
-				Valicate.Master_Check();
-				Conn Conn_str=new Conn();
-				ViewState["constr"]=Conn_str.Constr();
  				Data_Bind();
 			}
 		}
@@ -186,7 +188,7 @@ namespace ValsaLia
 		{
 			int uid=int.Parse(Request.QueryString["id"]);
 			string sql="select * from style where Id="+uid;
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			conn.Open();
 			OleDbCommand cmd=new OleDbCommand(sql,conn);
 			OleDbDataReader dr=cmd.ExecuteReader();
@@ -204,7 +206,7 @@ namespace ValsaLia
 		{
 			int uid=int.Parse(Request.QueryString["id"]);
 			string sql="select * from style where id="+uid;
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			conn.Open();
 			DataSet ds=new DataSet();
 			OleDbDataAdapter myAdapter=new OleDbDataAdapter(sql,conn);

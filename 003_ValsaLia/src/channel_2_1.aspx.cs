@@ -22,12 +22,10 @@ namespace ValsaLia
         //绑定网页数据
         public void Page_Load(Object src, EventArgs e)
         {
+            Valicate r = new Valicate();
+            r.Master_Check(); //权限检查
             if (!Page.IsPostBack)
             {
-                Valicate r = new Valicate();
-                r.Master_Check(); //权限检查
-                Conn c = new Conn();
-                ViewState["constr"] = c.Constr();
                 Data_Bind();
             }
         }
@@ -44,7 +42,7 @@ namespace ValsaLia
                 Response.Write("<script>history.back();</script>");
                 Response.End();
             }
-            Conn = new OleDbConnection((string)ViewState["constr"]);
+            Conn = new OleDbConnection(new Conn().Constr());
             Conn.Open();
             string sqlStr = "select * from network where id=" + Id;
 
@@ -77,7 +75,7 @@ namespace ValsaLia
 
             int Id = int.Parse(Request.QueryString["id"]);
             string sqlStr = "select top 1 * from  network where id=" + Id;
-            Conn = new OleDbConnection((string)ViewState["constr"]);
+            Conn = new OleDbConnection(new Conn().Constr());
             Conn.Open();
             DataSet ds = new DataSet();
             OleDbDataAdapter adapter = new OleDbDataAdapter(sqlStr, Conn);

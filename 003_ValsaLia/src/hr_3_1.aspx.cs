@@ -15,18 +15,18 @@ namespace ValsaLia
 		public Label Lbl_1;
 		
 		OleDbConnection conn;
+		string constr;
 		
 		public void Page_Load(Object src,EventArgs e)
 		{
+			//验证权限
+			Valicate v1=new Valicate();
+			v1.Master_Check();
+
+			Conn c=new Conn();
+			constr=c.Constr();
 			if (! Page.IsPostBack)
 			{
-				
-				//验证权限
-				Valicate v1=new Valicate();
-				v1.Master_Check();
-
-				Conn c=new Conn();
-				ViewState["constr"]=c.Constr();
 				Data_Bind();
 			}
 		}
@@ -48,7 +48,7 @@ namespace ValsaLia
 			//把简历内容加入到容器中显示输出
 			string strSelect="select * from hr where id="+id;
 
-			conn=new OleDbConnection((string)ViewState["constr"]);
+			conn=new OleDbConnection(constr);
 			conn.Open();
 
 			OleDbCommand cmd=new OleDbCommand(strSelect,conn);

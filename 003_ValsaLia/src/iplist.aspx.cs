@@ -29,19 +29,19 @@ namespace ValsaLia
 		private int PageCount;
 		private int RecordCount;
 		private int CurrentPage;
+		string constr;
 		
         public void Page_Load(Object src,EventArgs e)
         {
 			PageSize=20;
+			//验证权限
+			Valicate v1=new Valicate();
+			v1.Master_Check();
+
+			Conn c=new Conn();
+			constr=c.Constr();
             if (! Page.IsPostBack)
 			{
-				//验证权限
-				Valicate v1=new Valicate();
-				v1.Master_Check();
-
-				Conn c=new Conn();
-				ViewState["constr"]=c.Constr();
-				
 				ViewState["CurrentPage"]=0;
 				
 				if (Request.QueryString["month"]==null || Request.QueryString["day"]==null)
@@ -74,7 +74,7 @@ namespace ValsaLia
 			LblCurrentPage.Text=(CurrentPage+1).ToString() ;
 			
 			int offset=CurrentPage*PageSize;
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			conn.Open();
 
 			string strselect=(string)ViewState["sql"];
@@ -112,7 +112,7 @@ namespace ValsaLia
 		public void Tongji()
 		{
 	
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			conn.Open();
 			string strselect=(string)ViewState["sql_tj"];
 			OleDbCommand cmd=new OleDbCommand(strselect, conn);
@@ -179,7 +179,7 @@ namespace ValsaLia
 		}
 		public void Data_Delete(Object src,CommandEventArgs e)
 		{
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			conn.Open();
 			int id=int.Parse(e.CommandName);
 

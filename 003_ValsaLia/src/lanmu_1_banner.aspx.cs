@@ -18,17 +18,18 @@ namespace ValsaLia
 
 		public DropDownList DLlanmu1;
 		public string FieldId;
+		string constr;
 		
 		public void Page_Load(Object src,EventArgs e)
 		{
+			//验证权限
+			Valicate v1=new Valicate();
+			v1.Master_Check();
+
+			Conn c=new Conn();
+			constr=c.Constr();
 			if(! Page.IsPostBack)
 			{
-				//验证权限
-				Valicate v1=new Valicate();
-				v1.Master_Check();
-
-				Conn c=new Conn();
-				ViewState["constr"]=c.Constr();
 				Data_Bind();
 			}
 		}
@@ -41,7 +42,7 @@ namespace ValsaLia
             string SmallBanner2 = SmallBanner.Text;
             string strSelect = "select * from  lanmu1  where id=" + id;
 
-            OleDbConnection conn = new OleDbConnection((string)ViewState["constr"]);
+            OleDbConnection conn = new OleDbConnection(constr);
             conn.Open();
             
 			DataSet ds=new DataSet();
@@ -65,7 +66,7 @@ namespace ValsaLia
 		public void Data_Bind() 
 		{
 			//根据id 连接到数据库
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			int id=int.Parse(Request.QueryString["id"]);
 			string strMenu="select * from lanmu1 where id="+id;
 			OleDbCommand cmdMenus=new OleDbCommand(strMenu,conn);

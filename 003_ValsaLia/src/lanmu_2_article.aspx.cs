@@ -32,6 +32,7 @@ namespace ValsaLia
         public TextBox Tb_height;
 
         string P_Language;
+		string constr;
         public CompareValidator cv1;
         public CompareValidator cv2;
         public CompareValidator cv3;
@@ -45,14 +46,14 @@ namespace ValsaLia
             {
                 P_Language = "cn";
             }
+			//验证权限
+			Valicate v1=new Valicate();
+			v1.Master_Check();
+
+			Conn c=new Conn();
+			constr=c.Constr();
             if (!Page.IsPostBack)
 			{
-				//验证权限
-				Valicate v1=new Valicate();
-				v1.Master_Check();
-
-				Conn c=new Conn();
-				ViewState["constr"]=c.Constr();
 				Article_Type_Bind();
 				Article_Menuid_Bind();
 				
@@ -65,7 +66,7 @@ namespace ValsaLia
 		public void Article_Type_Bind()
 		{
             string strSelect = "select * from infor1 where planguage=? order by xuhao";
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			OleDbDataAdapter da=new OleDbDataAdapter(strSelect,conn);
             da.SelectCommand.Parameters.AddWithValue("@planguage", P_Language);
 			
@@ -81,7 +82,7 @@ namespace ValsaLia
 		public void Article_Menuid_Bind()
 		{
             string strSelect = "select * from lanmu1  where planguage=? and thetype='normal' order by xuhao";
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			OleDbDataAdapter da=new OleDbDataAdapter(strSelect,conn);
             da.SelectCommand.Parameters.AddWithValue("@planguage", P_Language);
 			
@@ -97,7 +98,7 @@ namespace ValsaLia
 		{
             int id = int.Parse(Request.QueryString["lanmu2id"]);
 			string strSelect="select * from lanmu2 where id="+id;
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			conn.Open();
 			
 			OleDbCommand cmd=new OleDbCommand(strSelect,conn);
@@ -146,7 +147,7 @@ namespace ValsaLia
             int width = int.Parse(Tb_width.Text);
             int height = int.Parse(Tb_height.Text);
 			string strupdate="update lanmu2 set article_menuid="+article_menuid+",infor1id="+infor1id+",infor2id="+infor2id+",article_show_style="+article_show_style+",article_show_type="+article_show_type+",article_title_num="+article_title_num+",article_show_num="+article_show_num+",ismarquee="+ismarquee+",nav_height="+nav_height +",width=" + width + ",height=" + height + ",target=" + target + " where id=" + id;
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			conn.Open();
 			OleDbCommand cmd=new OleDbCommand(strupdate,conn);
 			cmd.ExecuteNonQuery();
@@ -162,7 +163,7 @@ namespace ValsaLia
 			int id1=int.Parse(Dl_infor1.SelectedItem.Value);
 			if (id1>0)
 			{
-				OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+				OleDbConnection conn=new OleDbConnection(constr);
 				DataSet ds=new DataSet();
                 string strSelect = "select * from infor2 where infor1id=" + id1 + " order by xuhao,id";
                 OleDbDataAdapter da = new OleDbDataAdapter(strSelect, conn);

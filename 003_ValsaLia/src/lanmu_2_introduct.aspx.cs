@@ -12,15 +12,12 @@ namespace ValsaLia
     public TextBox Content;
     public void Page_Load(Object src, EventArgs e)
     {
-      // Master_Check and the connection string run only on the first GET; postbacks read the
-      // connection string back from ViewState, so Data_Update depends on this first load having
-      // happened.
+      // Master_Check runs on every request; the connection string is loaded on the server
+      // wherever a connection is opened.
+      Valicate valicate = new Valicate();
+      valicate.Master_Check();
       if (!IsPostBack)
       {
-        Valicate valicate = new Valicate();
-        valicate.Master_Check();
-        Conn conn = new Conn();
-        ViewState["constr"] = conn.Constr();//数据库链接
         Data_Bind();
       }
     }
@@ -31,7 +28,7 @@ namespace ValsaLia
       // query runs.
       int lanmu2id = int.Parse(Request.QueryString["lanmu2id"]);
       String queryString = "select * from lanmu2 where id=" + lanmu2id;
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       myConnection.Open();
       OleDbCommand myCommand = new OleDbCommand(queryString, myConnection);
       OleDbDataReader myReader = myCommand.ExecuteReader();
@@ -49,7 +46,7 @@ namespace ValsaLia
 
       int lanmu2id = int.Parse(Request.QueryString["lanmu2id"]);
       String selectCommand = "select * from  lanmu2  where id=" + lanmu2id;
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       myConnection.Open();
       DataSet myDataSet = new DataSet();
       OleDbDataAdapter myCommand = new OleDbDataAdapter(selectCommand, myConnection);

@@ -27,14 +27,12 @@ namespace ValsaLia
       {
         P_Language = "cn";
       }
+      Valicate valicate = new Valicate();
+      valicate.Master_Check();
       // Category lists are bound only on the first load; on postback the dropdowns keep their
       // items through ViewState.
       if (!IsPostBack)
       {
-        Valicate valicate = new Valicate();
-        valicate.Master_Check();
-        Conn conn = new Conn();
-        ViewState["constr"] = conn.Constr();//数据库链接
         // The category list must be filled before Data_Bind, because Data_Bind selects the stored
         // infor1id among these items.
         Article_Type_Bind();//下拉列表绑定
@@ -51,7 +49,7 @@ namespace ValsaLia
     public void Article_Type_Bind()
     {
       String queryString = "select * from infor1 where planguage=? order by xuhao";
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       OleDbDataAdapter myCommand = new OleDbDataAdapter(queryString, myConnection);
       myCommand.SelectCommand.Parameters.AddWithValue("?", P_Language ?? "");
       DataSet myDataSet = new DataSet();
@@ -68,7 +66,7 @@ namespace ValsaLia
     {
       int id = int.Parse(Request.QueryString["id"]);
       String queryString = "select * from lanmu3 where id=" + id;
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       myConnection.Open();
       OleDbCommand myCommand = new OleDbCommand(queryString, myConnection);
       OleDbDataReader myReader = myCommand.ExecuteReader();
@@ -127,7 +125,7 @@ namespace ValsaLia
 
       // All values are ints at this point, so the concatenated SQL holds only numbers.
       String updateCmd = "update lanmu3 set infor1id=" + infor1id + ",infor2id=" + infor2id + ",target="+target+",article_show_style="+article_show_style+",article_info_style="+article_info_style+",article_title_num="+article_title_num+",article_show_num="+article_show_num+",article_columns="+article_columns+",article_date_show="+article_date_show+",width=" + width + ",height=" + height+",list_order="+list_order+" where id=" + id;
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       myConnection.Open();
       OleDbCommand myCommand = new OleDbCommand(updateCmd, myConnection);
       myCommand.ExecuteNonQuery();
@@ -159,7 +157,7 @@ namespace ValsaLia
       int infor1id = int.Parse(Dl_infor1.SelectedItem.Value);
       if (infor1id > 0)
       {
-        OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);//文章大类表
+        OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());//文章大类表
         DataSet myDataSet = new DataSet();
         String queryString = "select * from infor2 where infor1id=" + infor1id + " order by xuhao,id";//文章大类表
        

@@ -15,15 +15,12 @@ namespace ValsaLia
     public TextBox Show_num;
     public void Page_Load(Object src, EventArgs e)
     {
-      // The access check and connection string load run only on the first GET; the save handler
-      // then relies on the ViewState value.
+      // The access check runs on every request; the connection string is loaded on the server
+      // wherever a connection is opened.
+      Valicate valicate = new Valicate();
+      valicate.Master_Check();
       if (!IsPostBack)
       {
-        Valicate valicate = new Valicate();
-        valicate.Master_Check();
-        Conn conn = new Conn();
-        ViewState["constr"] = conn.Constr();//数据库链接
-
         Data_Bind();
       }
     }
@@ -33,7 +30,7 @@ namespace ValsaLia
     {
       int id = int.Parse(Request.QueryString["id"]);
       String queryString = "select * from lanmu3 where id=" + id;
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       myConnection.Open();
       OleDbCommand myCommand = new OleDbCommand(queryString, myConnection);
       OleDbDataReader myReader = myCommand.ExecuteReader();
@@ -61,7 +58,7 @@ namespace ValsaLia
       // Only the keyword is free text, so it alone is sent as a parameter, while the ints are
       // concatenated into the SQL.
       String updateCmd = "update lanmu3 set feedback_show_style=" + show_style + ",feedback_show_check=" + show_check+ ",feedback_i_keyword=?,feedback_show_num=" + show_num + " where id=" + id;
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       myConnection.Open();
       OleDbCommand myCommand = new OleDbCommand(updateCmd, myConnection);
       // OleDb binds parameters by position, not name, so this one must line up with the single ?

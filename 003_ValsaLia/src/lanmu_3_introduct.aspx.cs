@@ -15,14 +15,12 @@ namespace ValsaLia
     public DropDownList DLlanmu1;
     public void Page_Load(Object src, EventArgs e)
     {
+      // The access check runs on every request; the connection string is loaded on the server
+      // wherever a connection is opened.
+      Valicate valicate = new Valicate();
+      valicate.Master_Check();
       if (!IsPostBack)
       {
-        // The access check runs on the first load; postbacks rely on the connection string kept in
-        // ViewState.
-        Valicate valicate = new Valicate();
-        valicate.Master_Check();
-        Conn conn = new Conn();
-        ViewState["constr"] = conn.Constr();//数据库链接
         Data_Bind();
       }
     }
@@ -34,7 +32,7 @@ namespace ValsaLia
       string content = Content.Text;
 
       String selectCommand = "select * from lanmu3  where id=" + id;
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       myConnection.Open();
       DataSet myDataSet = new DataSet();
       OleDbDataAdapter myCommand = new OleDbDataAdapter(selectCommand, myConnection);
@@ -61,7 +59,7 @@ namespace ValsaLia
     //数值绑定
     public void Data_Bind()
     {
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       
       int id = int.Parse(Request.QueryString["id"]);
       String queryString = "select * from lanmu3 where id=" + id;

@@ -28,12 +28,10 @@ namespace ValsaLia
       {
         P_Language = "cn";
       }
+      Valicate valicate = new Valicate();
+      valicate.Master_Check();
       if (!IsPostBack)
       {
-        Valicate valicate = new Valicate();
-        valicate.Master_Check();
-        Conn conn = new Conn();
-        ViewState["constr"] = conn.Constr();//数据库链接
         // Categories must be bound before Data_Bind, which selects the stored prod1id in this
         // list.
         Prod1_Bind();//下拉列表绑定
@@ -46,7 +44,7 @@ namespace ValsaLia
     public void Prod1_Bind()
     {
       String queryString = "select * from prod1  where planguage=? order by xuhao";
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       OleDbDataAdapter myCommand = new OleDbDataAdapter(queryString, myConnection);
       myCommand.SelectCommand.Parameters.AddWithValue("?", P_Language ?? "");
       DataSet myDataSet = new DataSet();
@@ -62,7 +60,7 @@ namespace ValsaLia
     {
       int id = int.Parse(Request.QueryString["id"]);
       String queryString = "select * from lanmu3 where id=" + id;
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       myConnection.Open();
       OleDbCommand myCommand = new OleDbCommand(queryString, myConnection);
       OleDbDataReader myReader = myCommand.ExecuteReader();
@@ -117,7 +115,7 @@ namespace ValsaLia
 
       // Every value is an int by now, so the SQL text holds only numbers.
       String updateCmd = "update lanmu3 set prod1id=" + prod1id + ",prod2id=" + prod2id + ",target=" + target + ",prod_show_style=" + prod_show_style + ",product_info_style=" + product_info_style + ",prod_name_num=" + prod_name_num + ",prod_show_num=" + prod_show_num + ",prod_columns=" + prod_columns + ",prod_order="+prod_order+",width=" + width + ",height=" + height +",list_order="+list_order+ " where id=" + id;
-      OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+      OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
       myConnection.Open();
       OleDbCommand myCommand = new OleDbCommand(updateCmd, myConnection);
       myCommand.ExecuteNonQuery();
@@ -147,7 +145,7 @@ namespace ValsaLia
       int prod1id = int.Parse(Dl_Prod1.SelectedItem.Value);
       if (prod1id > 0)
       {
-        OleDbConnection myConnection = new OleDbConnection((string)ViewState["constr"]);
+        OleDbConnection myConnection = new OleDbConnection(new Conn().Constr());
         DataSet myDataSet = new DataSet();
         String queryString = "select * from prod2 where prod1id=" + prod1id+ " order by xuhao,id";
         

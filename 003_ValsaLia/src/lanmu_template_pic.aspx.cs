@@ -42,6 +42,7 @@ namespace ValsaLia
     public System.Web.UI.WebControls.RadioButton Layout_3;
 	
     string P_Language;				    
+    string constr;
 
     public System.Web.UI.WebControls.CompareValidator cv1;
 
@@ -56,14 +57,14 @@ namespace ValsaLia
         {
             P_Language = "cn";
         }
+        //检查用户登录
+        Valicate va1 = new Valicate();
+        va1.Master_Check();
+        //以下是对连接数据数据库操作				
+        Conn xl1 = new Conn();
+        constr = xl1.Constr();
         if (!Page.IsPostBack)
         {
-            //检查用户登录
-            Valicate va1 = new Valicate();
-            va1.Master_Check();
-            //以下是对连接数据数据库操作				
-            Conn xl1 = new Conn();
-            ViewState["constr"] = xl1.Constr();
             //绑定文章类别			
             Article_Type_Bind();
 			//绑定栏目Id
@@ -83,7 +84,7 @@ namespace ValsaLia
     {
         //连接数据库，读取所有类别绑定到控件显示出来																																
         string ConnStr = "select * from infor1  where planguage=? order by xuhao";
-        OleDbConnection Myconn = new OleDbConnection((string) ViewState["constr"]);
+        OleDbConnection Myconn = new OleDbConnection(constr);
         OleDbDataAdapter MyCommand = new OleDbDataAdapter(ConnStr, Myconn);
         MyCommand.SelectCommand.Parameters.AddWithValue("@planguage", P_Language ?? "");
         DataSet MyDataSet = new DataSet();
@@ -99,7 +100,7 @@ namespace ValsaLia
     {		
         //连接数据库，读取所有类别绑定到控件显示出来																																	
         string ConnStr = "select * from prod1 where planguage=? order by xuhao";
-        OleDbConnection Myconn = new OleDbConnection((string) ViewState["constr"]);
+        OleDbConnection Myconn = new OleDbConnection(constr);
         OleDbDataAdapter MyCommand = new OleDbDataAdapter(ConnStr, Myconn);
         MyCommand.SelectCommand.Parameters.AddWithValue("@planguage", P_Language ?? "");
         DataSet MyDataSet = new DataSet();
@@ -114,7 +115,7 @@ namespace ValsaLia
     public void Article_Menuid_Bind()
     {
     string ConnStr = "select * from lanmu1  where planguage=?  and thetype='normal' order by xuhao";
-    OleDbConnection Myconn = new OleDbConnection((string) ViewState["constr"]);
+    OleDbConnection Myconn = new OleDbConnection(constr);
     OleDbDataAdapter MyCommand = new OleDbDataAdapter(ConnStr,Myconn);
     MyCommand.SelectCommand.Parameters.AddWithValue("@planguage", P_Language ?? "");
     DataSet MyDataSet=new DataSet();
@@ -131,7 +132,7 @@ namespace ValsaLia
             int ID=int.Parse(Request.QueryString["id"]);
             //以下是对连接数据数据库操作
             string MyConnStr="select * from template where id="+ID;
-            OleDbConnection Myconn = new OleDbConnection((string) ViewState["constr"]); 			
+            OleDbConnection Myconn = new OleDbConnection(constr); 			
             Myconn.Open();    
             OleDbCommand myCommand = new OleDbCommand(MyConnStr,Myconn); 
             OleDbDataReader myReader = myCommand.ExecuteReader();			    
@@ -238,7 +239,7 @@ namespace ValsaLia
 		",title_num="+Pic_Title_Num+",pic_columns="+Column+",show_num="+Show_Num+
 		",width="+pic_width+",height="+pic_height+
         ",layout=" + Layout + ",template_width=" + Page_Width + " where id=" + ID;
-        OleDbConnection Myconn = new OleDbConnection((string)ViewState["constr"]); 	
+        OleDbConnection Myconn = new OleDbConnection(constr); 	
         Myconn.Open();
         OleDbCommand myCommand = new OleDbCommand(MyConnStr, Myconn);
         myCommand.ExecuteNonQuery();
@@ -256,7 +257,7 @@ namespace ValsaLia
         if (Infor1_Id>0) 
         {                															
         //连接数据库，读取所有类别绑定到控件显示出来
-        OleDbConnection Myconn = new OleDbConnection((string) ViewState["constr"]);
+        OleDbConnection Myconn = new OleDbConnection(constr);
         DataSet MyDataSet=new DataSet();    
         string ConnStr = "select * from infor2 where infor1id=" + Infor1_Id + " order by xuhao,id";
         OleDbDataAdapter MyCommand = new OleDbDataAdapter(ConnStr,Myconn);
@@ -291,7 +292,7 @@ namespace ValsaLia
         if (Prod1_Id>0)
         { 
         //连接数据库，读取所有类别绑定到控件显示出来	
-        OleDbConnection Myconn = new OleDbConnection((string) ViewState["constr"]);							
+        OleDbConnection Myconn = new OleDbConnection(constr);							
         DataSet MyDataSet=new DataSet();
         string ConnStr = "select * from prod2 where prod1id=" + Prod1_Id + " order by xuhao,id";
         OleDbDataAdapter MyCommand = new OleDbDataAdapter(ConnStr,Myconn);

@@ -15,18 +15,19 @@ public Label LblErr;
 public  System.Web.UI.WebControls.TextBox Add_Name;
 public  System.Web.UI.WebControls.TextBox Add_xuhao;
 private System.Data.OleDb.OleDbConnection conn;
+private string constr;
 
 
 public void Page_Load(Object src, EventArgs e)
 {
-	if(!this.Page.IsPostBack)
-	{
-		Valicate power=new Valicate(); 
-		power.Master_Check();
+	Valicate power=new Valicate(); 
+	power.Master_Check();
 
 	Conn g=new Conn();
 
-     this.ViewState["constr"]=g.Constr();
+     constr=g.Constr();
+	if(!this.Page.IsPostBack)
+	{
 	Data_Bind();
 	}
 	else
@@ -43,7 +44,7 @@ public void Page_Load(Object src, EventArgs e)
 	private ICollection CreateTable()
 	{
 	//建立数据库连接
-	conn = new System.Data.OleDb.OleDbConnection((string)this.ViewState["constr"]);
+	conn = new System.Data.OleDb.OleDbConnection(constr);
 
 	DataSet objDataSet = new DataSet();
    //查找语句
@@ -62,7 +63,7 @@ public void Data_Bind()
 	
 public void Get_Used_Nav(DropDownList Dl, int Id)
 {
- conn = new System.Data.OleDb.OleDbConnection((string)this.ViewState["constr"]);
+ conn = new System.Data.OleDb.OleDbConnection(constr);
 	DataSet objDataSet = new DataSet();
    //查找语句
     string str="select lanmu1+'>'+lanmu2  as site from lanmu2 where nav_style="+Id+" order by lanmu1id,id";
@@ -80,7 +81,7 @@ public void Get_Used_Nav(DropDownList Dl, int Id)
 }	  
 public void Data_Update(Object src, EventArgs e)
 {
-conn = new System.Data.OleDb.OleDbConnection((string)this.ViewState["constr"]);
+conn = new System.Data.OleDb.OleDbConnection(constr);
 conn.Open();
 string Name,Str_Xuhao,str;
 int xuhao,id;
@@ -123,7 +124,7 @@ if(IsNum(strXuhao))
 		 xuhao=0;
 		}
 		 	string str="Insert into  style(name,thetype,xuhao) values('"+Name+"','nav',"+xuhao+")";
-        conn = new System.Data.OleDb.OleDbConnection((string)this.ViewState["constr"]);
+        conn = new System.Data.OleDb.OleDbConnection(constr);
 		conn.Open();
 		OleDbCommand cmd=new OleDbCommand(str,conn);
 		cmd.ExecuteNonQuery();
@@ -138,7 +139,7 @@ if(IsNum(strXuhao))
 public void Data_Delete(Object sender, DataListCommandEventArgs e) 
 {   
 	int Id=int.Parse(((Label)e.Item.FindControl("Lb_id")).Text);
-	conn = new System.Data.OleDb.OleDbConnection((string)this.ViewState["constr"]);
+	conn = new System.Data.OleDb.OleDbConnection(constr);
 	  conn.Open();
  	string str;
 	str="delete from style where id="+Id;

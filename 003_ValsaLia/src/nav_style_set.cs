@@ -12,17 +12,18 @@ public System.Web.UI.WebControls. TextBox     Nav_title_style;
 public System.Web.UI.WebControls. TextBox    Nav_content_style;
 public System.Web.UI.WebControls. TextBox    Nav_list_style;
 public System.Web.UI.WebControls. TextBox    Nav_pic_style;
+private string constr;
 
 
 
 public void Page_Load(Object src, EventArgs e)
 {
+	Valicate power=new Valicate(); 
+	power.Master_Check();
+	Conn g=new Conn();
+	constr=g.Constr();
 	if(!this.Page.IsPostBack)
 	{
-	Valicate power=new Valicate(); 
-		power.Master_Check();
-		Conn g=new Conn();
-		this.ViewState["constr"]=g.Constr();
 		Data_Bind();
 
 	}
@@ -32,7 +33,7 @@ public void Data_Bind()
 int Id=int.Parse(Request.QueryString["id"]);
  string StrSql="select * from style where Id="+Id;
 
-OleDbConnection conn = new System.Data.OleDb.OleDbConnection((string)this.ViewState["constr"]);
+OleDbConnection conn = new System.Data.OleDb.OleDbConnection(constr);
    conn.Open();
    OleDbCommand objCommand = new OleDbCommand(StrSql, conn);
    OleDbDataReader objDataReader=objCommand.ExecuteReader();
@@ -50,7 +51,7 @@ public void Data_Update(Object src, EventArgs e)
 {
 	int Id=int.Parse(Request.QueryString["id"]);
  string StrSql="select * from style where id="+Id;
-OleDbConnection conn = new System.Data.OleDb.OleDbConnection((string)this.ViewState["constr"]);
+OleDbConnection conn = new System.Data.OleDb.OleDbConnection(constr);
 conn.Open();
 
 DataSet objDataSet = new DataSet();

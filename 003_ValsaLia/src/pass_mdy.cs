@@ -12,10 +12,11 @@ namespace ValsaLia
 		public string password;
 		public string password1;
 		OleDbConnection conn;
+		string constr;
 		public void Page_Load(object sender, System.EventArgs e)
 		{
 			Conn conn = new Conn();
-			ViewState["constr"] = conn.Constr();
+			constr = conn.Constr();
 			if(Request.Form["submit"]=="yes")
 			{
 				Data_Update();    //修改密码
@@ -29,7 +30,7 @@ namespace ValsaLia
 			Md5 m = new Md5();
 			 string newpass=m.Jiami(Request.Form["password"]);
 			string sql = "update member set userpassword=?"+ "  where username=?";
-			conn = new OleDbConnection((string)ViewState["constr"]);
+			conn = new OleDbConnection(constr);
 			conn.Open();
 			OleDbCommand cmd = new OleDbCommand(sql,conn);
 			cmd.Parameters.AddWithValue("@userpassword",newpass ?? "");

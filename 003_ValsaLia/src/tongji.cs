@@ -12,14 +12,15 @@ namespace ValsaLia
 		public DropDownList TheYear;
 		public string PYear;
 		public string PMonth;
+		string constr;
 		public void Page_Load(Object src,EventArgs e)
 		{
+			Valicate Valicate = new Valicate();
+			Valicate.Master_Check();
+			Conn Conn_str=new Conn();
+			constr=Conn_str.Constr();
 			if(!Page.IsPostBack)
 			{
-				Valicate Valicate = new Valicate();
-				Valicate.Master_Check();
-				Conn Conn_str=new Conn();
-				ViewState["constr"]=Conn_str.Constr();
 				int DateYear=int.Parse(System.DateTime.Now.Year.ToString());
 				for(int i=0;i<10;i++)
 				{
@@ -65,7 +66,7 @@ namespace ValsaLia
 		}
 		public void Month_Bound()
 		{
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			conn.Open();
 			int tYear=int.Parse(this.ViewState["CurrentYear"].ToString());
 			int tMonth=int.Parse(this.ViewState["CurrentMonth"].ToString());
@@ -104,7 +105,7 @@ namespace ValsaLia
 		}
 		public void Day_Bound()
 		{
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			conn.Open();
 			int tYear=int.Parse(this.ViewState["CurrentYear"].ToString());
 			int tMonth=int.Parse(this.ViewState["CurrentMonth"].ToString());
@@ -172,7 +173,7 @@ namespace ValsaLia
 		}
 		public void Data_Delete()
 		{
-			OleDbConnection conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection conn=new OleDbConnection(constr);
 			conn.Open();
 			string sql=(string)ViewState["del_sql"];
 			OleDbCommand cmd=new OleDbCommand(sql,conn);
