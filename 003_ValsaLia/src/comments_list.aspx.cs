@@ -168,8 +168,8 @@ namespace ValsaLia
             // This must run before DataBind, because Get_Title, ZtUrl and GetHtmlFile read html
             // and theurlpath set here. It ends the response when the site row is missing.
             get_domain(SiteId);
-            // When a detailid is given, the item's comments column is set to the current
-            // Recordcount.
+            // When a detailid is given, the item's comments column is set to the filtered
+            // comment count.
             Calculateorders();
             string sql = (string)ViewState["sql"];
             int currentpage = (int)ViewState["CurrentPage"];
@@ -296,7 +296,9 @@ namespace ValsaLia
         {
             if (IsNum(Request.QueryString["detailid"]))
             {
-                string strSql = "update " + theClassName + " set comments=" + Recordcount + " where id=" + Request.QueryString["detailid"];
+                OleDbCommand mycountcommand = new OleDbCommand(ViewState["Calculatesql"].ToString(), conn);
+                int count = Convert.ToInt32(mycountcommand.ExecuteScalar());
+                string strSql = "update " + theClassName + " set comments=" + count + " where id=" + Request.QueryString["detailid"];
                 OleDbCommand mycommandt = new OleDbCommand(strSql, conn);
                 mycommandt.ExecuteNonQuery();
             }
