@@ -1083,8 +1083,8 @@ namespace ValsaLia
                     //仅替换第一个时，已替换的关键词不再使用
                     if (length != temp.Length && !allreplace)
                     {
-                        keys.Remove(keys[i]);
-                        links.Remove(links[i]);
+                        keys.RemoveAt(i);
+                        links.RemoveAt(i);
                     }
                     length = temp.Length;
                 }

@@ -813,8 +813,8 @@ namespace ValsaLia
                     // replacement happened.
                     if (!(length == temp.Length || allreplace))
                     {
-                        keys.Remove(keys[i]);
-                        links.Remove(links[i]);
+                        keys.RemoveAt(i);
+                        links.RemoveAt(i);
                     }
                     length = temp.Length;
                 }
