@@ -20,15 +20,17 @@ namespace ValsaLia
 
         public Repeater P1;
 
+        private string constr;
+
         //绑定网页数据
         public void Page_Load(Object src, EventArgs e)
         {
+            Valicate r = new Valicate();
+            r.Master_Check(); //权限检查
+            Conn c = new Conn();
+            constr = c.Constr();
             if (!Page.IsPostBack)
             {
-                Valicate r = new Valicate();
-                r.Master_Check(); //权限检查
-                Conn c = new Conn();
-                ViewState["constr"] = c.Constr();
                 Data_Bind();
             }
         }
@@ -49,7 +51,7 @@ namespace ValsaLia
             }
 
             string sqlStr = "select * from db_backup order by id desc";
-            OleDbConnection Conn = new OleDbConnection((string)ViewState["constr"]);
+            OleDbConnection Conn = new OleDbConnection(constr);
             DataSet ds = new DataSet();
             OleDbDataAdapter adapter = new OleDbDataAdapter(sqlStr, Conn);
             adapter.Fill(ds, "db_backup");
@@ -103,7 +105,7 @@ namespace ValsaLia
             try
             {
                 sm = "backup DataBase [" + db_name.Trim().Replace("]", "]]") + "] to disk = '" + mp.Replace("'", "''") + "'";
-                OleDbConnection conn = new OleDbConnection((string)ViewState["constr"]);
+                OleDbConnection conn = new OleDbConnection(constr);
                 conn.Open();
                 OleDbCommand command = new OleDbCommand(sm, conn);
                 command.ExecuteNonQuery();
@@ -114,6 +116,10 @@ namespace ValsaLia
                 Add_Data(1, backup_Path, fileSize.ToString("F2") + "M");
                 Response.Write("<script language=javascript>alert('备份成功');window.location.href=window.location.href;</script>");
                 Response.End();
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
             }
             catch
             {
@@ -141,7 +147,7 @@ namespace ValsaLia
         {
             string sqlStr;
             sqlStr = "insert into db_backup(db_type,db_path,db_size) values(" + Db_type + ",?,?)";//插入
-            OleDbConnection conn = new OleDbConnection((string)ViewState["constr"]);
+            OleDbConnection conn = new OleDbConnection(constr);
             conn.Open();
             OleDbCommand command = new OleDbCommand(sqlStr, conn);
             command.Parameters.AddWithValue("@db_path", Db_path);
@@ -155,7 +161,7 @@ namespace ValsaLia
             string path = e.CommandName;
             string sqlStr;
             sqlStr = "delete from db_backup where db_path=?";
-            OleDbConnection conn = new OleDbConnection((string)ViewState["constr"]);
+            OleDbConnection conn = new OleDbConnection(constr);
             conn.Open();
             OleDbCommand command = new OleDbCommand(sqlStr, conn);
             command.Parameters.AddWithValue("@db_path", path);
