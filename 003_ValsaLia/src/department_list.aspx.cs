@@ -244,9 +244,7 @@ namespace ValsaLia
 			OleDbCommand cmd;
 			cmd = new OleDbCommand( sql , conn );
 			cmd.ExecuteNonQuery();
-			sql = "update pa_department set parent_id=0,list_level=1,[parent_ids]='' where [parent_ids] like '%," + id + ",%'";
-			cmd = new OleDbCommand( sql , conn );
-			cmd.ExecuteNonQuery();
+			this._rebase_descendants( id , "," );
 			sql = "delete from pa_department where id=" + id + "";
 			cmd = new OleDbCommand( sql , conn );
 			cmd.ExecuteNonQuery();
@@ -340,12 +338,34 @@ namespace ValsaLia
 				string sqlch = "update pa_department set [parent_id]=" + tid + ",[parent_ids]='" + parentids + "',[list_level]='" + departmentlv + "' where id=" + int.Parse( array[varlen] );
 				comm = new OleDbCommand( sqlch , conn );
 				comm.ExecuteNonQuery();
+				this._rebase_descendants( int.Parse( array[varlen] ) , ( ( parentids == "0" ? "" : parentids ) + "," + int.Parse( array[varlen] ) + "," ).Replace( ",," , "," ) );
 			}
 			conn.Close();
 			Log tg = new Log();
 			tg.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "edit", 1, user, "部门转移");
 			Response.Write("<script type='text/javascript'>alert('转移成功!');location.href=location.href</script>");
 			Response.End();
+		}
+
+		private void _rebase_descendants( int id , string newPrefix )
+		{
+			string sql = "select id,[parent_ids] from pa_department where [parent_ids] like '%," + id + ",%'";
+			DataTable dt = new DataTable();
+			OleDbDataAdapter da = new OleDbDataAdapter( sql , conn );
+			da.Fill( dt );
+			foreach ( DataRow row in dt.Rows )
+			{
+				string pids = row["parent_ids"].ToString();
+				pids = ( newPrefix + pids.Substring( pids.IndexOf( "," + id + "," ) + ( "," + id + "," ).Length ) ).Replace( ",," , "," );
+				if ( pids == "," )
+				{
+					pids = "";
+				}
+				int lv = pids == "" ? 1 : pids.Split( ',' ).Length - 1;
+				sql = "update pa_department set " + ( pids == "" ? "parent_id=0," : "" ) + "list_level=" + lv + ",[parent_ids]='" + pids + "' where id=" + row["id"].ToString();
+				OleDbCommand cmd = new OleDbCommand( sql , conn );
+				cmd.ExecuteNonQuery();
+			}
 		}
 
 		private string StrFormat( string strExpression )
