@@ -97,7 +97,7 @@ namespace ValsaLia
 				" where id=" + int.Parse(exchangeId) + "";
 			conn.Open();
 			OleDbCommand cmd = new OleDbCommand(sql, conn);
-			cmd.Parameters.AddWithValue("@operator", userName ?? "");
+			cmd.Parameters.AddWithValue("@operator", pp ?? "");
 			cmd.Parameters.AddWithValue("@replay", bz ?? "");
 			cmd.ExecuteNonQuery();
 			conn.Close();
