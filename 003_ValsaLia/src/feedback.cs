@@ -97,6 +97,8 @@ namespace ValsaLia
 			PageSize=10;
 			conn=new OleDbConnection(str);
 			conn.Open();
+			try
+			{
 			Get_Lanmu3Id();
 			Get_Lanmu();
 			Tongji();
@@ -113,7 +115,11 @@ namespace ValsaLia
 					Response.Write("<script language=javascript>alert('"+Js1+"');history.back()</script>");
 				}
 			}
-			conn.Close();
+			}
+			finally
+			{
+				conn.Close();
+			}
 		}
 		#endregion
 
@@ -339,7 +345,7 @@ namespace ValsaLia
 			myadap.Update(myds,"feedback");
 
 			string Mail_Body = "<br><table border=0 cellpadding=5 cellspacing=1  width=90% align=center bgcolor=#4388A9>";
-            Mail_Body = Mail_Body + "<tr bgcolor=#ffffff><td height=25 align=right bgcolor=#eeeeee width=100>反馈类型：</td><td height=20>" + Request.Form["fb_type"] + "</td></tr>";
+            Mail_Body = Mail_Body + "<tr bgcolor=#ffffff><td height=25 align=right bgcolor=#eeeeee width=100>反馈类型：</td><td height=20>" + ubb(Request.Form["fb_type"]) + "</td></tr>";
             Mail_Body = Mail_Body + "<tr bgcolor=#ffffff><td height=25 align=right bgcolor=#eeeeee>联系人：</td><td height=20>" + ubb(Request.Form["fb_truename"]) + "</td></tr>";
             Mail_Body = Mail_Body + "<tr bgcolor=#ffffff><td height=25 align=right bgcolor=#eeeeee>E_mail：</td><td height=20>" + ubb(Request.Form["fb_email"]) + "</td></tr>";
             Mail_Body = Mail_Body + "<tr bgcolor=#ffffff><td height=25 align=right bgcolor=#eeeeee>电话：</td><td height=20>" + ubb(Request.Form["fb_tel"]) + "</td></tr>";
