@@ -26,17 +26,17 @@ namespace ValsaLia
 		public Button Bt_Cancel;
 
 		private OleDbConnection Conn;
+		private string constr;
 		
         #region 页面装载
 		public void Page_Load(Object src,EventArgs e)
 		{
-			
+			Valicate m=new Valicate();
+			m.Master_Check();
+			Conn g=new Conn();
+			constr = g.Constr();
 			if(!this.Page.IsPostBack)
 			{
-				Valicate m=new Valicate();
-				m.Master_Check();
-				Conn g=new Conn();
-				this.ViewState["constr"] = g.Constr();
 				Data_Bind();
 			}
 		}
@@ -52,7 +52,7 @@ namespace ValsaLia
 			}
 			int id=int.Parse(Request.QueryString["id"]);
 			
-			Conn=new OleDbConnection((string)this.ViewState["constr"]);
+			Conn=new OleDbConnection(constr);
 			Conn.Open();
 
 			string sql="select * from feedback where id=" + id;
@@ -60,7 +60,7 @@ namespace ValsaLia
 			OleDbDataReader dr=myCommand.ExecuteReader();
 			if(dr.Read())
 			{
-				Type.Text=dr["type"].ToString();
+				Type.Text=HttpUtility.HtmlEncode(dr["type"].ToString());
 				Name.Text=dr["name"].ToString();
 				if(dr["username"].ToString()=="")
 				{
@@ -68,7 +68,7 @@ namespace ValsaLia
 				}
 				else
 				{
-					Username.Text=dr["username"].ToString();
+					Username.Text=HttpUtility.HtmlEncode(dr["username"].ToString());
 				}
 				Email.Text=dr["email"].ToString();
 				Tel.Text=dr["tel"].ToString();
@@ -103,7 +103,7 @@ namespace ValsaLia
 		{
 			int n=int.Parse(e.CommandName);
 
-			Conn=new OleDbConnection((string)this.ViewState["constr"]);
+			Conn=new OleDbConnection(constr);
 			Conn.Open();
 			string sql="select * from replay where id="+n;
 			OleDbCommand myCommand=new OleDbCommand(sql,Conn);
@@ -116,6 +116,8 @@ namespace ValsaLia
 				Bt_Cancel.Visible=true;
 				Bt_Add.Visible=false;
 			}
+			dr.Close();
+			Conn.Close();
 		}
 		#endregion
 
@@ -123,7 +125,7 @@ namespace ValsaLia
 		public void Replay_Delete(Object src,CommandEventArgs e)
 		{
 			int n=int.Parse(e.CommandName);
-			Conn=new OleDbConnection((string)this.ViewState["constr"]);
+			Conn=new OleDbConnection(constr);
 			Conn.Open();
 			string sql="delete from replay  where id=" + n;
 			OleDbCommand myCommand=new OleDbCommand(sql,Conn);
@@ -136,7 +138,7 @@ namespace ValsaLia
 		#region 回复更新
 		public void Data_Update(Object src,EventArgs e)
 		{
-			Conn=new OleDbConnection((string)this.ViewState["constr"]);
+			Conn=new OleDbConnection(constr);
 			Conn.Open();
 
 			int id=int.Parse(Lbl_id.Text);
@@ -177,7 +179,7 @@ namespace ValsaLia
 		#region 数据添加
 		public void Data_Add(Object src,EventArgs e)
 		{
-			Conn=new OleDbConnection((string)this.ViewState["constr"]);
+			Conn=new OleDbConnection(constr);
 			Conn.Open();
 
 			int id=int.Parse(Request.QueryString["id"]);
