@@ -123,6 +123,8 @@ namespace ValsaLia
             else
             {
                 Response.Write("<script type='text/javascript'>history.back()</script>");
+                myReader.Close();
+                Conn.Close();
                 Response.End();
             }
             Conn.Close();
@@ -235,6 +237,7 @@ namespace ValsaLia
             {
 
                 Response.Write("<script type='text/javascript'>alert('请输入回复的内容!');</script>");
+                Conn.Close();
             }
             else
             {
@@ -300,6 +303,7 @@ namespace ValsaLia
             {
                 // An empty reply is refused, and the page reloads so the form is reset.
                 Response.Write("<script type='text/javascript'>alert('请输入回复的内容!');;location.href=location.href</script>");
+                Conn.Close();
                 return;
             }
 
