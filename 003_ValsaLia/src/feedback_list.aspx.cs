@@ -355,12 +355,14 @@ namespace ValsaLia
 				{
 					if(isFullNum(delids[i]))
 					{
-						string sql="delete from pa_feedback where id="+delids[i];
+						string sql="delete from pa_feedback where id="+delids[i]+(TheMaster!="admin"?" and site_id="+SiteId:"");
 						OleDbCommand myCommand2 = new OleDbCommand(sql,myConnection);
-						myCommand2.ExecuteNonQuery();
-						sql="delete from pa_reply where detail_id="+delids[i]+" and thetable='pa_feedback'";
-						myCommand2 = new OleDbCommand(sql,myConnection);
-						myCommand2.ExecuteNonQuery();
+						if(myCommand2.ExecuteNonQuery()>0)
+						{
+							sql="delete from pa_reply where detail_id="+delids[i]+" and thetable='pa_feedback'";
+							myCommand2 = new OleDbCommand(sql,myConnection);
+							myCommand2.ExecuteNonQuery();
+						}
 					}
 					i++;
 				}
