@@ -70,7 +70,9 @@ namespace ValsaLia
 			mycmd.Parameters.AddWithValue("@username",UserName ?? "");
 			mycmd.Parameters.AddWithValue("@email",TheEmail ?? "");
 			OleDbDataReader dds=mycmd.ExecuteReader();
-			if(dds.Read())
+			bool found=dds.Read();
+			dds.Close();
+			if(found)
 			{
 				//生成新密码
 				string NewPass=Build_Pass();
