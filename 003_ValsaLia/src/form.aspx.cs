@@ -27,6 +27,7 @@ namespace ValsaLia
 			Domain=author._Domain;
 			siteid =int.Parse (Request.Cookies["SiteId"].Value);
 			table=Request.QueryString["table"];
+			if(!IsSafeWord(table)) table="";
 		    if(! this.Page.IsPostBack)
 		    {
 				Conn m=new Conn();
