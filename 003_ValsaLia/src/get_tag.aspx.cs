@@ -38,10 +38,9 @@ namespace ValsaLia
 			SiteId= Int32.Parse(Request.Cookies["SiteId"].Value);
 			if (!IsPostBack)
 			{
-				// The connection string is kept in ViewState so that postbacks can reopen the
-				// connection without calling Conn again.
-				ViewState["constr"]=new Conn().Constr();
-				TheCommand=new System.Data.OleDb.OleDbConnection((string)ViewState["constr"]);
+				// The connection string is read from Conn on the server each time the connection
+				// is opened.
+				TheCommand=new System.Data.OleDb.OleDbConnection(new Conn().Constr());
 				TheCommand.Open ();
 				InitDatabind();
 				init_site();
@@ -50,7 +49,7 @@ namespace ValsaLia
 			}
 			else
 			{
-				TheCommand=new System.Data.OleDb.OleDbConnection((string)ViewState["constr"]);
+				TheCommand=new System.Data.OleDb.OleDbConnection(new Conn().Constr());
 				TheCommand.Open ();
 				TheTable=(string)D_Table.SelectedItem.Value;
 				SiteId= Int32.Parse(D_Site.SelectedItem.Value);
