@@ -26,6 +26,7 @@ namespace ValsaLia
 		public DropDownList DLxingbie;
 		public Label lbl;
         string P_Language;
+		string constr;
 		
 		OleDbConnection conn;
 		public void Page_Load(Object src,EventArgs e)
@@ -38,15 +39,14 @@ namespace ValsaLia
             {
                 P_Language = "cn";
             }
+			//验证权限
+			Valicate v1=new Valicate();
+			v1.Master_Check();
+
+			Conn c=new Conn();
+			constr=c.Constr();
 			if (! Page.IsPostBack)
 			{
-				
-				//验证权限
-				Valicate v1=new Valicate();
-				v1.Master_Check();
-
-				Conn c=new Conn();
-				ViewState["constr"]=c.Constr();
 				Data_Bind();
 			}
 		}
@@ -66,7 +66,7 @@ namespace ValsaLia
 			}
 			
 			string strSelect="select * from job where id="+id;
-			conn=new OleDbConnection((string)ViewState["constr"]);
+			conn=new OleDbConnection(constr);
 			conn.Open();
 
 			OleDbCommand cmd=new OleDbCommand(strSelect,conn);
@@ -137,7 +137,7 @@ namespace ValsaLia
 			DataSet ds=new DataSet();
 			string strSelect="select * from job where id="+id;
 			
-			conn=new OleDbConnection((string)ViewState["constr"]);
+			conn=new OleDbConnection(constr);
 			conn.Open();
 
 			OleDbDataAdapter da=new OleDbDataAdapter(strSelect,conn);
