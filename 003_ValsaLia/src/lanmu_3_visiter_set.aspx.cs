@@ -20,14 +20,12 @@
       //**************以下初始加载内容部分********************
       public void Page_Load(Object src, EventArgs e)
       {
-        // The access check and connection string load run on the first GET; postbacks read the
-        // connection string from ViewState.
+        // The access check runs on every request; the connection string is loaded on the server
+        // wherever a connection is opened.
+        Valicate valicate = new Valicate();
+        valicate.Master_Check();
         if (!IsPostBack)
         {
-          Valicate valicate = new Valicate();
-          valicate.Master_Check();
-          Conn conn = new Conn();
-          ViewState["constr"] = conn.Constr();
           Data_Bind();
         }
       }
@@ -36,7 +34,7 @@
       public void Data_Bind()
       {
         String queryString = "select  * from member_type order by xuhao,id";
-        conn = new OleDbConnection((string)ViewState["constr"]);
+        conn = new OleDbConnection(new Conn().Constr());
         conn.Open();
         DataSet myDataSet = new DataSet();
         OleDbDataAdapter myCommand = new OleDbDataAdapter(queryString, conn);
@@ -108,7 +106,7 @@
 
         int id = int.Parse(Request.QueryString["id"]);
         String selectCommand = "select top 1 * from  lanmu3 where id=" + id;
-        conn = new OleDbConnection((string)ViewState["constr"]);
+        conn = new OleDbConnection(new Conn().Constr());
         conn.Open();
         DataSet myDataSet = new DataSet();
         OleDbDataAdapter myCommand = new OleDbDataAdapter(selectCommand, conn);
