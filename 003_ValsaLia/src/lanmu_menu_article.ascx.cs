@@ -98,7 +98,11 @@ namespace ValsaLia
 				}
 				else
 				{
-					if(myReader["width"].ToString()=="0")
+					if((myReader["width"].ToString()=="0")&&(myReader["height"].ToString()=="0"))
+					{
+						ImageStyle="";
+					}
+					else if(myReader["width"].ToString()=="0")
 					{
 						ImageStyle="height:"+myReader["height"].ToString()+"px";
 					}

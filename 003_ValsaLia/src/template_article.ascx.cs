@@ -120,12 +120,15 @@ namespace ValsaLia
 					Date_Show="";
 				}
 
-				// A size of 0 means no limit on that side. If both are 0, the last branch gives
-				// "width:0px".
+				// A size of 0 means no limit on that side. If both are 0, no size is set.
 				if (dr["width"].ToString()!="0" && dr["height"].ToString()!="0")
 				{
 					this.ImageStyle="width:" + dr["width"].ToString() + "px;height:" + dr["height"].ToString() + "px";
 
+				}
+				else if (dr["width"].ToString()=="0" && dr["height"].ToString()=="0")
+				{
+					this.ImageStyle="";
 				}
 				else if (dr["width"].ToString()=="0")
 				{

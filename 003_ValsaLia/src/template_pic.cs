@@ -96,7 +96,11 @@ namespace ValsaLia
 				}
 				else
 				{
-					if(dr["width"].ToString()=="0")
+					if((dr["width"].ToString()=="0")&&(dr["height"].ToString()=="0"))
+					{
+						ImageStyle="";
+					}
+					else if(dr["width"].ToString()=="0")
 					{
 						ImageStyle="height:"+dr["height"].ToString()+"px";
 					}
