@@ -18,13 +18,10 @@ namespace ValsaLia
 		OleDbConnection Myconn;
 		public void Page_Load(object src,System.EventArgs e)
 		{
+			Valicate sb=new Valicate();
+			sb.Master_Check();
 			if(!Page.IsPostBack)
 			{
-				Valicate sb=new Valicate();
-				sb.Master_Check();
-
-				Conn myconn=new Conn();
-				this.ViewState["constr"]=myconn.Constr();
 				Data_Bind();
 			}
 		}
@@ -34,7 +31,7 @@ namespace ValsaLia
 			int Id=int.Parse(Request.QueryString["id"]);
 			string strSql;
 			strSql="select * from lanmu2 where Id="+Id;
-			Myconn=new OleDbConnection((string)this.ViewState["constr"]);
+			Myconn=new OleDbConnection(new Conn().Constr());
 			Myconn.Open();
 			OleDbCommand myCommand=new OleDbCommand(strSql,Myconn); 
 			OleDbDataReader myReader = myCommand.ExecuteReader();
@@ -53,7 +50,9 @@ namespace ValsaLia
 				}
 				Url.Text=myReader["url"].ToString();
 				Content.Text=myReader["nav_header"].ToString();
-				D_Style_Bind(myReader["nav_style"].ToString());
+				string Style_Id=myReader["nav_style"].ToString();
+				myReader.Close();
+				D_Style_Bind(Style_Id);
 			}
 			Myconn.Close();
 		}
@@ -71,7 +70,7 @@ namespace ValsaLia
 			string content=Content.Text;
 			string theupdate;
 			theupdate="select * from lanmu2  where id="+Id;
-			Myconn=new OleDbConnection((string)this.ViewState["constr"]);
+			Myconn=new OleDbConnection(new Conn().Constr());
 			Myconn.Open();
 			DataSet MyData=new DataSet();  
 			OleDbDataAdapter MyCommand=new OleDbDataAdapter(theupdate,Myconn);  
