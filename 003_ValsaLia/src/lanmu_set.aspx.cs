@@ -149,9 +149,7 @@ namespace ValsaLia
             }
             Location_Style = Request.Form["location_style"];
             Lanmu_Show = Request.Form["lanmu_show"];
-            strcmd = "update pa_lanmu set name='" + doSqlStr(titlestr) + "',lanmu_dir='" + doSqlStr(pathstr) + "',zdy_url='" + doSqlStr(tb_url.Text) + "',[html]=" + int.Parse(D_Html.SelectedItem.Value) + ",zdy_dropmenu='" + doSqlStr(Dropmenuzdy.Text) + "',location_style=" + int.Parse(Location_Style) + ",show='" + doSqlStr(Lanmu_Show) + "' where id=" + LanmuId;
-            OleDbCommand mycomm = new OleDbCommand(strcmd, myconn);
-            mycomm.ExecuteNonQuery();
+            OleDbCommand mycomm;
             if (tb_dir.Text.Trim() != "" && tb_dir.Text.Trim() != lb_dir.Text.Trim())
             {
                 strcmd = "select id from pa_lanmu where [thetype]='normal' and lanmu_dir='" + doSqlStr(pathstr) + "' and site_id=" + AdminRank + " and id<>" + LanmuId;
@@ -168,6 +166,9 @@ namespace ValsaLia
                 mycomm = new OleDbCommand(strcmd, myconn);
                 mycomm.ExecuteNonQuery();
             }
+            strcmd = "update pa_lanmu set name='" + doSqlStr(titlestr) + "',lanmu_dir='" + doSqlStr(pathstr) + "',zdy_url='" + doSqlStr(tb_url.Text) + "',[html]=" + int.Parse(D_Html.SelectedItem.Value) + ",zdy_dropmenu='" + doSqlStr(Dropmenuzdy.Text) + "',location_style=" + int.Parse(Location_Style) + ",show='" + doSqlStr(Lanmu_Show) + "' where id=" + LanmuId;
+            mycomm = new OleDbCommand(strcmd, myconn);
+            mycomm.ExecuteNonQuery();
             strcmd = "select * from pa_partparameter where site_id=" + AdminRank + " and lanmu_id=" + LanmuId + " and sublanmu_id=0";
             DataSet myds = new DataSet();
             OleDbDataAdapter mydata = new OleDbDataAdapter(strcmd, myconn);
