@@ -37,12 +37,19 @@ namespace ValsaLia
 		public RadioButton Layout_3;
 		
 		string P_Language;
+		string constr;
 		public CompareValidator cv1;
 		public CompareValidator cv2;
 		public CompareValidator cv3;		
 			
 		public void Page_Load(Object src,EventArgs e)
 		{						
+			// The connection string is read on every request, so postback handlers can open their
+			// own connections.
+			constr=new Conn().Constr();
+			//确认用户是否合法登陆
+			Valicate chkuser=new Valicate();
+			chkuser.Master_Check();
 			if(HttpContext.Current.Request.Cookies["Language"]!=null)
 			{
 				P_Language =HttpContext.Current.Request.Cookies["Language"].Value ;
@@ -52,14 +59,8 @@ namespace ValsaLia
 			}
 			if(!Page.IsPostBack)
 			{
-				//确认用户是否合法登陆
-				Valicate chkuser=new Valicate();
-				chkuser.Master_Check();
-				
 				Conn myconn=new Conn();						
-				// The connection string is kept in ViewState, so postback handlers can open their
-				// own connections.
-				ViewState["constr"]=myconn.Constr();			
+
 				Article_Type_Bind();
 				Article_Menuid_Bind();
 				Data_Bind();
@@ -74,7 +75,7 @@ namespace ValsaLia
 		public void Article_Type_Bind()
 		{
 			string str="select * from infor1 where planguage=? order by xuhao";
-			OleDbConnection Conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection Conn=new OleDbConnection(constr);
 			OleDbDataAdapter myda=new OleDbDataAdapter(str,Conn);
 			myda.SelectCommand.Parameters.AddWithValue("@planguage",P_Language);
 			DataSet myds=new DataSet();
@@ -92,7 +93,7 @@ namespace ValsaLia
 		public void Article_Menuid_Bind()
 		{
 			string str="select * from lanmu1  where planguage=? and thetype='normal' order by xuhao";
-			OleDbConnection Conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection Conn=new OleDbConnection(constr);
 			OleDbDataAdapter myda=new OleDbDataAdapter(str,Conn);
 			myda.SelectCommand.Parameters.AddWithValue("@planguage",P_Language);
 			DataSet myds=new DataSet();
@@ -107,7 +108,7 @@ namespace ValsaLia
 		{
 			int Template_Id=int.Parse(Request.QueryString["id"]);			
 			string sqlstr="select * from template where id="+Template_Id;
-			OleDbConnection Conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection Conn=new OleDbConnection(constr);
 			Conn.Open();
 			OleDbCommand mycomm=new OleDbCommand(sqlstr,Conn);
 			OleDbDataReader myread=mycomm.ExecuteReader();
@@ -199,7 +200,7 @@ namespace ValsaLia
 			" set menuid="+Menuid+",target="+Target+",infor1id="+Infor1+",infor2id="+Infor2+",show_type="+Show_type+",show_tj="+Show_tj+",title_num="+title_num+",show_num="+show_num+",article_date_show="+article_date_show+",article_content=?,width="+template_width+",height="+template_height+",layout="+Layout+",template_width="+templateWidth+
 			" where id="+Template_Id;
 			
-			OleDbConnection Conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection Conn=new OleDbConnection(constr);
 			Conn.Open();
 			OleDbCommand mycomm=new OleDbCommand(sqlstr,Conn);
 			// OleDb matches ? by position, so this one parameter fills article_content.
@@ -220,7 +221,7 @@ namespace ValsaLia
 			int Infor1Id=int.Parse(Dl_infor1.SelectedItem.Value);
 			if(Infor1Id>0)
 			{
-				OleDbConnection Conn=new OleDbConnection((string)ViewState["constr"]);
+				OleDbConnection Conn=new OleDbConnection(constr);
 				DataSet myds=new DataSet();
 				string str="select * from infor2 where infor1id="+Infor1Id+" order by xuhao,id";
 				OleDbDataAdapter myda=new OleDbDataAdapter(str,Conn);
