@@ -18,16 +18,16 @@ namespace ValsaLia
 		public RadioButton Layout_3;
 		public TextBox Content;
 		public TextBox Template_Width;
+		private string constr;
 		public void Page_Load(Object src,EventArgs e)
 		{
+			//确认用户是否合法登陆
+			Valicate chkuser=new Valicate();
+			chkuser.Master_Check();
 			if(!Page.IsPostBack)
 			{
-				//确认用户是否合法登陆
-				Valicate chkuser=new Valicate();
-				chkuser.Master_Check();
-				
 				Conn myconn=new Conn();						
-				ViewState["constr"]=myconn.Constr();
+				constr=myconn.Constr();
 
 				Data_Bind();
 			}
@@ -36,7 +36,7 @@ namespace ValsaLia
 		{
 			int Template_Id=int.Parse(Request.QueryString["id"]);			
 			string sqlstr="select * from template where Id="+Template_Id;
-			OleDbConnection Conn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection Conn=new OleDbConnection(constr);
 			Conn.Open();
 			OleDbCommand mycomm=new OleDbCommand(sqlstr,Conn);
 			OleDbDataReader myread=mycomm.ExecuteReader();
@@ -82,7 +82,7 @@ namespace ValsaLia
 			}
 			
 			string mysql="select * from  template  where id="+Template_Id;			
-			OleDbConnection myconn=new OleDbConnection((string)ViewState["constr"]);
+			OleDbConnection myconn=new OleDbConnection(new Conn().Constr());
 			myconn.Open();
 			
 			DataSet myds=new DataSet();
