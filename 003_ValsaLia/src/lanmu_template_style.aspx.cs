@@ -19,18 +19,19 @@ namespace ValsaLia
     public System.Web.UI.WebControls.DropDownList D_Style;
     
     OleDbConnection Myconn;
+    string constr;
     
     //加载默认函数	
     public void Page_Load(object src, System.EventArgs e)
     {        
+        //检查用户登录
+        Valicate va1 = new Valicate();
+        va1.Master_Check();
+        //以下是对连接数据数据库操作				
+        Conn xl1 = new Conn();
+        constr = xl1.Constr();
         if (!Page.IsPostBack)
         {
-            //检查用户登录
-            Valicate va1 = new Valicate();
-            va1.Master_Check();
-            //以下是对连接数据数据库操作				
-            Conn xl1 = new Conn();
-            ViewState["constr"] = xl1.Constr();
             Data_Bind();
         }							    
     }
@@ -40,7 +41,7 @@ namespace ValsaLia
         int ID=int.Parse(Request.QueryString["id"]);     
         //以下是对连接数据数据库操作
         string MyConnStr="select * from template where Id=" + ID;
-        Myconn = new OleDbConnection((string) ViewState["constr"]);
+        Myconn = new OleDbConnection(constr);
         Myconn.Open();    
         OleDbCommand myCommand = new OleDbCommand(MyConnStr,Myconn); 
         OleDbDataReader myReader = myCommand.ExecuteReader();			    
@@ -60,7 +61,9 @@ namespace ValsaLia
             }
             Url.Text=myReader["url"].ToString();
             Content.Text=myReader["template_header"].ToString();
-            D_Style_Bind(myReader["template_style"].ToString());
+            string Style_Id = myReader["template_style"].ToString();
+            myReader.Close();
+            D_Style_Bind(Style_Id);
   		}
   		Myconn.Close();			
     }
@@ -80,7 +83,7 @@ namespace ValsaLia
             //以下是对连接数据数据库操作
             string MyConnStr;
             MyConnStr="select * from template  where id=" + ID;
-            Myconn = new OleDbConnection((string) ViewState["constr"]); 
+            Myconn = new OleDbConnection(constr); 
             Myconn.Open();
             //实现将表单信息写入数据库
             DataSet MyDataSet=new DataSet();
