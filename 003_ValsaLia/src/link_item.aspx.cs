@@ -239,6 +239,8 @@ namespace ValsaLia
             olecom.Connection.Open();
             olecom.ExecuteNonQuery();
             olecom.Connection.Close();
+            Build_Html _dep2 = new Build_Html();
+            _dep2.Build_File("/e/aspx/link.aspx?id=" + myid2.ToString() + "&thetype=" + thetype + "&target=" + target + "&name=" + myname + "", "/e/d/link_" + myid2.ToString() + ".js");
             Log _mylog = new Log();
             _mylog.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "delete", 1, myUserName, "删除链接内容项(所属链接：" + Request.QueryString["name"] + ")");
 
