@@ -42,8 +42,14 @@ namespace ValsaLia
 		    conn = new OleDbConnection(constr);
     	    Id = Request.QueryString["id"];
      	    conn.Open();   
-      	    Get_Data();
-      	    conn.Close();
+      	    try
+      	    {
+      	        Get_Data();
+      	    }
+      	    finally
+      	    {
+      	        conn.Close();
+      	    }
         }                                   
         
         public void Get_Data()
