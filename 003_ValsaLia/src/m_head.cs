@@ -26,7 +26,6 @@ namespace ValsaLia
         }
         protected void Page_Load(object src, EventArgs e)
         {
-            if (!this.Page.IsPostBack)
             {
                 if ((Request.Cookies["Master"] != null))
                 {
@@ -45,7 +44,17 @@ namespace ValsaLia
                         }
                         this.admin_id = int.Parse(Request.Cookies["Master"].Values["UID"].ToString());
                         this.comm_site_id = int.Parse(Request.Cookies["SiteId"].Value);
-                        this.CheckAdminPermission();
+                        try
+                        {
+                            this.CheckAdminPermission();
+                        }
+                        finally
+                        {
+                            if (this.objconn != null)
+                            {
+                                this.objconn.Close();
+                            }
+                        }
                     }
                 }
                 else
