@@ -151,6 +151,7 @@ namespace ValsaLia
             }
             siteDomain = "http://" + siteDomain + ConfigurationManager.AppSettings["ManageDirectory"].ToString();
             Response.Write("<script type='Text/javascript'>top.location.href='" + siteDomain + "'</script>");
+            connection.Close();
             Response.End();
         }
 
