@@ -144,6 +144,7 @@ namespace ValsaLia
             ViewState["CurrentPage"] = i;
             myconn.Open();
             GetSiteInfo(_siteid);
+            this.Sort_List = "";
             BindSortList(0);
             BindData();
             myconn.Close();
