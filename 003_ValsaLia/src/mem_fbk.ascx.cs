@@ -46,6 +46,7 @@ namespace ValsaLia
             else
             {
                 Page_Validate();
+                GetUploadPower();
                 AddMemberFBK();
             }
             conn.Close();
@@ -173,7 +174,7 @@ namespace ValsaLia
             }
             else
             {
-                flag = (Http_referer.Replace("http://", "").Split('/')[0].Split(':')[0] == www);
+                flag = (Http_referer.Replace("https://", "").Replace("http://", "").Split('/')[0].Split(':')[0] == www);
                 if (flag == false)
                 {
                     Response.Write("Invalid Submit");
@@ -191,15 +192,15 @@ namespace ValsaLia
             Regex r4;
             Regex r5;
             //标记<script... </script>  
-            r1 = new Regex("<script[\\s\\S] </script *>", RegexOptions.IgnoreCase);
+            r1 = new Regex("<script[\\s\\S]+</script *>", RegexOptions.IgnoreCase);
             //标记href = "js:..."
             r2 = new Regex(" href *= *[\\s\\S]*script *:", RegexOptions.IgnoreCase);
             //标记事件属性
-            r3 = new Regex(" no[\\s\\S]*=", RegexOptions.IgnoreCase);
+            r3 = new Regex("[\\s/]on\\w+\\s*=", RegexOptions.IgnoreCase);
             //<iframe[\\s\\S]+</iframe *>
-            r4 = new Regex("<iframe[\\s\\S] </iframe *>", RegexOptions.IgnoreCase);
+            r4 = new Regex("<iframe[\\s\\S]+</iframe *>", RegexOptions.IgnoreCase);
             //标记<frameset[\\s\\S]+</frameset *>  防止出现框架 过滤掉它
-            r5 = new Regex("<frameset[\\s\\S] </frameset *>", RegexOptions.IgnoreCase);
+            r5 = new Regex("<frameset[\\s\\S]+</frameset *>", RegexOptions.IgnoreCase);
             text = r1.Replace(text, "");
             text = r2.Replace(text, "");
             text = r3.Replace(text, " _disibledevent=");
