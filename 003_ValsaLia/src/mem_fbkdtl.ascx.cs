@@ -110,7 +110,7 @@ namespace ValsaLia
 				if (Convert.ToInt32(PAOwnerComm.ExecuteScalar()) == 0)
 				{
 					this.Conn.Close();
-					Response.Write("<script>location.href='" + this.Get_Url("mem_fbklst") + "'</script>");
+					Response.Write("<script>location.href='" + HttpUtility.JavaScriptStringEncode(this.Get_Url("mem_fbklst")) + "'</script>");
 					base.Response.End();
 				}
 				PATheStr = "update pa_feedback set reply_state=0 where id=" + ThePid;
@@ -147,7 +147,7 @@ namespace ValsaLia
 			if (!PADataReader.Read())
 			{
 				this.Conn.Close();
-				Response.Write("<script>location.href='" + this.Get_Url("mem_fbklst") + "'</script>");
+				Response.Write("<script>location.href='" + HttpUtility.JavaScriptStringEncode(this.Get_Url("mem_fbklst")) + "'</script>");
 				base.Response.End();
 			}
 			else
@@ -237,11 +237,11 @@ namespace ValsaLia
 		//-------------------------------检查验证字串---------------------------------------
 		private string RegPattern(string XNstr)
 		{
-			Regex r0 = new Regex("<script[\\s\\S] </script *>", RegexOptions.IgnoreCase); //去除所有脚本,依赖性太大容易产生错误
+			Regex r0 = new Regex("<script[\\s\\S]*?(</script *>|$)", RegexOptions.IgnoreCase); //去除所有脚本,依赖性太大容易产生错误
 			Regex r1 = new Regex(" href *= *[\\s\\S]*script *:", RegexOptions.IgnoreCase); //去掉 javascript: . href=javascript:void(0)
-			Regex r2 = new Regex(" no[\\s\\S]*=", RegexOptions.IgnoreCase); //去掉 no...=类的javascript事件
-			Regex r3 = new Regex("<iframe[\\s\\S] </iframe *>", RegexOptions.IgnoreCase); //去掉 iframe框架
-			Regex r4 = new Regex("<frameset[\\s\\S] </frameset *>", RegexOptions.IgnoreCase);
+			Regex r2 = new Regex("[\\s/]on\\w+\\s*=", RegexOptions.IgnoreCase); //去掉 on...=类的javascript事件
+			Regex r3 = new Regex("<iframe[\\s\\S]*?(</iframe *>|$)", RegexOptions.IgnoreCase); //去掉 iframe框架
+			Regex r4 = new Regex("<frameset[\\s\\S]*?(</frameset *>|$)", RegexOptions.IgnoreCase);
 			XNstr = r0.Replace(XNstr, ""); //过滤<script></script>标记(块代码)
 			XNstr = r1.Replace(XNstr, "");
 			XNstr = r2.Replace(XNstr, " _disibledevent=");
