@@ -50,6 +50,11 @@ namespace ValsaLia
             {
                 _Where = " and [act]=?";
             }
+            if (IsPostBack && ViewState["act"] != null)
+            {
+                Fnc_Sort = (string)ViewState["act"];
+                _Where = Fnc_Sort != "" ? " and [act]=?" : null;
+            }
             if (!IsPostBack)
             {
                 // Page numbers are zero-based throughout. The labels and the dropdown text add 1.
@@ -277,6 +282,9 @@ namespace ValsaLia
                 ViewState["Calculatesql"] = "select  count(id) as co from pa_fnc_list where thetype=1 and username='" + UserName + "'";
                 ViewState["sql"] = "select * from pa_fnc_list where thetype=1 and username='" + UserName + "' order by id desc";
             }
+            ViewState["act"] = type;
+            Fnc_Sort = type;
+            _Where = type != "" ? " and [act]=?" : null;
             // GetPageCount must run before GetPageData, because GetPageData reads PageCount from
             // ViewState to set the buttons and the dropdown.
             conn.Open();
