@@ -86,7 +86,7 @@ namespace ValsaLia
 			}
 			else
 			{
-				Session["YZM"]="";
+				Session.Remove("YZM");
 				if(CheckFormat(Request.Form["email"])&&CheckUserP(Request.Form["username"]))
 				{
 					username=Request.Form["username"];
@@ -107,8 +107,9 @@ namespace ValsaLia
 						if(objdr.Read())
 						{
 							b=getCoder();
-							Update(username,b);
 							mail(email,username,objdr["truename"].ToString(),b);
+							if (SendResult=="1")
+								Update(username,b);
 							P1.Visible=false;
 							P2.Visible=false;
 							P3.Visible=true;
