@@ -297,7 +297,7 @@ namespace ValsaLia
 		protected void Data_Delete(object sender, System.EventArgs e)
 		{
 			string ids=Request.Form["ids"];
-			string[] idsp=ids.Split(',');
+			string[] idsp=(ids ?? "").Split(',');
 			myConnection.Open();
 			for(int i=0; i<idsp.Length; i++)
 			{
