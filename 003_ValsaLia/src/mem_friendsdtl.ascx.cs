@@ -213,7 +213,7 @@ namespace ValsaLia
             MyCmd.Parameters.AddWithValue("@owner", UserName ?? "");
             MyCmd.ExecuteNonQuery();
             MyConn.Close();
-            Response.Write("<script type='text/javascript'>location.href='" + Get_Url("mem_friends") + "'</script>");
+            Response.Write("<script type='text/javascript'>location.href='" + HttpUtility.JavaScriptStringEncode(Get_Url("mem_friends")) + "'</script>");
             Response.End();
         }
         protected string Get_Url(string Type)
