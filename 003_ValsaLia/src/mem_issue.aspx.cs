@@ -259,6 +259,11 @@ namespace ValsaLia
                     log.Save(SiteId, 1, "issue", 1, username, "签发信息：退回(标题：" + title + ")");
                     break;
                 case "delete":
+                    if ((can_delete != null) && (can_delete != "1") && (username != "admin"))
+                    {
+                        Response.Write("<script type='text/javascript'>alert('此步骤您无权限操作!');</script>");
+                        Response.End();
+                    }
                     Data_Delete();
                     log.Save(SiteId, 1, "issue", 1, username, "签发信息：删除信息(标题：" + title + ")");
                     break;
