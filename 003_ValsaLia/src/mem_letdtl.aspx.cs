@@ -332,6 +332,7 @@ namespace ValsaLia
             {
                 String r = Request.ServerVariables["HTTP_REFERER"];
                 r = r.Replace("http://", "");
+                r = r.Replace("https://", "");
                 String domain = r.Split('/')[0];
                 String host = Request.ServerVariables["SERVER_NAME"];
 
