@@ -365,7 +365,7 @@ namespace ValsaLia
                         {
                             Lb_Title.Text = GetSort(mydr["sort_id"].ToString()) + "<a href=\"" + Get_Static_Url(mydr["site_id"].ToString(), mydr["lanmu_id"].ToString(), mydr["subLanmu_id"].ToString(), DetailID.ToString())
                                 + "\" target=\"dataview\" title=\"" + Server.HtmlEncode(mydr["title"].ToString())
-                                + "\">" + SubStr(mydr["title"].ToString(), 50, true) + "<a>";
+                                + "\">" + SubStr(mydr["title"].ToString(), 50, true) + "</a>";
                         }
 
                     }
