@@ -91,6 +91,7 @@ namespace ValsaLia
             if (Session["YZM"] == null || Request.Form["vcode"] == null) _err = 0;
             else if (Session["YZM"].ToString() != Request.Form["vcode"].Trim()) _err = 0;
             else _err = 1;
+            Session.Remove("YZM");
             if (_err == 0)
             {
                 P1.Visible = false;
@@ -133,12 +134,12 @@ namespace ValsaLia
                         {
                             _mtype_id = _dr["mtype_id"].ToString();
                             LoginOk();
-                            Session["YZM"] = "";
+                            Session.Remove("YZM");
                             if (!IsLocalUrl(To_Url))
                             {
                                 _dr.Close();
                                 _pa_conn.Close();
-                                Response.Write("<script type='text/javascript'>location.href='" + Get_Url("mem_idx") + "'</script>");
+                                Response.Write("<script type='text/javascript'>location.href='" + HttpUtility.JavaScriptStringEncode(Get_Url("mem_idx")) + "'</script>");
                                 Response.End();
                             }
                             else
