@@ -86,10 +86,11 @@ public class mem_login_1 : System.Web.UI.UserControl
         }
         if ((Session["YZM"] != null && Request.Form["vcode"] != null))
         {
-            if (Session["YZM"].ToString() == Request.Form["vcode"].Trim())       
+            if (Session["YZM"].ToString() != "" && Session["YZM"].ToString() == Request.Form["vcode"].Trim())       
             {         
                 flag = 1; 
             }
+            Session.Remove("YZM");
         }
         if (flag == 0)
         {
@@ -147,7 +148,7 @@ public class mem_login_1 : System.Web.UI.UserControl
         }
         mtype_id = myReader["mtype_id"].ToString();
         Cookies_Login(siteid, memberid);                
-        Session["YZM"] = "";
+        Session.Remove("YZM");
         if (To_Url != "")
         {
             myReader.Close(); 
@@ -159,7 +160,7 @@ public class mem_login_1 : System.Web.UI.UserControl
         {                
             myReader.Close();                                                       
             conn.Close();
-            Response.Write("<script type='text/javascript'>location.href='" + Get_Url("mem_idx") + "'</script>");
+            Response.Write("<script type='text/javascript'>location.href='" + HttpUtility.JavaScriptStringEncode(Get_Url("mem_idx")) + "'</script>");
             Response.End();
         }
     }
