@@ -232,7 +232,7 @@ namespace ValsaLia
 		///</summary>
 		protected string Get_Url(string Type)
 		{
-			string sReturn = "index.aspx?s=" + siteId + "&type=" + Type;
+			string sReturn = "index.aspx?s=" + Server.UrlEncode(siteId) + "&type=" + Type;
 			return sReturn;
 		}
 		///<summary>
