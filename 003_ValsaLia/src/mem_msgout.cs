@@ -238,7 +238,7 @@ namespace ValsaLia
 		protected string Get_Url(string Type)
 		{
 			string p_Url;
-			p_Url="index.aspx?s="+SiteId+"&type="+Type;
+			p_Url="index.aspx?s="+Server.UrlEncode(SiteId)+"&type="+Type;
 			return p_Url;
 		}
 
