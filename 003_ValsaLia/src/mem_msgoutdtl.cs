@@ -44,7 +44,7 @@ namespace ValsaLia
 
         private void Show_Detail()
         {
-            string flag = "0";
+            string flag = "1";
             OleDbDataReader myReader;
 
             DetailId = int.Parse(Request.QueryString["detailid"]);
@@ -186,7 +186,7 @@ namespace ValsaLia
 
         protected string Get_Url(string Type)
         {
-            string _url = "index.aspx?s=" + s + "&type=" + Type;
+            string _url = "index.aspx?s=" + Uri.EscapeDataString(s ?? "") + "&type=" + Type;
             return _url;
         }
 
