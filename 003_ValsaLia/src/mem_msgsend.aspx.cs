@@ -61,6 +61,8 @@ namespace ValsaLia
             Conn myconn = new Conn();
             myConnection = myconn.OleDbConn();
             myConnection.Open();
+            try
+            {
             SiteId = Request.QueryString["s"];
             //---------------------------------------------
             if (Request.Form["post"] != null)
@@ -90,7 +92,11 @@ namespace ValsaLia
                     Receiver_Users = Request.QueryString["sendto"];
                 }
             }
-            myConnection.Close();
+            }
+            finally
+            {
+                myConnection.Close();
+            }
         }
 
         //================================
@@ -272,7 +278,7 @@ namespace ValsaLia
             myNewRow["thedate"] = thedate;
             ds.Tables["msg"].Rows.Add(myNewRow);
             myDataAdapter.Update(ds, "msg");
-            Response.Write("<script type='text/javascript'>alert('" + Result_Msg + "');location.href='" + Get_Url("mem_msgout") + "'</script>");
+            Response.Write("<script type='text/javascript'>alert('" + Result_Msg + "');location.href='" + HttpUtility.JavaScriptStringEncode(Get_Url("mem_msgout")) + "'</script>");
             Response.End();
         }
         //------------------------------------
@@ -322,7 +328,7 @@ namespace ValsaLia
             myNewRow["thedate"] = thedate;
             ds.Tables["msg"].Rows.Add(myNewRow);
             myDataAdapter.Update(ds, "msg");
-            Response.Write("<script type='text/javascript'>alert('保存成功!');location.href='" + Get_Url("mem_msgout") + "'</script>");
+            Response.Write("<script type='text/javascript'>alert('保存成功!');location.href='" + HttpUtility.JavaScriptStringEncode(Get_Url("mem_msgout")) + "'</script>");
             Response.End();
         }
         //------------------------------------
@@ -351,11 +357,11 @@ namespace ValsaLia
                 Response.Write("<script>alert('No permission!');history.back()</script>");
                 Response.End();
             }
-            if (m_set.IndexOf(",sendemail,") > 0) //短消息邮件通知权限
+            if (m_set.IndexOf(",sendemail,") >= 0) //短消息邮件通知权限
             {
                 SendEmail = "1";
             }
-            if (m_set.IndexOf(",sendsms,") > 0) //短消息手机通知权限
+            if (m_set.IndexOf(",sendsms,") >= 0) //短消息手机通知权限
             {
                 SendSms = "1";
             }
@@ -391,7 +397,7 @@ namespace ValsaLia
                 m_set = myDataReader["m_set"].ToString();
             }
             myDataReader.Close();
-            if (m_set.IndexOf("," + Permit + ",") > 0) { IsPremit = true; }
+            if (m_set.IndexOf("," + Permit + ",") >= 0) { IsPremit = true; }
             return IsPremit;
         }
 
@@ -609,7 +615,7 @@ namespace ValsaLia
             if (myDataReader.Read())
             {
                 Receiver_Email = myDataReader["email"].ToString();
-                if (myDataReader["blacklist"].ToString().IndexOf(UserName) < 0)
+                if (Array.IndexOf(myDataReader["blacklist"].ToString().Split(new char[] { ',', '，', ' ', '\r', '\n', '\t' }, StringSplitOptions.RemoveEmptyEntries), UserName) < 0)
                 {
                     thevalue = true;
                 }
