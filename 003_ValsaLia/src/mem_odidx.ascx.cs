@@ -310,6 +310,13 @@ namespace ValsaLia
         {
             string str_id = (string)e.CommandName;
 
+            // A paid order (pay state "1") is never deleted, whatever the browser sends.
+            Label Lb_Paystate = (Label)((Control)sender).NamingContainer.FindControl("Lb_Paystate");
+            if (Lb_Paystate != null && Lb_Paystate.Text == "1")
+            {
+                return;
+            }
+
             MyConn.Open();
 
 
