@@ -167,7 +167,9 @@ namespace ValsaLia
                     objRead = m.ExecuteReader();
                     if (objRead.Read() != false)
                     {
-                        return objRead[Field].ToString();
+                        fieldvalue = objRead[Field].ToString();
+                        objRead.Close();
+                        return fieldvalue;
                     }
                     objRead.Close();
                 }
@@ -322,6 +324,7 @@ namespace ValsaLia
             {
                 Member_Ky = 0;
             }
+            objRead.Close();
 
             return Member_Ky;
 
