@@ -56,9 +56,10 @@ namespace ValsaLia
         {
             DataSet DS;
             OleDbDataAdapter Adapter;
-            SQLStr = "select * from pa_pointcard order by xuhao";
+            SQLStr = "select * from pa_pointcard where site_id=? order by xuhao";
             DS = new DataSet();
             Adapter = new OleDbDataAdapter(SQLStr, Conn);
+            Adapter.SelectCommand.Parameters.AddWithValue("?", SiteId ?? "");
             Adapter.Fill(DS, "tb");
             List.DataSource = DS.Tables["tb"].DefaultView;
             List.DataBind();
@@ -106,10 +107,15 @@ namespace ValsaLia
             }
             // One update moves Spending from fnc_ky to fnc_xf and adds Point to both point_ky and
             // point_rk; e.g. a 50/500 package on a balance of 80 leaves 30 and adds 500 points.
-            SQLStr = "update pa_member set fnc_ky=fnc_ky-" + Spending + ",fnc_xf=fnc_xf+" + Spending + ",point_ky=point_ky+" + Point + ",point_rk=point_rk+" + Point + " where username=?";
+            SQLStr = "update pa_member set fnc_ky=fnc_ky-" + Spending + ",fnc_xf=fnc_xf+" + Spending + ",point_ky=point_ky+" + Point + ",point_rk=point_rk+" + Point + " where username=? and fnc_ky>=" + Spending;
             cmd = new OleDbCommand(SQLStr, Conn);
             cmd.Parameters.AddWithValue("?", UserName ?? "");
-            cmd.ExecuteNonQuery();
+            if (cmd.ExecuteNonQuery() == 0)
+            {
+                Response.Write("<script type='text/javascript'>alert('账户余额不足!');location.href=location.href</script>");
+                Response.End();
+                return;
+            }
             // thetype 1 with act 'k' records the money charged; the package name goes into beizhu.
             SQLStr = "insert into pa_fnc_list(site_id,thetype,username,act,amount,[cost],detail,beizhu,thedate) values(?,1,?,'k'," + Spending + ",0,'购买积分',?,'" + System.DateTime.Now + "')";
             cmd = new OleDbCommand(SQLStr, Conn);
