@@ -96,6 +96,11 @@ UserName =value;
 			}
 			else
 			{
+				if(ViewState["FncType"]!=null)
+				{
+					Point_Sort=(string)ViewState["FncType"];
+					act=(Point_Sort!="")?" and [act]=?":null;
+				}
 				conn.Open();
 				DataBtn();
 				conn.Close();
@@ -311,6 +316,9 @@ UserName =value;
 				ViewState["Calculatesql"]="select  count(id) as co from pa_fnc_list where thetype=2 and username='"+UserName+"'";
 				ViewState["sql"]="select * from pa_fnc_list where thetype=2 and username='"+UserName+"' order by id desc";
 			}
+			Point_Sort=type;
+			act=(type!="")?" and [act]=?":null;
+			ViewState["FncType"]=type;
 			conn.Open();
 			GetRecordCount();
 			BindPageList();
