@@ -198,7 +198,7 @@ namespace ValsaLia
                 if (!flag)
                 { var P1litLab = (Literal)e.Item.FindControl("li_current"); P1litLab.Text = " class='current'"; }
                 Get_SignInfo(username_li_lb.Text, department_li_lb.Text);
-                var P1lbsignature = (Label)e.Item.FindControl("lb_signature"); P1lbsignature.Text = signature;
+                var P1lbsignature = (Label)e.Item.FindControl("lb_signature"); P1lbsignature.Text = HttpUtility.HtmlEncode(signature);
                 var LbState = (Literal)e.Item.FindControl("lb_state"); LbState.Text = sign_state;
                 var P1lbsigndate = (Label)e.Item.FindControl("lb_sign_date"); P1lbsigndate.Text = sign_date;
                 var P1lbsignip = (Label)e.Item.FindControl("lb_sign_ip"); P1lbsignip.Text = sign_ip;
