@@ -97,8 +97,10 @@ namespace ValsaLia
         row["space_introduction"] = Request.Form["space_introduction"].Substring(0, 250);
     }
     row["introduction"] = Request.Form["introduction"];
-    row["space_banner"]   = upfiles("space_banner", "spacebanner", 0);
-    row["head_image"]   = upfiles("headimage", "head", 1);
+    string spaceBanner = upfiles("space_banner", "spacebanner", 0);
+    if (spaceBanner != "") row["space_banner"] = spaceBanner;
+    string headImage = upfiles("headimage", "head", 1);
+    if (headImage != "") row["head_image"] = headImage;
    myda.Update(myset,"tb"); 
   P1.Visible=false;
   P2.Visible=true; 
@@ -162,9 +164,11 @@ Response.Write("<script type='text/javascript'>alert('图片大小控制在1000k
 		ThisUrl = Request.ServerVariables["SERVER_NAME"];
 		if (referer==null)
 		{
+Response.Write("<script language=javascript>alert('Invalid Submit');</script>");
+Response.End();
 		return;
 		}
-		referer = referer.Replace("http://","");
+		referer = referer.Replace("https://","").Replace("http://","");
 		if (referer.Split('/')[0].Split(':')[0] != ThisUrl)
 		{
 
