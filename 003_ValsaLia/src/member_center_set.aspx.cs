@@ -259,7 +259,7 @@ namespace ValsaLia
         private void TpdeBindDataGrid()
         {
             string Sql;
-            Sql = "select * from pa_table where site_ids like '%" + SiteId + "%' order by xuhao";
+            Sql = "select * from pa_table where site_ids like '%," + SiteId + ",%' order by xuhao";
             System.Data.OleDb.OleDbDataAdapter ds = new System.Data.OleDb.OleDbDataAdapter(Sql, conn);
             DataSet dr = new DataSet();
             ds.Fill(dr, "tb");
