@@ -18,6 +18,7 @@ namespace ValsaLia
         protected Label Lbl_Info;
         protected DropDownList fnc_rk_way;
         private OleDbConnection ConnObj;
+        private OleDbTransaction Tran;
         private int SiteId;
         private string adminName;
 
@@ -41,6 +42,7 @@ namespace ValsaLia
             string myselect = "select fnc_ky, point_ky from pa_member where username=?";
             double ky_amount = 0;
             OleDbCommand myobject = new OleDbCommand(myselect, ConnObj);
+            myobject.Transaction = Tran;
             myobject.Parameters.AddWithValue("@username", username ?? "");
             OleDbDataReader dr = myobject.ExecuteReader();
             if (dr.Read())
@@ -55,6 +57,7 @@ namespace ValsaLia
                     ky_amount = double.Parse(dr["point_ky"].ToString());
                 }
             }
+            dr.Close();
             return ky_amount;
         }
 
@@ -86,10 +89,20 @@ namespace ValsaLia
             
             
             ConnObj.Open();
-            // The balance update runs before the record insert, outside any transaction, so a
-            // failed insert leaves the balance changed with no matching record.
-            updatepoint(fnc_type, amount);
-            adddata(fnc_type, amount, cost, product, beizhu);
+            // The balance update and the record insert run in one transaction, so a failed
+            // insert also undoes the balance change.
+            Tran = ConnObj.BeginTransaction();
+            try
+            {
+                updatepoint(fnc_type, amount);
+                adddata(fnc_type, amount, cost, product, beizhu);
+                Tran.Commit();
+            }
+            catch
+            {
+                Tran.Rollback();
+                throw;
+            }
             ConnObj.Close();
             username = Username.Text;
                 // A fnc_type other than "1" or "2" still deducts points in updatepoint, but no log
@@ -127,7 +140,7 @@ namespace ValsaLia
                     // transaction record runs; the connection opened by Data_Add is left open.
                     Response.End();
                 }
-                // The balance check reads before this update runs with no lock or transaction, so
+                // The balance check reads before this update runs with no lock, so
                 // two deductions at once can both pass the check against the same balance.
                 upstr = "update pa_member set fnc_xf=fnc_xf+" + double.Parse(amount) + ",fnc_ky=fnc_ky-" + double.Parse(amount) + "  where username=?";
             }
@@ -144,6 +157,7 @@ namespace ValsaLia
                 upstr = "update pa_member set point_xf=point_xf+" + int.Parse(amount) + ",point_ky=point_ky-" + int.Parse(amount) + "  where username=?";
             }
             OleDbCommand myobject = new OleDbCommand(upstr, ConnObj);
+            myobject.Transaction = Tran;
             myobject.Parameters.AddWithValue("@username", username ?? "");
             myobject.ExecuteNonQuery();
         }
@@ -155,6 +169,7 @@ namespace ValsaLia
             // The date is written as a quoted string in the server's current culture format.
             string sql = "insert into pa_fnc_list(site_id,thetype,username,act,[amount],[cost],detail,beizhu,operator,thedate) values(" + SiteId + "," +int.Parse(fnc_type) + ",?,'k'," + double.Parse(amount) + "," + double.Parse(cost) + ",?,?,?,'" + DateTime.Now + "')";
             OleDbCommand myobject = new OleDbCommand(sql, ConnObj);
+            myobject.Transaction = Tran;
             myobject.Parameters.AddWithValue("@username", _username ?? "");
             myobject.Parameters.AddWithValue("@detail", product ?? "");
             myobject.Parameters.AddWithValue("@beizhu", beizhu ?? "");
