@@ -86,7 +86,7 @@ namespace ValsaLia
                 {
                     // With no settings row yet, a row is inserted with member_reg set to 1 and the
                     // form is left blank.
-                    strsql = "insert into member_set(member_reg) values(1)";
+                    strsql = "insert into pa_member_set(member_reg) values(1)";
                     cmd = new System.Data.OleDb.OleDbCommand(strsql, DbObj);
                     cmd.ExecuteNonQuery();
                 }
