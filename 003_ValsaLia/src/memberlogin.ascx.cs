@@ -48,6 +48,7 @@ namespace ValsaLia
 		    string[]  AllowType=Type.Split(',');   
 		    string ToUrl = Request.Form["To_Url"];                            		       
 		    string BackUrl = Unescape(Request.Form["Back_Url"]); 
+		    if (!IsLocalUrl(BackUrl)) BackUrl = "";
 		    string UserName=Unescape(Request.Form["login_box_username"]);                      
 		    //检查验证码			
 	        if (Request.QueryString["code"]==null)
@@ -134,7 +135,7 @@ namespace ValsaLia
             Update_Member(UserName);
             //跳转
 
-            if (ToUrl == "") //没有就进入会员中心
+            if (ToUrl == "" || !IsLocalUrl(ToUrl)) //没有或非本站地址就进入会员中心
             {
                 if (UrlRewrite == "1")
                 {
@@ -273,6 +274,13 @@ namespace ValsaLia
 	    private static string ScriptText(string Text)
 	    {
 	    return HttpUtility.JavaScriptStringEncode(Text ?? "");
+	    }
+	    //判断是否是本站的http地址
+	    private bool IsLocalUrl(string Url)
+	    {
+	    Uri Target;
+	    if (Url == null || !Uri.TryCreate(Request.Url, Url, out Target)) return false;
+	    return (Target.Scheme == Uri.UriSchemeHttp || Target.Scheme == Uri.UriSchemeHttps) && string.Equals(Target.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase);
 	    }
 	    //判断是否是数字
 	    private bool IsNum(string str)
