@@ -26,13 +26,14 @@ public void Page_Load(Object sender, EventArgs e)
 	conn = new System.Data.OleDb.OleDbConnection(Con);  
 
 	conn.Open();
+	try {
 if (Request.Form["submit"]==null)
     {
 		Data_Bind();
 	}else{
 		Data_Add();
 	}
-	conn.Close();
+	} finally { conn.Close(); }
 
 }
 
@@ -102,7 +103,7 @@ public void goto_fbklst()
 				 ResponseStr="/member/index.aspx?type=mem_fbklst&language="+Language;
 				 break;
 		}
-    Response.Write ("<script>alert('提交成功!');location.href='"+ResponseStr+"'</script>");
+    Response.Write ("<script>alert('提交成功!');location.href='"+HttpUtility.JavaScriptStringEncode(ResponseStr)+"'</script>");
 	Response.End();
 }
 public void SendMail(string Type,string ReplayTo,string Body)
