@@ -93,8 +93,8 @@ if (ConfigurationManager.AppSettings["DbType"].ToString() == "1")
                 }
                 else
                 {
-                    Lb_Type.Text = Type;
-                    Lb_Table.Text = Table;
+                    Lb_Type.Text = HttpUtility.HtmlEncode(Type);
+                    Lb_Table.Text = HttpUtility.HtmlEncode(Table);
                 }
                 if (this.SiteLanguage == "")
                 {
@@ -226,8 +226,8 @@ if (ConfigurationManager.AppSettings["DbType"].ToString() == "1")
                 Name = DataType_Check((Add_Name.Text).Trim());
                
                 Language=Add_Language.SelectedItem.Value;
-                ModelType = Lb_Type.Text;
-                Table = Lb_Table.Text;
+                ModelType = HttpUtility.HtmlDecode(Lb_Type.Text);
+                Table = HttpUtility.HtmlDecode(Lb_Table.Text);
                     if (Name == "")
                     {
                         LblErr.Text = "<font color=#ff0000>错误：</font>请填写要增加的模型名称";
