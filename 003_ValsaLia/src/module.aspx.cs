@@ -252,7 +252,7 @@ namespace ValsaLia
                         }
                         myReader.Close();
                         conn.Close();
-                        this.Response.Write("<script type='text/javascript' src='/e/js/lang/" + this.language + ".js'></script><script type='text/javascript'>Check_Permission('" + this._SiteId + "','no_permissions','" + type + "');</script>");
+                        this.Response.Write("<script type='text/javascript' src='/e/js/lang/" + this.language + ".js'></script><script type='text/javascript'>Check_Permission('" + this._SiteId + "','no_permissions','" + System.Web.HttpUtility.JavaScriptStringEncode(type) + "');</script>");
                         this.Response.End();
                     }
                 }
@@ -325,7 +325,7 @@ namespace ValsaLia
             // collapses them into one.
             if (thetype == "home")
             {
-                Current_Location = Current_Location.Replace("&gt; &gt;", "&gt;");
+                Current_Location = (Current_Location ?? "").Replace("&gt; &gt;", "&gt;");
             }
         }
         private string LanmuPath(int siteId, int LanmuId, string lanmu_dir, string lanmu_file, string zdy_url)
