@@ -167,6 +167,7 @@ namespace ValsaLia
 			{
 				DL_Type.Items.Add(new ListItem(dr["table_name"].ToString(),dr["thetable"].ToString()));
 			}
+			dr.Close();
 		}
 		
 		private void Bind_Sublanmu_Site(int LanmuId,string SubId)
