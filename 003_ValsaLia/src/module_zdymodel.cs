@@ -230,7 +230,15 @@ namespace ValsaLia
                 // stored-module branch relies on UrlPrefix and IsStatic being set by the caller.
                 Get_Site_Info(Site_Id);
             }
-            conn.Close();
+        }
+
+        protected override void OnUnload(EventArgs e)
+        {
+            if (conn != null)
+            {
+                conn.Close();
+            }
+            base.OnUnload(e);
         }
 
         /// <summary>
@@ -721,7 +729,7 @@ namespace ValsaLia
                 tempstr = Current_UrlPrefix + (Lanmu_dir == "" ? "" : Lanmu_dir + "/") + (Parent_Dir == "" ? "" : "/" + Parent_Dir) + Sublanmu_Dir;
                 // Collapses the doubled slashes that joining empty or slash-ended directory parts
                 // can produce.
-                tempstr = tempstr.Replace("//", "/");
+                tempstr = Regex.Replace(tempstr, "(?<!:)//", "/");
             }
             else
             {
@@ -1063,8 +1071,8 @@ namespace ValsaLia
                     // keyword is linked once across the whole content and not once per text run.
                     if (length != temp.Length && !allreplace)
                     {
-                        keys.Remove(keys[i]);
-                        links.Remove(links[i]);
+                        keys.RemoveAt(i);
+                        links.RemoveAt(i);
                     }
                     length = temp.Length;
                 }
