@@ -34,8 +34,7 @@ public void Page_Load(Object sender, EventArgs e)
 {
 	//使用配置文件
 	 Conn constr1=new ValsaLia.Conn();
-	 this.ViewState["constr"]=constr1.Constr();
-	conn = new System.Data.OleDb.OleDbConnection((string)this.ViewState["constr"]);
+	conn = new System.Data.OleDb.OleDbConnection(constr1.Constr());
 PageSize=10;
 if(!this.Page.IsPostBack)
 {
