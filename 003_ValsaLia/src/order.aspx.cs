@@ -101,6 +101,7 @@ namespace ValsaLia
                 OleDbDataAdapter pageda = new OleDbDataAdapter(pagecmd);
 
                 pageda.Fill(pageds, "orderlist");
+                conn.Close();
 
             if (pageds.Tables["orderlist"].Rows.Count == 0)
             {
@@ -205,7 +206,7 @@ namespace ValsaLia
             OleDbCommand pagecmd = new OleDbCommand(strquery, conn);
             pagecmd.ExecuteNonQuery();
             conn.Close();
-            Response.Write("<script>location.href='order.aspx?language=" + P_Language + "'</script>");
+            Response.Write("<script>location.href='order.aspx?language=" + HttpUtility.JavaScriptStringEncode(HttpUtility.UrlEncode(P_Language)) + "'</script>");
             Response.End();
         }
 
@@ -233,7 +234,7 @@ namespace ValsaLia
             OleDbCommand pagecmd = new OleDbCommand(strquery, conn);
             pagecmd.ExecuteNonQuery();
             conn.Close();
-            Response.Write("<script>location.href='order.aspx?language=" + P_Language + "'</script>");
+            Response.Write("<script>location.href='order.aspx?language=" + HttpUtility.JavaScriptStringEncode(HttpUtility.UrlEncode(P_Language)) + "'</script>");
             Response.End();
 
         }
@@ -247,13 +248,13 @@ namespace ValsaLia
             pagecmd.Parameters.AddWithValue("@orderid", myorderid);
             pagecmd.ExecuteNonQuery();
             conn.Close();
-            Response.Write("<script>location.href='order.aspx?language=" + P_Language + "'</script>");
+            Response.Write("<script>location.href='order.aspx?language=" + HttpUtility.JavaScriptStringEncode(HttpUtility.UrlEncode(P_Language)) + "'</script>");
             Response.End();
         }
 
         public void Show_Info(object src, EventArgs e)
         {
-            Response.Write("<script>location.href='order1.aspx?language=" + P_Language + "'</script>");
+            Response.Write("<script>location.href='order1.aspx?language=" + HttpUtility.JavaScriptStringEncode(HttpUtility.UrlEncode(P_Language)) + "'</script>");
             Response.End();
         }
 
