@@ -22,13 +22,14 @@ namespace ValsaLia
 		public System.Web.UI.WebControls.LinkButton Next;
 		public System.Web.UI.WebControls.LinkButton Last;
 		private OleDbConnection conn;
+		private string constr;
 		private int PageSize;
 		public int i;
 	
 		public void Page_Load(Object sender, EventArgs e)
 		{
 			Conn myconn = new Conn();
-			this.ViewState["constr"] = myconn.Constr();
+			constr = myconn.Constr();
 			PageSize =15;
 			i =1;
 			if(!Page.IsPostBack)
@@ -47,7 +48,7 @@ namespace ValsaLia
 			string UserName=Request.Cookies["Member"].Values["UserName"].ToString();
 			string strquery="select * from orders where username=? order by thedate desc,id desc";
 			DataSet pageds = new DataSet();
-			conn =new OleDbConnection((string)this.ViewState["constr"]);
+			conn =new OleDbConnection(constr);
 			conn.Open();
 			OleDbDataAdapter pageda = new OleDbDataAdapter(strquery,conn);
 			pageda.SelectCommand.Parameters.AddWithValue("@username", UserName);
@@ -85,7 +86,7 @@ namespace ValsaLia
 
 			string strquery;
 			strquery= "select count(*) as co from orders where username=?";
-			conn = new OleDbConnection((string)this.ViewState["constr"]);
+			conn = new OleDbConnection(constr);
 			conn.Open();
 			int iRecordCount,pageCount;
 			OleDbCommand pagecmd=new OleDbCommand(strquery,conn);
@@ -155,17 +156,27 @@ namespace ValsaLia
 	{
 
 		string DeleteId = e.CommandName;
-	   conn = new OleDbConnection((string)this.ViewState["constr"]);
+		Label lblPaystate = (Label)((Control)sender).NamingContainer.FindControl("Lb_Paystate");
+		if (lblPaystate != null && lblPaystate.Text == "1")
+		{
+			return;
+		}
+		string UserName=Request.Cookies["Member"].Values["UserName"].ToString();
+	   conn = new OleDbConnection(constr);
 		conn.Open();
-		string strquery="delete from orders where orderid=?";
+		string strquery="delete from orders where orderid=? and username=?";
 		OleDbCommand pagecmd=new OleDbCommand(strquery,conn);
 		pagecmd.Parameters.AddWithValue("@orderid", DeleteId);
-		pagecmd.ExecuteNonQuery();
+		pagecmd.Parameters.AddWithValue("@username", UserName);
+		int deleted = pagecmd.ExecuteNonQuery();
 		
+		if (deleted > 0)
+		{
 		strquery="delete from orderlist where orderid=?";
 		pagecmd=new OleDbCommand(strquery,conn);
 		pagecmd.Parameters.AddWithValue("@orderid", DeleteId);
 		pagecmd.ExecuteNonQuery();
+		}
 	
 		conn.Close();
 		Tongji();
