@@ -236,22 +236,23 @@ namespace ValsaLia
             string replay = LbBizhu1.Text;
             /*更新订单信息开始*/
             double sendspeding = 0;
-            // Only whole digits are accepted here, so "12.5" or an empty box saves a shipping cost
-            // of 0.
-            if (IsDigital(SendExpense.Text.Trim()))
+            // Whole numbers and decimals such as "12.5" are accepted here, while an empty box saves
+            // a shipping cost of 0.
+            if (IsDigital(SendExpense.Text.Trim()) || IsNumeric(SendExpense.Text.Trim()))
             {
                 sendspeding = double.Parse(SendExpense.Text.Trim());//运费用户没有输入则为空
             }
             
-            string sendway = ChkSql(Tb_SendWay.Text.Trim());
+            string sendway = Tb_SendWay.Text.Trim();
             string sql = "update pa_orders set paystate=" + paystate + "";
 
-            sql = sql + ",send_spending=" + sendspeding + ",replay=?";
+            sql = sql + ",send_spending=" + sendspeding + ",sendway=?,replay=?";
 
             //更新订单信息
             sql = sql + " where order_id=?";
             CnNews.Open();
             OleDbCommand cmd = new OleDbCommand(sql, CnNews);
+            cmd.Parameters.AddWithValue("@sendway", sendway);
             cmd.Parameters.AddWithValue("@replay", replay ?? "");
             cmd.Parameters.AddWithValue("@order_id", sOrderId ?? "");
             cmd.ExecuteNonQuery();
