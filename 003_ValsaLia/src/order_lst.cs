@@ -16,11 +16,12 @@ namespace ValsaLia
 		public System.Web.UI.WebControls.Label Lb_Tj;
 		public System.Web.UI.WebControls.Label Lb_Empty;
 		OleDbConnection conn;
+		string constr;
 		public int i;
 		public void Page_Load(object sender, System.EventArgs e)
 		{
 			Conn conn = new Conn();
-			ViewState["constr"] = conn.Constr();
+			constr = conn.Constr();
 			i = 1;
 			// 在此处放置用户代码以初始化页面
 			if(!Page.IsPostBack)
@@ -36,7 +37,7 @@ namespace ValsaLia
 			string detailid = Request.QueryString["detailid"] ?? "";
 			string sql = "select * from orderlist where orderid=? order by thedate desc,id desc";
 			DataSet myds = new DataSet();
-			conn = new OleDbConnection((string)ViewState["constr"]);
+			conn = new OleDbConnection(constr);
 			conn.Open();
 			OleDbDataAdapter myda = new OleDbDataAdapter(sql,conn);
 			myda.SelectCommand.Parameters.AddWithValue("@orderid",detailid);
@@ -118,7 +119,7 @@ namespace ValsaLia
 		{
 			//读取实际记录id
 			int shopid =int.Parse(e.CommandName);//将参数转为数值类型	
-			conn = new OleDbConnection((string)ViewState["constr"]);
+			conn = new OleDbConnection(constr);
 			conn.Open();
 			//删除记录
 			string sql = "delete from orderlist where id="+shopid;
@@ -145,7 +146,7 @@ namespace ValsaLia
 			int Lb_Price_v = int.Parse(Lb_Price.Text);
 			int Tongji = Tb_Num_v * Lb_Price_v;
 			int id = int.Parse(Lb_Id.Text);//将参数转为数值类型-实际记录id
-			conn = new OleDbConnection((string)ViewState["constr"]);
+			conn = new OleDbConnection(constr);
 			conn.Open();
 			string sql = "Update orderlist set pdnumber="+Tb_Num_v+",tongji="+Tongji+" where id="+id;
 			OleDbCommand cmd = new OleDbCommand(sql,conn);
