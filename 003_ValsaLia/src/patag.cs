@@ -324,9 +324,13 @@ namespace ValsaLia
                     // index.aspx with query string ids.
                     temp = PageHeader + (Lanmu_dir == "" ? "" : (Lanmu_dir + "/")) + (Parent_Dir == "" ? "" : "/" + Parent_Dir) + Sublanmu_Dir;
                     // Joining the directory parts can produce a double slash, for example "news/"
-                    // followed by "/2024"; the replace collapses these, and it would also collapse
-                    // the "//" after http: in a domain header.
+                    // followed by "/2024"; the replace collapses these, and the "//" after http:
+                    // in a domain header is put back afterwards.
                     temp = temp.Replace("//", "/");
+                    if (PageHeader.StartsWith("http://"))
+                    {
+                        temp = "http://" + temp.Substring("http:/".Length);
+                    }
                 }
                 else
                 {
@@ -645,8 +649,8 @@ namespace ValsaLia
             string[] LinkText;
             string Sql;
 
-            // Four empty texts are the default; the copy loop below throws if the stored list has
-            // more than four comma-separated items.
+            // Four empty texts are the default; the copy loop below ignores stored items past the
+            // fourth.
             APage_LinkText = new string[] { "", "", "", "" };
             LinkText = APage_LinkText;
             Page_LinkInfo = "";
@@ -659,7 +663,7 @@ namespace ValsaLia
                 Page_LinkInfo = MyReader["page_linkinfo"].ToString();
             }
             MyReader.Close();
-            for (int i = 0; i < LinkText.Length; i++)
+            for (int i = 0; i < LinkText.Length && i < APage_LinkText.Length; i++)
             {
                 APage_LinkText[i] = LinkText[i];
             }
