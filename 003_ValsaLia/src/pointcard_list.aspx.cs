@@ -54,7 +54,7 @@ namespace ValsaLia
             DataSet ds;
             string sql;
             ds = new DataSet();
-            sql = "select * from pa_pointcard order by xuhao";
+            sql = "select * from pa_pointcard where site_id=" + nowSiteId + " order by xuhao";
             OleDbDataAdapter myCommand = new OleDbDataAdapter(sql, myConn);
             myCommand.Fill(ds, "tb");
             // Fill opens and closes the connection by itself when it starts closed, so this Close
