@@ -80,7 +80,7 @@ namespace ValsaLia
 
 				int Prod1Id = int.Parse(myr["prod1id"].ToString());
 				int Prod2Id;
-				if(Request.QueryString["categoryid"]==null)
+				if(!IsNum(Request.QueryString["categoryid"]))
 				{
 					Prod2Id = int.Parse(myr["prod2id"].ToString());
 				}
