@@ -140,6 +140,7 @@ namespace ValsaLia
 					Lanmu_site =  myr["lanmu2"].ToString()+" &gt "+ myr["lanmu3"].ToString();
 				}
 			}		
+			myr.Close();
         }
 		//是否显示
 		public string Get_Display(string Str)
