@@ -250,6 +250,7 @@ namespace ValsaLia
                 ShareSites = Dr["share_sites"].ToString();
                 Site_List = Site_List + "<option value='" + siteid + "' selected>当前站点(" + Dr["sitename"].ToString() + ")</option>";
             }
+            Dr.Close();
 
             if (ShareSites == "")
             {
@@ -322,6 +323,9 @@ namespace ValsaLia
             sr.Close();
             string p = "{pa:model}(?<siteid>\\d+),(?<modelid>\\d+),(?<sortid>\\d+),(?<sqlcondition>[^{}]*),(?<ztid>\\d+),(?<sqlsort>[^{},]*),(?<target>[^{},]*),(?<shownum>\\d+),(?<titlenum>\\d+),(?<picwidth>\\d+),(?<picheight>\\d+){/pa:model}";
 
+            id = id.Replace("<%", "&lt;%");
+            id = Regex.Replace(id, @"runat(\s*=)", "run&#97;t$1", RegexOptions.IgnoreCase);
+            id = Regex.Replace(id, @"(<!--\s*)#", "$1&#35;");
             id = ReplaceZdyLabel(id, p);
 
             strLine1 = strLine1.Replace("{pa:ReplaceContent}", id);
