@@ -248,15 +248,7 @@ namespace ValsaLia.Common
         /// <returns></returns>
         public static IEnumerable<TreeOptionsItem> GetTreeOptions(CurrentUser user, string table, string fieldName = "name", string condition = "", string orderBy = "id asc", object dbParams = null)
         {
-            // Same placeholder substitution as GetFullPathOptions; an empty or null condition is
-            // passed on untouched.
-            if (!string.IsNullOrEmpty(condition))
-            {
-                condition = condition.Replace("{uid}", user.Uid.ToString())
-                    .Replace("{tableName}", table)
-                    .Replace("{fieldName}", fieldName)
-                    .Replace("{username}", (user.UserName ?? "").Replace("'", "''"));
-            }
+            condition = ReplaceConditionPlaceholders(user, table, fieldName, condition);
 
             var context = DbHelper.DbContext();
             context.SetDbParamter(dbParams);
@@ -272,6 +264,23 @@ namespace ValsaLia.Common
         }
         #endregion
 
+        /// <summary>
+        /// 替换条件中的占位符
+        /// </summary>
+        private static string ReplaceConditionPlaceholders(CurrentUser user, string table, string fieldName, string condition)
+        {
+            // An empty or null condition is passed on untouched; the user name has each single
+            // quote doubled because it is pasted straight into the SQL text.
+            if (!string.IsNullOrEmpty(condition))
+            {
+                condition = condition.Replace("{uid}", user.Uid.ToString())
+                    .Replace("{tableName}", table)
+                    .Replace("{fieldName}", fieldName)
+                    .Replace("{username}", (user.UserName ?? "").Replace("'", "''"));
+            }
+            return condition;
+        }
+
         #region 获取下拉选项
         /// <summary>
         /// 获取下拉选项
@@ -285,13 +294,7 @@ namespace ValsaLia.Common
         /// <returns></returns>
         public static IEnumerable<OptionsItem> GetOptions(CurrentUser user, string table, string fieldName = "name", string condition = "", string orderBy = "id asc", object dbParams = null)
         {
-            if (!string.IsNullOrEmpty(condition))
-            {
-                condition = condition.Replace("{uid}", user.Uid.ToString())
-                    .Replace("{tableName}", table)
-                    .Replace("{fieldName}", fieldName)
-                    .Replace("{username}", (user.UserName ?? "").Replace("'", "''"));
-            }
+            condition = ReplaceConditionPlaceholders(user, table, fieldName, condition);
 
             var context = DbHelper.DbContext();
             context.SetDbParamter(dbParams);
@@ -320,15 +323,7 @@ namespace ValsaLia.Common
             var context = DbHelper.DbContext();
             context.SetDbParamter(dbParams);
 
-            // Placeholders are swapped in after the parameters are set on the context; the user
-            // name has each single quote doubled because it is pasted straight into the SQL text.
-            if (!string.IsNullOrEmpty(condition))
-            {
-                condition = condition.Replace("{uid}", user.Uid.ToString())
-                    .Replace("{tableName}", table)
-                    .Replace("{fieldName}", fieldName)
-                    .Replace("{username}", (user.UserName ?? "").Replace("'", "''"));
-            }
+            condition = ReplaceConditionPlaceholders(user, table, fieldName, condition);
 
 
             var dataList = QueryToDynamic.Query(context, table, $"[id],[{fieldName}] as [label],[parentId]", condition, orderBy)
