@@ -26,10 +26,10 @@ namespace ValsaLia
 			Conn MyConn = new Conn();
 			MyConnection = (OleDbConnection)MyConn.OleDbConn();
 			bool MyPostBack = this.Page.IsPostBack;
+			Master_Valicate MyValicate = new Master_Valicate();
+			MyValicate.Master_Check();
 			if(!MyPostBack)
 			{
-				Master_Valicate MyValicate = new Master_Valicate();
-				MyValicate.Master_Check();
 				MyConnection.Open();
 				Load_language();
 				load_sites();
@@ -128,7 +128,7 @@ namespace ValsaLia
 			{
 				LblErr.Text = "<font color=#ff0000>错误：</font>站点目录只能由数字、字母和下划线组成";
 			}
-			else if ((Directory!="e") && (Directory!="bin"))
+			else if ((Directory.ToLower()!="e") && (Directory.ToLower()!="bin"))
 			{
 				int _xuhao = 0;
 				if(Is_Num(Add_xuhao.Text))_xuhao=int.Parse(Add_xuhao.Text);
@@ -224,6 +224,12 @@ namespace ValsaLia
 			if (Directory != "" && !Is_Num_Az(Directory))
 			{
 				LblErr.Text = "<font color=#ff0000>错误：</font>站点目录只能由数字、字母和下划线组成";
+				return;
+			}
+			if (Directory.ToLower() == "e" || Directory.ToLower() == "bin")
+			{
+				MyConnection.Close();
+				LblErr.Text = "<font color=#ff0000>错误：</font>此目录已经存在,请重新设置站点目录";
 				return;
 			}
 			Send_Single_Site(SiteId.ToString(),Directory,Language);

@@ -42,10 +42,10 @@ namespace ValsaLia
             domain = Request.ServerVariables["SERVER_NAME"].ToLower();
             Conn myconn = new Conn();
             odbConnection = myconn.OleDbConn();
+            Master_Valicate IsCheck = new Master_Valicate();
+            IsCheck.Master_Check();
             if (!IsPostBack)
             {
-                Master_Valicate IsCheck = new Master_Valicate();
-                IsCheck.Master_Check();
                 ViewState["CurrentPage"] = 0;
                 sqlstr = "id>=1 ";
                 if (IsSafeWord(Request.QueryString["language"]))

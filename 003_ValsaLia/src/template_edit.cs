@@ -19,10 +19,10 @@ public class template_edit : System.Web.UI.Page
 protected System.Web.UI.WebControls.TextBox Content;
 　　protected void Page_Load(Object src, EventArgs e)
 　　{
+	　　　　　　Master_Valicate master_check=new Master_Valicate();
+	　　　　　　master_check.Master_Check();
 	　　　　　　if (!Page.IsPostBack)
 	　　　　　　{
-	　　　　　　　　　　Master_Valicate master_check=new Master_Valicate();
-	　　　　　　　　　　master_check.Master_Check();
 
 
 
