@@ -97,7 +97,8 @@ namespace ValsaLia
 			tb_xuhao=(TextBox)DL_1.Items[i].FindControl("Tb_xuhao");tips=tb_xuhao.Text.Trim();
             if(IsNumber(tips)){newnumber=int.Parse(tips);}
             else{newnumber=0;}
-			cmd=new System.Data.OleDb.OleDbCommand("update pa_slide set name="+JsChange+"'"+newname+"',xuhao="+newnumber+" where id="+id,conn);
+			cmd=new System.Data.OleDb.OleDbCommand("update pa_slide set name="+JsChange+"'"+newname+"',xuhao="+newnumber+" where id="+id+(Users=="admin"?"":" and username=?"),conn);
+			if(Users!="admin"){cmd.Parameters.AddWithValue("@username",Users ?? "");}
 			cmd.ExecuteNonQuery();
 		    }
 		conn.Close();
@@ -144,7 +145,9 @@ namespace ValsaLia
 		#region 删除列表
 		void ListDel(int ID)
 			{string sqldel;
-			System.Data.OleDb.OleDbCommand sqlcom;sqldel="delete from pa_slide where id="+ID+"";sqlcom=new System.Data.OleDb.OleDbCommand(sqldel,conn);sqlcom.ExecuteNonQuery();
+			System.Data.OleDb.OleDbCommand sqlcom;sqldel="delete from pa_slide where id="+ID+""+(Users=="admin"?"":" and username=?");sqlcom=new System.Data.OleDb.OleDbCommand(sqldel,conn);
+			if(Users!="admin"){sqlcom.Parameters.AddWithValue("@username",Users ?? "");}
+			if(sqlcom.ExecuteNonQuery()==0 && Users!="admin"){return;}
 			string JsPath=Server.MapPath("/e/d/slide_"+ID+".js");
 			if(System.IO.File.Exists(JsPath)){System.IO.File.Delete(JsPath);}
 			//顺便把调用文件可能存在的代码删除

@@ -52,8 +52,9 @@ namespace ValsaLia
         void ReadSlide()
         {
             int SlideId = Int32.Parse(Request.QueryString["id"]);
-            String Str = "select * from pa_slide where id=" + SlideId;
+            String Str = "select * from pa_slide where id=" + SlideId + (UserStr == "admin" ? "" : " and username=?");
             OleDbCommand MyCommand = new OleDbCommand(Str, Conn);
+            if (UserStr != "admin") { MyCommand.Parameters.AddWithValue("@username", UserStr ?? ""); }
             OleDbDataReader objReader = MyCommand.ExecuteReader();
             if (objReader.Read())
             {
@@ -190,14 +191,16 @@ namespace ValsaLia
                     + ",thetable='" + zdy_condition_Replace(theTable) + "',sort_id=" + sort + ",show_type='" + zdy_condition_Replace(zdy_condition) + "',zt_id=" + Slide_Ztid
                    + ",zdy_sort='" + zdy_condition_Replace(Zdy_sort) + "',title_num=" + Pic_title_num
                     + ",show_num=" + Show_num + ",width=" + width + ",height=" + height + ",zdy_image='" + zdy_condition_Replace(Zdy_image) + "',zdy_link='" + zdy_condition_Replace(Zdy_link)
-                    + "',zdy_title='" + zdy_condition_Replace(Zdy_title) + "',target='" + TargetStr + "',tf_effect=" + Effect + ",tf_time=" + XTime + ",zdy_code='" + zdy_condition_Replace(Zdy_Code) + "' where id=" + SlideId;
+                    + "',zdy_title='" + zdy_condition_Replace(Zdy_title) + "',target='" + TargetStr + "',tf_effect=" + Effect + ",tf_time=" + XTime + ",zdy_code='" + zdy_condition_Replace(Zdy_Code) + "' where id=" + SlideId + (UserStr == "admin" ? "" : " and username=?");
 
             //写入数据库
 
             Conn.Open();
             OleDbCommand MyCommand = new OleDbCommand(Str, Conn);
-            MyCommand.ExecuteNonQuery();
+            if (UserStr != "admin") { MyCommand.Parameters.AddWithValue("@username", UserStr ?? ""); }
+            int updated = MyCommand.ExecuteNonQuery();
             Conn.Close();
+            if (updated == 0 && UserStr != "admin") { return; }
 
             int flag_js = 1;
             String msg_js = "";
