@@ -1,5 +1,6 @@
 using System;
 using System.Data.OleDb;
+using System.Collections.Generic;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Text.RegularExpressions;
@@ -223,7 +224,7 @@ namespace ValsaLia
 			OleDbCommand com;
 			if (IsNumeric(sortids) == true)
 			{
-				cmdtext = "delete from pa_sort where thetable='" + The_table + "' and id=" + sortids;
+				cmdtext = "delete from pa_sort where site_id=" + site_id + " and thetable='" + The_table + "' and id=" + sortids;
 			}
 			else
 			{
@@ -233,7 +234,7 @@ namespace ValsaLia
 			com.ExecuteNonQuery();
 			if (IsNumeric(sortids) == true)
 			{
-				cmdtext = "update " + The_table + " set sort_id=0 where sort_id=" + sortids;
+				cmdtext = "update " + The_table + " set sort_id=0 where site_id=" + site_id + " and sort_id=" + sortids;
 			}
 			else
 			{
@@ -395,6 +396,7 @@ namespace ValsaLia
 			to_ids = to_ids.Replace(",,", ",");
 			for (i = 0; i < id.Length; i++)
 			{
+				Move_Chirld_Sorts(int.Parse(id[i]), to_ids, to_sortlevel);
 				cmdtextinsert = "update pa_sort set [parent_id]=" + to_id + ",[parent_ids]='" + to_ids + "',[sort_level]='" + to_sortlevel + "' where id=" + int.Parse(id[i]);
 				com = new OleDbCommand(cmdtextinsert, Conn);
 				com.ExecuteNonQuery();
@@ -404,6 +406,35 @@ namespace ValsaLia
 			mylog.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "edit", 1, UserName, "分类转移(所属表：" + Request.QueryString["table"] + ")");
 			Response.Write("<script type='text/javascript'>alert('转移成功!');location.href=location.href</script>");
 			Response.End();
+		}
+		private void Move_Chirld_Sorts(int sortid, string to_ids, int to_sortlevel)
+		{
+			OleDbCommand com = new OleDbCommand("select [sort_level] from pa_sort where id=?", Conn);
+			com.Parameters.AddWithValue("@id", sortid);
+			object lv = com.ExecuteScalar();
+			if (lv == null || lv == DBNull.Value) return;
+			int old_level = int.Parse(lv.ToString());
+			string mark = "," + sortid + ",";
+			List<object[]> updates = new List<object[]>();
+			com = new OleDbCommand("select id,[parent_ids],[sort_level] from pa_sort where [parent_ids] like ?", Conn);
+			com.Parameters.AddWithValue("@parent_ids", "%" + mark + "%");
+			OleDbDataReader odr = com.ExecuteReader();
+			while (odr.Read())
+			{
+				string p = odr["parent_ids"].ToString();
+				string new_ids = (to_ids + p.Substring(p.IndexOf(mark))).Replace(",,", ",");
+				int new_level = int.Parse(odr["sort_level"].ToString()) - old_level + to_sortlevel;
+				updates.Add(new object[] { new_ids, new_level.ToString(), odr["id"] });
+			}
+			odr.Close();
+			foreach (object[] u in updates)
+			{
+				com = new OleDbCommand("update pa_sort set [parent_ids]=?,[sort_level]=? where id=?", Conn);
+				com.Parameters.AddWithValue("@parent_ids", u[0]);
+				com.Parameters.AddWithValue("@sort_level", u[1]);
+				com.Parameters.AddWithValue("@id", u[2]);
+				com.ExecuteNonQuery();
+			}
 		}
 		#endregion
 		#region 获取树形ID字符串
