@@ -46,6 +46,7 @@ namespace ValsaLia
             // has a row to change and the fields stay empty.
             if (!Idr.Read())
             {
+                Idr.Close();
                 sql = "insert into pa_onlinepay(onlinepay_type) values('tenpay')";
                 cmd = new OleDbCommand(sql, conn);
                 cmd.ExecuteNonQuery();
