@@ -84,6 +84,7 @@ namespace ValsaLia
 				{
 					tco="0";
 				}
+				dr.Close();
 				string Height=(int.Parse(tco)/100).ToString();
 				Label Label1=(Label)this.Page.FindControl("Month"+i.ToString());
 				Label Label2=(Label)this.Page.FindControl("Month_tj_"+i.ToString());
@@ -124,6 +125,7 @@ namespace ValsaLia
 				{
 					tco="0";
 				}
+				dr.Close();
 				string Width=(int.Parse(tco)/4).ToString();
 				Label Label1=(Label)this.Page.FindControl("Day_"+i.ToString());
 				Label Label2=(Label)this.Page.FindControl("Day_Image"+i.ToString());
