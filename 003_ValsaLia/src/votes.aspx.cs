@@ -139,7 +139,7 @@ namespace ValsaLia
 				}
 
 				//检查是否已有Cookies:如果votes是空则继续
-				if(Request.Cookies["votes"] != null)
+				if(Request.Cookies["votes"+ID] != null)
 				{
 					Response.Write("<script>alert('"+str2+"')</script>");
 					return;
@@ -148,7 +148,8 @@ namespace ValsaLia
 
 			DataRow MyDataRow;
 			int i;
-			string title = Request.Form["voteitem"].ToString();
+			string title = Request.Form["voteitem"];
+			if (title == null) return;
             string[] votes = title.Split(',');
             bool[] counted = new bool[DT.Rows.Count];
             for (int j = 0; j < votes.Length; j++)
@@ -164,7 +165,7 @@ namespace ValsaLia
 		
 			
 			//设置Cookies
-			HttpCookie userCookie=new HttpCookie("votes");
+			HttpCookie userCookie=new HttpCookie("votes"+ID);
 			userCookie.Expires=System.DateTime.Now.Add(new System.TimeSpan(24,0,0));
 			
 			//设置Cookies值
