@@ -178,6 +178,7 @@ namespace ValsaLia
 			System.IO.StreamReader sr=new System.IO.StreamReader(fs,encoding);
 			string str = sr.ReadToEnd(); 
 			sr.Close();
+			con = System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(con.Replace("<%", "&lt;%"), @"runat\s*=", "data-runat=", System.Text.RegularExpressions.RegexOptions.IgnoreCase), @"<!--\s*#", "<!-- ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 			str=str.Replace("{pa:ReplaceContent}",con);
 			str=str.Replace("{pa:ReplaceName}",HttpUtility.HtmlEncode(Request.QueryString["name"]));
 			//生成目标扩展文件

@@ -311,6 +311,7 @@ namespace ValsaLia
 			sr.Close();
 			//模块替换
 			string pattern=@"{pa:model}(?<siteid>\d+),(?<modelid>\d+),(?<sortid>\d+),(?<sqlcondition>[^{}]*),(?<ztid>\d+),(?<sqlsort>[^{},]*),(?<target>[^{},]*),(?<shownum>\d+),(?<titlenum>\d+),(?<picwidth>\d+),(?<picheight>\d+){/pa:model}";
+			filecontent = Regex.Replace(Regex.Replace(filecontent.Replace("<%", "&lt;%"), @"runat\s*=", "data-runat=", RegexOptions.IgnoreCase), @"<!--\s*#", "<!-- ", RegexOptions.IgnoreCase);
 			filecontent=Parse_Moudule(filecontent,pattern,Moduleid);
 			
 			//生成文件

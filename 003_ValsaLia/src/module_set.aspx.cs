@@ -457,6 +457,7 @@ namespace ValsaLia
 
             string modelRegText = "{pa:model}(?<siteid>\\d+),(?<modelid>\\d+),(?<sortid>\\d+),(?<sqlcondition>[^{}]*),(?<ztid>\\d+),(?<sqlsort>[^{},]*),(?<target>[^{},]*),(?<shownum>\\d+),(?<titlenum>\\d+),(?<picwidth>\\d+),(?<picheight>\\d+){/pa:model}";
             //替换内容中的列表样式标签
+            zdytag = Regex.Replace(Regex.Replace(zdytag.Replace("<%", "&lt;%"), @"runat\s*=", "data-runat=", RegexOptions.IgnoreCase), @"<!--\s*#", "<!-- ", RegexOptions.IgnoreCase);
             zdytag = ReplaceModelTag(zdytag, modelRegText);
             Str = Str.Replace("{pa:ReplaceContent}", zdytag);
 

@@ -242,6 +242,7 @@ namespace ValsaLia
             string tempcontent = MyReader.ReadToEnd();
             MyReader.Close();
             string RegStr = "{pa:model}(?<siteid>\\d+),(?<modelid>\\d+),(?<sortid>\\d+),(?<sqlcondition>[^{}]*),(?<ztid>\\d+),(?<sqlsort>[^{},]*),(?<target>[^{},]*),(?<shownum>\\d+),(?<titlenum>\\d+),(?<picwidth>\\d+),(?<picheight>\\d+){/pa:model}";
+            zdytag = Regex.Replace(Regex.Replace(zdytag.Replace("<%", "&lt;%"), @"runat\s*=", "data-runat=", RegexOptions.IgnoreCase), @"<!--\s*#", "<!-- ", RegexOptions.IgnoreCase);
             zdytag = this.CreateTags(zdytag, RegStr, id);
             tempcontent = tempcontent.Replace("{pa:ReplaceContent}", zdytag);
             filename = Server.MapPath("/e/zdytag/nav/" + id + ".ascx");

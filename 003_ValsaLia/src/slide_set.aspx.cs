@@ -241,6 +241,7 @@ namespace ValsaLia
             TemplateStr = sr.ReadToEnd();
             sr.Close();
 
+            Code = System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(Code.Replace("<%", "&lt;%"), @"runat\s*=", "data-runat=", System.Text.RegularExpressions.RegexOptions.IgnoreCase), @"<!--\s*#", "<!-- ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             TemplateStr = TemplateStr.Replace("{pa:ReplaceContent}", Code);
 
 

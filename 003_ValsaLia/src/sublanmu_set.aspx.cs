@@ -939,6 +939,7 @@ namespace ValsaLia
             System.IO.StreamReader reader = new System.IO.StreamReader(from, encoder);
             string data = reader.ReadToEnd();
             reader.Close();
+            MyZdytagCode = System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(MyZdytagCode.Replace("<%", "&lt;%"), @"runat\s*=", "data-runat=", System.Text.RegularExpressions.RegexOptions.IgnoreCase), @"<!--\s*#", "<!-- ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             data = data.Replace("{pa:ReplaceContent}", MyZdytagCode);
 
             string ToWebFile = Server.MapPath("/e/zdytag/sublanmu/" + Request.QueryString["id"] + ".ascx");

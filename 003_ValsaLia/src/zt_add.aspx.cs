@@ -228,6 +228,7 @@ namespace ValsaLia
             using (System.IO.FileStream sourceFile = new System.IO.FileStream(TempletPath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 System.IO.StreamReader reader = new System.IO.StreamReader(sourceFile, Encoder); ReadCode = reader.ReadToEnd(); reader.Close(); string PatternStr = @"{pa:model}(?<siteid>\d+),(?<modelid>\d+),(?<sortid>\d+),(?<sqlcondition>[^{}]*),(?<sqlsort>[^{},]*),(?<target>[^{},]*),(?<shownum>\d+),(?<titlenum>\d+),(?<picwidth>\d+),(?<picheight>\d+){/pa:model}";
+                Content = Regex.Replace(Regex.Replace(Content.Replace("<%", "&lt;%"), @"runat\s*=", "data-runat=", RegexOptions.IgnoreCase), @"<!--\s*#", "<!-- ", RegexOptions.IgnoreCase);
                 Content = MatchPa(Content, PatternStr);
             }
             Content = "<div class=\"lanmu_box\" id=\"ztlanmu_box\">\r\n" + Content + "</div>";
