@@ -214,7 +214,12 @@ namespace ValsaLia.BLL
                 }
                 else
                 {
-                    string siteIds = _DbContext.GetField(_Table, "siteIds", "uid=" + uid).ToString();
+                    object siteIdsValue = _DbContext.GetField(_Table, "siteIds", "uid=" + uid);
+                    if (siteIdsValue == null)
+                    {
+                        return false;
+                    }
+                    string siteIds = siteIdsValue.ToString();
                     // An empty siteIds is treated as no restriction and grants every existing
                     // site. This matches Add, which stores "" when no site was chosen.
                     if (string.IsNullOrEmpty(siteIds))
