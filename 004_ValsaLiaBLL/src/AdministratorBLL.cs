@@ -301,7 +301,7 @@ namespace ValsaLia.BLL
                 // gives 7, and an empty list gives 0.
                 siteId = StringHelper.Format<int>(siteIds.Split(',')[0]);
             }
-            _DbContext.SetDbParamter("uid", id);
+            _DbContext.SetDbParamter("uid", (int)data.Uid);
             DbDataBasicMethod.Update(_DbContext, _Table, "DefaultSiteId", siteId, "uid=@uid");
         }
 
