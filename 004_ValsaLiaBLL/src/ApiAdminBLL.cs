@@ -56,9 +56,8 @@ namespace ValsaLia.BLL
             pi.RecordCount = recordCount;
             pi.PageCount = pageCount;
 
-            // With a keyword present, pagesize is parsed again without the IsInt check, so a
-            // keyword sent with a missing or non-numeric pagesize throws.
-            if (!string.IsNullOrEmpty(keyword))
+            // With a keyword present, pagesize is parsed again when it is numeric.
+            if (!string.IsNullOrEmpty(keyword) && nvc["pagesize"].IsInt())
             {
                 pageSize = int.Parse(nvc["pagesize"]);
                 pi.PageSize = pageSize;
