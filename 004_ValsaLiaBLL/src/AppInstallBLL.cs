@@ -270,10 +270,10 @@ namespace ValsaLia.BLL
                             return _TipsInfo;
                         }
                         webPath = physicalPath + checkPluginName + "/";
-                        if (IOHelper.DirectoryIsExists(webPath))
+                        if (!appInstallInfo.OverlayFile && IOHelper.DirectoryIsExists(webPath))
                         {
                             string msg = null;
-                            PluginInfo pluginInfo = GetPluginsBLL.GetPluginInfo(configName);
+                            PluginInfo pluginInfo = GetPluginsBLL.GetPluginInfo(checkPluginName);
                             if (pluginInfo != null && pluginInfo.Enabled == 1)
                             {
                                 msg = "对不起，当前应用已经安装！";
