@@ -85,8 +85,9 @@ namespace ValsaLia.BLL
             {
                 _DbContext.SetDbParamter("name", name);
                 // The row is only marked disabled; the attachment table itself and its data stay,
-                // and no cache entry is removed here.
+                // and the cached rows are cleared so the cached lookups see the new state.
                 DbDataBasicMethod.Update(_DbContext, _Table, "state", 0, "name=@name");
+                DbCacheHelper.Remove("pa_attachment_table");
             }
             else {
                 info.State = 0;

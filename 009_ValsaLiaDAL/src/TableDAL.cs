@@ -114,6 +114,7 @@ namespace ValsaLia.DAL
             string where = $"parentTable=@tableName";
             // This is a soft delete: the row stays in place with state 0.
             ValsaLia.Utils.ORM.DbDataBasicMethod.Update(dbContext, "pa_attachment_table", "state", 0, where);
+            ValsaLia.Utils.ORM.DbCacheHelper.Remove("pa_attachment_table");
         }
 
         public void DelSubTable(DataBaseContext dbContext, string tableName,string fieldName="")
