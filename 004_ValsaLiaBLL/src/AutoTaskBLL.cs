@@ -20,7 +20,7 @@ namespace ValsaLia.BLL
         [AutoTaskAttribute]
         public static void AutoDelLogExpire()
         {
-            var dbContext = DbHelper.DbContext();
+            using var dbContext = DbHelper.DbContext();
             string table = "pa_web_log";
             var logExpire = ValsaLia.Utils.ConfigModelBase<SystemConfig>.Get().LogExpire;
             int expireDay = StringHelper.Format<int>(logExpire);
@@ -56,7 +56,7 @@ namespace ValsaLia.BLL
         public static void AutoUpdateAttachmentState()
         {
             int MaxHour = 12; //12小时 
-            var dbContext = DbHelper.DbContext();
+            using var dbContext = DbHelper.DbContext();
             string table = "pa_attachment_table";
             DateTime currentTime = DateTime.Now;
             //过期时间点
@@ -84,7 +84,7 @@ namespace ValsaLia.BLL
         public static string AutoDelExpireUser()
         {
             int MaxDay = 1; //1天
-            var dbContext = DbHelper.DbContext();
+            using var dbContext = DbHelper.DbContext();
             string table = "pa_logining_user";
             DateTime currentTime = DateTime.Now;
             //过期时间点
