@@ -166,7 +166,7 @@ namespace ValsaLia.BLL
             }
 
             var arrIds = columnIds.Split(',');
-            list = QueryToDynamic.CacheQuery(_DbContext, _Table, c => arrIds.Contains((string)c.Id));
+            list = QueryToDynamic.CacheQuery(_DbContext, _Table, c => arrIds.Contains((string)c.Id.ToString()));
             return list;
         }
 
@@ -188,7 +188,7 @@ namespace ValsaLia.BLL
             }
 
             var arrIds = columnIds.Split(',');
-            list = QueryToDynamic.CacheQuery(_DbContext, _Table, c => arrIds.Contains((string)c.id));
+            list = QueryToDynamic.CacheQuery(_DbContext, _Table, c => arrIds.Contains((string)c.Id.ToString()));
 
             return list;
         }
