@@ -64,10 +64,13 @@ namespace ValsaLia.BLL
             string title = StringHelper.Format(form["title"], "");
             string keywords = StringHelper.Format(form["keywords"], "");
             string description = StringHelper.Format(form["description"], "");
-            // When all three fields are blank, the rows are deleted rather than saved empty.
+            // When all three fields are flagged and blank, the rows are deleted rather than saved empty.
             if (string.IsNullOrWhiteSpace(title)
                 && string.IsNullOrWhiteSpace(keywords)
-                && string.IsNullOrWhiteSpace(description))
+                && string.IsNullOrWhiteSpace(description)
+                && form["title_set"] != null
+                && form["keywords_set"] != null
+                && form["description_set"] != null)
             {
                 //删除即为设置为空
                 DbDataBasicMethod.Delete(_DbContext, Table, "columnId in(" + columnIds + ")");
@@ -79,6 +82,10 @@ namespace ValsaLia.BLL
             if (form["title_set"] != null) { valueItems.Add("title", title); }
             if (form["keywords_set"] != null) { valueItems.Add("keywords", keywords); }
             if (form["description_set"] != null) { valueItems.Add("description", description); }
+            if (valueItems.Count == 0)
+            {
+                return;
+            }
             var valueItemsInsert = new DbKeyValueList();
             foreach (var item in valueItems)
             {
