@@ -54,7 +54,7 @@ namespace ValsaLia.BLL
         /// <returns></returns>
         public IEnumerable<dynamic> LoadList(string ids)
         {
-            var list = GetList();
+            var list = QueryToDynamic.Query(_DbContext, _Table, "*", null, "xuhao");
             Func<dynamic, bool> condition;
             // Duplicates are removed first so the single-id test below sees one value even when
             // the same id was passed several times.
@@ -63,18 +63,18 @@ namespace ValsaLia.BLL
             {
                 // A single id is compared as text after deduplication, so the input should hold
                 // only digits for this match to succeed.
-                condition = (c => c.id.ToString() == ids);
+                condition = (c => c.Id.ToString() == ids);
             }
             else if (!string.IsNullOrEmpty(ids))
             {
                 string[] arrIds = ids.Split(',');
-                condition = (c => arrIds.Contains((string)c.id));
+                condition = (c => arrIds.Contains((string)c.Id.ToString()));
             }
             else
             {
                 // With no ids, the filter keeps only rows whose id is 0, so an empty input yields
                 // those rows alone.
-                condition = (c => c.id == 0);
+                condition = (c => c.Id == 0);
             }
             list = LoadLevelData(list.Where(condition));
             return list;
@@ -89,13 +89,13 @@ namespace ValsaLia.BLL
             // see the path form in what is returned.
             foreach (var item in dataList)
             {
-                string parentCacheIds = CommonDataHelper.GetCacheParentIds(_Table, (int)item.id, null);
+                string parentCacheIds = CommonDataHelper.GetCacheParentIds(_Table, (int)item.Id, null);
                 List<string> nameArr = CommonDataHelper.GetParentNodeName(_Table, "name", parentCacheIds, true);
                 if (nameArr.Count > 0)
                 {
                     // Ancestor names are joined with ">" ahead of the item's own name, e.g.
                     // parents "A","B" and name "C" give "A>B>C".
-                    item.name = string.Join(">", nameArr) + ">" + item.name;
+                    item.Name = string.Join(">", nameArr) + ">" + item.Name;
                 }
             }
             return dataList;
