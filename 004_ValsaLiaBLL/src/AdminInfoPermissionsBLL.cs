@@ -214,11 +214,13 @@ namespace ValsaLia.BLL
         public void DeleteByUid(int uid)
         {
             DbDataBasicMethod.Delete(_DbContext, _Table, "uid=" + uid);
+            DbDataBasicMethod.RemoveCache(_DbContext, _Table);
         }
 
         public void DeleteByTableId(int tableId)
         {
             DbDataBasicMethod.Delete(_DbContext, _Table, "[tableId]=" + tableId);
+            DbDataBasicMethod.RemoveCache(_DbContext, _Table);
         }
         /// <summary>
         /// 删除管理员个性化配置

@@ -238,11 +238,13 @@ namespace ValsaLia.BLL
             // Removes every table permission of the department, for example when the department
             // itself is removed.
             DbDataBasicMethod.Delete(_DbContext, _Table, "departmentId=" + departmentId);
+            DbDataBasicMethod.RemoveCache(_DbContext, _Table);
         }
         public void DeleteByTableId(int tableId)
         {
             // Removes the permissions of every department for this table.
             DbDataBasicMethod.Delete(_DbContext, _Table, "[tableId]=" + tableId);
+            DbDataBasicMethod.RemoveCache(_DbContext, _Table);
         }
 
         /// <summary>

@@ -29,6 +29,7 @@ namespace ValsaLia.BLL
             // Deletes every permission row for the department, not just one; the parameter must be
             // set on the shared context before this call.
             DbDataBasicMethod.Delete(_DbContext, _Table, "departmentId=@departmentId");
+            DbDataBasicMethod.RemoveCache(_DbContext, _Table);
         }
 
         /// <summary>

@@ -238,9 +238,8 @@ namespace ValsaLia.BLL
         /// <param name="memberGroupId">会员组id</param>
         public void DeleteByMemberGroupId(int memberGroupId)
         {
-            // These delete methods do not clear the cache themselves, unlike Set, so cached reads
-            // can still show removed rows until the cache is cleared elsewhere.
             DbDataBasicMethod.Delete(_DbContext, _Table, "memberGroupId=" + memberGroupId);
+            DbDataBasicMethod.RemoveCache(_DbContext, _Table);
         }
 
         /// <summary>
@@ -250,6 +249,7 @@ namespace ValsaLia.BLL
         public void DeleteByTableId(int tableId)
         {
             DbDataBasicMethod.Delete(_DbContext, _Table, "[tableId]=" + tableId);
+            DbDataBasicMethod.RemoveCache(_DbContext, _Table);
         }
 
         /// <summary>

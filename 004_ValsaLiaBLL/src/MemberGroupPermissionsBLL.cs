@@ -22,6 +22,7 @@ namespace ValsaLia.BLL
             // text refers to @memberGroupId by name.
             _DbContext.SetDbParamter("@memberGroupId", memberGroupId, -1);
             DbDataBasicMethod.Delete(_DbContext, _Table, "memberGroupId=@memberGroupId");
+            DbDataBasicMethod.RemoveCache(_DbContext, _Table);
         }
         public string GetMenuIds(int memberGroupId)
         {
