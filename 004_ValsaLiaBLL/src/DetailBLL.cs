@@ -26,13 +26,17 @@ namespace ValsaLia.BLL
         /// must be called when field definitions change.
         /// </summary>
         private static Dictionary<string, DefaultModelDescriptor> _AddEmptyModelCache;
+        private static readonly object _CacheLock = new object();
         static DetailBLL()
         {
             _AddEmptyModelCache = new Dictionary<string, DefaultModelDescriptor>();
         }
         public static void ClearDetailModel()
         {
-            _AddEmptyModelCache.Clear();
+            lock (_CacheLock)
+            {
+                _AddEmptyModelCache.Clear();
+            }
         }
         public object Detail(MvcControllerContext context)
         {
@@ -108,9 +112,13 @@ namespace ValsaLia.BLL
             table = table.ToLower();
             Dictionary<string, string> modelDictionary;
             DefaultModelDescriptor defaultModelDescriptor;
-            if (_AddEmptyModelCache.ContainsKey(table))
+            bool cached;
+            lock (_CacheLock)
             {
-                defaultModelDescriptor = _AddEmptyModelCache[table];
+                cached = _AddEmptyModelCache.TryGetValue(table, out defaultModelDescriptor);
+            }
+            if (cached)
+            {
                 modelDictionary = defaultModelDescriptor.ModelDictionary;
             }
             else
@@ -163,17 +171,20 @@ namespace ValsaLia.BLL
                         modelDictionary.Add(key, "");
                     }
                 }
-                // The Dictionary is not thread-safe; a concurrent request may add the same table
-                // first, and the empty catch ignores the resulting duplicate-key error.
-                if (_AddEmptyModelCache.ContainsKey(table)==false)
+                // The Dictionary is not thread-safe, so access is locked; a concurrent request may
+                // add the same table first, in which case its entry is kept.
+                lock (_CacheLock)
                 {
-                    try
+                    if (_AddEmptyModelCache.ContainsKey(table)==false)
                     {
-                        defaultModelDescriptor.ModelDictionary = modelDictionary;
-                        _AddEmptyModelCache.Add(table, defaultModelDescriptor);
-                    }
-                    catch
-                    {
+                        try
+                        {
+                            defaultModelDescriptor.ModelDictionary = modelDictionary;
+                            _AddEmptyModelCache.Add(table, defaultModelDescriptor);
+                        }
+                        catch
+                        {
+                        }
                     }
                 }
             }
