@@ -113,6 +113,10 @@ namespace ValsaLia.BLL
             {
                 currentPath += "/";
             }
+            if (string.IsNullOrWhiteSpace(delName) || delName.Trim().Trim('/', '\\', '.', ' ').Length == 0)
+            {
+                throw new Exception("delName参数为空！");
+            }
             CheckName(delName);
             currentPath = FormatPath(currentPath);
             currentPath = StringHelper.Combine(rootPath, currentPath);
@@ -229,10 +233,11 @@ namespace ValsaLia.BLL
             oldName = currentPath + oldName;
             newName = currentPath + newName;
             newName = FormatPath(newName);
-            if (IOHelper.FileIsExists(newName))
+            if (IOHelper.DirectoryIsExists(newName) || IOHelper.FileIsExists(newName))
             {
                 _TipsInfo.State = 0;
                 _TipsInfo.Msg = "目标目录已经存在，请重新填写一个名称！";
+                return _TipsInfo;
             }
             IOHelper.MoveDirectory(oldName, newName);
             return _TipsInfo;
