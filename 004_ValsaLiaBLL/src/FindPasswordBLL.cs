@@ -18,6 +18,7 @@ namespace ValsaLia.BLL
         /// keyed by SessionId, so a recycle drops all pending recovery flows.
         /// </summary>
         private static List<FindAccountTask> _FindAccountTaskList;
+        private static readonly object _FindAccountTaskLock = new object();
         static FindPasswordBLL()
         {
             _FindAccountTaskList = new List<FindAccountTask>();
@@ -217,7 +218,7 @@ namespace ValsaLia.BLL
             }
             // The e-mail must match the one stored for the found account, ignoring case, before
             // the code is checked.
-            if (!email.Equals(findAccountTask.Email, StringComparison.OrdinalIgnoreCase))
+            if (email == null || !email.Equals(findAccountTask.Email, StringComparison.OrdinalIgnoreCase))
             {
                 tipsInfo.State = 0;
                 tipsInfo.Msg = "对不起，邮箱填写错误！";
@@ -377,7 +378,7 @@ namespace ValsaLia.BLL
             ClearExpired();
             findPasswordUser.SessionId = sessionId;
             findPasswordUser.Act = FindPasswordActEnum.FindAccount;
-            _FindAccountTaskList.Add(findPasswordUser);
+            lock (_FindAccountTaskLock) { _FindAccountTaskList.Add(findPasswordUser); }
         }
         #endregion
 
@@ -392,7 +393,7 @@ namespace ValsaLia.BLL
             {
                 return;
             }
-            _FindAccountTaskList.RemoveAll(c => c.SessionId.Equals(sessionId));
+            lock (_FindAccountTaskLock) { _FindAccountTaskList.RemoveAll(c => c.SessionId.Equals(sessionId)); }
         }
         #endregion
 
@@ -409,7 +410,8 @@ namespace ValsaLia.BLL
                 return null;
             }
             //查找任务
-            FindAccountTask findPasswordUser = _FindAccountTaskList.Find(c => c.SessionId.Equals(sessionId, StringComparison.OrdinalIgnoreCase));
+            FindAccountTask findPasswordUser;
+            lock (_FindAccountTaskLock) { findPasswordUser = _FindAccountTaskList.Find(c => c.SessionId.Equals(sessionId, StringComparison.OrdinalIgnoreCase)); }
             if (findPasswordUser == null)
             {
                 return null;
@@ -439,7 +441,7 @@ namespace ValsaLia.BLL
                 // 10:05:01 gives 5.02 minutes, so it is removed; at 10:04:59 it stays.
                 return (end - c.CreateTime).TotalMinutes > 5;
             };
-            _FindAccountTaskList.RemoveAll(match);
+            lock (_FindAccountTaskLock) { _FindAccountTaskList.RemoveAll(match); }
         }
         #endregion
     }
