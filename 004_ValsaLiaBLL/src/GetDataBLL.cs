@@ -144,7 +144,7 @@ namespace ValsaLia.BLL
             }    
             foreach (var item in dataList)
             {
-                int id = item.Id;
+                int id = item.Value;
                 string siteName = "";
                 if (table.Equals("pa_column", System.StringComparison.OrdinalIgnoreCase))
                 {
@@ -159,12 +159,12 @@ namespace ValsaLia.BLL
 
                 var parentIds = CommonDataHelper.GetParentIds(table,id);
                 List<string> parents = CommonDataHelper.GetParentNodeName(table, "name", parentIds);
-                string path = item.Name;
+                string path = item.Label;
                 if (parents.Count > 0) {
                     // For example, parents "A","B" and name "C" give "A>B>C".
                     path = string.Join(">", parents) + ">" + path;
                 }
-                item.Name = siteName + path;
+                item.Label = siteName + path;
             }
             return dataList;
         }
