@@ -70,7 +70,8 @@ namespace ValsaLia.BLL
 		{
 			int menuItemId = 0;
 			IEnumerable<dynamic> list = null;
-			DataBaseContext db = DbHelper.DbContext();
+			using (DataBaseContext db = DbHelper.DbContext())
+			{
 			switch (_PermissionType)
 			{
 			case MenuPermissionType.OnlyAdmin:
@@ -106,6 +107,7 @@ namespace ValsaLia.BLL
 				return true;
 			}
 			return false;
+			}
 		}
 	}
 }
