@@ -91,13 +91,23 @@ namespace ValsaLia.BLL
             string url = httpContext.Request.RawUrl;
             string nocacheUrlParams = model.NocacheUrlParams;
             string nocacheUrlKeywords = model.NocacheUrlKeywords;
+            if (!string.IsNullOrEmpty(nocacheUrlParams))
+            {
+                foreach (var param in nocacheUrlParams.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    if (httpContext.Request.QueryString[param.Trim()] != null)
+                    {
+                        duration = -1;
+                        return;
+                    }
+                }
+            }
             if (!string.IsNullOrEmpty(nocacheUrlKeywords))
             {
-                foreach (var key in nocacheUrlKeywords.Split(','))
+                foreach (var key in nocacheUrlKeywords.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    // A match at position 0 is not counted, so only keywords after the first
-                    // character of the raw URL disable caching.
-                    if (url.IndexOf(key, StringComparison.OrdinalIgnoreCase) > 0)
+                    // A match anywhere in the raw URL, including position 0, disables caching.
+                    if (url.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         duration = -1;
                         return;
