@@ -53,6 +53,7 @@ namespace ValsaLia.BLL
                 // The category is reset for every row, so a category found in one row does not
                 // carry over to the next.
                 int columnId = importExcelDto.ColumnId;
+                int clicks = 0;
                 form["columnId"] = columnId.ToString();
                 foreach (var key in row.Keys)
                 {
@@ -60,7 +61,7 @@ namespace ValsaLia.BLL
                         continue;
                     if (key == "浏览量" || key == "点击量" || key == "clicks")
                     {
-                        int clicks = StringHelper.Format<int>(row[key], "");
+                        clicks = StringHelper.Format<int>(row[key], "");
                     }
                     else if (key == "用户名")
                     {
@@ -122,10 +123,10 @@ namespace ValsaLia.BLL
                 }
 
                 // These values are set after the cells are read, so they overwrite any cells of
-                // the same name. Every row is saved as a new record with no clicks.
+                // the same name. Every row is saved as a new record with the clicks read from its cells.
                 form["id"] = "0";
                 form["guid"] = StringHelper.NewGuid("N");
-                form["clicks"] = "0";
+                form["clicks"] = clicks.ToString();
                 form["state"] = importExcelDto.State.ToString();
 
                 mvcControllerContext.Data = form;
