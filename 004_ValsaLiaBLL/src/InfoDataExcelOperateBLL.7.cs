@@ -19,7 +19,7 @@ namespace ValsaLia.BLL
     /// <summary>
     /// 信息表Excel操作
     /// </summary>
-    public class InfoDataExcelOperateBLL
+    public partial class InfoDataExcelOperateBLL
     {
         #region 私有变量---------------
         /// <summary>
