@@ -149,6 +149,7 @@ namespace ValsaLia.BLL
                 catch (Exception ex)
                 {
                     // A failure is caught per row, so the loop goes on with the next row.
+                    dbContext.TransactionRollback();
                     taskResult = "信息的自动到期执行出错，错误：" + ex.Message;
                 }
             }
