@@ -146,6 +146,7 @@ namespace ValsaLia.BLL
                 }
                 catch (Exception ex)
                 {
+                    dbContext.TransactionRollback();
                     msg = "信息的自动到期执行出错，错误：" + ex.Message;
                 }
             }
