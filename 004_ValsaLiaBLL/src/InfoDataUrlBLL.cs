@@ -97,10 +97,16 @@ namespace ValsaLia.BLL
             {
                 keyValueList.Add("zdyPath", zdyPath);
             }
-            // Any old row is deleted first and the row is re-inserted below, so a null argument
-            // leaves that column out of the new row instead of keeping its stored value.
+            // With one argument null, a stored row keeps that column and only the other is
+            // updated; otherwise any old row is deleted first and the row is re-inserted below.
             if (zdyUrl != null || zdyPath != null)
             {
+                if ((zdyUrl == null || zdyPath == null) && DbDataBasicMethod.IsExists(this._DbContext, this.Table, "detailId", detailId))
+                {
+                    DbDataBasicMethod.Update(this._DbContext, this.Table, keyValueList, "detailId=" + detailId);
+                    this.RemoveCache();
+                    return;
+                }
                 this._DbContext.SetDbParamter("detailId", detailId);
                 DbDataBasicMethod.Delete(this._DbContext, this.Table, "detailId=@detailId");
             }

@@ -80,10 +80,16 @@ namespace ValsaLia.BLL
             //清理旧数据
             if (zdyUrl != null || zdyPath != null)
             {
+                if ((zdyUrl == null || zdyPath == null) && DbDataBasicMethod.IsExists(_DbContext, Table, "detailId", detailId))
+                {
+                    DbDataBasicMethod.Update(_DbContext, Table, entity, "detailId=" + detailId);
+                    DbDataBasicMethod.RemoveCache(_DbContext, Table);
+                    return;
+                }
                 _DbContext.SetDbParamter("detailId", detailId);
                 DbDataBasicMethod.Delete(_DbContext, Table, "detailId=@detailId");
             }
-            // A null argument leaves its column unset, and a row is still inserted; with both
+            // A null argument leaves its column unset, and with no stored row a row is still inserted; with both
             // non-null, an insert happens only if one of them is non-blank.
             if (zdyUrl == null || zdyPath == null || !string.IsNullOrEmpty(zdyPath.Trim()) || !string.IsNullOrEmpty(zdyUrl.Trim()))
             {

@@ -205,6 +205,9 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("\"countI\":1", Get(browser, Admin("InfoData/GetCount/?table=" + Table)));
                 // A custom address that refers to the article itself gives no address.
                 Assert.Contains("无效的参数", Get(browser, "/e/Preview/Info/?table=" + Table + "&id=" + id));
+                // Setting only the custom path keeps that custom address.
+                Assert.Contains("\"State\":1", Post(browser, Admin("InfoData/SetMultiple/?table=" + Table), new Dictionary<string, string> { { "ids", id }, { "_url_set_ZdyPath", "1" }, { "zdyPath", "p8" } }));
+                Assert.Contains("无效的参数", Get(browser, "/e/Preview/Info/?table=" + Table + "&id=" + id));
 
                 Assert.Contains("\"State\":1", Post(browser, Admin("InfoData/Recycle/?table=" + Table), new Dictionary<string, string> { { "ids", id } }));
                 Assert.Contains("改过的文章", Get(browser, Admin("InfoData/PageListData/?table=" + Table + "&state=-3")));
