@@ -129,6 +129,8 @@ namespace ValsaLia.BLL
 					{"memberGroupId",currentUser.MemberGroupId},
 					{"roleIds",currentUser.RoleIds},
 					{"isSuperadmin",currentUser.IsSuperAdmin},
+					{"email",currentUser.Email},
+					{"mobile",currentUser.Mobile},
 					{"thedate",DateTime.Parse(timeNow.ToString("yyyy-MM-dd HH:mm:ss"))},
 					{"updateDate",DateTime.Parse(timeNow.ToString("yyyy-MM-dd HH:mm:ss"))},
 					{"expireDate",DateTime.Parse(expireDate.ToString("yyyy-MM-dd HH:mm:ss"))},
