@@ -127,6 +127,7 @@ namespace ValsaLia.BLL
                     _TipsInfo.Description = "error";
                     return _TipsInfo;
                 }
+                smsBLL.Remove(smObile);//验证后删除掉短信记录
             }
             // Login count from the account record, passed on to UpdateLoginInfo.
             userLogins = vUser.Logins;

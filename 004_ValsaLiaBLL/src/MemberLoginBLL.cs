@@ -130,12 +130,13 @@ namespace ValsaLia.BLL
                         this._TipsInfo.Description = "error";
                         return this._TipsInfo;
                     }
+                    api.Remove(inputMobile);//验证后删除掉短信记录
 
                 }
             }
 
-            // Only the quick-login SMS record is removed, after the code check and before the
-            // state check; the second-factor code is not removed here.
+            // The quick-login SMS record is removed here, after the code check and before the
+            // state check; the second-factor code is removed right after its own check.
             if (isSmsLogin)
             {
                 SmsCodeBLL api = new SmsCodeBLL();
