@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Dynamic;
 using System.Linq;
 using ValsaLia.Utils.ORM;
 using ValsaLia.Utils;
@@ -33,9 +34,9 @@ namespace ValsaLia.BLL
             var permmissionMenuList = permissionMenuSetBLL.GetMenuPermission(targetId);
             var permissionMenuItemList = permissionMenuSetBLL.GetMenuItemPermission(targetId);
 
-            // Only direct children of parentMenuId, ordered by Xuhao; these are the same dynamic
-            // rows GetList returns, so the fields set below are written onto those rows.
-            IEnumerable<dynamic> topMenuList = GetList().Where(c => c.ParentId == parentMenuId).OrderBy(c => c.Xuhao);
+            // Only direct children of parentMenuId, ordered by Xuhao; these are copies of the rows
+            // GetList returns, so the fields set below stay out of the cached rows.
+            IEnumerable<dynamic> topMenuList = GetList().Where(c => c.ParentId == parentMenuId).OrderBy(c => c.Xuhao).Select(c => CopyRow((IDictionary<string, object>)c)).ToList();
 
             //得到菜单选项处理基对象
             MenuItemBaseBLL menuItemBaseBLL;
@@ -85,6 +86,16 @@ namespace ValsaLia.BLL
             }
 
             return topMenuList;
+        }
+
+        private static dynamic CopyRow(IDictionary<string, object> row)
+        {
+            IDictionary<string, object> copy = new ExpandoObject();
+            foreach (var kv in row)
+            {
+                copy[kv.Key] = kv.Value;
+            }
+            return copy;
         }
 
         /// <summary>
