@@ -57,7 +57,7 @@ namespace ValsaLia.BLL
             dynamic table = tableBLL.GetData(tableId);
             if (table == null)
             {
-                return null;
+                return list;
             }
             string tableName = table.Name;
             int siteId = table.SiteId;
@@ -130,6 +130,10 @@ namespace ValsaLia.BLL
                 {
                     list = new List<dynamic>();
                 }
+            }
+            if (list == null)
+            {
+                list = new List<dynamic>();
             }
             CacheHelper.Add(key, list, 60);
             return list;
