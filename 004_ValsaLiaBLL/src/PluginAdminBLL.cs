@@ -539,7 +539,9 @@ namespace ValsaLia.BLL
             // while iterating it would skip the node after each removal.
             foreach (XmlNode xn in xnodelist.Cast<XmlNode>().ToList())
             {
-                xe1 = (XmlElement)xn;
+                xe1 = xn as XmlElement;
+                if (xe1 == null)
+                    continue;
 
                 if (xe1.GetAttribute("enabled") == "-1")
                 {

@@ -51,7 +51,7 @@ namespace ValsaLia.BLL
             if (node == null)
                 return;
             #region 读取配置文件
-            var nodes = node.ChildNodes;
+            var nodes = node.SelectNodes("*");
             var _name = Name;
             foreach (XmlElement xe in nodes)
             {
