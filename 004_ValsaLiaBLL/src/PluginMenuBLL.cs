@@ -119,9 +119,7 @@ namespace ValsaLia.BLL
             if (nodeParent == null)
                 return;
             var childNodes = nodeParent.ChildNodes;
-            // Assumes the first child is an element; a comment node first would make this cast
-            // throw.
-            XmlElement xe =(XmlElement) childNodes[0];
+            XmlElement xe = nodeParent.SelectSingleNode("*") as XmlElement;
             var entranceName = "";
             var entranceUrl = "";
             var entranceItem = "";
@@ -186,7 +184,9 @@ namespace ValsaLia.BLL
             int j=0;
             foreach (XmlNode node in childNodes)
             {
-                var _xe = (XmlElement)node;
+                var _xe = node as XmlElement;
+                if (_xe == null)
+                    continue;
                 var nvc = GetNameValueCollection(_xe, entranceItem);
                 if (nvc != null)
                 {
