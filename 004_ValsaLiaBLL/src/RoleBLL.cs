@@ -33,9 +33,9 @@ namespace ValsaLia.BLL
 
 		public string GetData(int id)
 		{
-			return (from c in GetList()
+			return ((object)(from c in GetList()
 				where c.Id == id
-				select c).FirstOrDefault();
+				select c).FirstOrDefault())?.ToString();
 		}
 
 		public string GetRoleName(int id)
