@@ -64,6 +64,8 @@ namespace ValsaLia.BLL
             {
                 return;
             }
+            lock (_SendCodeList)
+            {
             this.Remove(account);
             ClearExpired();
             SendCodeDescriptor codeDescriptor = new SendCodeDescriptor();
@@ -73,6 +75,7 @@ namespace ValsaLia.BLL
             codeDescriptor.SendType = (int)_SendCodeTypeEnum;
             codeDescriptor.BuildDate = Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             _SendCodeList.Add(codeDescriptor);
+            }
         }
 
         /// <summary>
@@ -84,8 +87,13 @@ namespace ValsaLia.BLL
         public virtual TipsInfo Validate(string account, string code)
         {
             var tips = new TipsInfo();
-            bool exist = _SendCodeList.Exists(c => c.Account.Equals(account, StringComparison.OrdinalIgnoreCase)
-                && c.Code.Equals(code, StringComparison.OrdinalIgnoreCase) && c.SendType == (int)this._SendCodeTypeEnum);
+            bool exist;
+            lock (_SendCodeList)
+            {
+                exist = _SendCodeList.Exists(c => c.Account.Equals(account, StringComparison.OrdinalIgnoreCase)
+                    && c.Code.Equals(code, StringComparison.OrdinalIgnoreCase) && c.SendType == (int)this._SendCodeTypeEnum
+                    && (DateTime.Now - c.BuildDate).TotalMinutes <= c.TimeOut);
+            }
             if (string.IsNullOrEmpty(account) || string.IsNullOrEmpty(code) || !exist)
             {
                 tips.State = 0;
@@ -104,13 +112,17 @@ namespace ValsaLia.BLL
             {
                 return;
             }
-            _SendCodeList.RemoveAll(c => c.Account.Equals(account, StringComparison.OrdinalIgnoreCase));
+            lock (_SendCodeList)
+            {
+                _SendCodeList.RemoveAll(c => c.Account.Equals(account, StringComparison.OrdinalIgnoreCase));
+            }
         }
         /// <summary>
         /// 清除已超时验证码
         /// </summary>
         private static void ClearExpired()
         {
+            lock (_SendCodeList)
             for (int i = _SendCodeList.Count - 1; i >= 0; i--)
             {
                 var model = _SendCodeList[i];

@@ -64,6 +64,12 @@ namespace ValsaLia.BLL
                 tips.Msg = "对不起，验证码输入错误!";
                 return tips;
             }
+            if (descriptor.ExpiredDate < DateTime.Now)
+            {
+                tips.State = 0;
+                tips.Msg = "对不起，验证码已过期!";
+                return tips;
+            }
             try
             {
                 if (!_VerificationCodeDictionary[_SessionId].Code.Equals(verificationCode, StringComparison.OrdinalIgnoreCase))
