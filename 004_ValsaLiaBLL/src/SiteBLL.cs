@@ -34,7 +34,7 @@ namespace ValsaLia.BLL
 
         public int GetDefaultSiteId()
         {
-            return this.GetList().Where(c => c.IsDefault == 1).FirstOrDefault()?.Id;
+            return this.GetList().Where(c => c.IsDefault == 1).FirstOrDefault()?.Id ?? 0;
         }
 
         /// <summary>
