@@ -148,6 +148,28 @@ namespace ValsaLia.BLL
             return phyFilePath;
         }
 
+        private static XmlElement FindRouteElement(XmlDocument xdoc, int xuhao)
+        {
+            int position = 0;
+            foreach (XmlNode config in xdoc.SelectNodes("//configuration"))
+            {
+                foreach (XmlNode child in config.ChildNodes)
+                {
+                    var e = child as XmlElement;
+                    if (e == null || string.IsNullOrEmpty(e.GetAttribute("viewPath")) || string.IsNullOrEmpty(e.GetAttribute("urlConstraint")))
+                    {
+                        continue;
+                    }
+                    position++;
+                    if (position == xuhao)
+                    {
+                        return e;
+                    }
+                }
+            }
+            return null;
+        }
+
         public TipsInfo Add(SiteCustomerRoute siteCustomerRoute)
         {
             TipsInfo tipInfo = new TipsInfo();
@@ -228,9 +250,9 @@ namespace ValsaLia.BLL
                 XmlDocument xdoc = new XmlDocument();
                 xdoc.Load(phyFilePath);
                 var xe = xdoc.DocumentElement;
-                // The position is Xuhao minus 1, counted among the configuration/route elements in
-                // document order.
-                var node1 = (XmlNode)(xdoc.SelectNodes("configuration/route").Item(siteCustomerRoute.Xuhao - 1));
+                // Xuhao is the 1-based position among the configuration child elements that have
+                // both viewPath and urlConstraint, counted the same way as when the cache is built.
+                var node1 = (XmlNode)(FindRouteElement(xdoc, siteCustomerRoute.Xuhao));
                 var node = (XmlElement)node1;
                 node.SetAttribute("urlConstraint", siteCustomerRoute.UrlConstraint);
                 node.SetAttribute("viewPath", siteCustomerRoute.ViewPath);
@@ -264,7 +286,7 @@ namespace ValsaLia.BLL
                 var xe = xdoc.DocumentElement;
                 // Uses the same position lookup as Edit. A Xuhao outside the range leaves node
                 // null, RemoveChild then throws, and the message is returned in tipInfo.
-                var node = (XmlNode)(xdoc.SelectNodes("configuration/route").Item(siteCustomerRoute.Xuhao - 1));
+                var node = (XmlNode)(FindRouteElement(xdoc, siteCustomerRoute.Xuhao));
                 xe.RemoveChild(node);
                 xdoc.Save(phyFilePath);
             }
