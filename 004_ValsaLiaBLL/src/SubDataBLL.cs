@@ -192,6 +192,12 @@ namespace ValsaLia.BLL
                 _MvcConetxt.DbContext.AddDbParamter("parentId", parentId);
                 _MvcConetxt.SqlCondition = whereStr;
             }
+            if (!isAdmin)
+            {
+                _MvcConetxt.DbContext.AddDbParamter("uid", _Uid);
+                whereStr += (whereStr == "" ? "" : " and ") + " [uid]=@uid ";
+                _MvcConetxt.SqlCondition = whereStr;
+            }
             return detail.Detail(_MvcConetxt);
         }
         public TipsInfo Edit()

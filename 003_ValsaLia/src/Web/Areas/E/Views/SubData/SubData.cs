@@ -204,6 +204,12 @@ namespace ValsaLia.Web.Areas.E.Views.SubData
                 _MvcConetxt.DbContext.AddDbParamter("parentId", parentId);
                 _MvcConetxt.SqlCondition = sqlCondition;
             }
+            if (!isAdmin)
+            {
+                _MvcConetxt.DbContext.AddDbParamter("uid", _Uid);
+                sqlCondition += (sqlCondition == "" ? "" : " and ") + " [uid]=@uid ";
+                _MvcConetxt.SqlCondition = sqlCondition;
+            }
 
             return detailBLL.Detail(_MvcConetxt);
         }
