@@ -46,11 +46,14 @@ namespace ValsaLia.BLL
             {
                 return;
             }
-            Remove();
-            VerificationCodeDescriptor VerificationCodeDescriptor = new VerificationCodeDescriptor();
-            VerificationCodeDescriptor.Code = verificationCode.Trim();
-            VerificationCodeDescriptor.ExpiredDate = DateTime.Now.AddMinutes(5);
-            _VerificationCodeDictionary.Add(_SessionId, VerificationCodeDescriptor);
+            lock (_VerificationCodeDictionary)
+            {
+                Remove();
+                VerificationCodeDescriptor VerificationCodeDescriptor = new VerificationCodeDescriptor();
+                VerificationCodeDescriptor.Code = verificationCode.Trim();
+                VerificationCodeDescriptor.ExpiredDate = DateTime.Now.AddMinutes(5);
+                _VerificationCodeDictionary.Add(_SessionId, VerificationCodeDescriptor);
+            }
 
         }
 
@@ -58,7 +61,15 @@ namespace ValsaLia.BLL
         public TipsInfo Validate(string verificationCode)
         {
             TipsInfo tips = new TipsInfo();
-            if (string.IsNullOrEmpty(_SessionId) || string.IsNullOrEmpty(verificationCode) || !_VerificationCodeDictionary.ContainsKey(_SessionId))
+            VerificationCodeDescriptor descriptor = null;
+            lock (_VerificationCodeDictionary)
+            {
+                if (!string.IsNullOrEmpty(_SessionId))
+                {
+                    _VerificationCodeDictionary.TryGetValue(_SessionId, out descriptor);
+                }
+            }
+            if (string.IsNullOrEmpty(_SessionId) || string.IsNullOrEmpty(verificationCode) || descriptor == null)
             {
                 tips.State = 0;
                 tips.Msg = "对不起，验证码输入错误!";
@@ -72,7 +83,7 @@ namespace ValsaLia.BLL
             }
             try
             {
-                if (!_VerificationCodeDictionary[_SessionId].Code.Equals(verificationCode, StringComparison.OrdinalIgnoreCase))
+                if (!descriptor.Code.Equals(verificationCode, StringComparison.OrdinalIgnoreCase))
                 {
                     tips.State = 0;
                     tips.Msg = "对不起，验证码输入错误!";
@@ -94,7 +105,10 @@ namespace ValsaLia.BLL
             {
                 return;
             }
-            _VerificationCodeDictionary.Remove(_SessionId);
+            lock (_VerificationCodeDictionary)
+            {
+                _VerificationCodeDictionary.Remove(_SessionId);
+            }
         }
 
         [AutoTask]
@@ -102,22 +116,25 @@ namespace ValsaLia.BLL
         {
             string resultMsg = null;
             int count = 0;
-            foreach (string key in _VerificationCodeDictionary.Keys.ToList())
+            lock (_VerificationCodeDictionary)
             {
-                try
+                foreach (string key in _VerificationCodeDictionary.Keys.ToList())
                 {
-                    DateTime expiredDate = _VerificationCodeDictionary[key].ExpiredDate;
-                    TimeSpan timeSpan = DateTime.Now - expiredDate;
-                    if (timeSpan.TotalMinutes > 0)
+                    try
                     {
-                        _VerificationCodeDictionary.Remove(key);
-                        count++;
+                        DateTime expiredDate = _VerificationCodeDictionary[key].ExpiredDate;
+                        TimeSpan timeSpan = DateTime.Now - expiredDate;
+                        if (timeSpan.TotalMinutes > 0)
+                        {
+                            _VerificationCodeDictionary.Remove(key);
+                            count++;
+                        }
                     }
-                }
-                catch (Exception ex)
-                {
-                    resultMsg = "验证码缓存数据清理失败:" + ex.Message;
-                    return resultMsg;
+                    catch (Exception ex)
+                    {
+                        resultMsg = "验证码缓存数据清理失败:" + ex.Message;
+                        return resultMsg;
+                    }
                 }
             }
             if (count > 0)
