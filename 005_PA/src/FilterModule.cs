@@ -38,11 +38,11 @@ namespace PA
             // 请求的数据-如http://xxx.xxx.com/xx/news.aspx?idx=1&ot=2,则formData=idx=1&ot=2;
             if (requestType == @"GET")
             {
-                data = context.Request.QueryString.ToString();
+                data = HttpUtility.UrlDecode(context.Request.QueryString.ToString());
             }
             else
             {
-                data = context.Request.Form.ToString();
+                data = HttpUtility.UrlDecode(context.Request.Form.ToString());
             }
 
 
