@@ -288,6 +288,7 @@ namespace ValsaLia.DAL
                 case "string":
                 case "varchar":
                 case "nvarchar":
+                case "nvarchar(max)":
                     sql = " and [" + searchField + "]=@" + searchField;
                     _DbContext.AddDbParamter(searchField, paramValue);
                     break;
@@ -377,7 +378,9 @@ namespace ValsaLia.DAL
             switch (valueType)
             {
                 case "string":
+                case "varchar":
                 case "nvarchar":
+                case "nvarchar(max)":
                     {
                         List<string> paramNames = new List<string>();
                         for (int i = 0; i < vals.Length; i++)
@@ -393,7 +396,7 @@ namespace ValsaLia.DAL
                     break;
                 case "datetime":
                     // Date and other non-string values are written into the SQL by the format
-                    // helper and are not bound as parameters. Any type except string or nvarchar
+                    // helper and are not bound as parameters. Any type except the text types above
                     // is formatted as int.
                     paramValue = StringHelper.SqlFormat<DateTime>(vals);
                     sql = " and [" + searchField + "] in (" + paramValue + ")";
@@ -434,41 +437,41 @@ namespace ValsaLia.DAL
                     case "double":
                         if (StringHelper.IsDouble(vals[0]) && StringHelper.IsDouble(vals[1]))
                         {
-                            sql = " and [" + searchField + "] between " + vals[0] + "_1 and " + vals[1];
+                            sql = " and [" + searchField + "] between " + vals[0] + " and " + vals[1];
                         }
                         break;
                     case "float":
                         if (StringHelper.IsFloat(vals[0]) && StringHelper.IsFloat(vals[1]))
                         {
-                            sql = " and [" + searchField + "] between " + vals[0] + "_1 and " + vals[1];
+                            sql = " and [" + searchField + "] between " + vals[0] + " and " + vals[1];
                         }
                         break;
                     case "int64":
                     case "long":
                         if (StringHelper.IsLong(vals[0]) && StringHelper.IsLong(vals[1]))
                         {
-                            sql = " and [" + searchField + "] between " + vals[0] + "_1 and " + vals[1];
+                            sql = " and [" + searchField + "] between " + vals[0] + " and " + vals[1];
                         }
                         break;
                     case "int32":
                     case "int":
                         if (StringHelper.IsInt(vals[0]) && StringHelper.IsInt(vals[1]))
                         {
-                            sql = " and [" + searchField + "] between " + vals[0] + "_1 and " + vals[1];
+                            sql = " and [" + searchField + "] between " + vals[0] + " and " + vals[1];
                         }
                         break;
                     case "smallint":
                     case "short":
                         if (StringHelper.IsShort(vals[0]) && StringHelper.IsShort(vals[1]))
                         {
-                            sql = " and [" + searchField + "] between " + vals[0] + "_1 and " + vals[1];
+                            sql = " and [" + searchField + "] between " + vals[0] + " and " + vals[1];
                         }
                         break;
                     case "tinyint":
                     case "byte":
                         if (StringHelper.IsByte(vals[0]) && StringHelper.IsByte(vals[1]))
                         {
-                            sql = " and [" + searchField + "] between " + vals[0] + "_1 and " + vals[1];
+                            sql = " and [" + searchField + "] between " + vals[0] + " and " + vals[1];
                         }
                         break;
                 }

@@ -74,7 +74,7 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("\"State\":1", Post(browser, "Field/Add/", "tableName", "cm_news", "name", "author", "remark", "作者", "fieldType", "text", "valueType", "nvarchar", "valueLength", "50", "adminCanAdd", "1", "adminCanEdit", "1", "adminListItem", "1"));
                 Assert.Contains("\"State\":1", Post(browser, "Field/Add/", "tableName", "cm_news", "name", "price", "remark", "价格", "fieldType", "text", "valueType", "decimal", "valueLength", "10", "decimalAccuracy", "10,2", "defaultValue", "0", "adminCanAdd", "1", "adminCanEdit", "1", "adminListItem", "1"));
                 Assert.Contains("\"State\":1", Post(browser, "Field/Add/", "tableName", "cm_news", "name", "pubday", "remark", "日期", "fieldType", "datepicker", "valueType", "datetime", "valueLength", "19", "adminCanAdd", "1", "adminCanEdit", "1", "adminListItem", "1"));
-                Assert.Contains("\"State\":1", Post(browser, "Field/Add/", "tableName", "cm_news", "name", "kind", "remark", "类别", "fieldType", "select", "valueType", "int", "valueLength", "4", "items", "1,甲\n2,乙", "adminCanAdd", "1", "adminCanEdit", "1", "adminListItem", "1"));
+                Assert.Contains("\"State\":1", Post(browser, "Field/Add/", "tableName", "cm_news", "name", "kind", "remark", "类别", "fieldType", "select", "valueType", "int", "valueLength", "4", "items", "1,甲\n2,乙", "adminCanAdd", "1", "adminCanEdit", "1", "adminListItem", "1", "searchType", "range"));
 
                 AddEntry(browser, "cm_news", "{\"guid\":\"cm1\",\"columnId\":0,\"title\":\"第一条\",\"content\":\"正文\",\"author\":\"张三\",\"price\":\"3.25\",\"pubday\":\"2024-05-01\",\"kind\":\"2\"}");
                 var list = Get(browser, "InfoData/PageListData/?table=cm_news");
@@ -82,6 +82,7 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("\"Price\":3.25", list);
                 Assert.Contains("\"Pubday\":\"2024-05-01 00:00:00\"", list);
                 Assert.Contains("\"_Kind\":\"乙\"", list);
+                Assert.Contains("第一条", Get(browser, "InfoData/PageListData/?table=cm_news&kind=1,2"));
 
                 Assert.Contains("\"State\":1", Post(browser, "InfoTable/Copy/", "sourceTable", "cm_news", "name", "cm_news2", "remark", "复制", "siteId", "1", "urlSymbol", "cm_news2"));
                 Assert.True(TableExists("cm_news2"));
