@@ -33,6 +33,7 @@ namespace ValsaLia {
 				return;
 			}
 			AutoTaskVars[0]="1";
+			try {
 			DateTime CurrentDate=DateTime.Now;
 			CurrentDay=CurrentDate.Day;
 			CurrentWeek=GetWeek(CurrentDate);
@@ -65,8 +66,13 @@ namespace ValsaLia {
 				sql="select id from pa_task where [domain]=? and [isopen]=1 and [do_cycle]='day' and datediff(day,enddate,getdate())<0 and [do_hour] like '%,"+CurrentHour+",%' and datediff(hour,prevdate,getdate())>=1";
 			}
 			DoTask(sql,the_domain);
-			conn.Close();
-			AutoTaskVars[0]="0";
+			}
+			finally {
+				if(conn!=null) {
+					conn.Close();
+				}
+				AutoTaskVars[0]="0";
+			}
 			BuildLog("TimeEvent Over");
 		}
 
@@ -163,8 +169,13 @@ namespace ValsaLia {
 				myRequest.Timeout=600000;
 				myRequest.Referer=the_domain;
 				System.Net.HttpWebResponse myResponse=(System.Net.HttpWebResponse)myRequest.GetResponse();
+				myResponse.Close();
 			}
 			catch(System.Exception ex) {
+				System.Net.WebException wex=ex as System.Net.WebException;
+				if(wex!=null && wex.Response!=null) {
+					wex.Response.Close();
+				}
 				state=0;
 				description="执行："+Name+"(错误："+ex.Message+")";
 			}
