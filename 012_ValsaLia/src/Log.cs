@@ -18,7 +18,7 @@ namespace ValsaLia
 			OleDbCommand myCmd=new OleDbCommand(SqlStr, myConn);
 			myCmd.Parameters.AddWithValue("@thetype",(object)thetype??DBNull.Value);
 			myCmd.Parameters.AddWithValue("@username",(object)username??DBNull.Value);
-			myCmd.Parameters.AddWithValue("@url",(object)HttpContext.Current.Request.RawUrl??DBNull.Value);
+			myCmd.Parameters.AddWithValue("@url",(object)(HttpContext.Current!=null?HttpContext.Current.Request.RawUrl:null)??DBNull.Value);
 			myCmd.Parameters.AddWithValue("@description",(object)description??DBNull.Value);
 			myCmd.Parameters.AddWithValue("@ip",(object)ip??DBNull.Value);
 			myCmd.ExecuteNonQuery();

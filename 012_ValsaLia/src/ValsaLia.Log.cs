@@ -25,9 +25,7 @@ namespace ValsaLia
             {
                 description=description.Substring(0, 250);
             }
-            // Needs an active request, because HttpContext.Current is read here without the null
-            // check GetClientIP makes.
-            string thisurl = HttpContext.Current.Request.RawUrl;
+            string thisurl = HttpContext.Current != null ? HttpContext.Current.Request.RawUrl : "";
             if (thisurl.Length>250)
             {
                 thisurl=thisurl.Substring(0,250);
