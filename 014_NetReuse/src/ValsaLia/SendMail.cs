@@ -101,7 +101,7 @@ namespace ValsaLia
         }
         private bool SendByNetMail(string em_to, string em_replay, string em_cc, string em_subject, string em_body)
         {
-            Encoding enc = Encoding.GetEncoding("UTF8");
+            Encoding enc = Encoding.UTF8;
             MailMessage message = new MailMessage();
             message.From = new MailAddress(Email, fajian_name);
             // An empty or malformed address throws here, outside the try, so it reaches the caller
