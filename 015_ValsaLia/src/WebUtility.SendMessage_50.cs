@@ -197,7 +197,7 @@ namespace ValsaLia
             // The [User] and [Pass] placeholders are filled here so every URL carries the account;
             // PostParameters still has [Mobiles] and [Content] left for SendSms.
             SmsApi_PostUrl = SmsApi_PostUrl.Replace("[User]", Sms_User).Replace("[Pass]", Sms_Pass);
-            SmsApi_PostParameters = SmsApi_PostParameters.Replace("[User]", Sms_User).Replace("[Pass]", Sms_Pass);
+            SmsApi_PostParameters = SmsApi_PostParameters.Replace("[User]", System.Web.HttpUtility.UrlEncode(Sms_User, System.Text.Encoding.UTF8)).Replace("[Pass]", System.Web.HttpUtility.UrlEncode(Sms_Pass, System.Text.Encoding.UTF8));
             SmsApi_KyNums = SmsApi_KyNums.Replace("[User]", Sms_User).Replace("[Pass]", Sms_Pass);
             // Only SendedNums is null-guarded; if PostUrl, PostParameters or KyNums is missing
             // from the XML, Replace throws on null.
@@ -398,10 +398,10 @@ namespace ValsaLia
             strContent += Sms_Sign;
             // This replaces the placeholders in the field itself, so the filled template is only
             // good for this one call; Get_SmsSet reloads it on the next call.
-            SmsApi_PostParameters = SmsApi_PostParameters.Replace("[Mobiles]", Mobiles).Replace("[Content]", strContent);
+            SmsApi_PostParameters = SmsApi_PostParameters.Replace("[Mobiles]", System.Web.HttpUtility.UrlEncode(Mobiles, Enc)).Replace("[Content]", System.Web.HttpUtility.UrlEncode(strContent, Enc));
             sbParameter.Append(SmsApi_PostParameters);
-            // The parameters go into the body as given with no URL encoding, so an '&' or '=' in
-            // the content or numbers changes how the form fields split.
+            // The numbers and content are URL-encoded before they go into the body, so an '&' or
+            // '=' in them does not change how the form fields split.
             byte[] bytes = Enc.GetBytes(sbParameter.ToString());
             string sContent = SmsApi_PostUrl;
             int num = 0;
