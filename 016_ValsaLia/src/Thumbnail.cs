@@ -40,7 +40,8 @@ namespace ValsaLia
             string filetype = System.IO.Path.GetExtension(Path);
             int i = 0;
             string onefilename = filename;
-            while (File.Exists(HttpContext.Current.Server.MapPath(savePath+filename)))
+            string monthFolder = "/image/" + DateTime.Now.ToString("yyyy-MM") + "/";
+            while (File.Exists(HttpContext.Current.Server.MapPath((savePath+filename).Replace("/zdy/", monthFolder))))
             {
                 i++;
                 // Candidate names keep the part of "/t_..." before its first dot, then add a
@@ -52,7 +53,7 @@ namespace ValsaLia
             string mapSavePath = savePath + filename;
 
             // Paths under "/zdy/" are written into a year-month folder under "/image/" instead.
-            mapSavePath = mapSavePath.Replace("/zdy/", "/image/" + DateTime.Now.ToString("yyyy-MM") + "/");
+            mapSavePath = mapSavePath.Replace("/zdy/", monthFolder);
             string filenewname = HttpContext.Current.Server.MapPath(mapSavePath);
 
             Image img = Image.FromFile(mapSourcePath);
@@ -99,6 +100,7 @@ namespace ValsaLia
             EncoderParameters ep = new EncoderParameters();
             // Quality stays 100 when the settings file has no Quality element or an empty one.
             ep.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filenewname));
             bitmap.Save(filenewname, ici, ep);
             graphics.Dispose();
             // The source must be released before deleting it, because FromFile keeps the file
