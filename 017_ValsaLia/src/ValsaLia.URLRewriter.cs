@@ -39,7 +39,7 @@ namespace ValsaLia
 					// unchanged; only a prefixed form such as "/en/index.aspx" is rewritten.
 					if (Url.IndexOf("/index.aspx")> 0){
 						context.RewritePath(ValsaLia_Index_Url(Url ));
-					}else if (Url.IndexOf("/lanmu_")==0){
+					}else if (Url.IndexOf("/lanmu_")>=0){
 						context.RewritePath(ValsaLia_Lanmu_Url(Url ));
 					}else if (Url.IndexOf("/nav_")>0){
 						// The else-if order decides which handler runs when a path holds more than
