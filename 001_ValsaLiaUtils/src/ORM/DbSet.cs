@@ -172,15 +172,15 @@ namespace ValsaLia.Utils.ORM
             }
 
             //处理架构
-            string tableName = _TableName;
+            string tableName = "[" + _TableName + "]";
             if (!string.IsNullOrEmpty(_Schema))
             {
-                tableName = _Schema + "." + tableName;
+                tableName = "[" + _Schema + "]." + tableName;
             }
 
             // The result is 1 when at least one row matches and 0 otherwise. Any other value is
             // treated as not found.
-            string sql = "if exists(select top 1 * from " + (string.IsNullOrEmpty(_Schema) ? "" : "[" + _Schema + "].") + "[" + _TableName + "] " + BuildSqlHelper.FormatCondition(condition) + ") select 1 else select 0";
+            string sql = "if exists(select top 1 * from " + tableName + " " + BuildSqlHelper.FormatCondition(condition) + ") select 1 else select 0";
             var count = SqlMapper.ExecuteScalar<int>(_IDbConnection, sql, param, _IDbTransaction, commandTimeout: _CommandTimeout);
             DisposeDbParamter();
 
@@ -407,15 +407,15 @@ namespace ValsaLia.Utils.ORM
         public int Delete(int id)
         {
             //处理架构
-            string tableName = _TableName;
+            string tableName = "[" + _TableName + "]";
             if (!string.IsNullOrEmpty(_Schema))
             {
-                tableName = _Schema + "." + tableName;
+                tableName = "[" + _Schema + "]." + tableName;
             }
 
             // The schema and table are bracketed separately, as in [schema].[table].
             // This is the same form used by IsExists and the condition-based Delete.
-            string sql = "delete from " + (string.IsNullOrEmpty(_Schema) ? "" : "[" + _Schema + "].") + "[" + _TableName + "] where [id]=@id";
+            string sql = "delete from " + tableName + " where [id]=@id";
 
             return SqlMapper.Execute(_IDbConnection, sql, new { id = id }, _IDbTransaction, _CommandTimeout);
         }
@@ -438,13 +438,13 @@ namespace ValsaLia.Utils.ORM
             condition = BuildSqlHelper.FormatCondition(condition);
 
             //处理架构
-            string tableName = _TableName;
+            string tableName = "[" + _TableName + "]";
             if (!string.IsNullOrEmpty(_Schema))
             {
-                tableName = _Schema + "." + tableName;
+                tableName = "[" + _Schema + "]." + tableName;
             }
 
-            string sql = "delete from " + (string.IsNullOrEmpty(_Schema) ? "" : "[" + _Schema + "].") + "[" + _TableName + "] " + condition;
+            string sql = "delete from " + tableName + " " + condition;
 
             return SqlMapper.Execute(_IDbConnection, sql, param, _IDbTransaction, _CommandTimeout);
         }
@@ -467,13 +467,13 @@ namespace ValsaLia.Utils.ORM
             condition = BuildSqlHelper.FormatCondition(condition);
 
             //处理架构
-            string tableName = _TableName;
+            string tableName = "[" + _TableName + "]";
             if (!string.IsNullOrEmpty(_Schema))
             {
-                tableName = _Schema + "." + tableName;
+                tableName = "[" + _Schema + "]." + tableName;
             }
 
-            string sql = "update " + (string.IsNullOrEmpty(_Schema) ? "" : "[" + _Schema + "].") + "[" + _TableName + "] set [" + field + "]=@field " + condition;
+            string sql = "update " + tableName + " set [" + field + "]=@field " + condition;
             // Holds only when both the caller argument and the shared parameters are null. In that
             // case a fresh set is created that carries just @field.
             if (param == null)//无参数转字段参数
