@@ -24,7 +24,7 @@ if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi
-web=003_ValsaLia/src/Web
+web=ValsaLia/src/Web
 [ -f $web/bin/ValsaLia.Web.dll ] && [ -f stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll ] && [ -f stubs/OutsideServices/bin/Debug/net10.0/OutsideServices.dll ] || dotnet build ValsaLia.sln -nologo -v q -clp:ErrorsOnly
 
 mkdir -p "$run/db" "$run/site"
