@@ -17,7 +17,7 @@ namespace ValsaLia.BLL
         /// <param name="user"></param>
         /// <param name="importExcelDto"></param>
         /// <returns></returns>
-        TipsInfo ExcleImport(string tableRemark, CurrentUser user, ImportExcelDto importExcelDto)
+        TipsInfo ExcelImport(string tableRemark, CurrentUser user, ImportExcelDto importExcelDto)
         {
             TipsInfo tipsInfo = new TipsInfo() { State = 1 };
             var data = ExcelHelper.ExcelToList(importExcelDto.ExcelPath);

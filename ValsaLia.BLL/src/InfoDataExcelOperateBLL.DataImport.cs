@@ -77,7 +77,7 @@ namespace ValsaLia.BLL {
 
             } else {
 
-                return ExcleImport(tableRemark, user, importExcelDto);
+                return ExcelImport(tableRemark, user, importExcelDto);
             }
         }
 
