@@ -47,9 +47,9 @@ namespace ValsaLia.Common
             var templates = IOHelper.MapPath("/Templates");
             var directoryInfo = new DirectoryInfo(templates);
             var files = new List<FileInfo>();
-            foreach (var file in directoryInfo.GetDirectories().Select(c => c.GetFiles("*Route.config", SearchOption.TopDirectoryOnly)))
+            foreach (var routeFiles in directoryInfo.GetDirectories().Select(c => c.GetFiles("*Route.config", SearchOption.TopDirectoryOnly)))
             {
-                files.AddRange(file.ToList());
+                files.AddRange(routeFiles.ToList());
             }
             foreach (var file in files)
             {

@@ -164,9 +164,7 @@ namespace ValsaLia.Common
                     totalIds += item + "," + GetCacheChildrenIds(table, item) + ",";
             }
 
-            totalIds = StringHelper.Unique<int>(totalIds);
-
-            return totalIds.ToString();
+            return StringHelper.Unique<int>(totalIds);
         }
         #endregion
 

@@ -153,7 +153,7 @@ namespace ValsaLia.Common
                 // gets the table prefix. For example, "id,title" on table t becomes
                 // "[t].id,[t].title", and "*" becomes "[t].*".
                 showFields = FormatFields(showFields);
-                string digstr = String.Join(",", ArrTagId);
+                string tagIdStr = String.Join(",", ArrTagId);
                 string specialStr = String.Join(",", ArrSpecialId);
                 string columStr = String.Join(",", columnAndChildIdsArray);
                 // Whenever this block runs and column ids were resolved, a row must also appear in
@@ -174,11 +174,11 @@ namespace ValsaLia.Common
                 // {3,5} still appears once because of DISTINCT.
                 if (ArrTagId.Length > 1)
                 {
-                    joinSql += " inner join (select DISTINCT tableDataId from pa_tag_data where tagId in("+ digstr + ")) as pa_tag_data on pa_tag_data.tableDataId="+ _InfoTable + ".[id] ";
+                    joinSql += " inner join (select DISTINCT tableDataId from pa_tag_data where tagId in("+ tagIdStr + ")) as pa_tag_data on pa_tag_data.tableDataId="+ _InfoTable + ".[id] ";
                 }
                 else if(ArrTagId.Length == 1)
                 {
-					joinSql += " inner join (select DISTINCT tableDataId from pa_tag_data where tagId=" + digstr + ") as pa_tag_data on pa_tag_data.tableDataId=" + _InfoTable + ".[id] ";
+					joinSql += " inner join (select DISTINCT tableDataId from pa_tag_data where tagId=" + tagIdStr + ") as pa_tag_data on pa_tag_data.tableDataId=" + _InfoTable + ".[id] ";
 				}
                 // Each filter is a separate inner join, so column, tag and topic filters must all
                 // hold at once. A row in the right topic but without a matching tag is dropped.
@@ -257,7 +257,7 @@ namespace ValsaLia.Common
             {
                 // Same join rules as the paged overload: separate inner joins combine with AND,
                 // and the ids inside one join combine with OR.
-                string digstr = String.Join(",", ArrTagId);
+                string tagIdStr = String.Join(",", ArrTagId);
                 string specialStr = String.Join(",", ArrSpecialId);
                 string columStr = String.Join(",", columnAndChildIdsArray);
                 if (columnAndChildIdsArray.Length > 1)
@@ -271,11 +271,11 @@ namespace ValsaLia.Common
 
 				if (ArrTagId.Length > 1)
                 {
-                    joinSql += " inner join (select DISTINCT tableDataId from pa_tag_data where tagId in(" + digstr + ")) as pa_tag_data on pa_tag_data.tableDataId=" + _InfoTable + ".[id] ";
+                    joinSql += " inner join (select DISTINCT tableDataId from pa_tag_data where tagId in(" + tagIdStr + ")) as pa_tag_data on pa_tag_data.tableDataId=" + _InfoTable + ".[id] ";
                 }
                 else if (ArrTagId.Length == 1)
                 {
-					joinSql += " inner join (select DISTINCT tableDataId from pa_tag_data where tagId=" + digstr + ") as pa_tag_data on pa_tag_data.tableDataId=" + _InfoTable + ".[id] ";
+					joinSql += " inner join (select DISTINCT tableDataId from pa_tag_data where tagId=" + tagIdStr + ") as pa_tag_data on pa_tag_data.tableDataId=" + _InfoTable + ".[id] ";
 				}
                 if (ArrSpecialId.Length > 1)
                 {
@@ -349,8 +349,7 @@ namespace ValsaLia.Common
             {
                 arrlist.Add("[" + _InfoTable + "]." + item + "");
             }
-            showFields = string.Join(",", arrlist);
-            return showFields;
+            return string.Join(",", arrlist);
         }
     }
 }

@@ -90,15 +90,15 @@ namespace ValsaLia.Common
                     return sDic[siteId];
                 }
             }
-            var cSiteId = QueryToDynamic.CacheQuery(DbHelper.DbContext(), "pa_site", (item) => item.Id == siteId).FirstOrDefault();
-            if (cSiteId == null)
+            var site = QueryToDynamic.CacheQuery(DbHelper.DbContext(), "pa_site", (item) => item.Id == siteId).FirstOrDefault();
+            if (site == null)
             {
                 // A missing site gives "" and is not cached, so it is looked up again on every
                 // call.
                 return "";
             }
-            string domain = cSiteId.Domain;
-            string dir = cSiteId.Directory;
+            string domain = site.Domain;
+            string dir = site.Directory;
             var urlPrefix = "";
             // A site with its own domain is served at the root, so its directory is not part of
             // the address; without one, the system domain and the site directory are used.
@@ -238,13 +238,13 @@ namespace ValsaLia.Common
             // Custom paths live in a per-table set named "<table>_url_set", keyed by the article
             // id.
             string queryKey = table + "_url_set";
-            var f = QueryToDynamic.CacheQuery(context, queryKey, c => c.DetailId == infoId).FirstOrDefault();
+            var urlSet = QueryToDynamic.CacheQuery(context, queryKey, c => c.DetailId == infoId).FirstOrDefault();
             string filePath = null;
             string fullFilePath = null;
-            if (f != null)
+            if (urlSet != null)
             {
-                filePath = f.ZdyPath;
-                fullFilePath = f.ZdyUrl;
+                filePath = urlSet.ZdyPath;
+                fullFilePath = urlSet.ZdyUrl;
             }
 
             // Without a custom file name the article id is used, e.g. id 42 in table "news" with
@@ -264,13 +264,13 @@ namespace ValsaLia.Common
                     // The pattern allows only digits here, but a value beyond int range still
                     // makes int.Parse throw.
                     infoId = int.Parse(g["id"].Value);
-                    var diTable = QueryToDynamic.CacheQuery(context, "pa_info_table", c => ((string)c.Name).Equals(table, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-                    if (diTable == null)
+                    var infoTable = QueryToDynamic.CacheQuery(context, "pa_info_table", c => ((string)c.Name).Equals(table, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                    if (infoTable == null)
                     {
                         return null;
                     }
 
-                    int toSiteId = diTable.SiteId;
+                    int toSiteId = infoTable.SiteId;
 
                     // A custom address of the form {table:id} redirects to an article in another
                     // table; the domain is included only when that table belongs to a different
@@ -287,8 +287,7 @@ namespace ValsaLia.Common
             }
 
             string urlPrefix = GetSiteUrlPrefix(siteId, includeDomain);
-            var url = urlPrefix + table + "/" + filePath + ".cshtml";
-            return url;
+            return urlPrefix + table + "/" + filePath + ".cshtml";
         }
     }
 }

@@ -105,7 +105,7 @@ namespace ValsaLia.DAL
 
             }
             // The level is added after all other fields, so a value collected earlier under the
-            // same name is joined by this one.
+            // same name is replaced by this one.
             _DbKeyValueList.Add("level", level, -1); //因为level是自定义字段，systableid=-1表示自定义表的字段
         }
     }

@@ -49,15 +49,15 @@ namespace ValsaLia.DAL
                 byte publishFrom = 0;
                 if (this.From == FromEnum.Publisher)
                 {
-                    publishFrom = 0;
+                    publishFrom = (byte)FromEnum.Admin;
                 }
                 else if (this.From == FromEnum.FrontUser)
                 {
-                    publishFrom = 1;
+                    publishFrom = (byte)FromEnum.Member;
                 }
                 else
                 {
-                    publishFrom = 10;
+                    publishFrom = (byte)FromEnum.Guest;
                 }
                 _DbKeyValueList.Add("publishFrom", publishFrom);
                 _DbKeyValueList.Add("ip", StringHelper.Format<string>(form["_ip"]));
@@ -70,7 +70,7 @@ namespace ValsaLia.DAL
 
             if (form["subColumnIds"] != null)
             {
-                string subColumnIds = form["subColumnIds"].ToString();
+                string subColumnIds = form["subColumnIds"];
                 _DbKeyValueList.Add("subColumnIds", subColumnIds);
             }
 
@@ -186,8 +186,8 @@ namespace ValsaLia.DAL
                     //如果是超级管理员，直接放行
                     return true;
                 }
-                Func<string, bool> c2 = roleId => arrRoleIds.Contains(roleId); //管理员的roleIds包含ids集合中任一roleId即可
-                int count = ids.Where(c2).Count();
+                Func<string, bool> isUserRole = roleId => arrRoleIds.Contains(roleId); //管理员的roleIds包含ids集合中任一roleId即可
+                int count = ids.Where(isUserRole).Count();
                 return count > 0;
             }
             else
@@ -205,24 +205,24 @@ namespace ValsaLia.DAL
         protected void SetFieldsFromDB(NameValueCollection form, string postType = "add")
         {
             var allFields = this.DbContext.CacheQuery("pa_field", c => ((string)c.TableName).Equals(this.Table, StringComparison.OrdinalIgnoreCase));
-            foreach (var lx in allFields)
+            foreach (var field in allFields)
             {
-                string memberGroupIds = (string)lx.MemberGroupIds; //内容可以访问此内容的用户组id
-                string adminRoleIds = (string)lx.RoleIds;
+                string memberGroupIds = (string)field.MemberGroupIds; //内容可以访问此内容的用户组id
+                string adminRoleIds = (string)field.RoleIds;
                 byte canOperate;
                 if (this.From == FromEnum.AnonymousPublish)
                 {
-                    canOperate = lx.AnonymousCanAdd;
+                    canOperate = field.AnonymousCanAdd;
                 }
                 else if (this.From == FromEnum.FrontUser)
                 {
                     if (postType == "add")
                     {
-                        canOperate = lx.MemberCanAdd;
+                        canOperate = field.MemberCanAdd;
                     }
                     else
                     {
-                        canOperate = lx.MemberCanEdit;
+                        canOperate = field.MemberCanEdit;
                     }
                     bool check = this.CheckPermission(memberGroupIds, User, false);
                     if (!check)  //如果是用户权限不足
@@ -234,11 +234,11 @@ namespace ValsaLia.DAL
                 {
                     if (postType == "add")
                     {
-                        canOperate = lx.AdminCanAdd;
+                        canOperate = field.AdminCanAdd;
                     }
                     else
                     {
-                        canOperate = lx.AdminCanEdit;
+                        canOperate = field.AdminCanEdit;
                     }
                     bool check = this.CheckPermission(adminRoleIds, User, true);
                     if (!check) //如果是管理员权限不足
@@ -248,10 +248,10 @@ namespace ValsaLia.DAL
                 }
                 if (canOperate == 1)
                 {
-                    string fieldName = (string)lx.Name;
-                    string valueType = (string)lx.ValueType; //字符串型,整数型
-                    int valueLength = lx.ValueLength;  //取得数据库中此字段的长度
-                    string fieldType = lx.FieldType;
+                    string fieldName = (string)field.Name;
+                    string valueType = (string)field.ValueType; //字符串型,整数型
+                    int valueLength = field.ValueLength;  //取得数据库中此字段的长度
+                    string fieldType = field.FieldType;
 
                     string fieldVal = form[fieldName];
                     if (fieldVal == null) //如果前台form提交数据中没有fieldName此字段的数据
@@ -265,7 +265,7 @@ namespace ValsaLia.DAL
                             continue;
                         }
                     }
-                    string htmlencode = (lx.Htmlencode ?? 0).ToString();
+                    string htmlencode = (field.Htmlencode ?? 0).ToString();
                     if (fieldType == "images" || fieldType == "files" || fieldType == "subtable")
                     { //"images","files","subtable"三个关键字是保留给框架的
                     }
@@ -297,9 +297,7 @@ namespace ValsaLia.DAL
         /// <param name="postType"></param>
         protected void SetFieldsFromConfig(NameValueCollection form, string postType = "add")
         {
-            object oDoc = XmlHelper.LoadXmlDocument("/Entities/" + Table + ".config", true);
-
-            XmlDocument doc = (XmlDocument)oDoc;
+            XmlDocument doc = XmlHelper.LoadXmlDocument("/Entities/" + Table + ".config", true);
 
             XmlNode xn = doc.SelectSingleNode("configuration");
 

@@ -63,7 +63,7 @@ namespace ValsaLia.DAL
             }
             catch (Exception ex)
             {
-                retVal.State = 0;
+                retVal.State = (int)TipsState.Error;
                 retVal.Msg = ex.Message;
                 // The rollback applies to whatever transaction the caller opened on this context.
                 // Success does not commit here, and that is left to the caller.
@@ -99,7 +99,7 @@ namespace ValsaLia.DAL
             // out. Cleanup is skipped, so the related rows are kept.
             if (res <= 0)
             {
-                retVal.State = 0;
+                retVal.State = (int)TipsState.Error;
                 retVal.Msg = "删除失败";
                 return retVal;
             }
@@ -149,7 +149,7 @@ namespace ValsaLia.DAL
         /// </summary>
         void UpdateCustomSubData(string parentTable, int id)
         {
-            IEnumerable<dynamic> attachmentTables = QueryToDynamic.CacheQuery(_DbContext, "pa_sub_table", (c) =>
+            IEnumerable<dynamic> subTables = QueryToDynamic.CacheQuery(_DbContext, "pa_sub_table", (c) =>
             {
                 return ((string)c.ParentTable).Equals(parentTable, StringComparison.OrdinalIgnoreCase);
             });
@@ -157,7 +157,7 @@ namespace ValsaLia.DAL
             //删除专栏
             DbKeyValueList keyValues = new DbKeyValueList();
             keyValues.Add("state", -1);
-            foreach (dynamic tableDynamic in attachmentTables)
+            foreach (dynamic tableDynamic in subTables)
             {
                 _DbContext.SetDbParamter("parentId", id);
                 DbDataBasicMethod.Update(_DbContext, tableDynamic.Name, keyValues, "parentId=@parentId");
@@ -187,18 +187,18 @@ namespace ValsaLia.DAL
 
             foreach (dynamic child in children)
             {
-                int id1 = child.Id;
+                int childId = child.Id;
                 // The recursion runs before the delete, so grandchildren are found while their
                 // parent row still exists.
-                DeleteChild(table, id1, delRelativeTable);
+                DeleteChild(table, childId, delRelativeTable);
 
                 if (delRelativeTable)
                 {
-                    this.DeleteAttachmentData(_DbContext, table, id1);//删除附件                    
-                    this.UpdateCustomSubData(table, id1);//删除专栏数据
+                    this.DeleteAttachmentData(_DbContext, table, childId);//删除附件                    
+                    this.UpdateCustomSubData(table, childId);//删除专栏数据
                 }
                 //真正删除
-                DbDataBasicMethod.Delete(_DbContext, _Table, "id = " + id1);
+                DbDataBasicMethod.Delete(_DbContext, _Table, "id = " + childId);
             }
         }
     }

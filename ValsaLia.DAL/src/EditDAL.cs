@@ -18,8 +18,8 @@ namespace ValsaLia.DAL
         {
             this.DbContext = context.DbContext;
             // Auto parameters are switched off before "@id" is added, because the call may come
-            // from code that left them on; line 74 turns them back on, but only after the update
-            // has run without throwing.
+            // from code that left them on; the ExecutedInitDbParamter = true assignment after the
+            // update turns them back on, but only after the update has run without throwing.
             DbContext.ExecutedInitDbParamter = false;//可能是其他地方调过来的，要先关闭自动参数
             this.Table = context.Table;
             this.TableType = context.TableType;
@@ -57,7 +57,7 @@ namespace ValsaLia.DAL
             // returns State 0 before any SQL is built.
             if (_DbKeyValueList.Count == 0)
             {
-                result.State = 0;
+                result.State = (int)TipsState.Error;
                 result.Msg = NothingToEdit;
                 return result;
             }
@@ -80,7 +80,7 @@ namespace ValsaLia.DAL
             DbContext.ExecutedInitDbParamter = true;//恢复上下文
             if (!isok)
             {
-                result.State = 0;
+                result.State = (int)TipsState.Error;
                 result.Msg = "更新失败";
             }
             return result;

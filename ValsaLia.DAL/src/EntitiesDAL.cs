@@ -26,9 +26,7 @@ namespace ValsaLia.DAL
         /// <returns></returns>
         public IEnumerable<Object> GetFields(string EntitiesDirectory, string tableName)
         {
-            IEnumerable<Object> fields;
-
-            List<Object> list = new List<Object>(); ;
+            List<Object> list = new List<Object>();
             string EntitiesPath = EntitiesDirectory + tableName + ".config";
             DataTable dt = DbBasicMethod.GetSchemaTable(_DbContext, tableName);
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
@@ -118,8 +116,7 @@ namespace ValsaLia.DAL
                     list.Add(field);
                 }
             }
-            fields = list;
-            return fields;
+            return list;
         }
 
         private bool IsCustomField(string table, string field)

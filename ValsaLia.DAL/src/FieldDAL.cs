@@ -26,8 +26,8 @@ namespace ValsaLia.DAL
                 // and the caller both see the cleaned values.
                 form["name"] = StringHelper.Format<string>(form["name"]);
                 form["valueType"] = StringHelper.Format<string>(form["valueType"]);
-                // A length that is not numeric becomes the formatted int value, so int.Parse on
-                // line 257 gets a number.
+                // A length that is not numeric becomes the formatted int value, so the int.Parse
+                // in the CreateField call below gets a number.
                 form["valueLength"] = StringHelper.Format<int>(form["valueLength"]).ToString();
 
                 string fieldType = StringHelper.Format<string>(form["fieldType"]);
@@ -76,7 +76,7 @@ namespace ValsaLia.DAL
             {
                 // Any failure, including one partway through, is only reported through TipsInfo,
                 // so an attachment table or sub-table created before the failure stays in place.
-                result.State = 0;
+                result.State = (int)TipsState.Error;
                 result.Msg = ex.Message;
             }
             return result;

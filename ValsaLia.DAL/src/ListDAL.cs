@@ -128,8 +128,7 @@ namespace ValsaLia.DAL
         public virtual IEnumerable<dynamic> List(MvcControllerContext context)
         {
             ListInit(context);
-            int top = context.ShowNumber;
-            return QueryToDynamic.Query(_DbContext, context.Table, _ShowField, _SqlCondition, context.ListOrder, top);
+            return QueryToDynamic.Query(_DbContext, context.Table, _ShowField, _SqlCondition, context.ListOrder, context.ShowNumber);
         }
         public virtual IEnumerable<dynamic> PageList(MvcControllerContext context)
         {

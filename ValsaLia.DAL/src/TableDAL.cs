@@ -69,7 +69,7 @@ namespace ValsaLia.DAL
                 catch (Exception e)
                 {
                     info.Msg = e.Message;
-                    info.State = 0;
+                    info.State = (int)TipsState.Error;
                     // The error is returned in info rather than rethrown, so callers must check
                     // State.
                     dbContext.TransactionRollback();
@@ -78,7 +78,7 @@ namespace ValsaLia.DAL
             else
             {
                 info.Msg = "表名格式错误";
-                info.State = 0;
+                info.State = (int)TipsState.Error;
             }
             return info;
         }
@@ -383,7 +383,7 @@ namespace ValsaLia.DAL
             if (oldName.Equals(newName, StringComparison.OrdinalIgnoreCase))
             {
                 info.Msg = "新表名和旧表名不能相同！";
-                info.State = 0;
+                info.State = (int)TipsState.Error;
                 return info;
             }
                 if (!string.IsNullOrEmpty(newName))
@@ -456,7 +456,7 @@ namespace ValsaLia.DAL
                     catch (Exception e)
                     {
                         info.Msg = e.Message;
-                        info.State = 0;
+                        info.State = (int)TipsState.Error;
                         dbContext.TransactionRollback();
                     }
 
@@ -464,7 +464,7 @@ namespace ValsaLia.DAL
                 else
                 {
                     info.Msg = "表名格式错误";
-                    info.State = 0;
+                    info.State = (int)TipsState.Error;
                 }
             return info;
         }

@@ -51,8 +51,7 @@ namespace ValsaLia.Utils
             pageInfo.PageCount = pageCount;
             // Pages are 1-based; page 3 of size 10 skips 20 items. A page past the end yields an
             // empty sequence, not an error.
-            IEnumerable<object> enumerable = dataList.Skip<object>((page - 1) * pageSize).Take<object>(pageSize);
-            return enumerable;
+            return dataList.Skip<object>((page - 1) * pageSize).Take<object>(pageSize);
         }
 
 
@@ -69,8 +68,7 @@ namespace ValsaLia.Utils
             pageInfo.RecordCount = totalCount;
             pageInfo.PageCount = pageCount;
             // The result is deferred, so the source is enumerated again when the caller reads it.
-            IEnumerable<T> enumerable = dataList.Skip((page - 1) * pageSize).Take(pageSize);
-            return enumerable;
+            return dataList.Skip((page - 1) * pageSize).Take(pageSize);
         }
 
 

@@ -19,15 +19,15 @@ namespace ValsaLia.Utils {
         }
 
         public static string GetDomain(bool appendTrailingSlash = true) {
-            var schemePort = "";
+            var domain = "";
             var uri = HttpContext.Current.Request.Url;
             if(uri.ToString().ToLower().Contains("https://")) {
-                schemePort = "https://";
+                domain = "https://";
             } else {
-                schemePort = "http://";
+                domain = "http://";
             }
 
-            schemePort += uri.Host;
+            domain += uri.Host;
             var port = uri.Port;
             switch(port) {
                 case 80:
@@ -35,15 +35,15 @@ namespace ValsaLia.Utils {
                 case 443:
                     break;
                 default:
-                    schemePort += ":" + port.ToString();
+                    domain += ":" + port.ToString();
                     break;
             }
 
             if(appendTrailingSlash) {
-                schemePort += "/";
+                domain += "/";
             }
 
-            return schemePort;
+            return domain;
         }
     }
 }

@@ -177,9 +177,7 @@ namespace ValsaLia.Utils
                     {
                         // Text is converted to the property type with an empty fallback, so
                         // unparseable values follow StringHelper.Format's rules.
-                        object thePropertyValue = StringHelper.Format(element.InnerText, property.PropertyType, "");
-
-                        property.SetValue(newModel, thePropertyValue);
+                        property.SetValue(newModel, StringHelper.Format(element.InnerText, property.PropertyType, ""));
                     }
                 }
             }

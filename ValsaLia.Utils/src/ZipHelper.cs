@@ -51,10 +51,10 @@ namespace ValsaLia.Utils
                 zipFilePath = IOHelper.MapPath(zipFilePath);
                 // Entry names are source paths with this folder removed, so sources outside the
                 // zip's folder keep their full path in the entry name.
-                string filepath = Path.GetDirectoryName(zipFilePath);
-                if (!Directory.Exists(filepath))
+                string zipDirectory = Path.GetDirectoryName(zipFilePath);
+                if (!Directory.Exists(zipDirectory))
                 {
-                    Directory.CreateDirectory(filepath);
+                    Directory.CreateDirectory(zipDirectory);
                 }
                 using (ZipOutputStream s = new ZipOutputStream(File.Create(zipFilePath)))
                 {
@@ -66,13 +66,13 @@ namespace ValsaLia.Utils
 
                     foreach (string sourcePath in sourceList)
                     {
-                        string dirPath = IOHelper.MapPath(sourcePath);
-                        if (File.Exists(dirPath))
+                        string sourceFullPath = IOHelper.MapPath(sourcePath);
+                        if (File.Exists(sourceFullPath))
                         {
-                            FileInfo fileInfo = new FileInfo(dirPath);
+                            FileInfo fileInfo = new FileInfo(sourceFullPath);
                             using (FileStream fileStream = fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.Read))
                             {
-                                ZipEntry entry = new ZipEntry(dirPath.Replace(filepath, ""));
+                                ZipEntry entry = new ZipEntry(sourceFullPath.Replace(zipDirectory, ""));
                                 entry.DateTime = fileInfo.LastWriteTime;
                                 entry.Size = fileStream.Length;
                                 s.PutNextEntry(entry);
@@ -90,12 +90,12 @@ namespace ValsaLia.Utils
                                 fileStream.Close();
                             }
                         }
-                        else if (Directory.Exists(dirPath))//如果是文件夹，则使用递归方法遍历目录中文件
+                        else if (Directory.Exists(sourceFullPath))//如果是文件夹，则使用递归方法遍历目录中文件
                         {
                             // The trailing slash marks the entry as a directory inside the zip.
-                            ZipEntry entry = new ZipEntry(dirPath.Replace(filepath, "") + "/");
+                            ZipEntry entry = new ZipEntry(sourceFullPath.Replace(zipDirectory, "") + "/");
                             s.PutNextEntry(entry);
-                            CompressSetp(dirPath, s, filepath);
+                            CompressSetp(sourceFullPath, s, zipDirectory);
                         }
                     }
                     s.Flush();

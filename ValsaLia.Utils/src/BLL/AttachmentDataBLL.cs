@@ -87,7 +87,7 @@ namespace ValsaLia.Utils.BLL
                     tip = SendUpdateAttachmentStateRequest(parentTable, parentField, fieldContent, detailId);
                     // State 0 counts as failure. The remaining fields are not sent, so earlier
                     // fields may already be updated.
-                    if (tip.State == 0)
+                    if (tip.State == (int)TipsState.Error)
                     {
                         return tip;
                     }

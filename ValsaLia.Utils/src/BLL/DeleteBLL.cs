@@ -29,7 +29,7 @@ namespace ValsaLia.Utils.BLL
             model = _DbContext.DbSet<T>().Find(id);
             if (model == null)
             {
-                ti.State = 0;
+                ti.State = (int)TipsState.Error;
                 ti.Msg = "无效的ID";
                 return ti;
             }
@@ -41,7 +41,7 @@ namespace ValsaLia.Utils.BLL
                 {
                     ti = Executing(model);
                 }
-                if (ti.State == 1)
+                if (ti.State == (int)TipsState.Success)
                 {
 
                     if (model is MultipleLevelModelBase<T>)
@@ -49,23 +49,23 @@ namespace ValsaLia.Utils.BLL
 
                         ti = deleteChild(parentTable, id);
                     }
-                    if (ti.State == 1)
+                    if (ti.State == (int)TipsState.Success)
                     {
                         _DbContext.DbSet<T>().Delete(id);
                     }
                 }
 
-                if (ti.State == 1 && Executed != null)
+                if (ti.State == (int)TipsState.Success && Executed != null)
                 {
                     ti = Executed(model);
                 }
 
-                if (ti.State == 1)
+                if (ti.State == (int)TipsState.Success)
                 {
                     ti = DeleteSubtableData(id);
                 }
   
-                if (ti.State == 1)
+                if (ti.State == (int)TipsState.Success)
                 {
                     ti = deleteAttachment(parentTable, id);
                 }
@@ -74,7 +74,7 @@ namespace ValsaLia.Utils.BLL
             }
             catch (Exception e)
             {
-                ti.State = 0;
+                ti.State = (int)TipsState.Error;
                 ti.Msg = e.Message;
             }
 
@@ -90,7 +90,7 @@ namespace ValsaLia.Utils.BLL
             {
                 int id = t.Id;
                 _TipsInfo = Delete(id);
-                if (_TipsInfo.State == 0)
+                if (_TipsInfo.State == (int)TipsState.Error)
                 {
                     return _TipsInfo;
                 }
@@ -122,7 +122,7 @@ namespace ValsaLia.Utils.BLL
                     {
                         int subtableId = data.Id;
                         _TipsInfo = (TipsInfo)deleteMethod.Invoke(deleteBllObj, new object[] { subtableId });
-                        if (_TipsInfo.State == 0)
+                        if (_TipsInfo.State == (int)TipsState.Error)
                         {
                             return _TipsInfo;
                         }
@@ -155,14 +155,14 @@ namespace ValsaLia.Utils.BLL
                 int id = t.Id;
                 //删除子级的子级
                 _TipsInfo = deleteChild(table, id);
-                if (_TipsInfo.State == 0)
+                if (_TipsInfo.State == (int)TipsState.Error)
                 {
                     return _TipsInfo;
                 }
 
                 //删除子级
                 _TipsInfo = Delete(id);
-                if (_TipsInfo.State == 0)
+                if (_TipsInfo.State == (int)TipsState.Error)
                 {
                     return _TipsInfo;
                 }

@@ -30,39 +30,39 @@ namespace ValsaLia.Utils.BLL
                 {
                     ti = Executing(tModel);
                 }
-                if (ti.State == 1)
+                if (ti.State == (int)TipsState.Success)
                 {
                     if (dbSet.Update(tModel, GetLimitFields(dbSet)) == 0)
                     {
                         ti.Msg = "无效的id";
-                        ti.State = 0;
+                        ti.State = (int)TipsState.Error;
                         return ti;
                     }
                 }
                 PropertyInfo piId = dbSet.ModelType.GetProperty("Id", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
                 if (piId == null)
                 {
-                    ti.State = 0;
+                    ti.State = (int)TipsState.Error;
                     ti.Msg = "实体中的Id属性未设置";
                     return ti;
                 }
                 int id = (int)piId.GetValue(tModel, null);
-                if (ti.State == 1)
+                if (ti.State == (int)TipsState.Success)
                 {
                     ti = updateAttachmentState(dbSet, tModel, id);
                 }
-                if (ti.State == 1)
+                if (ti.State == (int)TipsState.Success)
                 {
                     ti = SubdataBLL.AddOrEditSubdata(_DbContext, tModel, id, "edit");
                 }
-                if (ti.State == 1 && Executed != null)
+                if (ti.State == (int)TipsState.Success && Executed != null)
                 {
                     ti = Executed(tModel);
                 }
             }
             catch (Exception e)
             {
-                ti.State = 0;
+                ti.State = (int)TipsState.Error;
                 ti.Msg = e.Message;
             }
 

@@ -37,7 +37,7 @@ namespace ValsaLia.Utils.BLL
             {
                 ti = Executing();
             }
-            if (ti.State == 0)
+            if (ti.State == (int)TipsState.Error)
             {
                 return ti;
             }
@@ -46,7 +46,7 @@ namespace ValsaLia.Utils.BLL
         }
         public IEnumerable<T> GetList(NameValueCollection form)
         {
-            if (init(form).State == 0)
+            if (init(form).State == (int)TipsState.Error)
             {
                 return new List<T>();
             }
@@ -72,7 +72,7 @@ namespace ValsaLia.Utils.BLL
         }
         public IEnumerable<T> GetPageList(NameValueCollection form, PageInfo PageInfo)
         {
-            if (init(form, PageInfo).State == 0)
+            if (init(form, PageInfo).State == (int)TipsState.Error)
             {
                 return new List<T>();
             }

@@ -19,7 +19,7 @@ namespace ValsaLia.Utils.BLL
             {
                 ti = Executing();
             }
-            if (ti.State == 0)
+            if (ti.State == (int)TipsState.Error)
             {
                 return new List<T>();
             }

@@ -33,16 +33,16 @@ namespace ValsaLia.Utils.BLL
         /// <param name="isDetail"></param>
         public static void SetRelateData<T>(DataBaseContext dbContext, T tModel, bool isDetail = true) where T : class, new()
         {
-            IEnumerable<ModelFieldMapped> attachMappedFieldList = dbContext.DbSet<T>().ModelFieldMappingList.Where(c => c.IsRelateDataMapped);
+            IEnumerable<ModelFieldMapped> relateMappedFieldList = dbContext.DbSet<T>().ModelFieldMappingList.Where(c => c.IsRelateDataMapped);
             if (isDetail)
             {
-                attachMappedFieldList = attachMappedFieldList.Where(c => c.RelateDataMappedDescriptor.DetailSyncLoad);
+                relateMappedFieldList = relateMappedFieldList.Where(c => c.RelateDataMappedDescriptor.DetailSyncLoad);
             }
             else
             {
-                attachMappedFieldList = attachMappedFieldList.Where(c => c.RelateDataMappedDescriptor.ListSyncLoad);
+                relateMappedFieldList = relateMappedFieldList.Where(c => c.RelateDataMappedDescriptor.ListSyncLoad);
             }
-            foreach (var item in attachMappedFieldList)
+            foreach (var item in relateMappedFieldList)
             {
                 PropertyInfo valueKeyPropertyInfo = item.RelateDataMappedDescriptor.ValueKeyPropertyInfo;
                 Type relateModelType = item.RelateDataMappedDescriptor.RelateModelType;
@@ -107,18 +107,17 @@ namespace ValsaLia.Utils.BLL
             }
             // Example: relateKey "Id" with values 3, 7, 9 gives "Id in (3,7,9)". The ints are joined
             // straight into the text rather than bound as parameters.
-            string newRelateValue = relateKey + " in (" + String.Join(",", valueList) + ")";
-            string newSqlCondition = newRelateValue;
+            string newSqlCondition = relateKey + " in (" + String.Join(",", valueList) + ")";
             if (!string.IsNullOrEmpty(sqlCondition))
             {
                 newSqlCondition = newSqlCondition + " and " + sqlCondition;
             }
-            IGetListData<subModelType> getColumnData = new GetListDataBLL<subModelType>(dbContext);
+            IGetListData<subModelType> getListData = new GetListDataBLL<subModelType>(dbContext);
             // The filter and ordering go through properties here, so GetList receives no parameter
             // object.
-            getColumnData.QueryCondition = newSqlCondition;
-            getColumnData.OrderBy = orderBy;
-            return getColumnData.GetList(null);
+            getListData.QueryCondition = newSqlCondition;
+            getListData.OrderBy = orderBy;
+            return getListData.GetList(null);
         }
     }
 }

@@ -18,13 +18,13 @@ namespace ValsaLia.Utils.ORM
         {
             // Null or empty input is rejected, so only names with at least one character can pass.
             if (string.IsNullOrEmpty(str)) return false;
-            string prs = "abcdefghijklmnopqrstuvwxyz0123456789_";
+            string allowedChars = "abcdefghijklmnopqrstuvwxyz0123456789_";
             // Lower-casing first lets a single lower-case table cover capital letters too; any
             // other character, such as a space or hyphen, fails the check.
             string tempStr = str.ToLower();
             for (int i = 0; i < tempStr.Length; i++)
             {
-                if (prs.IndexOf(tempStr[i]) == -1)
+                if (allowedChars.IndexOf(tempStr[i]) == -1)
                     return false;
             }
             return true;

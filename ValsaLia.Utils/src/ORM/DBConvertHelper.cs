@@ -23,8 +23,7 @@ namespace ValsaLia.Utils.ORM
              List<IDbDataParameter> paramList = new List<IDbDataParameter>();
                 foreach (var keyPair in paramters)
                 {
-                    IDbDataParameter param = GetDbParameter(keyPair, dataBaseType);
-                    paramList.Add(param);
+                    paramList.Add(GetDbParameter(keyPair, dataBaseType));
                 }
                 return paramList.ToArray();
            
@@ -141,7 +140,7 @@ namespace ValsaLia.Utils.ORM
                     {
                         // For Access the date is passed as the DateTime's string in the current
                         // culture's format.
-                        param = new OleDbParameter(paramName, OleDbType.Date) { Value = (object)paramValue.ToString() };
+                        param = new OleDbParameter(paramName, OleDbType.Date) { Value = paramValue.ToString() };
                     }
                     else
                     {

@@ -271,10 +271,10 @@ namespace ValsaLia.Utils.ORM
 
             // The buffered argument of true makes Dapper read every row before returning. The
             // shared parameters can then be cleared without affecting the returned sequence.
-            var dr = SqlMapper.Query<T>(_IDbConnection, sql, param, _IDbTransaction, true, _CommandTimeout);
+            var list = SqlMapper.Query<T>(_IDbConnection, sql, param, _IDbTransaction, true, _CommandTimeout);
             DisposeDbParamter();
 
-            return dr;
+            return list;
         }
 
         /// <summary>
@@ -325,10 +325,10 @@ namespace ValsaLia.Utils.ORM
 
             sql = BuildSqlHelper.CreateSelectSql(tableName, fields, condition, orderBy, pageInfo);
 
-            var dr = SqlMapper.Query<T>(_IDbConnection, sql, param, _IDbTransaction, true, _CommandTimeout);
+            var list = SqlMapper.Query<T>(_IDbConnection, sql, param, _IDbTransaction, true, _CommandTimeout);
             DisposeDbParamter();
 
-            return dr;
+            return list;
         }
 
         /// <summary>
@@ -353,8 +353,7 @@ namespace ValsaLia.Utils.ORM
             if (model == null)
             {
                 // Runs with no condition, so the whole table is loaded and cached for
-                // _CacheMinutes. With the default of 0 minutes the cache entry lasts no time at
-                // all.
+                // _CacheMinutes.
                 model = Query(orderBy: orderBy);
                 CacheHelper.Add(key, model, _CacheMinutes);
             }

@@ -17,16 +17,14 @@ namespace ValsaLia.Utils.ORM
         /// </summary>
         public static T SqlQueryFirst<T>(this DataBaseContext dbContext, string sql) where T : class
         {
-            var reader = DbDataBasicMethod.GetReader(dbContext, sql);
-            return DBConvertHelper.ConvertToModel<T>(reader);
+            return DBConvertHelper.ConvertToModel<T>(DbDataBasicMethod.GetReader(dbContext, sql));
         }
         /// <summary>
         /// 查询并返回实体列表
         /// </summary>
         public static IEnumerable<T> SqlQuery<T>(this DataBaseContext dbContext, string sql) where T : class
         {
-            var reader = DbDataBasicMethod.GetReader(dbContext, sql);
-            return DBConvertHelper.ConvertToList<T>(reader);
+            return DBConvertHelper.ConvertToList<T>(DbDataBasicMethod.GetReader(dbContext, sql));
         }
 
         /// <summary>

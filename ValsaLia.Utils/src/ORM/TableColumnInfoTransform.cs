@@ -125,8 +125,7 @@ namespace ValsaLia.Utils.ORM
             {
                 result += FormatDefault(dataColumnInfo);
             }
-            // Nullability goes last; with CanNullValue null nothing is added and the server's own
-            // default nullability applies.
+            // Nullability goes last: " NULL" or " NOT NULL" from CanNullValue.
             result += FormatCanNullValue(dataColumnInfo);
 
             return result;
@@ -415,8 +414,7 @@ namespace ValsaLia.Utils.ORM
                 decimalDigits = 2;
             }
 
-            var columnLengthStr = totalDigits.ToString() + "," + decimalDigits.ToString();
-            return columnLengthStr;
+            return totalDigits.ToString() + "," + decimalDigits.ToString();
         }
         #endregion
     }
