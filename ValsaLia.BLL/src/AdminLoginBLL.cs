@@ -96,8 +96,7 @@ namespace ValsaLia.BLL
 
             if (sysConfigModel.TwoFA != null && sysConfigModel.TwoFA.Equals("mobile"))
             {
-                string smObile = mobileValue;
-                string sdMobile = vUser.Mobile;
+                string boundMobile = vUser.Mobile;
                 string smsCode = StringHelper.Format<string>(postData["smsCode"], "");
                 if (string.IsNullOrEmpty(smsCode))
                 {
@@ -106,14 +105,14 @@ namespace ValsaLia.BLL
                     return _TipsInfo;
                 }
                 SmsCodeBLL smsBLL = new SmsCodeBLL();
-                if (!StringHelper.IsMobile(smObile))
+                if (!StringHelper.IsMobile(mobileValue))
                 {
                     _TipsInfo.State = 0;
                     _TipsInfo.Msg = "短信验证码填写错误！";
                     return _TipsInfo;
                 }
                 // The submitted mobile must equal the account's bound number exactly.
-                if (String.IsNullOrEmpty(sdMobile) || !sdMobile.Equals(smObile))
+                if (String.IsNullOrEmpty(boundMobile) || !boundMobile.Equals(mobileValue))
                 {
                     _TipsInfo.State = 0;
                     _TipsInfo.Description = "error";
@@ -121,13 +120,13 @@ namespace ValsaLia.BLL
                     return _TipsInfo;
                 }
                 // The SMS result replaces _TipsInfo; on success its message is overwritten below.
-                _TipsInfo = smsBLL.Validate(smObile, smsCode);
+                _TipsInfo = smsBLL.Validate(mobileValue, smsCode);
                 if (_TipsInfo.State == 0)
                 {
                     _TipsInfo.Description = "error";
                     return _TipsInfo;
                 }
-                smsBLL.Remove(smObile);//验证后删除掉短信记录
+                smsBLL.Remove(mobileValue);//验证后删除掉短信记录
             }
             // Login count from the account record, passed on to UpdateLoginInfo.
             userLogins = vUser.Logins;

@@ -29,8 +29,7 @@ namespace ValsaLia.BLL
         /// <returns></returns>
         public IEnumerable<dynamic> GetList()
         {
-            // The null argument is cast so that the call resolves to the delegate overload.
-            return QueryToDynamic.CacheQuery(_DbContext, _Table, (Func<dynamic, bool>)null);
+            return QueryToDynamic.CacheQuery(_DbContext, _Table, null);
         }
         /// <summary>
         /// 获取区块设置

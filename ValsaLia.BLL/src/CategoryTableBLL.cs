@@ -65,7 +65,7 @@ namespace ValsaLia.BLL
         {
             // The id is an int, so concatenating it into the where clause can only add digits and
             // a sign.
-            return (string)(object)DbDataBasicMethod.GetField(_DbContext, _Table, "name", "id=" + id, null);
+            return (string)DbDataBasicMethod.GetField(_DbContext, _Table, "name", "id=" + id, null);
         }
 
         public dynamic GetData(string name)

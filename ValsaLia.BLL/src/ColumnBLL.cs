@@ -179,7 +179,7 @@ namespace ValsaLia.BLL
         {
             //这里用的是量比较小的表进行缓存
             IEnumerable<dynamic> list = new List<dynamic>();
-            var _DbContext = DbHelper.DbContext();
+            var dbContext = DbHelper.DbContext();
             string columnIds = GetColumnIds(tableId, uid);
             columnIds = columnIds.Unique<int>();
             if (string.IsNullOrEmpty(columnIds))
@@ -188,7 +188,7 @@ namespace ValsaLia.BLL
             }
 
             var arrIds = columnIds.Split(',');
-            list = QueryToDynamic.CacheQuery(_DbContext, _Table, c => arrIds.Contains((string)c.Id.ToString()));
+            list = QueryToDynamic.CacheQuery(dbContext, _Table, c => arrIds.Contains((string)c.Id.ToString()));
 
             return list;
         }
@@ -382,7 +382,7 @@ namespace ValsaLia.BLL
         public dynamic GetHomeData(int siteId)
         {
             var data = (from item in this.GetList()
-                        where item.SiteId == siteId && item.ColumnType == 0
+                        where item.SiteId == siteId && item.ColumnType == (int)ColumnTypeEnum.Home
                         select item).FirstOrDefault();
             return data;
         }
@@ -431,7 +431,7 @@ namespace ValsaLia.BLL
                     {
                         // By default only list sections (type 1) bound to an info model are kept.
                         // Single pages, channels and custom links are skipped.
-                        if (model.ColumnType != 1 || model.TableId <= 0)
+                        if (model.ColumnType != (int)ColumnTypeEnum.Data || model.TableId <= 0)
                         {
                             continue;
                         }
@@ -495,13 +495,13 @@ namespace ValsaLia.BLL
             else
             {
                 _DbContext.SetDbParamter(new { siteId = siteId });
-                int parentObj = (int)(DbDataBasicMethod.GetField(_DbContext, _Table, "id", "columnType=0 and siteId=@siteId") ?? 0);
+                int homeColumnId = (int)(DbDataBasicMethod.GetField(_DbContext, _Table, "id", "columnType=0 and siteId=@siteId") ?? 0);
 
-                if (parentObj == 0)
+                if (homeColumnId == 0)
                 {
                     return false;
                 }
-                else if (parentObj == id)
+                else if (homeColumnId == id)
                 {
                     return false;
                 }
@@ -526,7 +526,7 @@ namespace ValsaLia.BLL
             if (string.IsNullOrEmpty(columnPath))
             {
                 // An empty path resolves to the site's top-level home section (level 1, type 0).
-                return dataList.Where(item => item.SiteId == siteId && item.Level == 1 && item.ColumnType == 0).FirstOrDefault();
+                return dataList.Where(item => item.SiteId == siteId && item.Level == 1 && item.ColumnType == (int)ColumnTypeEnum.Home).FirstOrDefault();
             }
 
             string[] arrColumnPath = columnPath.Split('/');

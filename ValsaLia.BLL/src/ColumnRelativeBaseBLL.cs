@@ -24,7 +24,7 @@ namespace ValsaLia.BLL
         {
             if (cache)
             {
-                return ((IEnumerable<dynamic>)QueryToDynamic.CacheQuery(_DbContext, Table, c => c.ColumnId == columnId)).FirstOrDefault();
+                return QueryToDynamic.CacheQuery(_DbContext, Table, c => c.ColumnId == columnId).FirstOrDefault();
             }
             return QueryToDynamic.QueryFirst(_DbContext, Table, "*", "columnId=" + columnId);
         }

@@ -23,15 +23,15 @@ namespace ValsaLia.BLL
         {
             string template = form["template"].Format<string>();
             string templateDetail = form["TemplateDetail"].Format<string>();
-            object t=DbDataBasicMethod.GetField(_DbContext,Table, "id", "columnId="+columnId, null);
+            object id=DbDataBasicMethod.GetField(_DbContext,Table, "id", "columnId="+columnId, null);
             DbKeyValueList dv = new DbKeyValueList();
             dv.Add("columnId", columnId);
             // Values are limited to 100 characters here; the batch overload below passes no limit.
             dv.Add("template",template,100);
             dv.Add("templateDetail", templateDetail, 100);
-            if (t != null)
+            if (id != null)
             {
-                DbDataBasicMethod.Update(_DbContext, Table, dv, "id=" + (int)t);
+                DbDataBasicMethod.Update(_DbContext, Table, dv, "id=" + (int)id);
             }
             else
             {

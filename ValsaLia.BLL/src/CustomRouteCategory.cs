@@ -108,9 +108,9 @@ namespace ValsaLia.BLL
             try
             {
                 string name = customRouteCategory.Name.Trim();
-                int sufixLen = name.Length - 12;
-                int lastIndex = name.Length - sufixLen;
-                if (name.Substring(sufixLen, lastIndex).ToLower() != "route.config")
+                int suffixStart = name.Length - 12;
+                int suffixLength = name.Length - suffixStart;
+                if (name.Substring(suffixStart, suffixLength).ToLower() != "route.config")
                 {
                     tipsInfo.State = 0;
                     tipsInfo.Msg = "文件必须包含Route.config！";
@@ -164,9 +164,9 @@ namespace ValsaLia.BLL
                         return tipsInfo;
                     }
                     string name = customRouteCategory.Name;
-                    int sufixLen = name.Length - 12;
-                    int lastIndex = name.Length - sufixLen;
-                    if (name.Substring(sufixLen, lastIndex).ToLower() != "route.config")
+                    int suffixStart = name.Length - 12;
+                    int suffixLength = name.Length - suffixStart;
+                    if (name.Substring(suffixStart, suffixLength).ToLower() != "route.config")
                     {
                         tipsInfo.State = 0;
                         tipsInfo.Msg = "文件必须包含Route.config！";

@@ -202,18 +202,18 @@ namespace ValsaLia.BLL
         public int GetDefaultState(int departmentId, int tableId, string postType)
         {
             int defaultState = 0;
-            var query = QueryToDynamic.CacheQuery(_DbContext, _Table, c => c.DepartmentId == departmentId && c.TableId == tableId).FirstOrDefault();
+            var permission = QueryToDynamic.CacheQuery(_DbContext, _Table, c => c.DepartmentId == departmentId && c.TableId == tableId).FirstOrDefault();
             // With no row, the default state stays 0.
-            if (query != null)
+            if (permission != null)
             {
                 // Any postType other than "add" reads the edit default state.
                 if (postType == "add")
                 {
-                    defaultState = query.AddDefaultState;
+                    defaultState = permission.AddDefaultState;
                 }
                 else
                 {
-                    defaultState = query.EditDefaultState;
+                    defaultState = permission.EditDefaultState;
                 }
             }
             return defaultState;

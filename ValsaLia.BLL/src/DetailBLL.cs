@@ -72,8 +72,7 @@ namespace ValsaLia.BLL
             dynamic model = _DbContext.QueryFirst(table,"*", "[id]=@id "+ condition);
             if (model != null)
             {
-                string t = table;
-                FormatModel(t, (IDictionary<string, object>)model, _DbContext);
+                FormatModel(table, (IDictionary<string, object>)model, _DbContext);
             }
             return model;
         }

@@ -41,8 +41,7 @@ namespace ValsaLia.BLL
                 }
                 if (context.IncludeCustomField)
                 {
-                    int id = context.DetailId;
-                    UpdateAttachmentState(context, id);
+                    UpdateAttachmentState(context, context.DetailId);
                 }
             }
             // Runs even when the edit failed, so a failed save still drops the cached record.
@@ -82,7 +81,7 @@ namespace ValsaLia.BLL
                     // on with the parent id.
                     if (field.IsStr() )
                     {
-                        attrData.UpdateState(currentUser, field,(string)dataNameValue[field],parentId);
+                        attrData.UpdateState(currentUser, field, dataNameValue[field], parentId);
                     }
                 }
             }

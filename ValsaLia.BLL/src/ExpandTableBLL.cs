@@ -72,8 +72,7 @@ namespace ValsaLia.BLL
         public IEnumerable<dynamic> GetListBySite(int siteId)
         {
             // Only Id, Name and Remark are exposed per site; other columns stay out of the result.
-            var result = _DbContext.CacheQuery(_Table, c => c.SiteId == siteId).Select(c => new { c.Id, c.Name, c.Remark });
-            return result;
+            return _DbContext.CacheQuery(_Table, c => c.SiteId == siteId).Select(c => new { c.Id, c.Name, c.Remark });
         }
         /// <summary>
         /// 检测表是否存在
@@ -129,8 +128,7 @@ namespace ValsaLia.BLL
             {
                 return 0;
             }
-            int id = data.Id;
-            return id;
+            return data.Id;
         }
         /// <summary>
         /// 根据ID返回数据表全名
@@ -144,8 +142,7 @@ namespace ValsaLia.BLL
             {
                 return null;
             }
-            string channelName = data.Name;
-            return channelName;
+            return data.Name;
         }
         public string GetRemark(string tableName)
         {
@@ -154,8 +151,7 @@ namespace ValsaLia.BLL
             {
                 return null;
             }
-            string remark = data.Remark;
-            return remark;
+            return data.Remark;
         }
         /// <summary>
         /// 获取表数据
@@ -164,8 +160,7 @@ namespace ValsaLia.BLL
         /// <returns></returns>
         public dynamic GetData(int tableId)
         {
-            var result = _DbContext.CacheQuery(_Table, c => c.Id == tableId).FirstOrDefault();
-            return result;
+            return _DbContext.CacheQuery(_Table, c => c.Id == tableId).FirstOrDefault();
         }
         /// <summary>
         /// 返回列表信息
@@ -184,14 +179,12 @@ namespace ValsaLia.BLL
             ids = StringHelper.Unique<int>(ids, "");
             var arrIds = ids.Split(',');
             // Results are ordered by Xuhao, not by the order of ids passed in.
-            var result = _DbContext.CacheQuery(_Table, c => arrIds.Contains((string)c.Id.ToString())).OrderBy(c => c.Xuhao);
-            return result;
+            return _DbContext.CacheQuery(_Table, c => arrIds.Contains((string)c.Id.ToString())).OrderBy(c => c.Xuhao);
         }
 
         public dynamic GetData(string name)
         {
-            var result = _DbContext.CacheQuery(_Table, c => ((string)c.Name).Equals(name, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-            return result;
+            return _DbContext.CacheQuery(_Table, c => ((string)c.Name).Equals(name, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
         }
         /// <summary>
         /// 删除扩展表

@@ -412,7 +412,7 @@ namespace ValsaLia.BLL
             context.TableType = TableTypeEnum.SystemTable;
             
             
-            var t = new ValsaLia.BLL.AddBLL();
+            var addBLL = new ValsaLia.BLL.AddBLL();
             var fieldDAL = new FieldDAL();
             foreach (var item in this.GetList().Where(c => c.TableName.Equals(sourceTable, StringComparison.OrdinalIgnoreCase)))
             {
@@ -420,14 +420,14 @@ namespace ValsaLia.BLL
                 if(!new[] { "title", "thumbnail", "content", "thedate" }.Contains(field,StringComparer.OrdinalIgnoreCase))
                 {
                     var data = new NameValueCollection();
-                    foreach (var pro in ((Object)item).GetType().GetProperties())
+                    foreach (var pro in item.GetType().GetProperties())
                     {
                         data.Add(pro.Name, ValsaLia.Utils.StringHelper.Format<string>(pro.GetValue(item)));
                     }
                     data["TableName"] = targetTable;
 
                     context.Data = data;
-                    tipsInfo = t.Add(context);
+                    tipsInfo = addBLL.Add(context);
                     if (tipsInfo.State == 0)
                     {
                         return tipsInfo;
@@ -473,8 +473,8 @@ namespace ValsaLia.BLL
             {
                 return options;
             }
-            string subTable = field.TableName;
-            string subField = field.Name;
+            string fieldTable = field.TableName;
+            string fieldName = field.Name;
             string dataType = field.ValueType;
             if (new string[] { "select", "radio", "checkbox" }.Contains(fieldType))
             {
@@ -569,7 +569,7 @@ namespace ValsaLia.BLL
                     {
 
                         dbContext.SetDbParamter("id", infoId);
-                        var tagsValue = DbDataBasicMethod.GetField(dbContext,subTable, subField, "id=@id");
+                        var tagsValue = DbDataBasicMethod.GetField(dbContext,fieldTable, fieldName, "id=@id");
                         if (tagsValue != null)
                         {
                             var strWhere = "";

@@ -366,8 +366,7 @@ namespace ValsaLia.BLL
                 var list = IOHelper.DirectoryList("/upload/~temp/");
                 foreach (ValsaLia.Utils.DirectoryItemInfo item in list)
                 {
-                    var t = (nowDate - item.CreationTime).TotalHours > expire;
-                    if (t)
+                    if ((nowDate - item.CreationTime).TotalHours > expire)
                     {
                         if (item.Type == 1)
                         {

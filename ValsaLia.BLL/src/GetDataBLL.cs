@@ -52,7 +52,7 @@ namespace ValsaLia.BLL
         }
 
         public IEnumerable<dynamic> LoadListByIds(DataBaseContext dbContext,string table, string textField,string ids, string order = null) {
-            bool isMultilevelTable = false;
+            bool reorderByIds = false;
             ids = StringHelper.Unique<int>(ids);
             if (string.IsNullOrEmpty(ids))
             {
@@ -74,7 +74,7 @@ namespace ValsaLia.BLL
             }
             else if(!string.IsNullOrEmpty(ids)) {//否则判断list类型，->[id] in(Data["data"])
                 sqlCondition = " [id] in (" + ids + ")";
-                isMultilevelTable = true;
+                reorderByIds = true;
             }
             else {
                 return null;
@@ -91,7 +91,7 @@ namespace ValsaLia.BLL
 
             // This local flag is set only when the id list holds more than one id, so the
             // reordering runs just for lists.
-            if (isMultilevelTable) {
+            if (reorderByIds) {
                 var orderList = new List<dynamic>();
                 var insertIdArray = ids.Split(',');
                 foreach (var id in insertIdArray)

@@ -70,13 +70,13 @@ namespace ValsaLia.BLL
             where = "id in(" + ids + ")";
             var idFieldValues = ValsaLia.Utils.ORM.QueryToDynamic.Query(_DbContext, table, "id," + field, where);
 
-            foreach(var preq in idFieldValues)
+            foreach(var row in idFieldValues)
             {
                  
                 dynamic item = new System.Dynamic.ExpandoObject();
                 IDictionary<string, object> d = item;
-                d.Add("Id", preq.Id.ToString());
-                d.Add(field, ((IDictionary<string, object>)preq)[field]);
+                d.Add("Id", row.Id.ToString());
+                d.Add(field, ((IDictionary<string, object>)row)[field]);
                 rt.Add(item);
             }
             return rt;

@@ -84,23 +84,23 @@ namespace ValsaLia.BLL
 				break;
 			}
 			}
-			var fs = (from c in list
+			var menuItem = (from c in list
 				where nameSpace.Equals(c.Namespace, System.StringComparison.OrdinalIgnoreCase) && controllerName.Equals(c.Controller, System.StringComparison.OrdinalIgnoreCase) && actionName.Equals(c.Action, System.StringComparison.OrdinalIgnoreCase) && requestType.Equals(c.Method, System.StringComparison.OrdinalIgnoreCase)
 				select c).FirstOrDefault();
-			if (fs == null)
+			if (menuItem == null)
 			{
-				fs = (from c in list
+				menuItem = (from c in list
 					where c.IsDefault == 1 && nameSpace.Equals(c.Namespace, System.StringComparison.OrdinalIgnoreCase) && controllerName.Equals(c.Controller, System.StringComparison.OrdinalIgnoreCase)
 					select c).FirstOrDefault();
-				if (fs == null)
+				if (menuItem == null)
 				{
 					return true;
 				}
-				menuItemId = fs.Id;
+				menuItemId = menuItem.Id;
 			}
 			else
 			{
-				menuItemId = fs.Id;
+				menuItemId = menuItem.Id;
 			}
 			if (GetMenuItemPermissionList().Any((PermissionMenuItemModel c) => c.MenuItemId.Equals(menuItemId)))
 			{

@@ -107,8 +107,7 @@ namespace ValsaLia.BLL
                 return null;
             // The id goes in as a parameter bound to @id in the condition below.
             _DbContext.SetDbParamter("id", detailId);
-            dynamic obj = QueryToDynamic.QueryFirst(_DbContext, _InfoTable, fields, "id=@id");
-            return obj;
+            return QueryToDynamic.QueryFirst(_DbContext, _InfoTable, fields, "id=@id");
         }
     }
 }

@@ -56,10 +56,10 @@ namespace ValsaLia.BLL
                 {
                     var rowIndex = 0;
                     List<string> Headers = null;
-                    //黄金法则1：上来就读
+                    //读取第一行
                     if (csvReader.Read())
                     {
-                        //黄金法则2：先读header
+                        //第一行是表头
                         var rowIndex_ = csvReader.Context.Row;
                         var rawRow = csvReader.Context.RawRecord;
                         var row = csvReader.Context.Record;
@@ -135,7 +135,7 @@ namespace ValsaLia.BLL
 
                 // Stays 0 when there is no clicks column; with several such columns, the last one
                 // wins.
-                int clicks2 = 0;
+                int clicks = 0;
 
                 foreach (var key in row.Keys)
                 {
@@ -147,8 +147,8 @@ namespace ValsaLia.BLL
                         || key.Equals("clicks", StringComparison.OrdinalIgnoreCase)
                         )
                     {
-                        //②浏览量 或 点击量
-                        clicks2 = StringHelper.Format<int>(row[key]);
+                        //浏览量 或 点击量
+                        clicks = StringHelper.Format<int>(row[key]);
                         continue;
                     }
                     else if (key == "自定义链接"
@@ -165,26 +165,26 @@ namespace ValsaLia.BLL
                     }
                     else if (key == "用户名")
                     {
-                        var t_ = StringHelper.Format<string>(row[key]);
-                        if (!string.IsNullOrEmpty(t_))
+                        var username = StringHelper.Format<string>(row[key]);
+                        if (!string.IsNullOrEmpty(username))
                         {
-                            nameValueCollection["username"] = t_;
+                            nameValueCollection["username"] = username;
                         }
                         continue;
                     }
                     else if (key == "所属栏目" && importExcelDto.ColumnId <= 0)
                     {
-                        //③所属栏目
+                        //所属栏目
                         var columnName = StringHelper.Format<string>(row[key]);
                         columnName = columnName.Trim();
 
                         if (!string.IsNullOrEmpty(columnName))
                         {
 
-                            var col_ = columnList.FirstOrDefault(it => it.Name == columnName);
-                            if (col_ != null)
+                            var column = columnList.FirstOrDefault(it => it.Name == columnName);
+                            if (column != null)
                             {
-                                columnId = col_.Id;
+                                columnId = column.Id;
                                 nameValueCollection["columnId"] = columnId.ToString();
                             }
 
@@ -212,7 +212,7 @@ namespace ValsaLia.BLL
                                 // are skipped. The sort index counts only kept entries, so
                                 // "a.jpg,,b,c.png" adds a.jpg as 0 and c.png as 1.
                                 var imageUrl = StringHelper.Format<string>(row[key]).Split(',');
-                                int ss_ = 0;
+                                int xuhao = 0;
                                 foreach (var urlItem in imageUrl)
                                 {
                                     if (!string.IsNullOrEmpty(urlItem))
@@ -220,8 +220,8 @@ namespace ValsaLia.BLL
                                         if (urlItem.Contains("."))
                                         {
                                             var imageUrl0 = urlItem.Trim();
-                                            this._attachmentDataBLL.Add(Path.GetFileName(imageUrl0), imageUrl0, "", fieldFormat, 0, ss_, user);
-                                            ss_++;
+                                            this._attachmentDataBLL.Add(Path.GetFileName(imageUrl0), imageUrl0, "", fieldFormat, 0, xuhao, user);
+                                            xuhao++;
                                         }
                                     }
 
@@ -246,7 +246,7 @@ namespace ValsaLia.BLL
                 // as a new record rather than updating one.
                 nameValueCollection["id"] = "0";
                 nameValueCollection["guid"] = ValsaLia.Utils.StringHelper.NewGuid("N");
-                nameValueCollection["clicks"] = clicks2.ToString();
+                nameValueCollection["clicks"] = clicks.ToString();
                 nameValueCollection["state"] = importExcelDto.State.ToString();
 
 
@@ -262,9 +262,9 @@ namespace ValsaLia.BLL
 
                 int infoDataId = tipsInfo.Data;
 
-                InfoSubColumnSetBLL setNum = new InfoSubColumnSetBLL(this._InfoTable, this._DbContext);
+                InfoSubColumnSetBLL infoSubColumnSetBLL = new InfoSubColumnSetBLL(this._InfoTable, this._DbContext);
                 // Uses the column resolved for this row, which may differ from the import default.
-                setNum.Set(columnId, null, infoDataId);
+                infoSubColumnSetBLL.Set(columnId, null, infoDataId);
 
                 if (UrlValues.Any())
                 {

@@ -61,18 +61,15 @@ namespace ValsaLia.BLL
             }
             if (data["_isGood"] != null)
             {
-                int t = StringHelper.Format<int>(data["isGood"]);
-                dataList.Add("isGood", t);
+                dataList.Add("isGood", StringHelper.Format<int>(data["isGood"]));
             }
             if (data["_isHot"] != null)
             {
-                int t = StringHelper.Format<int>(data["isHot"]);
-                dataList.Add("isHot", t);
+                dataList.Add("isHot", StringHelper.Format<int>(data["isHot"]));
             }
             if (data["_isTop"] != null)
             {
-                int t = StringHelper.Format<int>(data["isTop"]);
-                dataList.Add("isTop", t);
+                dataList.Add("isTop", StringHelper.Format<int>(data["isTop"]));
             }
             // Tags are written per item at once, not through dataList, and Add replaces each
             // item's existing tag links.
@@ -88,8 +85,7 @@ namespace ValsaLia.BLL
             }
             if (data["_clicks"] != null)
             {
-                int t = StringHelper.Format<int>(data["clicks"]);
-                dataList.Add("clicks", t);
+                dataList.Add("clicks", StringHelper.Format<int>(data["clicks"]));
             }
             // These two markers use a double underscore, unlike the other flags.
             if (data["__onlineDate"] != null)

@@ -101,7 +101,7 @@ namespace ValsaLia.BLL
             dynamic tarColumn = _ColumnBll.GetData(tatgetColumnId);
             // Only columns whose ColumnType is 1 accept copies; any other target is ignored
             // without an error.
-            if (tarColumn == null||(byte)tarColumn.ColumnType!=1)
+            if (tarColumn == null||(byte)tarColumn.ColumnType!=(int)ColumnTypeEnum.Data)
             {
                 return;
             }

@@ -136,13 +136,13 @@ namespace ValsaLia.BLL
             List<dynamic> WaitForOnlineList = QueryToDynamic.Query(dbContext, _Table, "id,tableName,detailId,thedate", "thedate<@thedate and hasOperated=@hasOperated").ToList();
 
             string taskResult = null;
-            foreach (dynamic list in WaitForOnlineList)
+            foreach (dynamic item in WaitForOnlineList)
             {
                 List<string> doUpdate = new List<string>();
-                int id = list.Id;
-                int detailId = list.DetailId;
-                string tableName = list.TableName;
-                var thedate = list.Thedate;
+                int id = item.Id;
+                int detailId = item.DetailId;
+                string tableName = item.TableName;
+                var thedate = item.Thedate;
 
                 // Unlike expiry, this also writes the scheduled date into the entry table's
                 // thedate column along with isOnline=1.

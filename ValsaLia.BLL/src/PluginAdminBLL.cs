@@ -23,7 +23,7 @@ namespace ValsaLia.BLL
         /// <returns></returns>
         public IEnumerable<PluginInfo> PageList(MvcControllerContext context) 
         {
-            NameValueCollection _Data = context.Data;
+            NameValueCollection form = context.Data;
             PageInfo pageInfo = context.PageInfo;  
 
             IEnumerable<PluginInfo> list = GetPluginsBLL.GetList();
@@ -31,20 +31,20 @@ namespace ValsaLia.BLL
             int currentPage = 0;
             // Paging values apply only when they parse as integers; otherwise the defaults in
             // PageInfo stay.
-            if (StringHelper.IsInt(_Data["currentPage"]))
+            if (StringHelper.IsInt(form["currentPage"]))
             {
-                currentPage = int.Parse(_Data["currentPage"]);
+                currentPage = int.Parse(form["currentPage"]);
                 pageInfo.CurrentPage = currentPage;
             }
 
             int pageSize = pageInfo.PageSize;
-            if (StringHelper.IsInt(_Data["pagesize"]))
+            if (StringHelper.IsInt(form["pagesize"]))
             {
-                pageSize = int.Parse(_Data["pagesize"]);
+                pageSize = int.Parse(form["pagesize"]);
                 pageInfo.PageSize = pageSize;
             }
 
-            string enabled = _Data["enabled"];
+            string enabled = form["enabled"];
             if (!string.IsNullOrEmpty(enabled))
             {
                 // "enabled" is converted to a byte, and only entries with exactly that state are
@@ -54,7 +54,7 @@ namespace ValsaLia.BLL
                 list = list.Where(c => c.Enabled == byteEnabled);
             }
 
-            string name = _Data["name"];
+            string name = form["name"];
             if (!string.IsNullOrEmpty(name))
             {              
 
@@ -62,14 +62,14 @@ namespace ValsaLia.BLL
                 list = list.Where(c => c.Title.Contains(name));
             }
 
-            string author = _Data["author"];
+            string author = form["author"];
             if (!string.IsNullOrEmpty(author))
             {
                
                 list = list.Where(c => c.Author.Contains(author));
             }
 
-            string introduction = _Data["introduction"];
+            string introduction = form["introduction"];
             if (!string.IsNullOrEmpty(introduction))
             {
                 list = list.Where(c => c.Summary.Contains(introduction));
@@ -534,7 +534,7 @@ namespace ValsaLia.BLL
             XmlElement xe1 = null;
             string dir = null;
 
-            bool isNew = false;
+            bool removedAny = false;
             // The child list is copied first because removing nodes from the live ChildNodes list
             // while iterating it would skip the node after each removal.
             foreach (XmlNode xn in xnodelist.Cast<XmlNode>().ToList())
@@ -545,7 +545,7 @@ namespace ValsaLia.BLL
 
                 if (xe1.GetAttribute("enabled") == "-1")
                 {
-                    isNew = true;
+                    removedAny = true;
                     xe1.ParentNode.RemoveChild(xe1);
 
                     // The entry's folder is deleted together with its registry line, so an
@@ -559,7 +559,7 @@ namespace ValsaLia.BLL
 
             // The file is saved and the plugin cache reloaded only when at least one entry was
             // removed.
-            if (isNew)
+            if (removedAny)
             {
                 doc.Save(filePath);
                 doc.Clone();

@@ -122,7 +122,7 @@ namespace ValsaLia.BLL
             XmlElement xe = nodeParent.SelectSingleNode("*") as XmlElement;
             var entranceName = "";
             var entranceUrl = "";
-            var entranceItem = "";
+            var defaultNameSpace = "";
             int isDefaultIndex = 0;
             var installNode = "myAppNode";
             #region 合并属性
@@ -158,7 +158,7 @@ namespace ValsaLia.BLL
             xa = nodeParent.Attributes["nameSpace"];
             if (xa != null)
             {
-                entranceItem = xa.Value;
+                defaultNameSpace = xa.Value;
             }
 
             xa = nodeParent.Attributes["installNode"];
@@ -179,7 +179,7 @@ namespace ValsaLia.BLL
             #endregion
             AdminMenuItemBLL objMenuItem = new AdminMenuItemBLL(_DbContext);
            
-            var state = AddEntranceMenu(entranceName, entranceUrl, pluginName, installNode, xuhao);
+            var entranceMenuId = AddEntranceMenu(entranceName, entranceUrl, pluginName, installNode, xuhao);
             var nvcs = new List<NameValueCollection>();
             int j=0;
             foreach (XmlNode node in childNodes)
@@ -187,7 +187,7 @@ namespace ValsaLia.BLL
                 var _xe = node as XmlElement;
                 if (_xe == null)
                     continue;
-                var nvc = GetNameValueCollection(_xe, entranceItem);
+                var nvc = GetNameValueCollection(_xe, defaultNameSpace);
                 if (nvc != null)
                 {
                     // j counts every child, including those skipped for lacking a name, so the
@@ -201,11 +201,11 @@ namespace ValsaLia.BLL
                 j++;
             }
             // Items are built first but only stored when the entrance menu was actually created.
-            if (state == 0)
+            if (entranceMenuId == 0)
                 return;
             foreach (var nvc in nvcs)
             {
-                this.AddMenuItem(nvc, state);
+                this.AddMenuItem(nvc, entranceMenuId);
             }
         }
         /// <summary>

@@ -252,8 +252,7 @@ namespace ValsaLia.BLL
                 var xe = xdoc.DocumentElement;
                 // Xuhao is the 1-based position among the configuration child elements that have
                 // both viewPath and urlConstraint, counted the same way as when the cache is built.
-                var node1 = (XmlNode)(FindRouteElement(xdoc, siteCustomerRoute.Xuhao));
-                var node = (XmlElement)node1;
+                var node = FindRouteElement(xdoc, siteCustomerRoute.Xuhao);
                 node.SetAttribute("urlConstraint", siteCustomerRoute.UrlConstraint);
                 node.SetAttribute("viewPath", siteCustomerRoute.ViewPath);
 
@@ -286,7 +285,7 @@ namespace ValsaLia.BLL
                 var xe = xdoc.DocumentElement;
                 // Uses the same position lookup as Edit. A Xuhao outside the range leaves node
                 // null, RemoveChild then throws, and the message is returned in tipInfo.
-                var node = (XmlNode)(FindRouteElement(xdoc, siteCustomerRoute.Xuhao));
+                var node = FindRouteElement(xdoc, siteCustomerRoute.Xuhao);
                 xe.RemoveChild(node);
                 xdoc.Save(phyFilePath);
             }

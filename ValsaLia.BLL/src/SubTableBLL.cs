@@ -221,7 +221,7 @@ namespace ValsaLia.BLL
                 keyValue.Add("state",1);
                 keyValue.Add("parentId", parentId);
                 dbContext.SetDbParamter(new { parengGuid = parentGuid });
-                int id = DbDataBasicMethod.Update(dbContext, subTableName, keyValue, "[state]=0 and parentGuid=@parengGuid");
+                int affectedRows = DbDataBasicMethod.Update(dbContext, subTableName, keyValue, "[state]=0 and parentGuid=@parengGuid");
             }
 
         }

@@ -116,7 +116,7 @@ namespace ValsaLia.BLL
 		{
 			this._DbContext.AddDbParamter("tagId", tagId);
 			// The count comes back as a boxed value and is cast straight to int.
-			return (int)(object)this._DbContext.GetField( _TagDataTable, "count(*) as co","tagId=@tagId");
+			return (int)this._DbContext.GetField( _TagDataTable, "count(*) as co","tagId=@tagId");
 		}
 	}
 }

@@ -107,8 +107,8 @@ namespace ValsaLia.BLL
             {
                 return;
             }
-            int x = currentInfo.Id;
-            _DbContext.SetDbParamter("@parentId", x);
+            int currentId = currentInfo.Id;
+            _DbContext.SetDbParamter("@parentId", currentId);
             int level = currentInfo.Level;
             List<dynamic> list = QueryToDynamic.Query(_DbContext, table, "id", "parentId=@parentId").ToList();
             foreach (dynamic item in list)

@@ -190,25 +190,23 @@ namespace ValsaLia.BLL
             }
             var detailModel = new InfoDataUrlBLL(table, dbContext).GetList()
                 .Where(c => c.DetailId == infoId).FirstOrDefault();
-            string detailUrl = null;
-            string zdyPath = null;
+            string detailPath = null;
+            string zdyUrl = null;
             if (detailModel != null)
             {
-                detailUrl = detailModel.ZdyPath;
-                // The names are crossed: detailUrl takes ZdyPath (the last segment of the built
-                // url) and zdyPath takes ZdyUrl (a full custom url that overrides everything).
-                zdyPath = detailModel.ZdyUrl;
+                detailPath = detailModel.ZdyPath;
+                zdyUrl = detailModel.ZdyUrl;
             }
-            if (string.IsNullOrEmpty(detailUrl))
+            if (string.IsNullOrEmpty(detailPath))
             {
-                detailUrl = infoId.ToString();
+                detailPath = infoId.ToString();
             }
-            if (!string.IsNullOrEmpty(zdyPath))
+            if (!string.IsNullOrEmpty(zdyUrl))
             {
                 // A custom url of the form {table:id} refers to an item in another table; any
                 // other non-empty custom url is returned as it stands.
                 string pattern = @"^\{(?<table>[a-zA-Z_0-9-]+):(?<id>\d+)\}$";
-                Match m = Regex.Match(zdyPath, pattern);
+                Match m = Regex.Match(zdyUrl, pattern);
                 if (m.Success)
                 {
                     var g = m.Groups;
@@ -225,12 +223,11 @@ namespace ValsaLia.BLL
                     // domain is included only when that site differs from the current one, so
                     // cross-site links stay absolute. A reference that leads back to an item
                     // already visited gives null.
-                    string newZdyPath = GetInfoUrl(dbContext, table, tableModel.UrlSymbol, newSiteId, infoId, siteId != newSiteId, visited);
-                    return newZdyPath;
+                    return GetInfoUrl(dbContext, table, tableModel.UrlSymbol, newSiteId, infoId, siteId != newSiteId, visited);
                 }
                 else
                 {
-                    return zdyPath;
+                    return zdyUrl;
                 }
             }
             if (string.IsNullOrEmpty(urlSymbol))
@@ -239,7 +236,7 @@ namespace ValsaLia.BLL
             }
             string siteUrl = GetSiteUrlPrefix(dbContext, siteId, includeDomain);
             // Example: prefix "/news/", symbol "article", id 42 gives "/news/article/42.cshtml".
-            return siteUrl + urlSymbol + '/' + detailUrl + ".cshtml";
+            return siteUrl + urlSymbol + '/' + detailPath + ".cshtml";
         }
     }
 }
