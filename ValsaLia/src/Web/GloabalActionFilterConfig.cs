@@ -62,12 +62,12 @@ namespace ValsaLia.Web
                 areaName = filterContext.RouteData.DataTokens["area"].ToString();
             // Only the namespace of the controller type, so methodFullName is built as namespace +
             // route controller name + "Controller" + action.
-            var controllerFullName = filterContext.Controller.GetType().Namespace;
+            var controllerNamespace = filterContext.Controller.GetType().Namespace;
             String requestType = filterContext.RequestContext.HttpContext.Request.RequestType;
             // Example: namespace ValsaLia.Web.Controllers, controller "Home", action "Index" gives
             // "ValsaLia.Web.Controllers.HomeController.Index", which is what WatcherActions
             // entries must match, ignoring case.
-            var methodFullName = controllerFullName + "." + controllerName + "Controller" + "." + actionName;
+            var methodFullName = controllerNamespace + "." + controllerName + "Controller" + "." + actionName;
             foreach (var item in methodDescriptorList)
             {
                 var watcherActions = item.WatcherActions;

@@ -128,14 +128,14 @@ namespace ValsaLia.Web
             string domain = siteItem.Domain ?? "";
             string directory = siteItem.Directory.ToString();
 
-            string defaultFile = "";
+            string routeUrl = "";
             string urlPath = "";
             // A site without a domain lives on the main domain under its directory, e.g. directory
             // "news" gives url "news/{*path}" and urlPath "/news/".
             if (string.IsNullOrWhiteSpace(domain))
             {
                 domain = ConfigModelBase<SystemConfig>.Get().Domain;
-                defaultFile = directory + "/{*path}";
+                routeUrl = directory + "/{*path}";
                 urlPath = "/" + directory + "/";
             }
             else
@@ -143,14 +143,14 @@ namespace ValsaLia.Web
                 //如果是域名的话，默认为根路由
                 urlPath = "/";
                 // A site with its own domain is served from the root of that host.
-                defaultFile = "{*path}";
+                routeUrl = "{*path}";
             }
 
             string templateDirectory = "/Templates/" + siteItem.TemplateDirectory;
 
             routes.MapRoute(
                 name: "SiteRoute" + id,
-                url: defaultFile,
+                url: routeUrl,
                 defaults: new { partName = "SiteRoute" + id, urlPrefix = urlPath, domain = domain, siteId = id, directory = directory, controller = "Default", action = "Index", siteTemplateDirectory = templateDirectory },
                 constraints: new { host = new DomainConstraint(domain), column = new ColumnConstraint() },
                 namespaces: new string[] { "ValsaLia.Web.Controllers" }

@@ -251,14 +251,14 @@ namespace ValsaLia.Web.Controllers
                 this.HttpcacheSolutionId = columnHttpcacheSolutionId;
             }
             ViewBag.HttpcacheSolutionId = this.HttpcacheSolutionId;
-            if (columnType == 1)
+            if (columnType == (int)ColumnTypeEnum.Data)
             {
                 //列表页
                 InfoTableBLL infoTableBLL = new InfoTableBLL(_DbContext);
                 this._InfoTable = infoTableBLL.GetTableName(this.InfoTableId);
                 ViewBag.InfoTable = _InfoTable;
             }
-            else if (columnType == 0)
+            else if (columnType == (int)ColumnTypeEnum.Home)
             {
                 // Type 0 columns take no page number, and any page in the url makes the column
                 // unmatched with ColumnId 0.
@@ -415,7 +415,7 @@ namespace ValsaLia.Web.Controllers
             }
             byte columnType = ColumnData.ColumnType;
             // Detail pages are only served for column types 0 and 1.
-            if (columnType != 1 && columnType != 0)
+            if (columnType != (int)ColumnTypeEnum.Data && columnType != (int)ColumnTypeEnum.Home)
             {
                 ColumnId = 0;
                 return;

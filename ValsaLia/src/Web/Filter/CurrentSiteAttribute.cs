@@ -32,11 +32,11 @@ namespace ValsaLia.Web.Filter
             }
             else
             {
-                var loginUrl = "/e/HttpException/Forbidden/";
-                loginUrl = $"{StringHelper.DomainFormat(filterContext.HttpContext.Request.Url.AbsoluteUri, true)}{loginUrl}";
+                var forbiddenUrl = "/e/HttpException/Forbidden/";
+                forbiddenUrl = $"{StringHelper.DomainFormat(filterContext.HttpContext.Request.Url.AbsoluteUri, true)}{forbiddenUrl}";
                 filterContext.Result = new ContentResult()
                 {
-                    Content = $"<script>window.location.replace(\"{loginUrl}\")</script>"
+                    Content = $"<script>window.location.replace(\"{forbiddenUrl}\")</script>"
                 };
 
             }
@@ -50,11 +50,11 @@ namespace ValsaLia.Web.Filter
             #region 权限检验是否具有站点管理权限
             var db = DbHelper.DbContext();
             var currenUser = filterContext.Controller.ViewBag.CurrentUser as CurrentUser;
-            var user = new AdministratorBLL(db);
+            var administratorBLL = new AdministratorBLL(db);
             //获取管理员的站点权限
-            var siteIds = user.GetAdminSiteIds(currenUser);
+            var siteIds = administratorBLL.GetAdminSiteIds(currenUser);
             SiteBLL bll = new SiteBLL(db);
-            var lastSiteId = user.GetDefaultSiteId(currenUser.Uid);
+            var lastSiteId = administratorBLL.GetDefaultSiteId(currenUser.Uid);
             if (bll.GetData(lastSiteId) == null)
             {
                 lastSiteId = 0;
@@ -105,7 +105,7 @@ namespace ValsaLia.Web.Filter
                     filterContext.Controller.ViewBag.CurrentTemplateDirectory = bll.GetTemplateDirectory(lastSiteId);
                     if (lastSiteId != defaultSiteId)
                     {
-                        user.SetDefaultSiteId(currenUser, lastSiteId);
+                        administratorBLL.SetDefaultSiteId(currenUser, lastSiteId);
                     }
                 }
                 else if (!AllowAnonymous)

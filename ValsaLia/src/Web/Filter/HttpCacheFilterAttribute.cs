@@ -146,7 +146,6 @@ namespace ValsaLia.Web.Filter
                 cache.SetVaryByCustom("Device");
             }
             var time = exprieDate - DateTime.Now;
-            var s = time.TotalSeconds;
             cache.SetExpires(exprieDate);
             cache.SetMaxAge(time); //返回客户端过期时间
             cache.AppendCacheExtension("must-revalidate, proxy-revalidate");

@@ -31,7 +31,7 @@ namespace ValsaLia.Web.Upgrade
             //获取当前域名
             var domain = ConfigModelBase<SystemConfig>.Get().Domain;
             //获取域名限制
-            var webSite = System.Configuration.ConfigurationManager.AppSettings["DomainConstraint"];
+            var domainConstraint = System.Configuration.ConfigurationManager.AppSettings["DomainConstraint"];
             //获取安装状态
             var installEnabled = ConfigurationManager.AppSettings["InstallEnabled"];
             //未安装则返回
@@ -44,7 +44,7 @@ namespace ValsaLia.Web.Upgrade
             //获取连接字符串
             var connection = ConfigurationManager.ConnectionStrings[DbConnectionEnum.Default.ToString()];
             //获取数据库对象
-            var dbHelper = DbHelper.DbContext();
+            var dbContext = DbHelper.DbContext();
             //获取当前版本
             var version = new Version(this.GetCurrentVersion());
             //遍历更新目录
@@ -70,7 +70,7 @@ namespace ValsaLia.Web.Upgrade
                         // line with the version sort above.
                         var onlineUpgradeBLL = new OnlineUpgradeBLL();
                         //升级数据库
-                        onlineUpgradeBLL.RunSqlScript(item.FullName, dbHelper);
+                        onlineUpgradeBLL.RunSqlScript(item.FullName, dbContext);
                         //升级代码
                         IOHelper.CopyDirectory(item.FullName, "/", false);
                         //更新版本数
@@ -111,7 +111,7 @@ namespace ValsaLia.Web.Upgrade
             {
                 // Config is rewritten only when at least one version was applied, using the
                 // connection, domain and constraint read before any upgrade ran.
-                SystemBLL.UpdateWebConfig(connection, domain, webSite, null);
+                SystemBLL.UpdateWebConfig(connection, domain, domainConstraint, null);
             }
 
         }

@@ -106,10 +106,10 @@ namespace ValsaLia.Web.UserPermission
         {
             // This is true for any POST, and it decides both the message wording and whether JSON
             // is returned.
-            var isAdminPostRequest = filterContext.HttpContext.Request.HttpMethod.Equals("post", StringComparison.OrdinalIgnoreCase);
+            var isPostRequest = filterContext.HttpContext.Request.HttpMethod.Equals("post", StringComparison.OrdinalIgnoreCase);
             if (string.IsNullOrEmpty(msg))
             {
-                if (isAdminPostRequest)
+                if (isPostRequest)
                 {
                     msg = "对不起，您没有权限进行此操作!";
                 }
@@ -123,7 +123,7 @@ namespace ValsaLia.Web.UserPermission
                 // The Forbidden page is built from the member domain, not from the requested URL.
                 redirectUrl = StringHelper.DomainFormat(ConfigMemberDomain, true) + "/e/HttpException/Forbidden/";
             }
-            if (isAdminPostRequest || CommonHelper.IsAjaxRequest(filterContext.HttpContext.Request))
+            if (isPostRequest || CommonHelper.IsAjaxRequest(filterContext.HttpContext.Request))
             {
                 TipsInfo tipsInfo = new TipsInfo()
                 {

@@ -30,19 +30,19 @@ namespace ValsaLia.Web.WebApi
                 return null;
             }
 
-            AttachmentTableBLL blLog = new AttachmentTableBLL(DbHelper.DbContext());
-            blLog.CreateAttachmentTable(table, remark);
+            AttachmentTableBLL attachmentTableBLL = new AttachmentTableBLL(DbHelper.DbContext());
+            attachmentTableBLL.CreateAttachmentTable(table, remark);
 
-            return blLog.GetNameByParentTable(table);
+            return attachmentTableBLL.GetNameByParentTable(table);
         }
 
         [WebApi("AttachmentTable.Get", "get", true, "通过parentTable参数获取附件表")]
         public static string GetAttachmentTable(HttpRequestBase requestBase)
         {
             string table = requestBase.QueryString["parentTable"];
-            AttachmentTableBLL blLog = new AttachmentTableBLL(DbHelper.DbContext());
+            AttachmentTableBLL attachmentTableBLL = new AttachmentTableBLL(DbHelper.DbContext());
 
-            return blLog.GetNameByParentTable(table);
+            return attachmentTableBLL.GetNameByParentTable(table);
         }
         [WebApi("AttachmentTable.Remove", "post", true, "根据parentTable参数移除附件表（仅改变状态为冗余状态）")]
         public static string RemoveAttachmentTable(HttpRequestBase requestBase)
@@ -137,7 +137,7 @@ namespace ValsaLia.Web.WebApi
                 userToken = requestBase.Headers["UserToken"];
             }
             LoginingUserBLL loginingUserBLL = new LoginingUserBLL(DbHelper.DbContext());
-            CurrentUser user = loginingUserBLL.GetUserByToken(userToken) as CurrentUser;
+            CurrentUser user = loginingUserBLL.GetUserByToken(userToken);
             DataBaseContext dbContext = DbHelper.DbContext();
             AttachmentTableBLL attachmentTableBLL = new AttachmentTableBLL(dbContext);
             string attachmentTableName = attachmentTableBLL.GetNameByParentTable(parentTable);

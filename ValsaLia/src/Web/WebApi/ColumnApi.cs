@@ -63,21 +63,21 @@ namespace ValsaLia.Web.WebApi
                 {
                     // Each item must be dictionary-backed with a boxed int under "Id"; a failed
                     // cast here is outside the try and throws out of the method.
-                    IDictionary<string, object> ieo = (IDictionary<string, object>)item;
-                    var columnId = (int)ieo["Id"];
+                    IDictionary<string, object> columnItem = (IDictionary<string, object>)item;
+                    var columnId = (int)columnItem["Id"];
                     // A failure while building one URL is swallowed, so that item keeps no new
                     // _Url and the remaining items are still processed.
                     try
                     {
                         // Adds the key when absent and overwrites it otherwise, so each item ends
                         // with exactly one _Url.
-                        if (!ieo.ContainsKey("_Url"))
+                        if (!columnItem.ContainsKey("_Url"))
                         {
-                            ieo.Add("_Url", WebUrlBuildBLL.GetColumnUrl(db, columnId, true));
+                            columnItem.Add("_Url", WebUrlBuildBLL.GetColumnUrl(db, columnId, true));
                         }
                         else
                         {
-                            ieo["_Url"] = WebUrlBuildBLL.GetColumnUrl(db, columnId, true);
+                            columnItem["_Url"] = WebUrlBuildBLL.GetColumnUrl(db, columnId, true);
                         }
                     }
                     catch { }
@@ -155,8 +155,8 @@ namespace ValsaLia.Web.WebApi
             // GetUserByToken returns is passed to GetPopupOptions.
             if (!string.IsNullOrEmpty(userToken))
             {
-                var buu = new LoginingUserBLL(db);
-                user = buu.GetUserByToken(userToken);
+                var userBLL = new LoginingUserBLL(db);
+                user = userBLL.GetUserByToken(userToken);
             }
             var list = bll.GetPopupOptions(siteId ,user, columnType);
 

@@ -172,7 +172,6 @@ namespace ValsaLia.Web.WebApi
                 useValue.Add(fieldName, fieldValue);
                 DbDataBasicMethod.Update(baseContext, table, useValue, "id=" + item);
 
-                InfoSubColumnSetBLL infoSubColumnSetBLL = new InfoSubColumnSetBLL(table, baseContext);
 
                 baseContext.TransactionCommit();
             }

@@ -212,7 +212,6 @@ namespace ValsaLia.Web.WebApi
                 return JsonHelper.JsonParse<TipsInfo>(TipsInfo);
             }
 
-            SiteBLL SiteBLL = new SiteBLL(dbContext);
             bll.SetDefaultSiteId(CurrentUser, Id);
             return JsonHelper.JsonParse<TipsInfo>(TipsInfo);
         }
@@ -259,24 +258,24 @@ namespace ValsaLia.Web.WebApi
                 //搜索站点名
                 if (seachField == "remark")
                 {
-                    enumerable = enumerable.Where(c => ((string)c.Remark).Contains((string)searchKeyword));
+                    enumerable = enumerable.Where(c => ((string)c.Remark).Contains(searchKeyword));
                 }
                 //搜索工程名
                 if (seachField == "name")
                 {
-                    enumerable = enumerable.Where(c => ((string)c.Name).Contains((string)searchKeyword));
+                    enumerable = enumerable.Where(c => ((string)c.Name).Contains(searchKeyword));
                 }
 
                 //搜索域名
                 if (seachField == "domain")
                 {
-                    enumerable = enumerable.Where(c => ((string)c.Domain).Contains((string)searchKeyword));
+                    enumerable = enumerable.Where(c => ((string)c.Domain).Contains(searchKeyword));
                 }
 
                 //搜索目录
                 if (seachField == "directory")
                 {
-                    enumerable = enumerable.Where(c => ((string)c.Directory).Contains((string)searchKeyword));
+                    enumerable = enumerable.Where(c => ((string)c.Directory).Contains(searchKeyword));
                 }
             }
 

@@ -17,7 +17,7 @@ namespace ValsaLia.Web.WebApi
             tips.Msg = "success";
             var dbContext = DbHelper.DbContext();
 
-            var weblogType = StringHelper.Format<int>((object) requestBase.Form["weblogType"], "");
+            var weblogType = StringHelper.Format<int>(requestBase.Form["weblogType"], "");
             if (weblogType < 0)
             {
                 weblogType = 100;
@@ -36,8 +36,8 @@ namespace ValsaLia.Web.WebApi
                 var bll = new LoginingUserBLL(dbContext);
                 currentUser = bll.GetUserByToken(userToken);
             }
-            var ip = StringHelper.Format<string>((object) requestBase.Form["ip"], "");
-            var url = StringHelper.Format<string>((object) requestBase.Form["url"], "");
+            var ip = StringHelper.Format<string>(requestBase.Form["ip"], "");
+            var url = StringHelper.Format<string>(requestBase.Form["url"], "");
 
             WebLogHelper.Add(dbContext, webLogTypeEnum, message, currentUser, url, ip);
 

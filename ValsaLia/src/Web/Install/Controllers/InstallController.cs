@@ -55,19 +55,19 @@ namespace ValsaLia.Web.Install.Controllers
         public ActionResult Step3()
         {
             #region 处理数据库连接字符串
-            string _ConnectionString = ConfigurationManager.ConnectionStrings["Default"].ConnectionString;
-            var o1 = new
+            string connectionString = ConfigurationManager.ConnectionStrings["Default"].ConnectionString;
+            var dbInfo = new
             {
-                dbServer = Regex.Match(_ConnectionString, "Data Source=([^;]+)", RegexOptions.IgnoreCase).Groups[1].Value,
-                dbName = Regex.Match(_ConnectionString, "Initial Catalog=([^;]+)", RegexOptions.IgnoreCase).Groups[1].Value,
-                dbUser = Regex.Match(_ConnectionString, "User ID=([^;]+)", RegexOptions.IgnoreCase).Groups[1].Value,
-                dbPass = Regex.Match(_ConnectionString, "Password=([^;]+)", RegexOptions.IgnoreCase).Groups[1].Value
+                dbServer = Regex.Match(connectionString, "Data Source=([^;]+)", RegexOptions.IgnoreCase).Groups[1].Value,
+                dbName = Regex.Match(connectionString, "Initial Catalog=([^;]+)", RegexOptions.IgnoreCase).Groups[1].Value,
+                dbUser = Regex.Match(connectionString, "User ID=([^;]+)", RegexOptions.IgnoreCase).Groups[1].Value,
+                dbPass = Regex.Match(connectionString, "Password=([^;]+)", RegexOptions.IgnoreCase).Groups[1].Value
             };
-            ViewBag.DbInfo = JsonHelper.JsonParse(o1);
+            ViewBag.DbInfo = JsonHelper.JsonParse(dbInfo);
             #endregion
             #region 处理域名信息
             var sysConfig = SystemConfig.Get();
-            var o2 = new
+            var systemInfo = new
             {
                 domain = RequestUrlHelper.GetDomain(true),
                 adminPath = sysConfig.AdminPath,
@@ -75,7 +75,7 @@ namespace ValsaLia.Web.Install.Controllers
                 memberDomain = sysConfig.MemberDomain,
                 domainConstraint = System.Configuration.ConfigurationManager.AppSettings["DomainConstraint"]
             };
-            ViewBag.SysTemInfo = JsonHelper.JsonParse(o2);
+            ViewBag.SysTemInfo = JsonHelper.JsonParse(systemInfo);
             #endregion
             return View();
         }
@@ -439,15 +439,15 @@ namespace ValsaLia.Web.Install.Controllers
         /// <summary>
         /// 校验目录权限
         /// </summary>
-        /// <param name="item"></param>
+        /// <param name="paths"></param>
         /// <param name="checkType"></param>
-        private void CheckPermission(string[] item, string checkType)
+        private void CheckPermission(string[] paths, string checkType)
         {
-            for (int i = 0; i < item.Length; i++)
+            for (int i = 0; i < paths.Length; i++)
             {
                 //是否是文件夹
                 string fileName = "_permissionTemp.txt";
-                string path = item[i];
+                string path = paths[i];
                 if (path.IndexOf(".") < 0)
                 {
                     fileName = path + "/" + fileName;
@@ -464,11 +464,11 @@ namespace ValsaLia.Web.Install.Controllers
                                 IOHelper.DelFile(fileName);
                             }
                             catch { }
-                            item[i] = "true";
+                            paths[i] = "true";
                         }
                         catch
                         {
-                            item[i] = "false";
+                            paths[i] = "false";
                         }
                         break;
                     case "delete": //删除文件
@@ -479,11 +479,11 @@ namespace ValsaLia.Web.Install.Controllers
                                 IOHelper.CreateFile(fileName, "");
                             }
                             IOHelper.DelFile(fileName);
-                            item[i] = "true";
+                            paths[i] = "true";
                         }
                         catch
                         {
-                            item[i] = "false";
+                            paths[i] = "false";
                         }
                         break;
                     case "decompress":
@@ -499,11 +499,11 @@ namespace ValsaLia.Web.Install.Controllers
                             ZipHelper.DeCompress(zipPath, path);
                             IOHelper.DelFile(fileName);
                             IOHelper.DelFile(zipPath);
-                            item[i] = "true";
+                            paths[i] = "true";
                         }
                         catch
                         {
-                            item[i] = "false";
+                            paths[i] = "false";
                         }
                         break;
                 }

@@ -211,9 +211,9 @@ namespace System.Web.Mvc.Html
             if (dbKeyValueList.Count > 0)
             {
                 var dbContext = DbHelper.DbContext();
-                var rows = dbContext.Insert(table, dbKeyValueList, true);
+                var newId = dbContext.Insert(table, dbKeyValueList, true);
                 // Whatever Insert returns is handed back to the caller through Data.
-                tipsInfo.Data = rows;
+                tipsInfo.Data = newId;
             }
             else
             {

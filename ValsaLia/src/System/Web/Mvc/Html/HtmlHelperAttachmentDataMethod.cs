@@ -49,7 +49,7 @@ namespace System.Web.Mvc.Html
             {
                 return 0;
             }
-            DataBaseContext context = (DataBaseContext)DbHelper.DbContext();
+            DataBaseContext context = DbHelper.DbContext();
             AttachmentTableBLL attachmentTableBLL = new AttachmentTableBLL(context);
             string table = attachmentTableBLL.GetNameByParentTable(parentTable);
             if (string.IsNullOrEmpty(table))
@@ -88,7 +88,7 @@ namespace System.Web.Mvc.Html
             {
                 return 0;
             }
-            DataBaseContext context = (DataBaseContext)DbHelper.DbContext();
+            DataBaseContext context = DbHelper.DbContext();
             AttachmentTableBLL attachmentTableBLL = new AttachmentTableBLL(context);
             string table = attachmentTableBLL.GetNameByParentTable(parentTable);
             if (string.IsNullOrEmpty(table))
@@ -119,7 +119,7 @@ namespace System.Web.Mvc.Html
             IDictionary<string, object> dic = JsonHelper.DeserializeObject<IDictionary<string, object>>(JsonHelper.JsonParse(objParams));
             string table = null;
 
-            DataBaseContext context = (DataBaseContext)DbHelper.DbContext();
+            DataBaseContext context = DbHelper.DbContext();
 
             List<string> whereList = new List<string>();
             //如果附件表名有指定
@@ -250,7 +250,7 @@ namespace System.Web.Mvc.Html
             {
                 return null;
             }
-            DataBaseContext context = (DataBaseContext)DbHelper.DbContext();
+            DataBaseContext context = DbHelper.DbContext();
             AttachmentTableBLL attachmentTableBLL = new AttachmentTableBLL(context);
             string table = attachmentTableBLL.GetNameByParentTable(parentTable);
             if (string.IsNullOrEmpty(table))
@@ -275,7 +275,7 @@ namespace System.Web.Mvc.Html
             {
                 return null;
             }
-            DataBaseContext context = (DataBaseContext)DbHelper.DbContext();
+            DataBaseContext context = DbHelper.DbContext();
             AttachmentTableBLL attachmentTableBLL = new AttachmentTableBLL(context);
             if (!attachmentTableBLL.IsExists(table, true))
             {

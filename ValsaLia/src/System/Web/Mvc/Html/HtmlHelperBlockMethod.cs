@@ -273,8 +273,8 @@ namespace System.Web.Mvc.Html
             // The Request indexer checks the query string, form, cookies and server variables.
             // Only whether "http-no-cache" is non-empty matters, not its value. This cheap check
             // runs first, so ViewBag is not read on ordinary requests.
-            var queryString = htmlHelper.ViewContext.HttpContext.Request;
-            if (string.IsNullOrEmpty(queryString["http-no-cache"]))
+            var request = htmlHelper.ViewContext.HttpContext.Request;
+            if (string.IsNullOrEmpty(request["http-no-cache"]))
             {
                 return false;
             }

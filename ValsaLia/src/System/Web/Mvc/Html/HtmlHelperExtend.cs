@@ -63,9 +63,8 @@ namespace System.Web.Mvc.Html
         /// <returns></returns>
         public static void ResponseJson<T>(this HtmlHelper htmlHelper, T data) where T : class
         {
-            var controller = htmlHelper.ViewContext.HttpContext;
-            var request = controller.Request;
-            var response = controller.Response;
+            var httpContext = htmlHelper.ViewContext.HttpContext;
+            var response = httpContext.Response;
             // Drops view output already buffered, so the body holds nothing but the JSON.
             response.ClearContent();
             response.ContentType = "application/json;charset=utf-8";

@@ -73,9 +73,9 @@ namespace System.Web.Mvc.Html
                 siteId = tableData.SiteId;
 
             // The table's UrlSymbol setting chooses the link pattern for its rows.
-            string sqlHashTable = tableData.UrlSymbol;
+            string urlSymbol = tableData.UrlSymbol;
 
-            return WebUrlBuildBLL.GetInfoUrl(dbContext, intoTable, sqlHashTable, siteId, infoId, includeDomain);
+            return WebUrlBuildBLL.GetInfoUrl(dbContext, intoTable, urlSymbol, siteId, infoId, includeDomain);
 
         }
 
@@ -518,15 +518,15 @@ namespace System.Web.Mvc.Html
           
             if (tid > 0)
             {
-                dynamic bbnext = InfoData(htmlHelper, infoTable, tid, "*");
-                IDictionary<string, object> nextInfo = bbnext;
+                dynamic nextData = InfoData(htmlHelper, infoTable, tid, "*");
+                IDictionary<string, object> nextInfo = nextData;
                 // Dictionary.Add throws on a duplicate key, so a stored _InfoDataUrl column is
                 // kept as is.
                 if (!nextInfo.ContainsKey("_InfoDataUrl"))
                 {
                     nextInfo.Add("_InfoDataUrl", GetInfoDataUrl(dbContext, 0, infoTable, tid));
                 }
-                return bbnext;
+                return nextData;
             }
 
 
@@ -583,13 +583,13 @@ namespace System.Web.Mvc.Html
            
             if (tid > 0)
             {
-                dynamic bbnext = InfoData(htmlHelper, infoTable, tid,"*");
-                IDictionary<string, object> nextInfo = bbnext;
-                if(!nextInfo.ContainsKey("_InfoDataUrl"))
+                dynamic previousData = InfoData(htmlHelper, infoTable, tid,"*");
+                IDictionary<string, object> previousInfo = previousData;
+                if(!previousInfo.ContainsKey("_InfoDataUrl"))
                 {
-                    nextInfo.Add("_InfoDataUrl", GetInfoDataUrl(dbContext, 0, infoTable, tid));
+                    previousInfo.Add("_InfoDataUrl", GetInfoDataUrl(dbContext, 0, infoTable, tid));
                 }
-                return bbnext;
+                return previousData;
             }
 
 

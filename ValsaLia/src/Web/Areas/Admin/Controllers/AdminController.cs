@@ -65,10 +65,10 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
 
             DataBaseContext DbContext = MvcContext.DbContext;
             var dal = new GetDataBLL();
-            var nv0 = EditDetailData;
-            string siteIds = nv0.SiteIds;
-            string memberGroupIds = nv0.MemberGroupIds;
-            int defaultSiteId = nv0.DefaultSiteId;
+            var detailData = EditDetailData;
+            string siteIds = detailData.SiteIds;
+            string memberGroupIds = detailData.MemberGroupIds;
+            int defaultSiteId = detailData.DefaultSiteId;
             ViewBag.DefaultSiteId = JsonHelper.JsonParse<IEnumerable<object>>(dal.LoadListByIds(DbContext, "pa_site", "name", defaultSiteId.ToString()));
             ViewBag.SiteIds = JsonHelper.JsonParse<IEnumerable<object>>(dal.LoadListByIds(DbContext, "pa_site", "name", siteIds));
             ViewBag.MemberGroupIds = JsonHelper.JsonParse<IEnumerable<object>>(dal.LoadListByIds(DbContext, "pa_member_group", "name", memberGroupIds));

@@ -51,13 +51,13 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             {
                 // Uid must be present and boxed as int, or the cast throws.
                 var uid = (int)(item["Uid"]);
-                var departmentId = bll.GetData(uid, "DepartmentId");
-                if (departmentId != null)
+                var member = bll.GetData(uid, "DepartmentId");
+                if (member != null)
                 {
-                    int? result = departmentId.DepartmentId;
-                    if (result.HasValue && result.Value != 0)
+                    int? departmentId = member.DepartmentId;
+                    if (departmentId.HasValue && departmentId.Value != 0)
                     {
-                        item["Department"] = departmentBll.GetName((int)result);
+                        item["Department"] = departmentBll.GetName((int)departmentId);
                         continue;
                     }
                 }
@@ -122,8 +122,8 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             int id = StringHelper.Format<int>(data["id"], "");
             string adminSiteIds = StringHelper.Format<string>(data["adminSiteIds"], "");
             int uid = StringHelper.Format<int>(data["uid"], "");
-            var memberBLL = new LoginingUserBLL(MvcContext.DbContext);
-            memberBLL.UpdateData(uid);
+            var loginingUserBLL = new LoginingUserBLL(MvcContext.DbContext);
+            loginingUserBLL.UpdateData(uid);
             AdministratorBLL bll = new AdministratorBLL(MvcContext.DbContext);
             bll.SetDefaultId(id, adminSiteIds);
         }

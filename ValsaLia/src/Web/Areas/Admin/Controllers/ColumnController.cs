@@ -336,9 +336,9 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             if (type == (int)ColumnTypeEnum.Home)
             {
                 var db = MvcContext.DbContext;
-                var checkDb = new ColumnBLL(db);
-                bool status=checkDb.HasHomeColumn(siteId, columnId);
-                if (status)
+                var columnBLL = new ColumnBLL(db);
+                bool hasHomeColumn=columnBLL.HasHomeColumn(siteId, columnId);
+                if (hasHomeColumn)
                 {
                     // State 0 stops ColumnAdd and ColumnEdit from saving and returns this message.
                     info.State = 0;

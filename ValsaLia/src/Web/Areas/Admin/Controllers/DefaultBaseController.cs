@@ -366,7 +366,6 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         public virtual ActionResult Edit()
         {
             MvcContext.Data.Add(Request.QueryString);
-            var tipsInfo = MvcContext.TipsInfo;
 
             if (DetailBll == null)
             {
@@ -415,9 +414,9 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
                     EditBll = new EditBLL();
                 }
 
-                int uid = StringHelper.Format<int>(form["Id"], "");
+                int id = StringHelper.Format<int>(form["Id"], "");
                 CheckExistsBLL bll = new CheckExistsBLL();
-                tipsInfo = bll.CheckExists(MvcContext, CheckRepeatFieldDic, uid, MvcContext.Data, CheckExixtsWhere);
+                tipsInfo = bll.CheckExists(MvcContext, CheckRepeatFieldDic, id, MvcContext.Data, CheckExixtsWhere);
                 if (tipsInfo.State == 1)
                 {
                     tipsInfo = EditBll.Edit(MvcContext);

@@ -188,7 +188,6 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         [HttpPost]
         public JsonResult InfoEdit(Dictionary<string, object> formData, Dictionary<string, object> seoSet, Dictionary<string, object> templateSet, Dictionary<string, object> urlSet, List<int> subColumnIds, string onlineDate, string expireDate, string tags)
         {
-            TipsInfo tipsInfo = MvcContext.TipsInfo;
 
             MvcContext.Data = IEnumerableHelper.FormatNameValueCollection(formData);
             SetDefaultStateAndIp();
@@ -389,11 +388,11 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             // The table alias and its display remark come from ViewBag values available to this
             // action, and the current user is passed through to the export.
             string tableAlias = ViewBag.Table;
-            string tableName = ViewBag.TableRemark;
+            string tableRemark = ViewBag.TableRemark;
             dynamic currentUser = this.ViewBag.CurrentUser;
 
             var bll = new InfoDataExcelOperateBLL(tableAlias, MvcContext.DbContext);
-            object result = bll.Export(tableName, currentUser, exportExcelDto);
+            object result = bll.Export(tableRemark, currentUser, exportExcelDto);
             return Json(result);
         }
 
@@ -475,11 +474,11 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         {
             // Import uses the same table alias, remark and current user as export.
             string tableAlias = ViewBag.Table;
-            string tableName = ViewBag.TableRemark;
+            string tableRemark = ViewBag.TableRemark;
             dynamic currentUser = this.ViewBag.CurrentUser;
 
             var bll = new InfoDataExcelOperateBLL(tableAlias, MvcContext.DbContext);
-            object result = bll.DataImport(tableName, currentUser, importExcelDto);
+            object result = bll.DataImport(tableRemark, currentUser, importExcelDto);
             return Json(result);
         }
     }

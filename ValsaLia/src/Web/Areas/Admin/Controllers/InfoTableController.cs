@@ -50,7 +50,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             InfoTableBLL bll = new InfoTableBLL(MvcContext.DbContext);
             if (bll.IsExists(siteId, urlSymbol, id))
             {
-                MvcContext.TipsInfo.State = 0;
+                MvcContext.TipsInfo.State = (int)TipsState.Error;
                 // Setting state 0 here stops the base add or edit from saving the record.
                 MvcContext.TipsInfo.Msg = "Url标识重复，请重新设置!";
             }

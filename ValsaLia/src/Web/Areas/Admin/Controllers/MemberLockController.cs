@@ -24,11 +24,11 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
                 throw new Exception("username参数未传递");
             }
             // Comma-separated usernames; each one's lock records are removed in turn.
-            string[] allId = username.Split(',');
+            string[] userNames = username.Split(',');
             MemberLockBLL bll = new MemberLockBLL(MvcContext.DbContext);
-            foreach (string id in allId)
+            foreach (string userName in userNames)
             {
-                bll.RemoveLockLog(id);
+                bll.RemoveLockLog(userName);
             }
             return Json(MvcContext.TipsInfo);
         }

@@ -39,7 +39,6 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         [HttpGet]
         public JsonResult GetUpgradeList()
         {
-            HttpRequestHelper request = new HttpRequestHelper();
             try
             {
                 OnlineUpgradeBLL onlineUpgradeBLL = new OnlineUpgradeBLL();

@@ -25,7 +25,6 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         [HttpGet]
         public JsonResult GetUpgradeList(string pluginName)
         {
-            HttpRequestHelper http = new HttpRequestHelper();
             try
             {
                 OnlineUpgradeBLL bll = new OnlineUpgradeBLL(pluginName);

@@ -28,7 +28,6 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
         public override JsonResult ListData()
         {
             //用于限制只能看到当前账户的搜藏夹菜单
-            int uid = this.CurrentUser.Uid;
             this.MvcContext.SqlCondition = "[uid]=@uid";
             this.MvcContext.DbContext.AddDbParamter("uid", this.CurrentUser.Uid);
             return base.ListData();

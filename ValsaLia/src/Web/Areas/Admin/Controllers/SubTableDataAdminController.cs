@@ -37,7 +37,7 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             string sqlCondition = "";
 
             var state = collection["state"];
-            var swsstr = StringHelper.Format<string>((object)Request.QueryString["searchKeyword"], "");
+            var searchKeyword = StringHelper.Format<string>(Request.QueryString["searchKeyword"], "");
 
             if (!string.IsNullOrEmpty(state) && StringHelper.IsInt(state))
             {
@@ -45,9 +45,9 @@ namespace ValsaLia.Web.Areas.Admin.Controllers
             }
             // The keyword filter applies only when searchField is username, in any case, and the
             // keyword passes IsUserName.
-            if (StringHelper.IsUserName(swsstr) && StringHelper.Format<string>((object)collection["searchField"], "").ToLower() == "username")
+            if (StringHelper.IsUserName(searchKeyword) && StringHelper.Format<string>(collection["searchField"], "").ToLower() == "username")
             {
-                MvcContext.DbContext.AddDbParamter("@username", "%"+swsstr +"%");
+                MvcContext.DbContext.AddDbParamter("@username", "%"+searchKeyword +"%");
                 // Joins with and only when a state condition was already added.
                 if (!string.IsNullOrEmpty(sqlCondition))
                 {

@@ -21,7 +21,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
             email = StringHelper.Base64Decode(email);
             TipsInfo tip = CheckToken(token);
             // State 0 from the token check stops here, before any mail is sent.
-            if (tip.State == 0)
+            if (tip.State == (int)TipsState.Error)
             {
                 return Json(tip);
             }
@@ -29,7 +29,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
             var currenUser = ViewBag.CurrentUser;
             tip = emailCodeBLL.Send(email);
             // Only successful sends are logged.
-            if (tip.State == 1)
+            if (tip.State == (int)TipsState.Success)
             {
                 LogHelper.SaveLog(typeof(LogHelper), WebLogTypeEnum.OPERATE_LOG, "邮件验证码请求" + email, currenUser, Request.RawUrl, CommonHelper.ClientIP());
             }

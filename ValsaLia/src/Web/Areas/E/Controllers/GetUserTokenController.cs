@@ -15,8 +15,8 @@ namespace ValsaLia.Web.Areas.E.Controllers
         [HttpGet]
         public ActionResult Index()
         {
-            string msg = null;
-            string text = null;
+            string departmentName = null;
+            string memberGroupName = null;
             string nickName = null;
             string avatar = null;
 
@@ -47,10 +47,10 @@ namespace ValsaLia.Web.Areas.E.Controllers
                         avatar = member.Avatar;
                         nickName = member.NickName;
                         MemberGroupBLL memberGroupBLL = new MemberGroupBLL(dbContext);
-                        text = memberGroupBLL.GetName(member.MemberGroupId);
+                        memberGroupName = memberGroupBLL.GetName(member.MemberGroupId);
 
                         DepartmentBLL departmentBLL = new DepartmentBLL(dbContext);
-                        msg = departmentBLL.GetName(member.DepartmentId);
+                        departmentName = departmentBLL.GetName(member.DepartmentId);
                     }
                     if (nickName == null)
                     {
@@ -64,7 +64,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
                 }
             }
 
-            var result = new { token = token, user = currentUser, nickName = nickName, avatar = avatar, text = text, msg = msg };
+            var result = new { token = token, user = currentUser, nickName = nickName, avatar = avatar, text = memberGroupName, msg = departmentName };
 
             var callback = Request.QueryString["callback"];
             if (!string.IsNullOrEmpty(callback) && !Regex.IsMatch(callback, @"^[A-Za-z_$][\w$]*(\.[A-Za-z_$][\w$]*)*$"))

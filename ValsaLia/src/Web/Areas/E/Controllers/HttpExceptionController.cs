@@ -44,7 +44,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult Error()
         {
-            Response.StatusCode = 500;
+            Response.StatusCode = (int)HttpCodeEnum.InternalServerError;
             string viewFileName = "/Views/Shared/HttpError.cshtml";
             return View(viewFileName);
         }

@@ -53,8 +53,6 @@ namespace ValsaLia.Web.Areas.E.Controllers
                             objClicks = 0;
                         }
                         clicks = (int)objClicks;
-                        DbKeyValueList infoData = new DbKeyValueList();
-                        infoData.Add("clicks", clicks);
                     }
                 }
             }
@@ -135,7 +133,6 @@ namespace ValsaLia.Web.Areas.E.Controllers
             TipsInfo tip = new TipsInfo();
             AddBLL infoBLL = new AddBLL();
             tip = infoBLL.Add(context);
-            int id = context.DetailId;
             //清除验证码
             if (tip.State == 1)
             {

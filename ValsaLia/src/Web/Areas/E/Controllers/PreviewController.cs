@@ -61,7 +61,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
 
             string url = "";
             // A single-page column uses its own custom URL instead of the site prefix plus path.
-            if (dycColumn.ColumnType == 3)//单网页
+            if (dycColumn.ColumnType == (int)ColumnTypeEnum.OnePage)//单网页
             {
                 url = dycColumn.ZdyUrl;
             }

@@ -20,7 +20,7 @@ namespace ValsaLia.Web.Areas.E.Controllers
         private MvcControllerContext MvcContext { get; set; }
         public SubDataController()
         {
-            this.MvcContext = new MvcControllerContext((DataBaseContext)null);
+            this.MvcContext = new MvcControllerContext(null);
             MvcContext.IncludeCustomField = true;
             MvcContext.IncludeAttachments = true;
             MvcContext.TableType = TableTypeEnum.子表;
@@ -64,10 +64,10 @@ namespace ValsaLia.Web.Areas.E.Controllers
         {
             Init();
             // FirstData fills this through ref, and the view gets it as DetailId.
-            int fieldcstr = 0;
+            int detailId = 0;
             MvcContext.Data = Request.QueryString;
-            var result = new SubDataBLL(MvcContext).FirstData(ref fieldcstr);
-            ViewBag.DetailId = fieldcstr;
+            var result = new SubDataBLL(MvcContext).FirstData(ref detailId);
+            ViewBag.DetailId = detailId;
             return View((object)JsonHelper.JsonParse(result));
         }
         /// <summary>
@@ -93,8 +93,8 @@ namespace ValsaLia.Web.Areas.E.Controllers
         {
             Init();
             // Builds an empty row for the current table so the Add view has a blank model.
-            var table = new DetailBLL().GetEmptyModel(MvcContext.Table, MvcContext.DbContext);
-            string result = JsonHelper.JsonParse(table);
+            var emptyModel = new DetailBLL().GetEmptyModel(MvcContext.Table, MvcContext.DbContext);
+            string result = JsonHelper.JsonParse(emptyModel);
             return View((object)result);
         }
         /// <summary>

@@ -147,7 +147,7 @@ namespace ValsaLia.Web.Areas.Member.Controllers
                     new InfoSeoSetBLL(MvcContext.Table, dbContext).Set(seoSet, id);
                 }
                 // Only a successful add is committed; Dispose rolls back a failed one.
-                if (tipsInfo.State == 1)
+                if (tipsInfo.State == (int)TipsState.Success)
                 {
                     dbContext.TransactionCommit();//提交事务
                 }

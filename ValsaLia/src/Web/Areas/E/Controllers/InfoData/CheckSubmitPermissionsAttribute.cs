@@ -97,7 +97,7 @@ namespace ValsaLia.Web.Areas.E.Controllers.InfoData
                 this.NoPermission(filterContext, "url中的table参数未定义!");
                 return;
             }
-            var infodata = new InfoTableBLL(db).GetData(table);
+            var infodata = infoTableBLL.GetData(table);
             if (infodata == null)
             {
                 this.NoPermission(filterContext, "无效的table参数!");

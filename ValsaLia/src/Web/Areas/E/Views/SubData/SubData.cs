@@ -43,7 +43,6 @@ namespace ValsaLia.Web.Areas.E.Views.SubData
             if (string.IsNullOrEmpty(order)) { order = _order; }
 
             var container = _MvcConetxt;
-            CurrentUser um = new CurrentUser();
 
 
             string sqlWhere = "parentId=@parentId";
@@ -99,7 +98,7 @@ namespace ValsaLia.Web.Areas.E.Views.SubData
         /// </summary>
         public dynamic FirstData(ref int detailId)
         {
-            var container = _MvcConetxt.DbContext;
+            var dbContext = _MvcConetxt.DbContext;
             string table = _MvcConetxt.Table;
 
             //构建查询条件查适合当前模型的首条记录
@@ -108,26 +107,26 @@ namespace ValsaLia.Web.Areas.E.Views.SubData
             string parentGuid = StringHelper.Format<string>(filter["parentGuid"]);
             int parentId = StringHelper.Format<int>(filter["parentId"]);
 
-            container.SetDbParamter("@parentId", parentId);
+            dbContext.SetDbParamter("@parentId", parentId);
             if (parentId == 0)  //没有根目录，检查parentGuid是不是存在
             {
                 sqlCondition += " and [parentGuid]=@parentGuid";
-                container.AddDbParamter("@parentGuid", parentGuid);
-                container.AddDbParamter("@state", 0);
+                dbContext.AddDbParamter("@parentGuid", parentGuid);
+                dbContext.AddDbParamter("@state", 0);
             }
             else  //存在根目录，只检查state是否是1,就不怕数据越权
             {
-                container.AddDbParamter("@state", 1);
+                dbContext.AddDbParamter("@state", 1);
             }
 
             sqlCondition += " and [state]=@state";
 
-            container.ExecutedInitDbParamter = false;
-            var m = QueryToDynamic.QueryFirst(container, table, "*", sqlCondition);
+            dbContext.ExecutedInitDbParamter = false;
+            var m = QueryToDynamic.QueryFirst(dbContext, table, "*", sqlCondition);
             DetailBLL detailbll = new DetailBLL();
             if (m != null)
             {
-                detailbll.FormatModel(table, (IDictionary<string, object>)m, container);
+                detailbll.FormatModel(table, (IDictionary<string, object>)m, dbContext);
 
                 detailId = m.Id;
                 if (!isAdmin && m.Uid != _Uid)
@@ -137,7 +136,7 @@ namespace ValsaLia.Web.Areas.E.Views.SubData
             }
             else
             {
-                m = detailbll.GetEmptyModel(_MvcConetxt.Table, container);
+                m = detailbll.GetEmptyModel(_MvcConetxt.Table, dbContext);
             }
             return m;
         }

@@ -338,10 +338,10 @@ namespace ValsaLia.Web.Areas.Member.Controllers.InfoData
             }
             else
             {
-                var currentHost = StringHelper.DomainFormat(filterContext.HttpContext.Request.Url.AbsoluteUri, true) + "/e/HttpException/Forbidden/";
+                var forbiddenUrl = StringHelper.DomainFormat(filterContext.HttpContext.Request.Url.AbsoluteUri, true) + "/e/HttpException/Forbidden/";
                 filterContext.Result = new ContentResult()
                 {
-                    Content = "<script>window.location.replace(\"" + currentHost + "\")</script>"
+                    Content = "<script>window.location.replace(\"" + forbiddenUrl + "\")</script>"
                 };
             }
         }

@@ -25,7 +25,7 @@ namespace ValsaLia.Web.Areas.Member.Controllers.Reg
             // Field-set value 2 marks mobile or e-mail as a field that needs a code, so the
             // matching state flag becomes 1; any other value leaves it 0.
             GetSet(filterContext, configData);
-            // A new TipsInfo's State is not set in the shown code; only a closed sign-up sets it
+            // A new TipsInfo starts with State 1 (success); only a closed sign-up sets it
             // to 0 here, which makes every later check return early.
             CheckOpen(filterContext, configData, tipsInfo);
             // Each check replaces tipsInfo through ref with the result of its validator, so a
