@@ -215,7 +215,6 @@ namespace ValsaLia
         {
             string UCount1;
             OleDbDataReader Dr;
-            string ReturnStr;
 
             YLMSql = "select count(id) as co from pa_feedback where reply_state=" + sta + " and username=?";
             UCount1 = "0";
@@ -227,8 +226,7 @@ namespace ValsaLia
                 UCount1 = Dr["co"].ToString();
             }
             Dr.Close();
-            ReturnStr = UCount1;
-            return ReturnStr;
+            return UCount1;
         }
         /// <summary>
         /// inf is matched against paystate, and 0 means unpaid.
@@ -238,7 +236,6 @@ namespace ValsaLia
             string GetInfo1;
             OleDbDataReader Dr;
             bool bcle;
-            string ReturnStr;
 
             YLMSql = "select count(id) as co from pa_orders where paystate=" + inf + " and username=?";
             GetInfo1 = "0";
@@ -251,8 +248,7 @@ namespace ValsaLia
                 GetInfo1 = Dr["co"].ToString();
             }
             Dr.Close();
-            ReturnStr = GetInfo1;
-            return ReturnStr;
+            return GetInfo1;
         }
 
         private string GetFavoritesNum()
@@ -260,7 +256,6 @@ namespace ValsaLia
             string GetFavoritesNum1;
             OleDbDataReader Dr;
             bool bcle;
-            string ReturnStr;
             YLMSql = "select count(id) as co from pa_favourites where username=?";
             GetFavoritesNum1 = "0";
             OleDbCommand Cmd = new OleDbCommand(YLMSql, conn);
@@ -272,8 +267,7 @@ namespace ValsaLia
                 GetFavoritesNum1 = Dr["co"].ToString();
             }
             Dr.Close();
-            ReturnStr = GetFavoritesNum1;
-            return ReturnStr;
+            return GetFavoritesNum1;
         }
         /// <summary>
         /// With sta 1, every inbox message for the receiver is counted. Any other value counts only
@@ -284,7 +278,6 @@ namespace ValsaLia
             string Msg_Msg1;
             bool bcle;
             OleDbDataReader Dr;
-            string ReturnStr;
             if (sta == 1)
             {
                 YLMSql = "select count(id) as co from pa_msg_inbox where receiver=?";
@@ -303,8 +296,7 @@ namespace ValsaLia
                 Msg_Msg1 = Dr["co"].ToString();
             }
             Dr.Close();
-            ReturnStr = Msg_Msg1;
-            return ReturnStr;
+            return Msg_Msg1;
         }
         /// <summary>
         /// This builds a comma-terminated list in xuhao order, for example "news,product,".

@@ -12,7 +12,7 @@ namespace ValsaLia
 {
     public class mem_issue : System.Web.UI.Page
     {
-        private OleDbConnection MyCommand;
+        private OleDbConnection MyConnection;
         private string table;
         private string username;
         private int detailid;
@@ -66,8 +66,8 @@ namespace ValsaLia
             if (!Page.IsPostBack)
             {
                 Conn MyConn = new Conn();
-                MyCommand = MyConn.OleDbConn();
-                MyCommand.Open();
+                MyConnection = MyConn.OleDbConn();
+                MyConnection.Open();
                 if (Request.Form["post"] == "update")
                 {
                     Data_SaveEdit();
@@ -78,7 +78,7 @@ namespace ValsaLia
                     Get_Edit();
                     Issue_List();
                 }
-                MyCommand.Close();
+                MyConnection.Close();
             }
         }
         private void Add_Issue(string act)
@@ -102,7 +102,7 @@ namespace ValsaLia
                     break;
             }
             string sSql = "insert into pa_issue([site_id],[thetable],[detail_id],[act],[work_node],[reply],[username]) values(" + SiteId + ",'" + table + "'," + detailid + ",?," + currnt_node + ",?,?)";
-            OleDbCommand InsertCommand = new OleDbCommand(sSql, MyCommand);
+            OleDbCommand InsertCommand = new OleDbCommand(sSql, MyConnection);
             InsertCommand.Parameters.AddWithValue("?", act ?? "");
             InsertCommand.Parameters.AddWithValue("?", reply ?? "");
             InsertCommand.Parameters.AddWithValue("?", username ?? "");
@@ -115,7 +115,7 @@ namespace ValsaLia
                 DataTitle = "，信息标题：<font color='#0066ff'>" + DataTitle + "</font>。";
             }
             string sSql = "select [email] from pa_member where username=?";
-            OleDbCommand SelectCommand = new OleDbCommand(sSql, MyCommand);
+            OleDbCommand SelectCommand = new OleDbCommand(sSql, MyConnection);
             SelectCommand.Parameters.AddWithValue("?", work_username ?? "");
             OleDbDataReader MyDataReader = SelectCommand.ExecuteReader();
             if (MyDataReader.Read())
@@ -139,7 +139,7 @@ namespace ValsaLia
             if (act == "pass")
             {
                 sSql = "select top 1 id,work_username,process_name,send_notice from pa_work_node where work_id=" + Work_Id + " and id>" + currnt_node + " order by id";
-                SelectCommand = new OleDbCommand(sSql, MyCommand);
+                SelectCommand = new OleDbCommand(sSql, MyConnection);
                 MyDataReader = SelectCommand.ExecuteReader();
                 if (MyDataReader.Read())
                 {
@@ -162,7 +162,7 @@ namespace ValsaLia
             {
                 int reworkNode = int.Parse(Request.Form["current_reworknode"]);
                 sSql = "select id,work_username,send_notice from pa_work_node where work_id=" + Work_Id + " and id=" + reworkNode;
-                SelectCommand = new OleDbCommand(sSql, MyCommand);
+                SelectCommand = new OleDbCommand(sSql, MyConnection);
                 MyDataReader = SelectCommand.ExecuteReader();
                 if (MyDataReader.Read())
                 {
@@ -184,21 +184,21 @@ namespace ValsaLia
             issue_checked = isChecked;
             OleDbCommand UpdateCommand;
             sSql = "update pa_issuedata set detail_checked=" + isChecked + ",work_node=" + nextNode + ",work_state=?,work_username=?,recheck_node=" + recheckNode + ",thedate='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "' where thetable='" + table + "' and  detail_id=" + detailid;
-            UpdateCommand = new OleDbCommand(sSql, MyCommand);
+            UpdateCommand = new OleDbCommand(sSql, MyConnection);
             UpdateCommand.Parameters.AddWithValue("?", workState ?? "");
             UpdateCommand.Parameters.AddWithValue("?", workUser ?? "");
             UpdateCommand.ExecuteNonQuery();
             string title = Request.Form["title"] ?? "";
             sSql = "update " + table + " set [title]=?,checked=" + isChecked + " where id=" + detailid;
-            UpdateCommand = new OleDbCommand(sSql, MyCommand);
+            UpdateCommand = new OleDbCommand(sSql, MyConnection);
             UpdateCommand.Parameters.AddWithValue("?", title);
             UpdateCommand.ExecuteNonQuery();
             sSql = "update " + table + " set [title]=?,checked=" + isChecked + " where source_id=" + detailid;
-            UpdateCommand = new OleDbCommand(sSql, MyCommand);
+            UpdateCommand = new OleDbCommand(sSql, MyConnection);
             UpdateCommand.Parameters.AddWithValue("?", title);
             UpdateCommand.ExecuteNonQuery();
             sSql = "update pa_alldata set [title]=?,checked=" + isChecked + " where thetable='" + table + "' and detail_id=" + detailid;
-            UpdateCommand = new OleDbCommand(sSql, MyCommand);
+            UpdateCommand = new OleDbCommand(sSql, MyConnection);
             UpdateCommand.Parameters.AddWithValue("?", title);
             UpdateCommand.ExecuteNonQuery();
             if (sendNotice == "1")
@@ -209,13 +209,13 @@ namespace ValsaLia
         private void Data_Delete()
         {
             CommMethod method = new CommMethod(SiteId);
-            method._conn = MyCommand;
+            method._conn = MyConnection;
             method.Delete_Data(table, detailid);
         }
         private void Load_CurrentNode()
         {
             string sSql = "select work_node from pa_issuedata where thetable='" + table + "' and  detail_id=" + detailid;
-            OleDbCommand SelectCommand = new OleDbCommand(sSql, MyCommand);
+            OleDbCommand SelectCommand = new OleDbCommand(sSql, MyConnection);
             OleDbDataReader MyDataReader = SelectCommand.ExecuteReader();
             bool found = false;
             if (MyDataReader.Read())
@@ -285,14 +285,14 @@ namespace ValsaLia
             {
                 Build_Static();
             }
-            MyCommand.Close();
+            MyConnection.Close();
             Response.Write("<script type='text/javascript'>parent.postover('" + act + "'," + build_state + ")</script>");
             Response.End();
         }
         private void Build_Static()
         {
             string sSql = "select id,site_dir,static_dir,static_file,lanmu_id,sublanmu_id from " + table + " where [html]=2 and id=" + detailid;
-            OleDbCommand SelectCommand = new OleDbCommand(sSql, MyCommand);
+            OleDbCommand SelectCommand = new OleDbCommand(sSql, MyConnection);
             OleDbDataReader MyDataReader = SelectCommand.ExecuteReader();
             if (MyDataReader.Read())
             {
@@ -317,7 +317,7 @@ namespace ValsaLia
                 string content = Request.Form["reply"];
                 DateTime thedate = DateTime.Now;
                 string sSql = "select top 1 * from pa_msg_inbox";
-                OleDbDataAdapter MyAdapter = new OleDbDataAdapter(sSql, MyCommand);
+                OleDbDataAdapter MyAdapter = new OleDbDataAdapter(sSql, MyConnection);
                 OleDbCommandBuilder MyBuilder = new OleDbCommandBuilder(MyAdapter);
                 DataSet MyDataSet = new DataSet();
                 MyAdapter.Fill(MyDataSet, "msg");
@@ -348,7 +348,7 @@ namespace ValsaLia
         {
             string email = "";
             string sSql = "select email from pa_member where username=?";
-            OleDbCommand SelectCommand = new OleDbCommand(sSql, MyCommand);
+            OleDbCommand SelectCommand = new OleDbCommand(sSql, MyConnection);
             SelectCommand.Parameters.AddWithValue("?", author ?? "");
             OleDbDataReader MyDataReader = SelectCommand.ExecuteReader();
             if (MyDataReader.Read())
@@ -362,7 +362,7 @@ namespace ValsaLia
         {
             string sSql = "select * from pa_issue where thetable='" + table + "' and detail_id=" + detailid + " order by id desc";
             DataSet MyDataSet = new DataSet();
-            OleDbDataAdapter MyAdapter = new OleDbDataAdapter(sSql, MyCommand);
+            OleDbDataAdapter MyAdapter = new OleDbDataAdapter(sSql, MyConnection);
             MyAdapter.Fill(MyDataSet, "list");
             plist.DataSource = MyDataSet.Tables["list"].DefaultView;
             plist.DataBind();
@@ -375,7 +375,7 @@ namespace ValsaLia
                 string sSql;
                 OleDbCommand SelectCommand;
                 sSql = "select * from pa_work_node where work_id=" + Work_Id;
-                SelectCommand = new OleDbCommand(sSql, MyCommand);
+                SelectCommand = new OleDbCommand(sSql, MyConnection);
                 OleDbDataReader MyDataReader;
                 MyDataReader = SelectCommand.ExecuteReader();
                 while (MyDataReader.Read())
@@ -408,7 +408,7 @@ namespace ValsaLia
             sSql = "select [site_id],[title],[checked],[username],[html] from " + table + " where id=" + detailid;
             OleDbCommand SelectCommand;
             OleDbDataReader MyDataReader;
-            SelectCommand = new OleDbCommand(sSql, MyCommand);
+            SelectCommand = new OleDbCommand(sSql, MyConnection);
             MyDataReader = SelectCommand.ExecuteReader();
             if (MyDataReader.Read())
             {
@@ -438,7 +438,7 @@ namespace ValsaLia
             }
             MyDataReader.Close();
             sSql = "select work_id,work_node,work_state from pa_issuedata where thetable='" + table + "' and  detail_id=" + detailid;
-            SelectCommand = new OleDbCommand(sSql, MyCommand);
+            SelectCommand = new OleDbCommand(sSql, MyConnection);
             MyDataReader = SelectCommand.ExecuteReader();
             if (MyDataReader.Read())
             {
@@ -455,7 +455,7 @@ namespace ValsaLia
             MyDataReader.Close();
             //生成静态情况
             sSql = "select [html],[domain] from pa_site" + " where id=" + site_id;
-            SelectCommand = new OleDbCommand(sSql, MyCommand);
+            SelectCommand = new OleDbCommand(sSql, MyConnection);
             MyDataReader = SelectCommand.ExecuteReader();
             if (MyDataReader.Read())
             {
@@ -468,7 +468,7 @@ namespace ValsaLia
                 //判断如果出现需要重新生成的情况,需要2次转向
                 if ((DataHtml == "2") && (fdomain != "") && (fdomain != Request.ServerVariables["SERVER_NAME"]) && (Request.QueryString["viewstate"] != "1"))
                 {
-                    MyCommand.Close();
+                    MyConnection.Close();
                     string url = "http://" + fdomain + "/e/member/issue.aspx?s=" + site_id + "&table=" + table + "&id=" + detailid + "&workid=" + Work_Id + "&ismaster=0";
                     Response.Redirect(url);
                     Response.End();
@@ -490,7 +490,7 @@ namespace ValsaLia
             string sSql = "select * from pa_work_node where id=" + node;
             OleDbCommand SelectCommand;
             OleDbDataReader MyDataReader;
-            SelectCommand = new OleDbCommand(sSql, MyCommand);
+            SelectCommand = new OleDbCommand(sSql, MyConnection);
             MyDataReader = SelectCommand.ExecuteReader();
             if (MyDataReader.Read())
             {
@@ -523,7 +523,7 @@ namespace ValsaLia
             string sSql;
             OleDbCommand SelectCommand;
             sSql = "select [name] from pa_work_node where  id=" + int.Parse(Nodeid);
-            SelectCommand = new OleDbCommand(sSql, MyCommand);
+            SelectCommand = new OleDbCommand(sSql, MyConnection);
             OleDbDataReader MyDataReader;
             MyDataReader = SelectCommand.ExecuteReader();
             if (MyDataReader.Read())

@@ -563,7 +563,7 @@ namespace ValsaLia
             // When the work node is not found, the edit label keeps its markup default.
             detailsql = "select can_edit from pa_work_node where id=" + worknode.ToString();
             dycom = new OleDbCommand(detailsql, MyConn);
-            dyread = (OleDbDataReader)dycom.ExecuteReader();
+            dyread = dycom.ExecuteReader();
             if (dyread.Read())
             {
                 if (dyread["can_edit"].ToString() == "1")
@@ -605,7 +605,7 @@ namespace ValsaLia
             OleDbCommand tcom = new OleDbCommand(tsql, MyConn);
             tcom.Parameters.AddWithValue("@thetable", Table ?? "");
             OleDbDataReader tread;
-            tread = (OleDbDataReader)tcom.ExecuteReader();
+            tread = tcom.ExecuteReader();
             if (tread.Read())
             {
                 Tid = tread["id"].ToString();

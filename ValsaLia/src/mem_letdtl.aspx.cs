@@ -23,15 +23,15 @@ namespace ValsaLia
         protected string Model_Id;
         private string Html_Dir;
         private string Is_Html;
-        private string listhtml;
-        private string sublisthtml;
+        private string lanmuId;
+        private string sublanmuId;
         private string Content_Html;
         private string static_dir;
         private string static_file;
         private string UserName;
         private string Site_Id;
-        private string SQ;
-        private string UserHospital;
+        private string TableName;
+        private string UserTrueName;
         private string UserDepartment;
         private string answer;
         private string sql;
@@ -55,7 +55,7 @@ namespace ValsaLia
                 if (CheckRe(Request.QueryString["detailid"]) && IsTable(Request.QueryString["table"]))
                 {
                     id = int.Parse(Request.QueryString["detailid"]);
-                    SQ = Request.QueryString["table"];
+                    TableName = Request.QueryString["table"];
                     if (Request.Form["post"] == null)
                     {
                         Show_Information();
@@ -83,7 +83,7 @@ namespace ValsaLia
         private void Show_Information()
         {
             OleDbDataReader myReader;
-            sql = "select * from " + SQ + " where id=" + id;
+            sql = "select * from " + TableName + " where id=" + id;
             myCommand = new OleDbCommand(sql, myConn);
             myReader = myCommand.ExecuteReader();
             if (myReader.Read())
@@ -115,7 +115,7 @@ namespace ValsaLia
                 }
             }
             myReader.Close();
-            sql = "select id from pa_model where thetable='" + SQ + "' and thetype='ajax' and name='{ReplyInfo_Model}'";
+            sql = "select id from pa_model where thetable='" + TableName + "' and thetype='ajax' and name='{ReplyInfo_Model}'";
             myCommand = new OleDbCommand(sql, myConn);
             myReader = myCommand.ExecuteReader();
             if (myReader.Read())
@@ -127,7 +127,7 @@ namespace ValsaLia
         private void Show_Reply()
         {
             DataSet myDataSet;
-            sql = "select * from pa_reply where thetable='" + SQ + "' and detail_id=" + id + " order by id";
+            sql = "select * from pa_reply where thetable='" + TableName + "' and detail_id=" + id + " order by id";
             myDataSet = new DataSet();
             OleDbDataAdapter myCommand = new OleDbDataAdapter(sql, myConn);
             myCommand.Fill(myDataSet, "reply");
@@ -141,16 +141,16 @@ namespace ValsaLia
             OleDbDataAdapter myCommand;
             OleDbCommandBuilder objCommandBuilder;
             OleDbCommand updCommand;
-            if (((string)Request.Form["fb_content"]).Trim() == "")
+            if (Request.Form["fb_content"].Trim() == "")
             {
                 return;
             }
             Get_Userinfo(UserName);
             dtd = DateTime.Now;
-            sql = "update " + SQ + " set reply_state=1 where id=" + id;
+            sql = "update " + TableName + " set reply_state=1 where id=" + id;
             updCommand = new OleDbCommand(sql, myConn);
             updCommand.ExecuteNonQuery();
-            sql = "update pa_replydata set reply_state=1 where thetable='" + SQ + "' and detail_id=" + id;
+            sql = "update pa_replydata set reply_state=1 where thetable='" + TableName + "' and detail_id=" + id;
             updCommand = new OleDbCommand(sql, myConn);
             updCommand.ExecuteNonQuery();
             sql = "select top 1 * from pa_reply";
@@ -161,10 +161,10 @@ namespace ValsaLia
             DataRow myrow = myDataSet.Tables["reply"].NewRow();
             myrow["site_id"] = int.Parse(Request.Form["siteid"]);
             myrow["detail_id"] = id;
-            myrow["thetable"] = SQ;
+            myrow["thetable"] = TableName;
             myrow["reply"] = Request.Form["fb_content"];
             myrow["username"] = UserName;
-            myrow["truename"] = UserHospital;
+            myrow["truename"] = UserTrueName;
             myrow["department"] = UserDepartment;
             myrow["thedate"] = dtd;
             myDataSet.Tables["reply"].Rows.Add(myrow);
@@ -182,7 +182,7 @@ namespace ValsaLia
             DataSet myDataSet;
             OleDbDataAdapter myCommand;
             OleDbCommandBuilder objCommandBuilder;
-            if (((string)Request.Form["fb_content"]).Trim() == "" || !CheckRe(Request.Form["replayid"]))
+            if (Request.Form["fb_content"].Trim() == "" || !CheckRe(Request.Form["replayid"]))
             {
                 return;
             }
@@ -199,10 +199,10 @@ namespace ValsaLia
                 DataRow myrow = myDataSet.Tables["reply"].Rows[0];
                 myrow["site_id"] = int.Parse(Request.Form["siteid"]);
                 myrow["detail_id"] = id;
-                myrow["thetable"] = SQ;
+                myrow["thetable"] = TableName;
                 myrow["reply"] = Request.Form["fb_content"];
                 myrow["username"] = UserName;
-                myrow["truename"] = UserHospital;
+                myrow["truename"] = UserTrueName;
                 myrow["department"] = UserDepartment;
                 myrow["thedate"] = dtd;
                 myCommand.Update(myDataSet, "reply");
@@ -227,7 +227,7 @@ namespace ValsaLia
                 Build_Html bhi = new Build_Html();
                 try
                 {
-                    bhi.Build_Detail(Html_Dir, static_dir, static_file, listhtml.ToString(), sublisthtml.ToString(), id.ToString());
+                    bhi.Build_Detail(Html_Dir, static_dir, static_file, lanmuId, sublanmuId, id.ToString());
                 }
                 catch { }
             }
@@ -254,13 +254,13 @@ namespace ValsaLia
             thereader.Close();
             if (Is_Html == "1")
             {
-                sql = "select [lanmu_id],[sublanmu_id],[static_dir],[static_file],[html] from " + SQ + " where id=" + id;
+                sql = "select [lanmu_id],[sublanmu_id],[static_dir],[static_file],[html] from " + TableName + " where id=" + id;
                 myCommand = new OleDbCommand(sql, myConn);
                 thereader = myCommand.ExecuteReader();
                 if (thereader.Read())
                 {
-                    listhtml = thereader["lanmu_id"].ToString();
-                    sublisthtml = thereader["sublanmu_id"].ToString();
+                    lanmuId = thereader["lanmu_id"].ToString();
+                    sublanmuId = thereader["sublanmu_id"].ToString();
                     static_dir = thereader["static_dir"].ToString();
                     static_file = thereader["static_file"].ToString();
                     Content_Html = thereader["html"].ToString();
@@ -269,8 +269,8 @@ namespace ValsaLia
                 {
                     static_dir = "";
                     static_file = "";
-                    listhtml = "";
-                    sublisthtml = "";
+                    lanmuId = "";
+                    sublanmuId = "";
                     Response.Write("<script type='text/javascript'>location.href=location.href</script>");
                     Response.End();
                 }
@@ -286,12 +286,12 @@ namespace ValsaLia
             myReader = myCommand.ExecuteReader();
             if (myReader.Read())
             {
-                UserHospital = myReader["truename"].ToString();
+                UserTrueName = myReader["truename"].ToString();
                 UserDepartment = myReader["department_id"].ToString();
             }
             else
             {
-                UserHospital = "";
+                UserTrueName = "";
                 UserDepartment = "0";
             }
             myReader.Close();

@@ -46,7 +46,7 @@ namespace ValsaLia
             //SQL连接
             Conn thisconn = new Conn();
             Con_ValsaLia = thisconn.OleDbConn();
-            siteid = (string)Request.QueryString["s"];
+            siteid = Request.QueryString["s"];
             cfgPath = "/e/incs/site_" + siteid + ".xml";
             // Paging state is only initialised on the first request. Later postbacks rely on the
             // ViewState values set here and on the handlers below.
@@ -307,7 +307,6 @@ namespace ValsaLia
         /// </summary>
         string GetSort(string sortid)
         {
-            string strSort;
             OleDbDataReader mydr;
             string tmpSortName = "";
             string ddlSql = "select sort_name from pa_sort where id=" + int.Parse(sortid);
@@ -318,8 +317,7 @@ namespace ValsaLia
                 tmpSortName = "[" + mydr["sort_name"].ToString() + "]";
             }
             mydr.Close();
-            strSort = tmpSortName;
-            return strSort;
+            return tmpSortName;
         }
         /// <summary>
         /// 返回显示页面记录
@@ -334,7 +332,7 @@ namespace ValsaLia
                 Label Lb_DetailId = (Label)e.Item.FindControl("Lb_DetailId");
                 int DetailID = int.Parse(Lb_DetailId.Text);
                 Label Lb_Table = (Label)e.Item.FindControl("Lb_Table");
-                string TableId = (string)Lb_Table.Text;
+                string TableId = Lb_Table.Text;
                 Label Lb_Title = (Label)e.Item.FindControl("Lb_Title");
                 Label Lb_UserName = (Label)e.Item.FindControl("Lb_UserName");
                 OleDbDataReader mydr;
@@ -491,7 +489,7 @@ namespace ValsaLia
         bool IsNumEngStr(string strInput)
         {
             string str = "0123456789abcdefghijklmnopqrstuvwxyz_";
-            bool sfad = false;
+            bool isAllowed = false;
             // Null or empty input counts as not matching.
             if (!string.IsNullOrEmpty(strInput))
             {
@@ -499,8 +497,8 @@ namespace ValsaLia
                 strInput = strInput.ToLower();
                 for (int i = 0; i < strInput.Length; i++)
                 {
-                    sfad = (str.IndexOf(strInput[i]) == -1) ? false : true;
-                    if (!sfad)
+                    isAllowed = (str.IndexOf(strInput[i]) == -1) ? false : true;
+                    if (!isAllowed)
                     {
                         return false;
                     }

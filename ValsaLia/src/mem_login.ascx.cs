@@ -300,10 +300,10 @@ namespace ValsaLia
 			}
 			else{
 				_dr.Close();
-				string _sendto,testbody,testsubject,_username,_truename,_pass,_valicate,_sql,_acturl;
+				string _sendto,_body,_subject,_username,_truename,_pass,_valicate,_sql,_acturl;
 				_sendto = _email;
-				testsubject = ""; 
-				testbody = ""; 
+				_subject = ""; 
+				_body = ""; 
 				Lb_mailto.Text = _sendto;
 				_username = Lb_username.Text;
 				_truename = Lb_truename.Text;
@@ -314,20 +314,20 @@ namespace ValsaLia
 				_dr = _cmd.ExecuteReader();
 				if(_dr.Read())
 				{
-					testsubject = _dr["actmail_title"].ToString();
-					testbody = _dr["actmail_content"].ToString();
+					_subject = _dr["actmail_title"].ToString();
+					_body = _dr["actmail_content"].ToString();
 				}
 				_dr.Close();
-				string _iduser = "update pa_member set [email]='"+ChkSql(_sendto)+"' where username='" + ChkSql(_username) + "'";
-				_cmd = new OleDbCommand(_iduser, _pa_conn);
+				string _updateSql = "update pa_member set [email]='"+ChkSql(_sendto)+"' where username='" + ChkSql(_username) + "'";
+				_cmd = new OleDbCommand(_updateSql, _pa_conn);
 				_cmd.ExecuteNonQuery();
 				_pa_conn.Close();
 				_acturl = "http://" + Request.ServerVariables["SERVER_NAME"] + "/e/member/emailvalidate.aspx?s=" + s + "&username=" +Server.UrlEncode(_username) + "&code=" + _valicate;
-				testsubject = testsubject.Replace("{pa:username}",_username).Replace("{pa:truename}",_truename).Replace("{pa:password}",_pass);
-				testbody = testbody.Replace("{pa:username}",_username).Replace("{pa:truename}",_truename).Replace("{pa:password}",_pass).Replace("{pa:acturl}",_acturl);
+				_subject = _subject.Replace("{pa:username}",_username).Replace("{pa:truename}",_truename).Replace("{pa:password}",_pass);
+				_body = _body.Replace("{pa:username}",_username).Replace("{pa:truename}",_truename).Replace("{pa:password}",_pass).Replace("{pa:acturl}",_acturl);
 
 				SendMessage _sm = new SendMessage(int.Parse(s));
-				string _send_back = _sm.SendEmail(_sendto,"","",testsubject,testbody);
+				string _send_back = _sm.SendEmail(_sendto,"","",_subject,_body);
 				if(_send_back == "success"){
 					lb_sendsuccess.Visible = true;
 		    		ShowChangeMail = "0";

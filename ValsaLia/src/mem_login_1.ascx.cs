@@ -231,7 +231,7 @@ public class mem_login_1 : System.Web.UI.UserControl
         string turename;
         string password;
         string mailname;
-        string calltime;
+        string validateCode;
         string actmail_content;
         string[] fields;
         lb_emailtishi.Visible = false;
@@ -253,8 +253,8 @@ public class mem_login_1 : System.Web.UI.UserControl
             return;
         }
         conn.Open();
-        string field0 = "select id from pa_member where checked=1 and email='" + ReplaceString(newmail) + "'";
-        OleDbCommand myCommand = new OleDbCommand(field0, conn);
+        string sql = "select id from pa_member where checked=1 and email='" + ReplaceString(newmail) + "'";
+        OleDbCommand myCommand = new OleDbCommand(sql, conn);
         OleDbDataReader myReader = myCommand.ExecuteReader();
         if (myReader.Read())
         {                            
@@ -271,7 +271,7 @@ public class mem_login_1 : System.Web.UI.UserControl
         username = Lb_username.Text;
         turename = Lb_truename.Text;
         password = Lb_password.Text;
-        calltime = Lb_vode.Text;
+        validateCode = Lb_vode.Text;
         string strSQL2 = "select actmail_title,actmail_content from pa_member_set";
         OleDbCommand myCommand2 = new OleDbCommand(strSQL2,conn);
         myReader = myCommand2.ExecuteReader();
@@ -287,11 +287,11 @@ public class mem_login_1 : System.Web.UI.UserControl
         fields[2] = "' where username='";
         fields[3] = ReplaceString(username);
         fields[4] = "'";
-        field0 = string.Concat(fields);
-        myCommand = new OleDbCommand(field0, conn);
+        sql = string.Concat(fields);
+        myCommand = new OleDbCommand(sql, conn);
         myCommand.ExecuteNonQuery();
         conn.Close();
-        string acturl = "http://" + Request.ServerVariables["SERVER_NAME"] + "/e/member/emailvalidate.aspx?s=" + siteid + "&username=" + Server.UrlEncode(username) + "&code=" + calltime;              
+        string acturl = "http://" + Request.ServerVariables["SERVER_NAME"] + "/e/member/emailvalidate.aspx?s=" + siteid + "&username=" + Server.UrlEncode(username) + "&code=" + validateCode;              
         mailname = mailname.Replace("{pa:username}", username).Replace("{pa:truename}", turename).Replace("{pa:password}", password);
         actmail_content = actmail_content.Replace("{pa:username}", username).Replace("{pa:truename}", turename).Replace("{pa:password}", password).Replace("{pa:acturl}", acturl);      
         SendMessage send = new SendMessage(int.Parse(siteid));
@@ -412,7 +412,7 @@ public class mem_login_1 : System.Web.UI.UserControl
             }
             else
             {
-                OnlyUser = strap_new(s);
+                OnlyUser = IsLetterDigitOrUnderscore(s);
             }
         }
         else
@@ -444,7 +444,7 @@ public class mem_login_1 : System.Web.UI.UserControl
         }
         return falg;
     }
-    private bool strap_new(string data)
+    private bool IsLetterDigitOrUnderscore(string data)
     {       
         bool result;
         string str;

@@ -85,12 +85,12 @@ namespace ValsaLia
 		{
 			pageSize = int.Parse(this.ViewState["PageSzie"].ToString());
 			int intPage = (int)ViewState["CurrentPage"];
-			int pageid = intPage * pageSize;
+			int startRecord = intPage * pageSize;
 			sqlStr = "select id,title,sender,readed,thedate from pa_msg_inbox where receiver=? order by id desc";
 			DataSet ds = new DataSet();
 			OleDbDataAdapter dr = new OleDbDataAdapter(sqlStr, oleConn);  //读到表
 			dr.SelectCommand.Parameters.AddWithValue("?", userName ?? string.Empty);
-			dr.Fill(ds, pageid, pageSize, "table1");
+			dr.Fill(ds, startRecord, pageSize, "table1");
 			P1.DataSource = ds.Tables["table1"].DefaultView;
 			P1.DataBind();
 			int curpage = (int)ViewState["CurrentPage"];

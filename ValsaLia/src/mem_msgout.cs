@@ -20,10 +20,10 @@ namespace ValsaLia
 		protected LinkButton Prev;
 		protected LinkButton Next;
 		protected LinkButton Last;
-		string _RealPath;
+		string userName;
 		string sql;
 		string _XmlPath;
-		public string _UserName{set{_RealPath=value;}}
+		public string _UserName{set{userName=value;}}
 		protected string SiteId;
 		protected string Show_DeletControl;
 		protected string Show_Page;
@@ -58,13 +58,13 @@ namespace ValsaLia
 		void MyBind()
 		{
 			_PageSize=Int32.Parse(ViewState["PageSzie"].ToString());
-			int currentpage = (int)this.ViewState["CurrentPage"] * _PageSize;
+			int startRecord = (int)this.ViewState["CurrentPage"] * _PageSize;
 
 			DataSet ds = new DataSet();
 			sql="select id,title,sended,sendtype,thedate from pa_msg_outbox where sender=? order by id desc";
 			OleDbDataAdapter myCommand = new OleDbDataAdapter(sql, objConn);
-			myCommand.SelectCommand.Parameters.AddWithValue("@sender", _RealPath ?? "");
-			myCommand.Fill(ds,currentpage,_PageSize,"table1");
+			myCommand.SelectCommand.Parameters.AddWithValue("@sender", userName ?? "");
+			myCommand.Fill(ds,startRecord,_PageSize,"table1");
 
 			P1.DataSource = ds.Tables["table1"].DefaultView;
 			this.P1.DataBind();
@@ -146,7 +146,7 @@ namespace ValsaLia
 			_PageSize=int.Parse(ViewState["PageSzie"].ToString());
 			sql="select count(id) as co from pa_msg_outbox where sender=?";
 			myCommand=new OleDbCommand(sql,objConn);
-			myCommand.Parameters.AddWithValue("@sender", _RealPath ?? "");
+			myCommand.Parameters.AddWithValue("@sender", userName ?? "");
 			OleDbDataReader myReader = myCommand.ExecuteReader();
 			if (myReader.Read())
 			{
@@ -217,7 +217,7 @@ namespace ValsaLia
 					sql="delete from pa_msg_outbox where id=? and sender=?";
 					myCommand=new OleDbCommand(sql,objConn);
 					myCommand.Parameters.AddWithValue("@id", int.Parse(myids[i]));
-					myCommand.Parameters.AddWithValue("@sender", _RealPath ?? "");
+					myCommand.Parameters.AddWithValue("@sender", userName ?? "");
 					myCommand.ExecuteNonQuery();
 				}
 			}

@@ -465,7 +465,7 @@ namespace ValsaLia
             }
         }
         //发送邮件
-        private void Send_Email(string e8, string s9)
+        private void Send_Email(string subject, string body)
         {
             if (!String.IsNullOrEmpty(Email_List))
             {
@@ -475,7 +475,7 @@ namespace ValsaLia
                 {
                     if (Is_Email(myarray[i]))
                     {
-                        Mail.SendEmail(myarray[i], "", "", e8, s9);
+                        Mail.SendEmail(myarray[i], "", "", subject, body);
                     }
                 }
             }
@@ -546,18 +546,18 @@ namespace ValsaLia
         }
         //-----------------------------------------------------
         //过滤sql特殊字符
-        string Inject_Str(string e8)
+        string Inject_Str(string str)
         {
             string tmpStr;
-            if (String.IsNullOrEmpty(e8))
+            if (String.IsNullOrEmpty(str))
             {
                 tmpStr = "";
             }
             else
             {
-                e8 = e8.Replace("'", "''");
-                e8 = e8.Replace("\"", "\"");
-                tmpStr = e8;
+                str = str.Replace("'", "''");
+                str = str.Replace("\"", "\"");
+                tmpStr = str;
             }
             return tmpStr;
         }
@@ -653,11 +653,11 @@ namespace ValsaLia
             return true;
         }
         //检查是否是整数
-        private bool Check_Id(string fwTIZNFpz)
+        private bool Check_Id(string value)
         {
             int result;
-            if (String.IsNullOrEmpty(fwTIZNFpz)) return false;
-            return int.TryParse(fwTIZNFpz, out result);
+            if (String.IsNullOrEmpty(value)) return false;
+            return int.TryParse(value, out result);
         }
 
         //检查字符串是否是数字

@@ -67,10 +67,10 @@ namespace ValsaLia
                 // Page indexes are zero-based and only shown as index + 1.
                 this.ViewState["CurrentPage"] = 0;
                 MyConn.Open();
-                // This must run before getpagesize and bindgridview, because it is what stores
+                // This must run before CountPages and bindgridview, because it is what stores
                 // "PageSzie" in ViewState.
-                RecordCountCal();
-                getpagesize();
+                LoadPageSize();
+                CountPages();
                 bindgridview();
                 Pindex();
                 MyConn.Close();
@@ -172,7 +172,7 @@ namespace ValsaLia
         }
 
         //获取分页参数，并将查询到的记录，按每页所显示数量进行拆分
-        private void getpagesize()
+        private void CountPages()
         {
             this.pagesize = Int32.Parse(this.ViewState["PageSzie"].ToString());
             int pageCount;
@@ -218,10 +218,10 @@ namespace ValsaLia
         }
 
         //获取订单金额
-        private string getkgjetol(string OrderID)
+        private string GetGoodsTotal(string OrderID)
         {
             string allstr = "";
-            double kjtol = 0;
+            double amount = 0;
             RSql = "select sum(num*member_price) as Tj,sum(sendpoint*num) as Tj_Point from pa_orderlist where order_id=? and state>=0";
             MyCommand = new System.Data.OleDb.OleDbCommand(RSql, MyConn);
             MyCommand.Parameters.AddWithValue("?", OrderID ?? "");
@@ -232,24 +232,24 @@ namespace ValsaLia
                 // the goods total becomes 0.00.
                 if (MyDataReader["Tj"].ToString() != "")
                 {
-                    kjtol = double.Parse(MyDataReader["Tj"].ToString());
+                    amount = double.Parse(MyDataReader["Tj"].ToString());
                 }
                 else
                 {
-                    kjtol = 0;
+                    amount = 0;
                 }
             }
             MyDataReader.Close();
-            allstr = kjtol.ToString("f2");
+            allstr = amount.ToString("f2");
 
             return allstr;
         }
 
         //获取订单配送金额
-        private string getsktol(string OrderID)
+        private string GetDeliveryFee(string OrderID)
         {
             string allstr = "";
-            double kjtol = 0;
+            double amount = 0;
             RSql = "select send_spending from pa_orders where order_id=?";
             MyCommand = new System.Data.OleDb.OleDbCommand(RSql, MyConn);
             MyCommand.Parameters.AddWithValue("?", OrderID ?? "");
@@ -257,10 +257,10 @@ namespace ValsaLia
             if (MyDataReader.Read())
             {
                 // When no order matches, the delivery fee stays 0.00.
-                kjtol = double.Parse(MyDataReader["send_spending"].ToString());
+                amount = double.Parse(MyDataReader["send_spending"].ToString());
             }
             MyDataReader.Close();
-            allstr = kjtol.ToString("f2");
+            allstr = amount.ToString("f2");
 
             return allstr;
         }
@@ -271,8 +271,8 @@ namespace ValsaLia
             LinkButton btnDelete;
             Label Lb_Paystate;
             Label Lb_orderid;
-            Label Lb_TotalAmount;
-            Label Lb_Amount, Lb_SendEx;
+            Label goodsTotalLabel;
+            Label grandTotalLabel, Lb_SendEx;
 
             if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
             {
@@ -291,24 +291,24 @@ namespace ValsaLia
                     btnDelete.Attributes.Add("onclick", "return confirm('确定删除吗？');");
                 }
 
-                // The field names cross here: the goods total is written to the control found as
+                // The control ids cross here: the goods total is written to the control found as
                 // "Lb_Amount" and the grand total to the one found as "Lb_TotalAmount".
-                Lb_Amount = (Label)e.Item.FindControl("Lb_TotalAmount");
-                Lb_TotalAmount = (Label)e.Item.FindControl("Lb_Amount");
+                grandTotalLabel = (Label)e.Item.FindControl("Lb_TotalAmount");
+                goodsTotalLabel = (Label)e.Item.FindControl("Lb_Amount");
                 Lb_SendEx = (Label)e.Item.FindControl("Lb_SendEx");
-                Lb_TotalAmount.Text = getkgjetol((string)Lb_orderid.Text);
-                Lb_SendEx.Text = getsktol(Lb_orderid.Text);
+                goodsTotalLabel.Text = GetGoodsTotal(Lb_orderid.Text);
+                Lb_SendEx.Text = GetDeliveryFee(Lb_orderid.Text);
 
                 // The grand total is the sum of the two rounded strings, so 12.50 goods plus 8.00
                 // delivery shows 20.50.
-                Lb_Amount.Text = (double.Parse(Lb_TotalAmount.Text) + double.Parse(Lb_SendEx.Text)).ToString("f2");
+                grandTotalLabel.Text = (double.Parse(goodsTotalLabel.Text) + double.Parse(Lb_SendEx.Text)).ToString("f2");
             }
         }
 
         //删除
         protected void Data_Delete(object sender, CommandEventArgs e)
         {
-            string str_id = (string)e.CommandName;
+            string str_id = e.CommandName;
 
             // A paid order (pay state "1") is never deleted, whatever the browser sends.
             Label Lb_Paystate = (Label)((Control)sender).NamingContainer.FindControl("Lb_Paystate");
@@ -342,7 +342,7 @@ namespace ValsaLia
             MyConn.Open();
             // The count is recomputed after a delete so the page count and record label reflect
             // the removal.
-            getpagesize();
+            CountPages();
             bindgridview();
             Pindex();
             MyConn.Close();
@@ -370,7 +370,7 @@ namespace ValsaLia
         {
             int CurrentPage = (int)ViewState["CurrentPage"];
             int PageCount = (int)ViewState["PageCount"];
-            string strpage = (string)e.CommandName;
+            string strpage = e.CommandName;
             switch (strpage)
             {
                 // Prev and Next are not clamped here. They rely on Pindex disabling those buttons
@@ -400,7 +400,7 @@ namespace ValsaLia
 
         protected void Page_select(object src, EventArgs e)
         {
-            int currentpage = int.Parse(((ListItem)Dp_page.SelectedItem).Value);
+            int currentpage = int.Parse(Dp_page.SelectedItem.Value);
             ViewState["CurrentPage"] = currentpage;
             MyConn.Open();
             bindgridview();
@@ -409,7 +409,7 @@ namespace ValsaLia
         }
 
         //读取每页显示数量
-        private void RecordCountCal()
+        private void LoadPageSize()
         {
             System.Xml.XmlDocument xmldoc = new System.Xml.XmlDocument();
             // With no resolver, the config load does not fetch external DTDs or entities.

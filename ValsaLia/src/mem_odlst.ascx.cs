@@ -113,8 +113,8 @@ namespace ValsaLia
             if (isEmpty == true)
             {
                 sql = "delete from pa_orders where order_id='" + DetailId + "'";
-                OleDbCommand ojxxx = new OleDbCommand(sql, sqlConn);
-                ojxxx.ExecuteNonQuery();
+                OleDbCommand cmd = new OleDbCommand(sql, sqlConn);
+                cmd.ExecuteNonQuery();
                 sqlConn.Close();
                 Response.Write("<script type='text/javascript'>location.href='" + Get_Url("mem_odidx") + "'</script>");
                 Response.End();
@@ -230,8 +230,8 @@ namespace ValsaLia
             int id = int.Parse(e.CommandName);
             sqlConn.Open();
             sql = "delete from pa_orderlist where id=" + id;
-            OleDbCommand ojxxx = new OleDbCommand(sql, sqlConn);
-            ojxxx.ExecuteNonQuery();
+            OleDbCommand cmd = new OleDbCommand(sql, sqlConn);
+            cmd.ExecuteNonQuery();
             sqlConn.Close();
             Response.Write("<script type='text/javascript'>location.href=location.href</script>");
             Response.End();
@@ -255,8 +255,8 @@ namespace ValsaLia
 
             sql = "update pa_orderlist set num=" + num + " where id=" + sub_Id;
 
-            OleDbCommand ojxxx = new OleDbCommand(sql, sqlConn);
-            ojxxx.ExecuteNonQuery();
+            OleDbCommand cmd = new OleDbCommand(sql, sqlConn);
+            cmd.ExecuteNonQuery();
 
             sqlConn.Close();
 

@@ -99,7 +99,7 @@ namespace ValsaLia
             }
             reader.Close();
             // If no member row was found, Fnc_Ky is null and double.Parse throws here.
-            if (double.Parse(Fnc_Ky) < double.Parse(Spending.ToString()))
+            if (double.Parse(Fnc_Ky) < Spending)
             {
                 Response.Write("<script type='text/javascript'>alert('账户余额不足!');location.href=location.href</script>");
                 Response.End();

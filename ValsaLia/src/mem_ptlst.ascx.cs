@@ -120,21 +120,21 @@ UserName =value;
 
 		private void BindPageList()
 		{
-			int RecordCount;
+			int startRecord;
 			DataSet ds;
 			DataTable dt;
 			OleDbDataAdapter adapter;
 			// The page size comes from ViewState, set by GetPageSize on first load. A non-numeric
 			// value makes int.Parse throw.
 			pagesize=int.Parse(ViewState["PageSzie"].ToString());
-			RecordCount=(int)ViewState["CurrentPage"]*pagesize;
+			startRecord=(int)ViewState["CurrentPage"]*pagesize;
 			sql="select * from pa_fnc_list where thetype=2 and username=?"+act+" order by id desc";
 			ds=new DataSet();
 			adapter=new OleDbDataAdapter(sql,conn);
 			AddQueryParameters(adapter.SelectCommand);
-			// Fill skips RecordCount rows and keeps the next pagesize. For example, page index 2
+			// Fill skips startRecord rows and keeps the next pagesize. For example, page index 2
 			// with a page size of 20 skips 40 rows and shows rows 41 to 60.
-			adapter.Fill(ds,RecordCount,pagesize,"orders");
+			adapter.Fill(ds,startRecord,pagesize,"orders");
 			dt=ds.Tables["orders"];
 			P1.DataSource=dt.DefaultView;
 			P1.DataBind();

@@ -42,7 +42,7 @@ namespace ValsaLia
             {
                 //连接access数据库
                 Conn o = new Conn();
-                Conn = (System.Data.OleDb.OleDbConnection)o.OleDbConn();
+                Conn = o.OleDbConn();
                 Conn.Open();
                 // Table sets TheTable and id2, Power needs TheTable, and PageDataBind fills dv for
                 // the Tongji calls inside get_left. Keep this order.

@@ -34,7 +34,7 @@ namespace ValsaLia
     protected void Page_Load(object sender, System.EventArgs e)
     
    { 
-   key=(string)Request.QueryString["s"];
+   key=Request.QueryString["s"];
    Conn myconn=new Conn();
    conn=myconn.OleDbConn();
    conn.Open();

@@ -166,7 +166,7 @@ namespace ValsaLia
         /// <param name="TheTable"></param>
         protected string Get_Sort(string TheTable)
         {
-            string SqlStr, sortstr;
+            string SqlStr;
             // Select_Str is a field that the recursion in Set_Next_Sort appends to. It is reset
             // here so each table's list starts empty.
             Select_Str = "";
@@ -200,8 +200,7 @@ namespace ValsaLia
                 }
             }
             dr.Close();
-            sortstr = Select_Str;
-            return sortstr;
+            return Select_Str;
         }
 
         /// <summary>

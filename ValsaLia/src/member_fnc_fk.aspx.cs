@@ -13,13 +13,13 @@ namespace ValsaLia
         protected DropDownList fnc_fk_reason;
         private OleDbConnection Conn;
         private int siteid;
-        private string title;
+        private string adminName;
 
         protected void Page_Load(object sender, EventArgs e)
         {
             Master_Valicate Valicate = new Master_Valicate();
             Valicate.Master_Check();
-            this.title = Valicate._UserName;
+            this.adminName = Valicate._UserName;
             this.siteid = int.Parse(Request.Cookies["SiteId"].Value);
             Conn Conn = new Conn();
             this.Conn = Conn.OleDbConn();
@@ -59,11 +59,11 @@ namespace ValsaLia
             Log log = new Log();
             if (thetype == "1")
             {
-                log.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, action, 1, this.title, "返款(会员：" + username + "；金额：" + amount.ToString() + ")");
+                log.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, action, 1, this.adminName, "返款(会员：" + username + "；金额：" + amount + ")");
             }
             else if (thetype == "2")
             {
-                log.Save(int.Parse(base.Request.Cookies["SiteId"].Value), 1, action, 1, this.title, "返积分(会员：" + username + "；数量：" + amount.ToString() + ")");
+                log.Save(int.Parse(base.Request.Cookies["SiteId"].Value), 1, action, 1, this.adminName, "返积分(会员：" + username + "；数量：" + amount + ")");
             }
             Response.Write("<script type='text/javascript'>alert('操作成功!');location.href='member_info.aspx?username=" + Server.UrlEncode(username) + "'</script>");
             Response.End();
@@ -93,7 +93,7 @@ namespace ValsaLia
             cmd.Parameters.AddWithValue("@username", username ?? "");
             cmd.Parameters.AddWithValue("@detail", detail ?? "");
             cmd.Parameters.AddWithValue("@beizhu", beizhu ?? "");
-            cmd.Parameters.AddWithValue("@operator", this.title ?? "");
+            cmd.Parameters.AddWithValue("@operator", this.adminName ?? "");
             cmd.ExecuteNonQuery();
         }
         private string filterSql(string Str)

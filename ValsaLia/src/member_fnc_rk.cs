@@ -79,11 +79,11 @@ namespace ValsaLia
                     Log iLog = new Log();
                     if (fnc_type == "1")
                     {
-                        iLog.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "add", 1, UserName, "入款(会员：" + TheUserName + "；金额：" + fnc_amount.ToString() + ")");
+                        iLog.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "add", 1, UserName, "入款(会员：" + TheUserName + "；金额：" + fnc_amount + ")");
                     }
                     else if (fnc_type == "2")
                     {
-                        iLog.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "add", 1, UserName, "充积分(会员：" + TheUserName + "；数量：" + fnc_amount.ToString() + ")");
+                        iLog.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "add", 1, UserName, "充积分(会员：" + TheUserName + "；数量：" + fnc_amount + ")");
                     }
                     // The username is URL-encoded so that it survives as a query-string value on
                     // the way back to the member page.

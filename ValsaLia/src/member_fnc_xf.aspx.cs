@@ -110,12 +110,12 @@ namespace ValsaLia
                 if (fnc_type == "1")
                 {
                     Log my_Log = new Log();
-                    my_Log.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "add", 1, adminName, "扣款(会员：" + username + "；金额：" + amount.ToString() + ")");
+                    my_Log.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "add", 1, adminName, "扣款(会员：" + username + "；金额：" + amount + ")");
                 }
                 else if (fnc_type == "2")
                 {
                     Log my_Log = new Log();
-                    my_Log.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "add", 1, adminName, "扣积分(会员：" + username + "；数量：" + amount.ToString() + ")");
+                    my_Log.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "add", 1, adminName, "扣积分(会员：" + username + "；数量：" + amount + ")");
                 }
             // The username is URL-encoded so that names with special characters still reach
             // member_info.aspx intact.

@@ -40,7 +40,7 @@ namespace ValsaLia
             {
                 chenkresult = "N";
             }
-            Conn database = new Conn(); Conn = (OleDbConnection)database.OleDbConn();
+            Conn database = new Conn(); Conn = database.OleDbConn();
             // A first load only binds the list. A postback dispatches on the posted "act" field,
             // while the Add button is handled by Data_Add.
             if (!(this.Page.IsPostBack))
@@ -56,7 +56,7 @@ namespace ValsaLia
                 Conn.Open();
                 if (Request.Form["act"] != null)
                 {
-                    string action = (string)Request.Form["act"];
+                    string action = Request.Form["act"];
                     switch (action)
                     {
                         case "delete":

@@ -88,7 +88,7 @@ namespace ValsaLia
 			
 			//创建会员类型
 			System.Data.OleDb.OleDbCommand myCommand2 = new System.Data.OleDb.OleDbCommand(sql,myConnection);
-			System.Data.OleDb.OleDbDataReader myReader2 = (System.Data.OleDb.OleDbDataReader)myCommand2.ExecuteReader();
+			System.Data.OleDb.OleDbDataReader myReader2 = myCommand2.ExecuteReader();
 			while(myReader2.Read())
 			{
 				MTypeList=MTypeList + "<option value='"+myReader2["id"].ToString()+"'>"+myReader2["name"].ToString()+"</option>\r\n";		
@@ -105,7 +105,7 @@ namespace ValsaLia
 			int level = 1;
 			string sql="select id,parent_id,name,xuhao,list_level from pa_department where parent_id="+ParentId+" order by xuhao,id";
 			System.Data.OleDb.OleDbCommand myCommand2 = new System.Data.OleDb.OleDbCommand(sql,myConnection);
-			myReader2 =(System.Data.OleDb.OleDbDataReader)myCommand2.ExecuteReader();
+			myReader2 =myCommand2.ExecuteReader();
 			while(myReader2.Read())
 			{
 				htmlchar="" ;

@@ -204,7 +204,7 @@ namespace ValsaLia
         {	      
             string type = "";
             string[] strArray;
-            bool Islogin = false;
+            bool isPermitted = false;
             OleDbDataReader myReader;
             // Both "0" and an empty list mean the subsection is open to everyone. Otherwise the
             // list holds member type ids separated by commas.
@@ -234,10 +234,10 @@ namespace ValsaLia
                     {
                         if (strArray[i] == type)
                         {
-                            Islogin = true;
+                            isPermitted = true;
                         }
                     }
-                    if (!Islogin)
+                    if (!isPermitted)
                     {
                         int typeId;
                         // If Type_Id is not a number, typeId is 0. If no row is found, the message
@@ -263,7 +263,7 @@ namespace ValsaLia
         {
             string[] Arraylanmu;
             string sublanmu;
-            bool Imdex;
+            bool isNormalLanmu;
             // If the site has no webset row, Current_Location stays null. String concatenation
             // treats that null as empty.
             strItem = "select location_prefix from pa_webset where site_id=" + _SiteId;
@@ -285,17 +285,17 @@ namespace ValsaLia
                 // Only sections of type "normal" get a link and a name in the trail.
                 if (thetype == "normal")
                 {
-                    Imdex = true;
+                    isNormalLanmu = true;
                 }
                 else
                 {
-                    Imdex = false;
+                    isNormalLanmu = false;
                 }                    
-                if (Imdex)
+                if (isNormalLanmu)
                 {
                     Current_Location = Current_Location + " &gt; <a href=\"" + LanmuPath(_SiteId, lanmuId, myReader["lanmu_dir"].ToString(), myReader["lanmu_file"].ToString(), myReader["zdy_url"].ToString()) + "\">" + myReader["name"].ToString() + "</a>";
                 }
-                if (this._SublanmuId == 0 && Imdex)
+                if (this._SublanmuId == 0 && isNormalLanmu)
                 {
                     Current_Name = myReader["name"].ToString();
                 }
@@ -309,7 +309,7 @@ namespace ValsaLia
                 {
                     if (IsInt(Arraylanmu[i]))
                     {
-                        sublanmu = Arraylanmu[i].ToString();
+                        sublanmu = Arraylanmu[i];
                         this.strItem = @"select name,lanmu_id,lanmu_dir,zdy_url,parent_dir,sublanmu_dir,permissions from pa_sublanmu where id=" + int.Parse(sublanmu);
                         myCommand = new System.Data.OleDb.OleDbCommand(this.strItem, this.conn);
                         myReader = myCommand.ExecuteReader();
@@ -382,7 +382,7 @@ namespace ValsaLia
             // sublanmu navigation entry.
             if (this._SublanmuId == 0)
             {
-                StrLanmu();
+                LoadFirstSublanmuNavId();
                 if (this._NavId == 0)
                 {
                     return result;
@@ -419,7 +419,7 @@ namespace ValsaLia
             myReader.Close();
             return result;
         }
-        private void StrLanmu()
+        private void LoadFirstSublanmuNavId()
         {
             OleDbDataReader myReader;
             this.strItem = @"select top 1 id from pa_nav where lanmu_id=" + this._LanmuId + " and thetable='sublanmu' order by xuhao";

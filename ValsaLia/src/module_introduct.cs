@@ -42,7 +42,7 @@ namespace ValsaLia
             System.Web.UI.UserControl p;
             sql = "select name,content,tourl,clean_container,zdy_header,zdy_style,layout,width,height,iswrap,starthtml,endhtml,zdy_tag_open from pa_module where id=" + Module_Id;
             myCommand = new OleDbCommand(sql, myConnectioin);
-            dr = (OleDbDataReader)myCommand.ExecuteReader();
+            dr = myCommand.ExecuteReader();
             if (dr.Read())
             {
                 Module_Title = dr["name"].ToString();//标签在网站后台的标题

@@ -31,7 +31,7 @@ namespace ValsaLia
 		protected int CleanContainer;
 
 		private string UrlPrefix_var;
-		private string ChildList;
+		private string TargetAttribute;
 		private string sql;
 
 		private int SiteId_var, IsStatic_var, Isfinal;
@@ -197,13 +197,13 @@ namespace ValsaLia
             {
                 if (SublanmuRead["sublanmu_target"].ToString() == "_blank")
                 {
-                    // ChildList is reset on every row so one row's target never carries into the
+                    // TargetAttribute is reset on every row so one row's target never carries into the
                     // next.
-                    ChildList = " target=\"_blank\" " ;
+                    TargetAttribute = " target=\"_blank\" " ;
                 }
                 else
                 {
-                    ChildList = " ";
+                    TargetAttribute = " ";
                 }
 
                 // Throws if isfinal is null or not an integer; any value other than 1 is treated
@@ -211,11 +211,11 @@ namespace ValsaLia
                 Isfinal = int.Parse(SublanmuRead["isfinal"].ToString());
                 if (Isfinal == 1)
                 {
-                    NavMenuList += "<li id=\"sl" + SublanmuRead["id"].ToString() + "\"><a href=\"" + LanmuUrl(SublanmuRead["lanmu_id"].ToString(), SublanmuRead["id"].ToString(), SublanmuRead["zdy_url"].ToString(), SublanmuRead["lanmu_dir"].ToString(), SublanmuRead["parent_dir"].ToString(), SublanmuRead["sublanmu_dir"].ToString(), SublanmuRead["permissions"].ToString()) + "\"" + ChildList + "class=\"sla" + SublanmuRead["id"].ToString() + "\">" + SublanmuRead["name"].ToString() + "</a></li>\r\n";
+                    NavMenuList += "<li id=\"sl" + SublanmuRead["id"].ToString() + "\"><a href=\"" + LanmuUrl(SublanmuRead["lanmu_id"].ToString(), SublanmuRead["id"].ToString(), SublanmuRead["zdy_url"].ToString(), SublanmuRead["lanmu_dir"].ToString(), SublanmuRead["parent_dir"].ToString(), SublanmuRead["sublanmu_dir"].ToString(), SublanmuRead["permissions"].ToString()) + "\"" + TargetAttribute + "class=\"sla" + SublanmuRead["id"].ToString() + "\">" + SublanmuRead["name"].ToString() + "</a></li>\r\n";
                 }
                 else
                 {
-                    NavMenuList += "<li id=\"sl" + SublanmuRead["id"].ToString() + "\"><a href=\"" + LanmuUrl(SublanmuRead["lanmu_id"].ToString(), SublanmuRead["id"].ToString(), SublanmuRead["zdy_url"].ToString(), SublanmuRead["lanmu_dir"].ToString(), SublanmuRead["parent_dir"].ToString(), SublanmuRead["sublanmu_dir"].ToString(), SublanmuRead["permissions"].ToString()) + "\"" + ChildList + "class=\"sla" + SublanmuRead["id"].ToString() + "\">" + SublanmuRead["name"].ToString() + "</a>" + ChildMenuText(int.Parse(SublanmuRead["id"].ToString()))+ "</li>\r\n";
+                    NavMenuList += "<li id=\"sl" + SublanmuRead["id"].ToString() + "\"><a href=\"" + LanmuUrl(SublanmuRead["lanmu_id"].ToString(), SublanmuRead["id"].ToString(), SublanmuRead["zdy_url"].ToString(), SublanmuRead["lanmu_dir"].ToString(), SublanmuRead["parent_dir"].ToString(), SublanmuRead["sublanmu_dir"].ToString(), SublanmuRead["permissions"].ToString()) + "\"" + TargetAttribute + "class=\"sla" + SublanmuRead["id"].ToString() + "\">" + SublanmuRead["name"].ToString() + "</a>" + ChildMenuText(int.Parse(SublanmuRead["id"].ToString()))+ "</li>\r\n";
                 }
                
             }
@@ -245,22 +245,22 @@ namespace ValsaLia
             {
                 if (SublanmuRead["sublanmu_target"].ToString() == "_blank")
                 {
-                    ChildList = " target=\"_blank\" ";
+                    TargetAttribute = " target=\"_blank\" ";
                 }
                 else
                 {
-                    ChildList = " ";
+                    TargetAttribute = " ";
                 }
 
                 Isfinal = int.Parse(SublanmuRead["isfinal"].ToString());
 				if (Isfinal == 1)
                 {
-                    DropMenuText += "<li id=\"sl" + SublanmuRead["id"].ToString() + "\"><span></span><a href=\"" + LanmuUrl(SublanmuRead["lanmu_id"].ToString(), SublanmuRead["id"].ToString(), SublanmuRead["zdy_url"].ToString(), SublanmuRead["lanmu_dir"].ToString(), SublanmuRead["parent_dir"].ToString(), SublanmuRead["sublanmu_dir"].ToString(), SublanmuRead["permissions"].ToString()) + "\"" + ChildList + "class=\"sla" + SublanmuRead["id"].ToString() + "\">" + SublanmuRead["name"].ToString() + "</a></li>\r\n";
+                    DropMenuText += "<li id=\"sl" + SublanmuRead["id"].ToString() + "\"><span></span><a href=\"" + LanmuUrl(SublanmuRead["lanmu_id"].ToString(), SublanmuRead["id"].ToString(), SublanmuRead["zdy_url"].ToString(), SublanmuRead["lanmu_dir"].ToString(), SublanmuRead["parent_dir"].ToString(), SublanmuRead["sublanmu_dir"].ToString(), SublanmuRead["permissions"].ToString()) + "\"" + TargetAttribute + "class=\"sla" + SublanmuRead["id"].ToString() + "\">" + SublanmuRead["name"].ToString() + "</a></li>\r\n";
                 }
                 else
                 {
                     //存在子栏目
-                    DropMenuText += "<li id=\"sl" + SublanmuRead["id"].ToString() + "\"><span class=\"node\" onclick=\"subnav('sl" + SublanmuRead["id"].ToString() + "')\"></span><a href=\"" + LanmuUrl(SublanmuRead["lanmu_id"].ToString(), SublanmuRead["id"].ToString(), SublanmuRead["zdy_url"].ToString(), SublanmuRead["lanmu_dir"].ToString(), SublanmuRead["parent_dir"].ToString(), SublanmuRead["sublanmu_dir"].ToString(), SublanmuRead["permissions"].ToString()) + "\"" + ChildList + "class=\"sla" + SublanmuRead["id"].ToString() + "\">" + SublanmuRead["name"].ToString() + "</a>" + ChildMenuText(int.Parse(SublanmuRead["id"].ToString())) + "</li>\r\n";
+                    DropMenuText += "<li id=\"sl" + SublanmuRead["id"].ToString() + "\"><span class=\"node\" onclick=\"subnav('sl" + SublanmuRead["id"].ToString() + "')\"></span><a href=\"" + LanmuUrl(SublanmuRead["lanmu_id"].ToString(), SublanmuRead["id"].ToString(), SublanmuRead["zdy_url"].ToString(), SublanmuRead["lanmu_dir"].ToString(), SublanmuRead["parent_dir"].ToString(), SublanmuRead["sublanmu_dir"].ToString(), SublanmuRead["permissions"].ToString()) + "\"" + TargetAttribute + "class=\"sla" + SublanmuRead["id"].ToString() + "\">" + SublanmuRead["name"].ToString() + "</a>" + ChildMenuText(int.Parse(SublanmuRead["id"].ToString())) + "</li>\r\n";
                    
                 }
             }

@@ -296,8 +296,7 @@ namespace ValsaLia
             // BY text is reused as a DataView sort expression. It must therefore be a plain column
             // list such as "id desc", because SQL-only syntax would throw here.
             set.Tables["default"].DefaultView.Sort = this.Sql_Order.Replace("order by ", "");
-            DataTable table = set.Tables["default"].DefaultView.ToTable();
-            return table;
+            return set.Tables["default"].DefaultView.ToTable();
         }
 
         private DataSet Fill_ByIds(DataSet set, string table)

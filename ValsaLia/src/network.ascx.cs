@@ -88,7 +88,7 @@ private string N_List(string Pv)
 			 }
 	        stb.Append("</ul>");
 		    conn.Close();
-	        Back_Canchu=(string)stb.ToString();
+	        Back_Canchu=stb.ToString();
 			if(Back_Canchu=="<ul></ul>")
 			{
 			Back_Canchu="<div align=center>暂无数据</div>";

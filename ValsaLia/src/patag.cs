@@ -31,11 +31,11 @@ namespace ValsaLia
         protected int CurrentPage;
         protected string UserName;
         protected string Page_LinkInfo;
-        private string PageHeader_Layout;
-        private string PageHeader;
+        private string siteUrlPrefix;
+        private string currentUrlPrefix;
         private string Sort_Sql;
-        private int Pagehtml_Layout;
-        private int Pagehtml;
+        private int siteIsStatic;
+        private int currentIsStatic;
 
         public int SiteId
         {
@@ -85,7 +85,7 @@ namespace ValsaLia
             // The connection is opened only for the setup queries in Page_Load; helpers called
             // later need Start and End around them.
             this.MyConn.Open();
-            LayoutDat();
+            Load_Site();
             if (IsPageNum(Request.QueryString["page"]))
             {
                 // TryParse already accepted the value, so this parse cannot fail; zero and
@@ -275,25 +275,25 @@ namespace ValsaLia
             }
             else
             {
-                // Another site's header and html mode are loaded into the shared PageHeader and
-                // Pagehtml fields, so they must be reset from the layout values when the site is
-                // the current one.
+                // Another site's URL prefix and html mode are loaded into the shared currentUrlPrefix
+                // and currentIsStatic fields, so they must be reset from siteUrlPrefix and
+                // siteIsStatic when the site is the current one.
                 if (Site_Id != SiteId)
                 {
-                    SiteIdDat(SiteId);
+                    Load_SiteUrl(SiteId);
                 }
                 else
                 {
-                    PageHeader = PageHeader_Layout;
-                    Pagehtml = Pagehtml_Layout;
+                    currentUrlPrefix = siteUrlPrefix;
+                    currentIsStatic = siteIsStatic;
                 }
-                if (Pagehtml == 1)
+                if (currentIsStatic == 1)
                 {
-                    tempLanmu_Url = PageHeader + (Lanmu_dir == "" ? "" : (Lanmu_dir + "/")) + Lanmu_File;
+                    tempLanmu_Url = currentUrlPrefix + (Lanmu_dir == "" ? "" : (Lanmu_dir + "/")) + Lanmu_File;
                 }
                 else
                 {
-                    tempLanmu_Url = PageHeader + "index.aspx?lanmuid=" + Lanmu_Id;
+                    tempLanmu_Url = currentUrlPrefix + "index.aspx?lanmuid=" + Lanmu_Id;
                 }
             }
             return tempLanmu_Url;
@@ -311,30 +311,30 @@ namespace ValsaLia
             {
                 if (Site_Id != SiteId)
                 {
-                    SiteIdDat(SiteId);
+                    Load_SiteUrl(SiteId);
                 }
                 else
                 {
-                    PageHeader = PageHeader_Layout;
-                    Pagehtml = Pagehtml_Layout;
+                    currentUrlPrefix = siteUrlPrefix;
+                    currentIsStatic = siteIsStatic;
                 }
-                if (Pagehtml == 1)
+                if (currentIsStatic == 1)
                 {
                     // Only in html mode 1 are real directory paths built; other modes use
                     // index.aspx with query string ids.
-                    temp = PageHeader + (Lanmu_dir == "" ? "" : (Lanmu_dir + "/")) + (Parent_Dir == "" ? "" : "/" + Parent_Dir) + Sublanmu_Dir;
+                    temp = currentUrlPrefix + (Lanmu_dir == "" ? "" : (Lanmu_dir + "/")) + (Parent_Dir == "" ? "" : "/" + Parent_Dir) + Sublanmu_Dir;
                     // Joining the directory parts can produce a double slash, for example "news/"
                     // followed by "/2024"; the replace collapses these, and the "//" after http:
                     // in a domain header is put back afterwards.
                     temp = temp.Replace("//", "/");
-                    if (PageHeader.StartsWith("http://"))
+                    if (currentUrlPrefix.StartsWith("http://"))
                     {
                         temp = "http://" + temp.Substring("http:/".Length);
                     }
                 }
                 else
                 {
-                    temp = PageHeader + "index.aspx?lanmuid=" + Lanmu_Id + "&sublanmuid=" + SubLanmu_Id;
+                    temp = currentUrlPrefix + "index.aspx?lanmuid=" + Lanmu_Id + "&sublanmuid=" + SubLanmu_Id;
                 }
             }
             return temp;
@@ -387,24 +387,24 @@ namespace ValsaLia
             {
                 if (Site_Id != site_id)
                 {
-                    SiteIdDat(site_id);
+                    Load_SiteUrl(site_id);
                 }
                 else
                 {
-                    PageHeader = PageHeader_Layout;
-                    Pagehtml = Pagehtml_Layout;
+                    currentUrlPrefix = siteUrlPrefix;
+                    currentIsStatic = siteIsStatic;
                 }
-                if (Pagehtml == 1)
+                if (currentIsStatic == 1)
                 {
                     // Item html value 2 with no permissions gets its own static file, named after
                     // the id when static_file is empty; value 1 gets a per-table detail page.
                     if (pagehtml == "2" && permissions == "")
                     {
-                        temp = PageHeader + (static_dir == "" ? "" : (static_dir + "/")) + (static_file == "" ? (id + ".html") : static_file);
+                        temp = currentUrlPrefix + (static_dir == "" ? "" : (static_dir + "/")) + (static_file == "" ? (id + ".html") : static_file);
                     }
                     else if (pagehtml == "1")
                     {
-                        temp = PageHeader + table + "/detail_" + id + ".html";
+                        temp = currentUrlPrefix + table + "/detail_" + id + ".html";
                     }
                     else
                     {
@@ -418,13 +418,13 @@ namespace ValsaLia
                         }
                         else
                         {
-                            temp = PageHeader + "index.aspx?lanmuid=" + lanmu_id + "&sublanmuid=" + sublanmu_id + "&id=" + id;
+                            temp = currentUrlPrefix + "index.aspx?lanmuid=" + lanmu_id + "&sublanmuid=" + sublanmu_id + "&id=" + id;
                         }
                     }
                 }
                 else
                 {
-                    temp = PageHeader + "index.aspx?lanmuid=" + lanmu_id + "&sublanmuid=" + sublanmu_id + "&id=" + id;
+                    temp = currentUrlPrefix + "index.aspx?lanmuid=" + lanmu_id + "&sublanmuid=" + sublanmu_id + "&id=" + id;
                 }
             }
             return temp;
@@ -468,9 +468,7 @@ namespace ValsaLia
             Regex reg2 = new Regex(@"(?in)[^<>]+(?=(<(?!/(pre|a))[^<>]*>[^<>]*)*(<(a|pre)\b|$))");
             data.length = 0;
             data.temp = string.Empty;
-            var temp = reg2.Replace(content, data.Replace_Key);
-
-            return temp;
+            return reg2.Replace(content, data.Replace_Key);
         }
 
         protected string SubStr(string Title, int Title_Num, bool HtmlEncode)
@@ -574,70 +572,70 @@ namespace ValsaLia
             return ReturnValue;
         }
 
-        private void LayoutDat()
+        private void Load_Site()
         {
             OleDbDataReader MyReader;
             string mylanmu_dir;
             string domain;
-            PageHeader_Layout = "/";
-            Pagehtml_Layout = 0;
-            // Sets the defaults for the current site; with no site row the header stays "/" and
+            siteUrlPrefix = "/";
+            siteIsStatic = 0;
+            // Sets the defaults for the current site; with no site row the prefix stays "/" and
             // html mode stays 0.
             string Sql = "select [html],[directory],[domain],[html] from pa_site where id=" + Site_Id;
             OleDbCommand MyCommand = new OleDbCommand(Sql, this.MyConn);
             MyReader = MyCommand.ExecuteReader();
             if (MyReader.Read())
             {
-                Pagehtml_Layout = int.Parse(MyReader["html"].ToString());
+                siteIsStatic = int.Parse(MyReader["html"].ToString());
                 mylanmu_dir = MyReader["directory"].ToString();
                 domain = MyReader["domain"].ToString();
                 if (domain != "")
                 {
-                    PageHeader_Layout = "http://" + domain.Replace("http://", "") + "/";
+                    siteUrlPrefix = "http://" + domain.Replace("http://", "") + "/";
                 }
                 if (mylanmu_dir != "")
                 {
                     if (domain == "")
                     {
-                        PageHeader_Layout = "/" + mylanmu_dir + "/";
+                        siteUrlPrefix = "/" + mylanmu_dir + "/";
                     }
                     else
                     {
-                        PageHeader_Layout += mylanmu_dir + "/";
+                        siteUrlPrefix += mylanmu_dir + "/";
                     }
                 }
             }
             MyReader.Close();
         }
 
-        private void SiteIdDat(int SiteId)
+        private void Load_SiteUrl(int SiteId)
         {
             OleDbDataReader MyReader;
             string mylanmu_dir;
             string domain;
-            PageHeader = "/";
-            Pagehtml = 0;
+            currentUrlPrefix = "/";
+            currentIsStatic = 0;
             string Sql = "select [html],[directory],[domain],[html] from pa_site where id=" + SiteId;
             OleDbCommand MyCommand = new OleDbCommand(Sql, this.MyConn);
             MyReader = MyCommand.ExecuteReader();
             if (MyReader.Read())
             {
-                Pagehtml = int.Parse(MyReader["html"].ToString());
+                currentIsStatic = int.Parse(MyReader["html"].ToString());
                 mylanmu_dir = MyReader["directory"].ToString();
                 domain = MyReader["domain"].ToString();
                 if (domain != "")
                 {
-                    PageHeader = "http://" + domain.Replace("http://", "") + "/";
+                    currentUrlPrefix = "http://" + domain.Replace("http://", "") + "/";
                 }
                 if (mylanmu_dir != "")
                 {
                     if (domain == "")
                     {
-                        PageHeader = "/" + mylanmu_dir + "/";
+                        currentUrlPrefix = "/" + mylanmu_dir + "/";
                     }
                     else
                     {
-                        PageHeader += mylanmu_dir + "/";
+                        currentUrlPrefix += mylanmu_dir + "/";
                     }
                 }
             }

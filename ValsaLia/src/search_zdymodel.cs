@@ -154,7 +154,7 @@ namespace ValsaLia
         //获取相关页面链接信息
         void GetPageCondition()
         {
-            string Sql_Condition = "";
+            string sql = "";
 
             Current_Location = "";
             APage_LinkText = new string[] { "", "", "", "" };
@@ -162,15 +162,15 @@ namespace ValsaLia
 
             if (Site_Id <= 0)
             {
-                Sql_Condition = "select location_prefix,page_linktext,page_linkinfo from pa_webset where site_id=" + Get_Data("id", "select id from pa_site order by xuhao");
+                sql = "select location_prefix,page_linktext,page_linkinfo from pa_webset where site_id=" + Get_Data("id", "select id from pa_site order by xuhao");
             }
             else
             {
-                Sql_Condition = "select location_prefix,page_linktext,page_linkinfo from pa_webset where site_id=" + Site_Id;
+                sql = "select location_prefix,page_linktext,page_linkinfo from pa_webset where site_id=" + Site_Id;
             }
 
             
-            OleDbCommand cmd = new OleDbCommand(Sql_Condition, conn);
+            OleDbCommand cmd = new OleDbCommand(sql, conn);
             OleDbDataReader reader = cmd.ExecuteReader();
             if (reader.Read())
             {
@@ -220,7 +220,7 @@ namespace ValsaLia
             Temp_Sql = "select id from pa_sort where thetable=? " + Sql_Site + " and final_sort=1 and parent_ids like '%," + SortId + ",%'";
             OleDbCommand cmd = new OleDbCommand(Temp_Sql, conn);
             cmd.Parameters.AddWithValue("@thetable", Query_Table ?? "");
-            objRec = (OleDbDataReader)cmd.ExecuteReader();
+            objRec = cmd.ExecuteReader();
             while (objRec.Read())
             {
                 S_IDS = S_IDS + "," + objRec["id"].ToString();
@@ -327,9 +327,9 @@ namespace ValsaLia
 		        }
             }
             pa_ds.Clear();
-            string Sql_Condition = "select * from "+Query_Table+" where id in(" + ids +")";
+            string sql = "select * from "+Query_Table+" where id in(" + ids +")";
             OleDbDataAdapter adapter;
-            adapter = new OleDbDataAdapter(Sql_Condition, conn);
+            adapter = new OleDbDataAdapter(sql, conn);
             adapter.Fill(pa_ds, "default");
                 return pa_ds;
         }
@@ -363,11 +363,11 @@ namespace ValsaLia
         {
             string strTemp = "";  
             string[] p_values;   
-            string Sql_Condition;	
-            Sql_Condition = "select items from pa_field where [field]=? and thetable=?";
+            string sql;	
+            sql = "select items from pa_field where [field]=? and thetable=?";
 
             string @items;
-            OleDbCommand cmd = new OleDbCommand(Sql_Condition, conn);
+            OleDbCommand cmd = new OleDbCommand(sql, conn);
             cmd.Parameters.AddWithValue("@field", @field ?? "");
             cmd.Parameters.AddWithValue("@thetable", table ?? "");
             OleDbDataReader objRec = cmd.ExecuteReader();
@@ -415,31 +415,27 @@ namespace ValsaLia
         //获取文件表中数据
         protected System.Data.DataTable Get_File(string Table, string Field, int Id)
         {
-            string Sql_Condition;
-            Sql_Condition = "select id,[title],[url],[thumbnail],[point],[downloads],[introduction],[permissions],[filesize],[thedate] from pa_file where thetable=? and field=? and detail_id=" + Id + " order by xuhao";
+            string sql;
+            sql = "select id,[title],[url],[thumbnail],[point],[downloads],[introduction],[permissions],[filesize],[thedate] from pa_file where thetable=? and field=? and detail_id=" + Id + " order by xuhao";
             DataSet pa_ds = new DataSet();
-            OleDbDataAdapter adapter = new OleDbDataAdapter(Sql_Condition, conn);
+            OleDbDataAdapter adapter = new OleDbDataAdapter(sql, conn);
             adapter.SelectCommand.Parameters.AddWithValue("@thetable", Table ?? "");
             adapter.SelectCommand.Parameters.AddWithValue("@field", Field ?? "");
             adapter.Fill(pa_ds, "zdy");
-            System.Data.DataTable objRec = pa_ds.Tables["zdy"];
-           
-            return objRec;
+            return pa_ds.Tables["zdy"];
         }
 
         //获取回复表中数据
         protected System.Data.DataTable Get_Reply(string Table, int Id)
         {
             
-                string Sql_Condition;
-                Sql_Condition = "select [site_id],[id],[reply],[username],[truename],[department],[thedate] from pa_reply where thetable=? and detail_id=" + Id;
+                string sql;
+                sql = "select [site_id],[id],[reply],[username],[truename],[department],[thedate] from pa_reply where thetable=? and detail_id=" + Id;
                 DataSet pa_ds = new DataSet();
-                OleDbDataAdapter adapter = new OleDbDataAdapter(Sql_Condition, conn);
+                OleDbDataAdapter adapter = new OleDbDataAdapter(sql, conn);
                 adapter.SelectCommand.Parameters.AddWithValue("@thetable", Table ?? "");
                 adapter.Fill(pa_ds, "zdy");
-                System.Data.DataTable objRec = pa_ds.Tables["zdy"];
-
-            return objRec;
+                return pa_ds.Tables["zdy"];
         }
 
 
@@ -536,11 +532,11 @@ namespace ValsaLia
         protected string Sort_Name(int sortid)
         {
             string sortname;
-            string Sql_Condition;
+            string sql;
             sortname = "";
-            Sql_Condition = "select sort_name from pa_sort where id=" + sortid;
-            OleDbCommand cmd = new OleDbCommand(Sql_Condition, conn);
-            OleDbDataReader objRec = (OleDbDataReader)cmd.ExecuteReader();
+            sql = "select sort_name from pa_sort where id=" + sortid;
+            OleDbCommand cmd = new OleDbCommand(sql, conn);
+            OleDbDataReader objRec = cmd.ExecuteReader();
             if (objRec.Read())
             {
                 sortname = objRec["sort_name"].ToString();
@@ -749,7 +745,7 @@ namespace ValsaLia
         //获取指定站点的根目录及静态设置
         void Get_SiteInfo(int site_id)
         {
-            string Sql_Condition = "select [html],[directory],[domain],[html] from pa_site where id=" + site_id;
+            string sql = "select [html],[directory],[domain],[html] from pa_site where id=" + site_id;
 
             string strdirectory;
             string strurl;
@@ -757,7 +753,7 @@ namespace ValsaLia
             Site_Url_Prefix = "/";
             Site_IsStatic = 0;
 
-            OleDbCommand cmd = new OleDbCommand(Sql_Condition, conn);
+            OleDbCommand cmd = new OleDbCommand(sql, conn);
             OleDbDataReader objRec = cmd.ExecuteReader();
 
             if (objRec.Read())

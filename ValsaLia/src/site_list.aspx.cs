@@ -129,7 +129,7 @@ namespace ValsaLia
         {
             string sqlstr = (string)ViewState["Calculatesql"];
             OleDbCommand myOleDbCommand = new OleDbCommand(sqlstr, odbConnection);
-            OleDbDataReader myOleDbDataReader = (OleDbDataReader)myOleDbCommand.ExecuteReader();
+            OleDbDataReader myOleDbDataReader = myOleDbCommand.ExecuteReader();
             int i;
             if (myOleDbDataReader.Read())
             {
@@ -167,12 +167,12 @@ namespace ValsaLia
             int si;
             string path;
             string bkXmlPath;
-            int I_Zip_id = int.Parse(e.CommandName);
+            int siteId = int.Parse(e.CommandName);
             DelName = e.CommandArgument.ToString();
             #region
 
             odbConnection.Open();
-            temp = "select id from pa_lanmu where site_id=" + I_Zip_id;
+            temp = "select id from pa_lanmu where site_id=" + siteId;
             myOleDbCommand = new OleDbCommand(temp, odbConnection);
             OleDbDataReader myOleDbDataReader = myOleDbCommand.ExecuteReader();
             if (myOleDbDataReader.Read())
@@ -198,23 +198,23 @@ namespace ValsaLia
                 {
                     if (arrFile[si] != "")
                     {
-                        SQL_Insert = "delete from " + arrFile[si] + " where site_id=" + I_Zip_id;
+                        SQL_Insert = "delete from " + arrFile[si] + " where site_id=" + siteId;
                         myOleDbCommand = new OleDbCommand(SQL_Insert, odbConnection);
                         myOleDbCommand.ExecuteNonQuery();
                     }
                 }
-                SQL_Insert = "update pa_file set site_id=0 where thetable='pa_member' and site_id=" + I_Zip_id;
+                SQL_Insert = "update pa_file set site_id=0 where thetable='pa_member' and site_id=" + siteId;
                 myOleDbCommand = new OleDbCommand(SQL_Insert, odbConnection);
                 myOleDbCommand.ExecuteNonQuery();
-                SQL_Insert = "update pa_file set detail_id=-1 where site_id=" + I_Zip_id;
+                SQL_Insert = "update pa_file set detail_id=-1 where site_id=" + siteId;
                 myOleDbCommand = new OleDbCommand(SQL_Insert, odbConnection);
                 myOleDbCommand.ExecuteNonQuery();
-                SQL_Insert = "delete from pa_site where id=" + I_Zip_id;
+                SQL_Insert = "delete from pa_site where id=" + siteId;
                 myOleDbCommand = new OleDbCommand(SQL_Insert, odbConnection);
                 myOleDbCommand.ExecuteNonQuery();
                 odbConnection.Close();
                 //清除站点目录文件
-                path = Server.MapPath("/e/upload/s" + I_Zip_id.ToString() + "/");
+                path = Server.MapPath("/e/upload/s" + siteId.ToString() + "/");
                 if (System.IO.Directory.Exists(path))
                 {
                     try
@@ -227,7 +227,7 @@ namespace ValsaLia
                     }
                 }
                 //清除站点配置文件
-                bkXmlPath = Server.MapPath("/e/incs/site_" + I_Zip_id + ".xml");
+                bkXmlPath = Server.MapPath("/e/incs/site_" + siteId + ".xml");
                 if (System.IO.File.Exists(bkXmlPath))
                 {
                     System.IO.File.Delete(bkXmlPath);
@@ -371,27 +371,27 @@ namespace ValsaLia
         private bool IsSafeWord(string sqlInput)
         {
             if (string.IsNullOrEmpty(sqlInput)) { return false; }
-            string badStr = "0123456789abcdefghijklmnopqrstuvwxyz_-";
+            string allowedChars = "0123456789abcdefghijklmnopqrstuvwxyz_-";
             int i;
             string sqlInput_Low = sqlInput.ToLower();
             for (i = 0; i < sqlInput_Low.Length; i++)
             {
-                if (badStr.IndexOf(sqlInput_Low[i]) == -1)
+                if (allowedChars.IndexOf(sqlInput_Low[i]) == -1)
                     return false;
             }
             return true;
         }
-        private bool IsNumeric(string zoN32m)
+        private bool IsNumeric(string value)
         {
-            if (!string.IsNullOrEmpty(zoN32m))
+            if (!string.IsNullOrEmpty(value))
             {
-                string badStr = "0123456789",
+                string allowedChars = "0123456789",
                                        iStr;
                 int i;
-                for (i = 0; i < zoN32m.Length; i++)
+                for (i = 0; i < value.Length; i++)
                 {
-                    iStr = zoN32m[i].ToString();
-                    if (badStr.IndexOf(iStr) == -1)
+                    iStr = value[i].ToString();
+                    if (allowedChars.IndexOf(iStr) == -1)
                         return false;
                 }
                 return true;

@@ -29,9 +29,9 @@ namespace ValsaLia
 			a.Master_Check();
 			Users=a._UserName;
 			SiteId=int.Parse(Request.Cookies["SiteId"].Value);
-			bool admin;
-		    admin = !ConfigurationManager.AppSettings["DbType"].ToString().Equals("1");
-			if(!admin)
+			bool notSqlServer;
+		    notSqlServer = !ConfigurationManager.AppSettings["DbType"].ToString().Equals("1");
+			if(!notSqlServer)
 				{
 				JsChange="N";
 				}
@@ -83,16 +83,16 @@ namespace ValsaLia
 		 #region 保存列表页
         private void DL_Save()
 		{
-		int newnumber; int id; string delids;string newname,errmsg;string tips;Label lb;TextBox tb_name;TextBox tb_xuhao;
+		int newnumber; int id; string updateIds;string newname,errmsg;string tips;Label lb;TextBox tb_name;TextBox tb_xuhao;
 		int loglevel;
 		System.Data.OleDb.OleDbCommand cmd;
-		delids=","+Request.Form["ids"]+",";
+		updateIds=","+Request.Form["ids"]+",";
 		loglevel=1;errmsg="";
 		for(int i=0;i<DL_1.Items.Count;i++)
 			{
 			lb=(Label)DL_1.Items[i].FindControl("Lb_id");
 			id=int.Parse(lb.Text);
-			if(delids.IndexOf(","+id+",")<0) {continue;}
+			if(updateIds.IndexOf(","+id+",")<0) {continue;}
 			tb_name=(TextBox)DL_1.Items[i].FindControl("Tb_name");newname=Matches(tb_name.Text.Trim());
 			tb_xuhao=(TextBox)DL_1.Items[i].FindControl("Tb_xuhao");tips=tb_xuhao.Text.Trim();
             if(IsNumber(tips)){newnumber=int.Parse(tips);}
@@ -102,7 +102,7 @@ namespace ValsaLia
 			cmd.ExecuteNonQuery();
 		    }
 		conn.Close();
-		string[] newids=delids.Split(',');
+		string[] newids=updateIds.Split(',');
 		for(int i=0;i<newids.Length;i++)
 			{
 			if(newids[i]!="")
@@ -126,15 +126,15 @@ namespace ValsaLia
 		#region 增加列表
 		protected void Data_Add(Object sender,EventArgs e)
 		{
-		string adds,delids;int xuhao;
+		string adds,insertSql;int xuhao;
 		adds=Matches(Add_Name.Text.Trim());
 		if(adds==""){adds="幻灯片调用";}
 		if(IsNumber(Add_xuhao.Text.Trim()))
 		{xuhao=int.Parse(Add_xuhao.Text.Trim());}
 		else{xuhao=0;}
-		delids="Insert into pa_slide(site_id,name,sort_id,username,style,width,height,tf_effect,tf_time,xuhao) values("+SiteId+","+JsChange+"'"+adds+"',0,?,1,200,150,0,5,"+xuhao+")";
+		insertSql="Insert into pa_slide(site_id,name,sort_id,username,style,width,height,tf_effect,tf_time,xuhao) values("+SiteId+","+JsChange+"'"+adds+"',0,?,1,200,150,0,5,"+xuhao+")";
 		System.Data.OleDb.OleDbCommand snrcmd;
-		conn.Open();	snrcmd=new System.Data.OleDb.OleDbCommand(delids,conn);snrcmd.Parameters.AddWithValue("@username",Users ?? "");snrcmd.ExecuteNonQuery();conn.Close();
+		conn.Open();	snrcmd=new System.Data.OleDb.OleDbCommand(insertSql,conn);snrcmd.Parameters.AddWithValue("@username",Users ?? "");snrcmd.ExecuteNonQuery();conn.Close();
 	    Log log=new Log();
 		log.Save(int.Parse(Request.Cookies["SiteId"].Value),1,"add",1,Users,"增加幻灯片("+adds+")");
 	    Response.Write("<script type='text/javascript'>alert('增加成功!');location.href=location.href</script>");

@@ -102,9 +102,9 @@ namespace ValsaLia
             OleDbDataReader objread;
 
             // A numeric id selects single-category mode; without one the page goes into batch mode
-            // for the table named in the query string. Swqhl accepts a leading minus, so "-5"
+            // for the table named in the query string. IsInteger accepts a leading minus, so "-5"
             // passes and parses to -5.
-            if (Swqhl(Request.QueryString["id"]))
+            if (IsInteger(Request.QueryString["id"]))
             {
                 int TFid = int.Parse(Request.QueryString["id"]);
                 posttype = "update";
@@ -323,45 +323,45 @@ namespace ValsaLia
         /// </summary>
         private string mydataForm_sql(string strdata)//输入参数值，并返回值的时候用来转化 
         {
-            string era1;
+            string result;
             if (string.IsNullOrEmpty(strdata) == true)
             {
-                era1 = "";
+                result = "";
             }
             else
             {
                 strdata = strdata.Replace("'", "''");
                 // This replace swaps a double quote for itself, so the string is unchanged.
                 strdata = strdata.Replace("\"", "\"");
-                era1 = strdata;
+                result = strdata;
             }
-            return era1;
+            return result;
         }
-        private bool Swqhl(string FID)//检测是否为数字
+        private bool IsInteger(string value)//检测是否为数字
         {
-            string FIDA;
-            bool IsBool;
-            if (string.IsNullOrEmpty(FID))
+            string lower;
+            bool result;
+            if (string.IsNullOrEmpty(value))
             {
                 return false;
             }
-            if (FID.IndexOf("-") == 0)
+            if (value.IndexOf("-") == 0)
             {
-                FID = FID.Substring(1);
+                value = value.Substring(1);
             }
             string str = "0123456789";
             // Lowercasing has no effect on digits, so it does not change the result of the check.
-            FIDA = FID.ToLower();
-            IsBool = true;
-            for (int i = 0; i < FIDA.Length; i++)
+            lower = value.ToLower();
+            result = true;
+            for (int i = 0; i < lower.Length; i++)
             {
-                if (str.IndexOf(FIDA[i]) == -1)
+                if (str.IndexOf(lower[i]) == -1)
                 {
-                    IsBool = false;
+                    result = false;
                     break;
                 }
             }
-            return IsBool;
+            return result;
         }
     }
 }

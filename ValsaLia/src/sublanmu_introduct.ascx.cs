@@ -60,7 +60,7 @@ namespace ValsaLia
             Conn O_Conn = new Conn();
             // The connection is opened once here and shared by every query in myinit and its
             // helpers; I_Member_Check may close it and end the response early.
-            Conn = (OleDbConnection)O_Conn.OleDbConn();
+            Conn = O_Conn.OleDbConn();
             Conn.Open();
             myinit();
             Conn.Close();
@@ -69,7 +69,7 @@ namespace ValsaLia
         {
             OleDbDataReader myread;
             Control NavControl;
-            bool debug;         //调试开关；
+            bool showContent;
 
             //获取自定义标记
             myrequest = "select name,content,lanmu_id,parent_ids,permissions,zdy_tag_open from pa_sublanmu where id=" + Sublanmu_Id;
@@ -86,8 +86,8 @@ namespace ValsaLia
                 i_Location(int.Parse(myread["lanmu_id"].ToString()), myread["parent_ids"].ToString() + "," + Sublanmu_Id);
                 // zdy_tag_open "0" means show the stored content; any other value loads the custom
                 // template, so a missing template file for this id makes LoadControl throw.
-                debug = (myread["zdy_tag_open"].ToString() == "0" ? true : false);
-                if (debug) TheContent = myread["content"].ToString();
+                showContent = (myread["zdy_tag_open"].ToString() == "0" ? true : false);
+                if (showContent) TheContent = myread["content"].ToString();
                 else
                 {
                     NavControl = (UserControl)Page.LoadControl("~/e/zdytag/sublanmu/" + Sublanmu_Id + ".ascx");
@@ -101,7 +101,7 @@ namespace ValsaLia
         //----------------------------会员检查----------------------
         private void I_Member_Check(string SPermissions)
         {
-            bool debug;         //调试开关；
+            bool isPermitted;
 
             // "0" or an empty value means open to everyone; otherwise the value is a
             // comma-separated list of member type ids.
@@ -122,18 +122,18 @@ namespace ValsaLia
             string Member_Type_Name = ME_Check._MemberTypeId.ToString();
 
             string[] MemberType = SPermissions.Split(',');
-            debug = false;
+            isPermitted = false;
             for (int i = 0; i < MemberType.Length; i++)
             {
                 // Exact string match against the member's type id: spaces in the list, e.g. "1,
                 // 2", make "2" never match.
                 if (MemberType[i] == Member_Type_Name)
                 {
-                    debug = true;
+                    isPermitted = true;
                     break;
                 }
             }
-            if (!debug)
+            if (!isPermitted)
             {
                 // Only used to turn the type id into a readable name for the message; if no row is
                 // found the numeric id is shown instead.
@@ -154,7 +154,7 @@ namespace ValsaLia
         private void i_Location(int Parent_Id, string myrequest_id)
         {
             string[] Ids;
-            bool debug;
+            bool isNumber;
             OleDbDataReader myread;
 
             // Starts from the site's location prefix; empty when pa_webset has no row for this
@@ -188,10 +188,10 @@ namespace ValsaLia
                 Ids = myrequest_id.Split(',');
                 for (int ising_id = 0; ising_id < Ids.Length; ising_id++)
                 {
-                    debug = Is_Number(Ids[ising_id]);
+                    isNumber = Is_Number(Ids[ising_id]);
                     // Empty or non-numeric parts, such as the leading one from an empty parent_ids
                     // (",12"), are skipped rather than breaking int.Parse.
-                    if (!debug) continue;
+                    if (!isNumber) continue;
                     myrequest = "select name,lanmu_id,lanmu_dir,zdy_url,parent_dir,sublanmu_dir,permissions from pa_sublanmu where id=" + int.Parse(Ids[ising_id]);
                     myCommand = new OleDbCommand(myrequest, Conn);
                     myread = myCommand.ExecuteReader();

@@ -297,7 +297,6 @@ namespace ValsaLia
             string Field;
             OleDbCommand SortCom;
             OleDbDataReader DR;
-            string Result;
             Field = "";
             Sql_Str = "select default_sort from pa_table where thetable=?";
             SortCom = new OleDbCommand(Sql_Str, conn);
@@ -314,9 +313,7 @@ namespace ValsaLia
             {
                 Field = "id desc";
             }
-            Result = Field;
-
-            return Result;
+            return Field;
 
         }
 
@@ -327,7 +324,6 @@ namespace ValsaLia
         protected string GoPage(int Page)				 //页转到地址
         {
             string Go_Page;
-            string BackStr;
 
             // Only a site set to static (1) uses the generated file names. Any other value uses
             // the current request URL with a page number.
@@ -360,15 +356,13 @@ namespace ValsaLia
                         break;
                 }
             }
-            BackStr = Go_Page;
-            return BackStr;
+            return Go_Page;
 
         }
 
         private string Dynamic_PageUrl(int Page, int IsStaticDir)
         {
             string URL;
-            string Rstr;
 
             URL = Request.RawUrl;
             // A page parameter is added first so the regex below always has something to replace.
@@ -387,8 +381,7 @@ namespace ValsaLia
             URL = System.Text.RegularExpressions.Regex.Replace(URL, "page=\\d+", "page=" + Page, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             if (IsStaticDir == 1)
                 URL = System.Text.RegularExpressions.Regex.Replace(URL, "/index.aspx", "/", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            Rstr = URL;
-            return Rstr;
+            return URL;
         }
 
         protected string Lanmu_Url(int SiteId, int Lanmu_Id, string Lanmu_dir, string Lanmu_File, string zdyurl)		//栏目URL生成
@@ -469,7 +462,6 @@ namespace ValsaLia
             string SortName;
             OleDbCommand ItemCom;
             OleDbDataReader ItemSQL;
-            string ReturnStr;
             Sql_Str = "select sort_name from pa_sort where id=" + sortid + "";
             ItemCom = new OleDbCommand(Sql_Str, conn);
             ItemSQL = ItemCom.ExecuteReader();
@@ -489,8 +481,7 @@ namespace ValsaLia
             ItemSQL.Close();
 
 
-            ReturnStr = SortName;
-            return ReturnStr;
+            return SortName;
         }
 
         protected string Sort_Url(int DataSiteId, string TheTable, int Sort_Id)    //生成栏目url
@@ -777,8 +768,7 @@ namespace ValsaLia
                 new System.Text.RegularExpressions.Regex(@"(?in)[^<>]+(?=(<(?!/(pre|a))[^<>]*>[^<>]*)*(<(a|pre)\b|$))");
             kle.length = 0;
             kle.temp = string.Empty;
-            string result = re.Replace(content, new System.Text.RegularExpressions.MatchEvaluator(kle.Add_Link));
-            return result;
+            return re.Replace(content, new System.Text.RegularExpressions.MatchEvaluator(kle.Add_Link));
         }
 
         private sealed class KeyLinkEvaluator
@@ -818,8 +808,7 @@ namespace ValsaLia
                     }
                     length = temp.Length;
                 }
-                string result = temp;
-                return result;
+                return temp;
             }
         }
 
@@ -1035,8 +1024,7 @@ namespace ValsaLia
             DataSet Set = new DataSet();
             OleDbDataAdapter Adapter = new OleDbDataAdapter(Sql, conn);										  //新建数据适配器和数据集
             Adapter.Fill(Set, "zdy");										  //建立内存记录集
-            DataTable DT = Set.Tables["zdy"];							//将记录集转化成记录表
-            return DT;
+            return Set.Tables["zdy"];							//将记录集转化成记录表
         }
 
         private DataTable Get_ParamData(string Sql, params string[] Values)

@@ -72,7 +72,7 @@ namespace ValsaLia
 		
 		protected void Data_Delete(object sender, CommandEventArgs e)
 		{
-			string thetable=(string)e.CommandName;
+			string thetable=e.CommandName;
 			// The command name is the table name. Only word characters are let through because the
 			// name goes straight into SQL text and folder paths. On null or any other character
 			// the handler returns without doing anything.
@@ -185,20 +185,20 @@ namespace ValsaLia
 		/// </summary>
 		protected void Update_File(object sender, CommandEventArgs e)
 		{
-			string model_id = e.CommandName;
-			if(model_id==null||!Regex.IsMatch(model_id,"^\\w+$")){return;}
+			string thetable = e.CommandName;
+			if(thetable==null||!Regex.IsMatch(thetable,"^\\w+$")){return;}
 			Conn.Open();
 			
-			Update_ModelFile(model_id);
-			Create_FormFile("master", "add", model_id);
-			Create_FormFile("master", "edit", model_id);
-			Create_FormFile("member", "add", model_id);
-			Create_FormFile("member", "edit", model_id);
+			Update_ModelFile(thetable);
+			Create_FormFile("master", "add", thetable);
+			Create_FormFile("master", "edit", thetable);
+			Create_FormFile("member", "add", thetable);
+			Create_FormFile("member", "edit", thetable);
 			
-			Update_DataList("master_dlst", model_id);
-			Update_DataList("member_dlst", model_id);
+			Update_DataList("master_dlst", thetable);
+			Update_DataList("member_dlst", thetable);
 			
-			Update_Thelist(model_id);
+			Update_Thelist(thetable);
 			
 			Conn.Close();
 			Button bt = (Button)sender;
@@ -255,7 +255,7 @@ namespace ValsaLia
 				}
 				else if(Ftype=="custom")
 				{
-					Fhtml=UrlPath+"data_"+Fid.ToString()+".aspx";
+					Fhtml=UrlPath+"data_"+Fid+".aspx";
 					RegHTML(Fhtml,Fcontrol,"/e/aspx/custom_zdymodel.aspx",Fid);
 				}
 				else
@@ -281,11 +281,11 @@ namespace ValsaLia
 			//二进制文件流
 			FileStream fs;
 			// Templates are read and written as UTF-8 regardless of the variable name.
-			System.Text.Encoding gb2312=System.Text.Encoding.GetEncoding("UTF-8");
+			System.Text.Encoding utf8=System.Text.Encoding.GetEncoding("UTF-8");
 			ServerPath=Server.MapPath(UrlPath);
 
 			fs = new FileStream(ServerPath, System.IO.FileMode.Open,System.IO.FileAccess.Read);
-			System.IO.StreamReader myReader = new StreamReader(fs,gb2312);
+			System.IO.StreamReader myReader = new StreamReader(fs,utf8);
 			string Ftemplate=myReader.ReadToEnd();//读取模板文件
 			myReader.Close();
 			
@@ -297,7 +297,7 @@ namespace ValsaLia
 			ServerPath=Server.MapPath(Fhtml);
 			// FileMode.Create overwrites the previous generated file.
 			fs = new FileStream(ServerPath, System.IO.FileMode.Create,System.IO.FileAccess.Write);
-			StreamWriter myWriter = new StreamWriter(fs,gb2312);
+			StreamWriter myWriter = new StreamWriter(fs,utf8);
 			myWriter.Write(Ftemplate);//写入数据到模型文件			
 			myWriter.Flush();
 			myWriter.Close();
@@ -642,9 +642,9 @@ namespace ValsaLia
 			string serverpath;
 			
 			//读取模板文件
-			System.Text.Encoding gb2312=System.Text.Encoding.GetEncoding("UTF-8");
+			System.Text.Encoding utf8=System.Text.Encoding.GetEncoding("UTF-8");
 			System.IO.FileStream fs = new FileStream(Server.MapPath("/e/zdyform/template.ascx"), System.IO.FileMode.Open,System.IO.FileAccess.Read);
-			System.IO.StreamReader myReader = new StreamReader(fs,gb2312);
+			System.IO.StreamReader myReader = new StreamReader(fs,utf8);
 			string ymoban=myReader.ReadToEnd();
 			ymoban=ymoban.Replace("{pa:ReplaceContent}",Content);//将字段控件写入模板文件
 			myReader.Close();
@@ -669,7 +669,7 @@ namespace ValsaLia
 			windowss=tempath+handlename+".ascx";//相对路径
 			serverpath=Server.MapPath(windowss);
 			fs = new FileStream(serverpath, System.IO.FileMode.Create,System.IO.FileAccess.Write);
-			System.IO.StreamWriter myWriter = new StreamWriter(fs,gb2312);
+			System.IO.StreamWriter myWriter = new StreamWriter(fs,utf8);
 			myWriter.Write(ymoban);
 			myWriter.Flush();
 			myWriter.Close();
@@ -677,14 +677,14 @@ namespace ValsaLia
 				                
 		}
 		
-	  private void Update_Thelist(string model_id)
+	  private void Update_Thelist(string thetable)
 	  {
 	  string head="";
 	  string list="";
 	  string strSql;
 	  // Export columns run in this order: row number, id, every field of the table in xuhao order,
 	  // then the fixed columns added below.
-	  strSql="select [field] from pa_field where thetable='"+model_id+"' order by xuhao";
+	  strSql="select [field] from pa_field where thetable='"+thetable+"' order by xuhao";
 
 		OleDbCommand w=new OleDbCommand(strSql, Conn);
 		OleDbDataReader Reader=w.ExecuteReader();
@@ -700,7 +700,7 @@ namespace ValsaLia
 		Reader.Close();
 		// Member export puts username and userpassword first and thedate last. All other tables
 		// end with their click, comment, download and reserve counters.
-		if(model_id=="pa_member")
+		if(thetable=="pa_member")
 		{
 			head="<td align=center>username</td><td align=center>userpassword</td>"+head;
 			list="<td align=center x:str><%#DataBinder.Eval(Container.DataItem,\"username\")%></td><td align=center x:str><%#DataBinder.Eval(Container.DataItem,\"userpassword\")%></td>"+list;
@@ -714,18 +714,18 @@ namespace ValsaLia
 		
 		
 		//读取导出模板
-		System.Text.Encoding gb2312=System.Text.Encoding.GetEncoding("UTF-8");//UTF-8;gb2312
+		System.Text.Encoding utf8=System.Text.Encoding.GetEncoding("UTF-8");
 		
 		string windows;//文件绝对路径
 		string url;//保存路径
 		// The export template is resolved relative to this page's folder, not the site root.
 		windows=Server.MapPath("data_export.aspx");
-		url="/e/zdyform/"+model_id+"/master/";
+		url="/e/zdyform/"+thetable+"/master/";
 		if(!System.IO.Directory.Exists(Server.MapPath(url))){System.IO.Directory.CreateDirectory(Server.MapPath(url));}
 		url+="data_export.aspx";
 		
 		FileStream fs = new FileStream(windows, System.IO.FileMode.Open,System.IO.FileAccess.Read);
-		System.IO.StreamReader myReader = new StreamReader(fs,gb2312);
+		System.IO.StreamReader myReader = new StreamReader(fs,utf8);
 		string wl=myReader.ReadToEnd();
 		wl=wl.Replace("{pa:FieldHead}",head);
 		wl=wl.Replace("{pa:FieldContent}",list);
@@ -735,21 +735,21 @@ namespace ValsaLia
 		windows=Server.MapPath(url);
 		
 		fs = new FileStream(windows, System.IO.FileMode.Create,System.IO.FileAccess.Write);
-		System.IO.StreamWriter myWriter = new StreamWriter(fs,gb2312);
+		System.IO.StreamWriter myWriter = new StreamWriter(fs,utf8);
 		myWriter.Write(wl);
 		myWriter.Flush();
 		myWriter.Close();
 	  }
 	  
 
-	private void Update_DataList(string DL_type,string model_id)
+	private void Update_DataList(string DL_type,string thetable)
 	{
 	string thetype_="";
 	string head="";
 	string list="";
 
 	string strSql;
-	strSql="select thetype from pa_table where thetable='"+model_id+"'";
+	strSql="select thetype from pa_table where thetable='"+thetable+"'";
 	OleDbCommand cmd=new OleDbCommand(strSql, Conn);
 	OleDbDataReader ListReader=cmd.ExecuteReader();
 	// The table type decides below whether the template's feedback-only blocks are kept.
@@ -768,15 +768,15 @@ namespace ValsaLia
 	// other value builds the member list from mem_datalst.ascx.
 	case "master_dlst":
 	windows=Server.MapPath("data_list.ascx");
-	url="/e/zdymodel/"+model_id+"/master/";
+	url="/e/zdymodel/"+thetable+"/master/";
 	url1=url+"data_list.ascx";
-	strSql="select field,field_name,listitem_words,field_type,value_type from pa_field where thetable='"+model_id+"' and masterlistitem=1 order by xuhao,id";
+	strSql="select field,field_name,listitem_words,field_type,value_type from pa_field where thetable='"+thetable+"' and masterlistitem=1 order by xuhao,id";
 	break;
 	default:
 	windows=Server.MapPath("/e/member/mem_datalst.ascx");
-	url="/e/zdymodel/"+model_id+"/member/";
+	url="/e/zdymodel/"+thetable+"/member/";
 	url1=url+"mem_datalst.ascx";
-	strSql="select field,field_name,listitem_words,field_type,value_type from pa_field where thetable='"+model_id+"' and memberlistitem=1 order by xuhao,id";
+	strSql="select field,field_name,listitem_words,field_type,value_type from pa_field where thetable='"+thetable+"' and memberlistitem=1 order by xuhao,id";
 	break;
 	}
 
@@ -819,10 +819,10 @@ namespace ValsaLia
   
 	if(!System.IO.Directory.Exists(Server.MapPath(url))){System.IO.Directory.CreateDirectory(Server.MapPath(url));}
 	
-	System.Text.Encoding gb2312=System.Text.Encoding.GetEncoding("UTF-8");//UTF-8;gb2312
+	System.Text.Encoding utf8=System.Text.Encoding.GetEncoding("UTF-8");
 	
 	FileStream fs = new FileStream(windows, System.IO.FileMode.Open,System.IO.FileAccess.Read);
-	System.IO.StreamReader myReader = new StreamReader(fs,gb2312);
+	System.IO.StreamReader myReader = new StreamReader(fs,utf8);
 	string wl=myReader.ReadToEnd();
 
     wl = wl.Replace("{pa:ReplaceListHead}", head).Replace("{pa:ReplaceListData}", list);
@@ -837,7 +837,7 @@ namespace ValsaLia
 	windows=Server.MapPath(url1);
 	
 	fs = new FileStream(windows, System.IO.FileMode.Create,System.IO.FileAccess.Write);
-	System.IO.StreamWriter myWriter = new StreamWriter(fs,gb2312);
+	System.IO.StreamWriter myWriter = new StreamWriter(fs,utf8);
 	myWriter.Write(wl);
 	myWriter.Flush();
 	myWriter.Close();

@@ -17,14 +17,14 @@ public class task_list : System.Web.UI.Page
 　　protected System.Web.UI.WebControls.Repeater List;
 　
 private OleDbConnection OleDbConn;
-　　private string PowerList;
+　　private string adminName;
 　　private int SiteId;
 
 　　protected void Page_Load(Object src, EventArgs e)
 　　{
 　　　　Master_Valicate master_check=new Master_Valicate();
 　　　　master_check.Master_Check();
-　　　　PowerList = master_check._UserName;
+　　　　adminName = master_check._UserName;
 　　　　SiteId = int.Parse(Request.Cookies["SiteId"].Value);
 　　　　Conn db = new Conn();
 　　　　OleDbConn = db.OleDbConn();
@@ -56,7 +56,7 @@ private OleDbConnection OleDbConn;
 　　protected void Data_Delete(Object sender, CommandEventArgs e)
 　　{
 	　　　　int id =int.Parse(e.CommandArgument.ToString());
-	　　　　string Title = (string)e.CommandName;
+	　　　　string Title = e.CommandName;
 	　　　　OleDbConn.Open();
 	　　　　string strsql = "delete from pa_task where id=" + id;
 	　　　　OleDbCommand oblcmd = new OleDbCommand(strsql, OleDbConn);
@@ -69,7 +69,7 @@ private OleDbConnection OleDbConn;
 	　　　　OleDbConn.Close();
 	
 	　　　　Log L = new Log();
-	　　　　L.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "delete", 1, PowerList, "删除计划任务(" + Title + ")");
+	　　　　L.Save(int.Parse(Request.Cookies["SiteId"].Value), 1, "delete", 1, adminName, "删除计划任务(" + Title + ")");
 	
 	　　　　Response.Write("<script type='text/javascript'>location.href=location.href;</script>");
 	　　　　Response.End(); 

@@ -32,7 +32,7 @@ namespace ValsaLia
 			conn=new OleDbConnection(ConnStr);
 			// If no language is given in the query, the configured default is used. It is needed
 			// before GetMenuId, which may query by language.
-			if ((string)Request.QueryString["language"]==null)
+			if (Request.QueryString["language"]==null)
 			{
 				P_Language=ConfigurationManager.AppSettings["Language"].ToString();
 			}

@@ -69,7 +69,7 @@ namespace ValsaLia
 
 		public void Page_Load(Object sender, EventArgs e)
 		{
-			if ((string)Request.QueryString["language"]==null)
+			if (Request.QueryString["language"]==null)
 			{
 				P_Language=ConfigurationManager.AppSettings["Language"].ToString();
 			}

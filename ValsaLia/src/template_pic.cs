@@ -290,13 +290,11 @@ namespace ValsaLia
 						bytes_sub[i]=bytes[i];    
 					}               
 					string substring = code.GetString(bytes_sub);
-					string substring2=substring.Replace("?","")+"...";	 
-					return substring2;    
+					return substring.Replace("?","")+"...";
 				}
 				else      
 				{         
-					string substring = Title;        
-					return substring;     
+					return Title;
 				}
 			}
 		}

@@ -31,9 +31,9 @@ namespace ValsaLia
             this.conn = helper.OleDbConn();
             // Only the first load fills the fields; on a postback the typed values must survive,
             // or Data_Update would save the stored values back.
-            if (!this.IsPostBack)R();
+            if (!this.IsPostBack)LoadSettings();
         }
-        private void R()
+        private void LoadSettings()
         {
             string sql = "";
             OleDbCommand cmd;

@@ -21,7 +21,7 @@ namespace ValsaLia
 			constr=Conn_str.Constr();
 			if(!Page.IsPostBack)
 			{
-				int DateYear=int.Parse(System.DateTime.Now.Year.ToString());
+				int DateYear=System.DateTime.Now.Year;
 				for(int i=0;i<10;i++)
 				{
 					TheYear.Items.Add((DateYear-i).ToString());

@@ -113,11 +113,11 @@ namespace ValsaLia
                     xuhao + ")";
 
                 Conn.Open();
-                OleDbCommand E_pwe = new OleDbCommand(sql, Conn);
+                OleDbCommand cmd = new OleDbCommand(sql, Conn);
                 // Same positional binding: quesion fills the first ?, thetype the second.
-                E_pwe.Parameters.AddWithValue("@quesion", quesion);
-                E_pwe.Parameters.AddWithValue("@thetype", thetype);
-                E_pwe.ExecuteNonQuery();
+                cmd.Parameters.AddWithValue("@quesion", quesion);
+                cmd.Parameters.AddWithValue("@thetype", thetype);
+                cmd.ExecuteNonQuery();
                 Conn.Close();
 
                 //日志

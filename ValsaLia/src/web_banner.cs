@@ -64,7 +64,7 @@ namespace ValsaLia
 		protected void Page_Load(Object sender, System.EventArgs e)
 		{
 			Conn TheConn = new Conn();
-			conn = (System.Data.OleDb.OleDbConnection)TheConn.OleDbConn();
+			conn = TheConn.OleDbConn();
 			this.conn.Open();
 			this.Banner = "";
 			string BannerClass;
@@ -93,7 +93,7 @@ namespace ValsaLia
 		{
 			string Sql = "select zdy_banner from pa_webset where site_id=" + this.IdSite;
 			this.StrExecuteSql = new System.Data.OleDb.OleDbCommand(Sql, this.conn);
-			this.StrReader = (System.Data.OleDb.OleDbDataReader)this.StrExecuteSql.ExecuteReader();
+			this.StrReader = this.StrExecuteSql.ExecuteReader();
 			if (this.StrReader.Read())
 			{
 				this.Banner = this.StrReader["zdy_banner"].ToString();

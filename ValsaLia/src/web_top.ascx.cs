@@ -106,8 +106,8 @@ namespace ValsaLia
 			strHtml_PLanguage = "<script src=\"/e/js/" + PLanguage + "/lang.js\" type=\"text/javascript\"></script>";
 			LanmuType = "lanmupage";
 			GetWebSet();
-			controlelse(false);
-			// This reads zdy_lanmu_open after controlelse, because a section or sub-section
+			LoadPartParameters(false);
+			// This reads zdy_lanmu_open after LoadPartParameters, because a section or sub-section
 			// override can turn the custom menu on. A site value other than "0" or "1" also
 			// suppresses the generated list.
 			if (zdy_lanmu_open == "0")
@@ -174,7 +174,7 @@ namespace ValsaLia
 		{
 			strSql = "select wzname,wztitle,wzkeyword,wzdescription,csspath,logo,logo_site,wztop,zdy_lanmu,zdy_lanmu_open,zdy_head from pa_webset where site_id=" + Site_Id;
 			cmd = new OleDbCommand(strSql, econn);
-			rs = (OleDbDataReader)cmd.ExecuteReader();
+			rs = cmd.ExecuteReader();
 			if (rs.Read())
 			{
 				PaName = rs["wzname"].ToString();
@@ -282,7 +282,7 @@ namespace ValsaLia
 		}
 		
 		
-		private void controlelse(bool isqh)
+		private void LoadPartParameters(bool isqh)
 		{
 					string thesql = "";
 					if (isqh == true)  //栏目首页参数
@@ -302,8 +302,8 @@ namespace ValsaLia
 							// the item/category titles, and then the sub-section row below. Each
 							// later step overwrites the earlier values, so the sub-section
 							// override wins for CSS, Wz_Top and the custom menu.
-							controlelse(true);
-							controlelse2();
+							LoadPartParameters(true);
+							LoadSublanmuTitles();
 	                        thesql = "select zdy_title,zdy_keywords,zdy_description,zdy_csspath,zdy_head,zdy_wztop,zdy_lanmu from pa_partparameter where site_id=" + Site_Id + " and lanmu_id=" + Lanmu_Id + " and sublanmu_id=" + Sublanmu_Id;
 						}
 					}
@@ -353,7 +353,7 @@ namespace ValsaLia
 					}		
 		}
 		
-		private void controlelse2()
+		private void LoadSublanmuTitles()
 		{
 			string thetable;
 	            
@@ -361,7 +361,7 @@ namespace ValsaLia
 					{
 					strSql = "select name from pa_sublanmu where id=" + Sublanmu_Id;
 					cmd = new OleDbCommand(strSql, econn);
-					rs = (OleDbDataReader)cmd.ExecuteReader();
+					rs = cmd.ExecuteReader();
 					if (rs.Read())
 					{
 						PaTitle = rs["name"].ToString();
@@ -379,7 +379,7 @@ namespace ValsaLia
                         sortid = int.Parse(Request.QueryString["sortid"]);
                         strSql = "select sort_name from pa_sort where id=" + sortid;
                         cmd = new OleDbCommand(strSql, econn);
-						rs = (OleDbDataReader)cmd.ExecuteReader();
+						rs = cmd.ExecuteReader();
 						if (rs.Read())
 						{
 							PaTitle = rs["sort_name"].ToString();
@@ -395,7 +395,7 @@ namespace ValsaLia
 					{
 					strSql = "select thetable from pa_sublanmu where id=" + Sublanmu_Id;
 					cmd = new OleDbCommand(strSql, econn);
-					rs = (OleDbDataReader)cmd.ExecuteReader();
+					rs = cmd.ExecuteReader();
 					if (rs.Read())
 					{
 						thetable = rs["thetable"].ToString();

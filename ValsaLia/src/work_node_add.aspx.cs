@@ -137,18 +137,18 @@ namespace ValsaLia
             }
             int WorkId = int.Parse(Request.QueryString["workid"]);
             int ProcessId = 0;
-            string NodeId;
+            string selectSql;
             if (this.IsNumeric(Request.QueryString["nodeid"]) && Request.QueryString["nodeid"] != "0")
             {
                 ProcessId = int.Parse(Request.QueryString["nodeid"]);
-                NodeId = "select * from pa_work_node where work_id=" + WorkId + " and id=" + ProcessId;
+                selectSql = "select * from pa_work_node where work_id=" + WorkId + " and id=" + ProcessId;
             }
             else
             {
-                NodeId = "select * from pa_work_node where work_id=" + WorkId + "";
+                selectSql = "select * from pa_work_node where work_id=" + WorkId + "";
             }
             DataSet Ds = new DataSet();
-            OleDbDataAdapter odaCmd = new OleDbDataAdapter(NodeId, conn);
+            OleDbDataAdapter odaCmd = new OleDbDataAdapter(selectSql, conn);
             OleDbCommandBuilder odcb = new OleDbCommandBuilder(odaCmd);
             odaCmd.Fill(Ds, "tb");
             DataRow drMyRow;

@@ -18,13 +18,13 @@ namespace ValsaLia
         protected TextBox Headzdy, Wztopzdy, Lanmuzdy, Banner, Wzbottomzdy, tb_title, tb_keywords, tb_description;
         protected Label Lb_sitedir, Lb_static;
         OleDbConnection Conn; protected string Site_Dir, Zt_Dir, Zt_File, Sort_List, SortId, TheTitle, zt_Summary, zt_Content, Comment_Open, Comment_Check, Comment_Anonymous, FieldId;
-        string show2, SortIndent, this_username;
-        int ChannelID, ChannelsortNum, ModuleId;
+        string siteHtml, SortIndent, this_username;
+        int currentSiteId, ChannelsortNum, ModuleId;
         protected void Page_Load(object sender, EventArgs e)
         {
             Master_Valicate master = new Master_Valicate();
             master.Master_Check();
-            ChannelID = Int32.Parse(Request.Cookies["SiteId"].Value);
+            currentSiteId = Int32.Parse(Request.Cookies["SiteId"].Value);
             this_username = master._UserName;
             Conn conni = new Conn();
             Conn = new OleDbConnection(conni.Constr());
@@ -40,18 +40,18 @@ namespace ValsaLia
         //读取专题内容   
         private void ReadContent()
         {
-            int CisID;
+            int ztId;
             string fielSql;
             OleDbCommand cmd;
             OleDbDataReader dr;
             if (IsNumber(Request.QueryString["id"]))
             {
-                CisID = Int32.Parse(Request.QueryString["id"]);
+                ztId = Int32.Parse(Request.QueryString["id"]);
             }
             else
             {
                 return;
-            } fielSql = "select * from pa_zt where id=" + CisID;
+            } fielSql = "select * from pa_zt where id=" + ztId;
             cmd = new OleDbCommand(fielSql, Conn); dr = cmd.ExecuteReader();
             if (dr.Read())
             {
@@ -61,7 +61,7 @@ namespace ValsaLia
                 Zt_File = Server.HtmlEncode(dr["zt_file"].ToString()); Comment_Open = dr["comment_open"].ToString();
                 Comment_Check = dr["comment_check"].ToString(); Comment_Anonymous = dr["comment_anonymous"].ToString();
             }
-            dr.Close(); fielSql = "select * from pa_partparameter where site_id=" + ChannelID + " and zt_id=" + CisID + " and lanmu_id=0 and sublanmu_id=0";
+            dr.Close(); fielSql = "select * from pa_partparameter where site_id=" + currentSiteId + " and zt_id=" + ztId + " and lanmu_id=0 and sublanmu_id=0";
             cmd = new OleDbCommand(fielSql, Conn); dr = cmd.ExecuteReader();
             if (dr.Read())
             {
@@ -73,7 +73,7 @@ namespace ValsaLia
             }
             else
             {
-                fielSql = "insert into pa_partparameter(site_id,lanmu_id,sublanmu_id,zt_id,ismember,issearch) values(" + ChannelID + ",0,0," + CisID + ",0,0)";
+                fielSql = "insert into pa_partparameter(site_id,lanmu_id,sublanmu_id,zt_id,ismember,issearch) values(" + currentSiteId + ",0,0," + ztId + ",0,0)";
                 cmd = new OleDbCommand(fielSql, Conn); cmd.ExecuteNonQuery();
             }
             dr.Close();
@@ -127,7 +127,7 @@ namespace ValsaLia
             else
             {
                 newRow = ds.Tables["tb"].NewRow();
-            } newRow["site_id"] = ChannelID; newRow["site_dir"] = Site_Dir;
+            } newRow["site_id"] = currentSiteId; newRow["site_dir"] = Site_Dir;
             newRow["sort_id"] = FrID; newRow["title"] = TheTitle;
             if (zt_Summary.Length > 250)
             {
@@ -165,7 +165,7 @@ namespace ValsaLia
             {
                 ZtId = haveId();
             }
-            sqlstr = "select * from pa_partparameter where site_id=" + ChannelID + " and lanmu_id=0 and sublanmu_id=0 and zt_id=" + ZtId;
+            sqlstr = "select * from pa_partparameter where site_id=" + currentSiteId + " and lanmu_id=0 and sublanmu_id=0 and zt_id=" + ZtId;
             ds = new DataSet();
             da = new OleDbDataAdapter(sqlstr, Conn); builder = new OleDbCommandBuilder(da); da.Fill(ds, "table1");
             if (ds.Tables["table1"].Rows.Count > 0)
@@ -190,7 +190,7 @@ namespace ValsaLia
             newRow["zdy_banner"] = Banner.Text; newRow["zdy_bottom"] = Wzbottomzdy.Text;
             if (ds.Tables["table1"].Rows.Count == 0)
             {
-                newRow["site_id"] = ChannelID; newRow["zt_id"] = ZtId;
+                newRow["site_id"] = currentSiteId; newRow["zt_id"] = ZtId;
                 newRow["lanmu_id"] = 0; newRow["sublanmu_id"] = 0; newRow["ismember"] = 0; newRow["issearch"] = 0;
                 ds.Tables["table1"].Rows.Add(newRow);
             }
@@ -245,16 +245,16 @@ namespace ValsaLia
                 Regex ConClur = new Regex(Math.Value); Str = ConClur.Replace(Str, PaReplace(i.ToString(), Math.Groups["siteid"].Value, Math.Groups["modelid"].Value, Math.Groups["sortid"].Value, Math.Groups["sqlcondition"].Value, Math.Groups["sqlsort"].Value, Math.Groups["target"].Value, Math.Groups["shownum"].Value, Math.Groups["titlenum"].Value, Math.Groups["picwidth"].Value, Math.Groups["picheight"].Value), 1); i++;
             } return Str;
         }
-        private string PaReplace(string Str, string SiteId, string TableId, string FrId, string SqlOrder, string SqlSort, string TheTarget, string ShowNum, string TitleNum, string Picwidth, string Picheight)
+        private string PaReplace(string index, string SiteId, string modelId, string sortId, string sqlCondition, string sqlOrder, string TheTarget, string ShowNum, string TitleNum, string Picwidth, string Picheight)
         {
             string ConBody = "", sqlstr;
-            if (!IsNumber(TableId)) return ConBody;
-            sqlstr = "select thetable from pa_model where id=" + Int32.Parse(TableId); OleDbCommand cmds = new OleDbCommand(sqlstr, Conn);
+            if (!IsNumber(modelId)) return ConBody;
+            sqlstr = "select thetable from pa_model where id=" + Int32.Parse(modelId); OleDbCommand cmds = new OleDbCommand(sqlstr, Conn);
             OleDbDataReader drs = cmds.ExecuteReader();
             if (!drs.Read())
             {
                 drs.Close(); return ConBody;
-            } ConBody = "<% @ Register TagPrefix=\"ascx\" TagName=\"M_" + Str + "\" src=\"/e/zdymodel/" + drs["thetable"].ToString() + "/module/" + TableId + ".ascx\"%>"; if (!IsNumber(FrId)) FrId = "0"; ConBody += "<ascx:M_" + Str + " runat=\"server\" SiteId=" + SiteId.ToString() + " ZdyTag=1 ModuleId=\"" + ModuleId + "_" + Str + "\"  TagTable=\"" + drs["thetable"].ToString() + "\" TagSortId=" + FrId + " TagZtId=" + ModuleId + "  SqlOrder=\"order by " + SqlSort + "\" SqlCondition=\"" + ReShow2(SqlOrder) + "\" ShowNum=" + ShowNum + " TitleNum=" + TitleNum + " TitlePicWidth=" + Picwidth + " TitlePicHeight=" + Picheight + " TheTarget=\"" + TheTarget + "\"/>";
+            } ConBody = "<% @ Register TagPrefix=\"ascx\" TagName=\"M_" + index + "\" src=\"/e/zdymodel/" + drs["thetable"].ToString() + "/module/" + modelId + ".ascx\"%>"; if (!IsNumber(sortId)) sortId = "0"; ConBody += "<ascx:M_" + index + " runat=\"server\" SiteId=" + SiteId.ToString() + " ZdyTag=1 ModuleId=\"" + ModuleId + "_" + index + "\"  TagTable=\"" + drs["thetable"].ToString() + "\" TagSortId=" + sortId + " TagZtId=" + ModuleId + "  SqlOrder=\"order by " + sqlOrder + "\" SqlCondition=\"" + ReShow2(sqlCondition) + "\" ShowNum=" + ShowNum + " TitleNum=" + TitleNum + " TitlePicWidth=" + Picwidth + " TitlePicHeight=" + Picheight + " TheTarget=\"" + TheTarget + "\"/>";
             drs.Close(); return ConBody;
         }
         private string ReShow2(string sostr)
@@ -263,21 +263,21 @@ namespace ValsaLia
         }
         private void ReadSite()
         {
-            Site_Dir = ""; string sqlstrs = "select [directory],[html]  from pa_site where id=" + ChannelID; OleDbCommand command = new OleDbCommand(sqlstrs, Conn);
+            Site_Dir = ""; string sqlstrs = "select [directory],[html]  from pa_site where id=" + currentSiteId; OleDbCommand command = new OleDbCommand(sqlstrs, Conn);
             OleDbDataReader dr = command.ExecuteReader();
             if (dr.Read())
             {
-                Site_Dir = dr["directory"].ToString(); show2 = dr["html"].ToString();
+                Site_Dir = dr["directory"].ToString(); siteHtml = dr["html"].ToString();
             }
             else
             {
-                Site_Dir = ""; show2 = "0"; HttpContext.Current.Response.Write("<script type='text/javascript'>alert('无效的siteid!');location.href=location.href</script>"); Response.End();
+                Site_Dir = ""; siteHtml = "0"; HttpContext.Current.Response.Write("<script type='text/javascript'>alert('无效的siteid!');location.href=location.href</script>"); Response.End();
             }
-            dr.Close(); Lb_sitedir.Text = Site_Dir; Lb_static.Text = show2; Zt_File = System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".html";
+            dr.Close(); Lb_sitedir.Text = Site_Dir; Lb_static.Text = siteHtml; Zt_File = System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".html";
         }
         private void sort(int ChID)
         {
-            OleDbDataReader dr; String SqlStr; SqlStr = "select id,sort_level,sort_name,final_sort from pa_sort where parent_id=" + ChID + " and site_id=" + ChannelID + " and thetable='pa_zt' order by xuhao,id";
+            OleDbDataReader dr; String SqlStr; SqlStr = "select id,sort_level,sort_name,final_sort from pa_sort where parent_id=" + ChID + " and site_id=" + currentSiteId + " and thetable='pa_zt' order by xuhao,id";
             OleDbCommand cmd = new OleDbCommand(SqlStr, Conn); dr = cmd.ExecuteReader(); while (dr.Read())
             {
                 SortIndent = ""; ChannelsortNum = int.Parse(dr["sort_level"].ToString());
