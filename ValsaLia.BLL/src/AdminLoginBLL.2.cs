@@ -185,7 +185,7 @@ namespace ValsaLia.BLL
                 String[] ips = allowIP.Split('|');
                 for (int i = 0; i < ips.Length; i++)
                 {
-                    if (ips[i] != "" && (new Regex(ips[i])).IsMatch(ip))
+                    if (ips[i] != "" && (new Regex("^(?:" + ips[i] + ")$")).IsMatch(ip))
                     {
                         flag = true;
                         break;

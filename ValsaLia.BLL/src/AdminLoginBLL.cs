@@ -252,9 +252,9 @@ namespace ValsaLia.BLL
                 {
                     if (arrayIP[i] != "")
                     {
-                        // Each entry is a regular expression, not a literal address, and IsMatch
-                        // succeeds on a match anywhere in the IP string.
-                        if (new Regex(arrayIP[i]).IsMatch(ip))
+                        // Each entry is a regular expression, not a literal address, and it must
+                        // match the whole IP string.
+                        if (new Regex("^(?:" + arrayIP[i] + ")$").IsMatch(ip))
                         {
                             flag = true;
                             break;

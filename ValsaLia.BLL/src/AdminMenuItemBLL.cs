@@ -56,11 +56,13 @@ namespace ValsaLia.BLL
         {
             if (!currentUser.IsAdministrator) return false;
             if (currentUser.IsSuperAdmin) return true;
-            // Any admin who is not a super admin passes as long as any item matches the controller
-            // and action, case-insensitively. The check is not tied to that admin's own menus. A
-            // null Controller or Action value on an item throws.
+            // Any other admin passes only when an item that matches the controller and action,
+            // case-insensitively, is among the menu items granted to that admin's roles. A null
+            // Controller or Action value on an item throws.
+            var permittedItemIds = new GetMenuPermissionBLL(MenuPermissionType.Admin, currentUser).GetMenuItemPermissionList().Select(c => c.MenuItemId).ToList();
             if (GetList().Where(c => ((string) c.Controller).Equals(controllerName, StringComparison.OrdinalIgnoreCase)
-                                     && ((string) c.Action).Equals(actionName, StringComparison.OrdinalIgnoreCase))
+                                     && ((string) c.Action).Equals(actionName, StringComparison.OrdinalIgnoreCase)
+                                     && permittedItemIds.Contains((int) c.Id))
                     .FirstOrDefault() != null) return true;
             return false;
         }

@@ -28,8 +28,8 @@ namespace ValsaLia
             }
             //获取Urlrewrte配置参数
             string UrlRewrite = ConfigurationManager.AppSettings["UrlRewrite"].ToString();
-            //如果客户端未登陆进行提示并结束执行
-            if (HttpContext.Current.Request.Cookies["Member"] == null)
+            //如果客户端未登陆（或Cookie与登录时写入的不符）进行提示并结束执行
+            if (!Member_Valid(HttpContext.Current.Request.Cookies["Member"]))
             {
                 HttpContext.Current.Response.Write(Tishi1);
                 HttpContext.Current.Response.End();
@@ -75,11 +75,19 @@ namespace ValsaLia
             {
                 PostUrl = "/member/index.aspx?type=login&language=" + P_Language;
             }
-            if (HttpContext.Current.Request.Cookies["Member"] == null)
+            if (!Member_Valid(HttpContext.Current.Request.Cookies["Member"]))
             {
                 HttpContext.Current.Response.Write("<script language=javascript>alert('" + Tips + "');history.back();</script>");
                 HttpContext.Current.Response.End();
             }
+        }
+
+        /// <summary>
+        /// 会员Cookie的用户名和会员类别是否与登录时写入的Valicate（加密串）相符
+        /// </summary>
+        private static bool Member_Valid(HttpCookie member)
+        {
+            return member != null && member.Values["Valicate"] == new Md5().Jiami(member.Values["UserName"] + "|" + member.Values["M_type"]);
         }
 
         /// <summary>

@@ -20,9 +20,7 @@ namespace ValsaLia
             {
                 mcodes = mcodes + Astr[rnd.Next(10)].ToString() + " ";
             }
-            HttpCookie YZM = new HttpCookie("YZM");
-            YZM.Value = mcodes.Replace(" ", "").ToLower();
-            HttpContext.Current.Response.AppendCookie(YZM);
+            HttpContext.Current.Session["YZM"] = mcodes.Replace(" ", "").ToLower();
             return mcodes;
         }
 

@@ -104,9 +104,11 @@ namespace ValsaLia
 			Tongji();
 			Data_Bind();
 
-			if(Request.Cookies["YZM"]!=null && Request.Form["fb_yzm"]!=null)
+			if(Session["YZM"]!=null && Request.Form["fb_yzm"]!=null)
 			{
-				if(Request.Form["fb_yzm"]==Request.Cookies["YZM"].Value)
+				string yzm=Session["YZM"].ToString();
+				Session.Remove("YZM");
+				if(Request.Form["fb_yzm"]==yzm)
 				{
 					Data_Add();
 				}

@@ -47,6 +47,11 @@ namespace ValsaLia
             //连接数据库
             Conn _com = new Conn();
             mycon = _com.OleDbConn();
+            // 非admin只能管理自己的链接的内容项（与链接列表页相同）
+            if (myUserName != "admin" && !IsOwnLink())
+            {
+                Response.End();
+            }
             // The list is queried only on first load; on a postback the DataList keeps the rows it
             // already rendered, so the edit handler reads those rows.
             if ((!Page.IsPostBack))
@@ -70,6 +75,18 @@ namespace ValsaLia
             {
                 LblErr.Text = "";
             }
+        }
+
+        private bool IsOwnLink()
+        {
+            OleDbCommand cmd = new OleDbCommand("select count(id) from pa_link where id=? and site_id=? and username=?", mycon);
+            cmd.Parameters.AddWithValue("@id", myid2);
+            cmd.Parameters.AddWithValue("@site_id", siteid);
+            cmd.Parameters.AddWithValue("@username", myUserName ?? "");
+            mycon.Open();
+            int count = Convert.ToInt32(cmd.ExecuteScalar());
+            mycon.Close();
+            return count > 0;
         }
 
         private void showitem()

@@ -31,8 +31,13 @@ namespace ValsaLia
         private string C_H;
         private string html;
         string OrderId;
+        string UserName;
         protected void Page_Load(object sender, EventArgs e)
         {
+            // 只能查看和修改自己的兑换记录（与兑换列表页相同）
+            MemberValidate member = new MemberValidate();
+            member.Member_Check();
+            UserName = member._UserName;
             Conn conn = new Conn();           
             cn = conn.OleDbConn();
             s = Request.QueryString["s"];
@@ -56,8 +61,9 @@ namespace ValsaLia
 
         private void MyData()
         {
-            string StrSql = "select * from pa_exchange where id=" + int.Parse(OrderId);
+            string StrSql = "select * from pa_exchange where id=" + int.Parse(OrderId) + " and username=?";
             OleDbCommand com = new OleDbCommand(StrSql, cn);
+            com.Parameters.AddWithValue("@username", UserName ?? "");
             OleDbDataReader dr = com.ExecuteReader();
             if (dr.Read())
             {
@@ -116,9 +122,10 @@ namespace ValsaLia
             Address = Sqlstr(Request.Form["address"]);
             PostCode = Sqlstr(Request.Form["postcode"]);
 
-            string StrSql = "update pa_exchange set name='" + Name + "',tel='" + Tel + "',email='" + Email + "',address='" + Address + "',postcode='" + PostCode + "' where id=" + int.Parse(OrderId);
+            string StrSql = "update pa_exchange set name='" + Name + "',tel='" + Tel + "',email='" + Email + "',address='" + Address + "',postcode='" + PostCode + "' where id=" + int.Parse(OrderId) + " and username=?";
             cn.Open();
             OleDbCommand com = new OleDbCommand(StrSql, cn);
+            com.Parameters.AddWithValue("@username", UserName ?? "");
             com.ExecuteNonQuery();
             cn.Close();
             Response.Write("<script type='text/javascript'>alert('提交成功!');location.href=location.href</script>");

@@ -53,8 +53,9 @@ namespace ValsaLia
 		    //检查验证码			
 	        if (Request.QueryString["code"]==null)
 	        {
-		    string YzmCode=Request.Cookies["YZM"].Value;                      	
-		    if (Request.Form["login_box_yzm"]!=YzmCode)
+		    string YzmCode=Session["YZM"] as string;
+		    Session.Remove("YZM");
+		    if (YzmCode==null || Request.Form["login_box_yzm"]!=YzmCode)
 		    {
 		    Error_Info="对不起，验证码输入错误，请返回重新输入!";
 		    //以下是显示错误	
@@ -130,6 +131,7 @@ namespace ValsaLia
             HttpCookie MemberCookies = new HttpCookie("Member");
             MemberCookies.Values.Add("UserName", UserName);   
             MemberCookies.Values.Add("M_type", Mtype);
+            MemberCookies.Values.Add("Valicate", MD5.Jiami(UserName + "|" + Mtype));
             Response.AppendCookie(MemberCookies);                    
             //修改用户的最后登录时间
             Update_Member(UserName);
@@ -172,8 +174,9 @@ namespace ValsaLia
 		
 		public void Login_Check()
 		{
-		    string YzmCode=Request.Cookies["YZM"].Value;                      	
-		    if (Request.Form["yzm"]!=YzmCode)
+		    string YzmCode=Session["YZM"] as string;
+		    Session.Remove("YZM");
+		    if (YzmCode==null || Request.Form["yzm"]!=YzmCode)
 		    {
 		    P1.Visible=false;		    
 		    P2.Visible=true;
@@ -206,6 +209,7 @@ namespace ValsaLia
             HttpCookie MemberCookies = new HttpCookie("Member");
             MemberCookies.Values.Add("UserName", UserName);   
             MemberCookies.Values.Add("M_type", myread["m_type"].ToString());
+            MemberCookies.Values.Add("Valicate", MD5.Jiami(UserName + "|" + myread["m_type"].ToString()));
             Response.AppendCookie(MemberCookies);                    
             //修改用户的最后登录时间
             Update_Member(UserName);

@@ -20,6 +20,7 @@ private System.Data.OleDb.OleDbConnection conn;
 
 public void Page_Load(Object sender, EventArgs e)
 {
+	new ValsaLia.Valicate().Member_Check(Request.QueryString["language"]);
 
 	ValsaLia.Conn conn1=new ValsaLia.Conn();
 	System.String Con=conn1.Constr();

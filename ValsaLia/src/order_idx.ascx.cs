@@ -28,6 +28,7 @@ namespace ValsaLia
 	
 		public void Page_Load(Object sender, EventArgs e)
 		{
+			new Valicate().Member_Check(Request.QueryString["language"]);
 			Conn myconn = new Conn();
 			constr = myconn.Constr();
 			PageSize =15;

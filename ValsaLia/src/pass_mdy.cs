@@ -26,6 +26,7 @@ namespace ValsaLia
 		//修改密码
 		public void  Data_Update()
 		{
+			new Valicate().Member_Check(Request.QueryString["language"]);
 			string username=	Request.Cookies["Member"].Values["UserName"].ToString();
 			Md5 m = new Md5();
 			 string newpass=m.Jiami(Request.Form["password"]);

@@ -33,9 +33,21 @@ protected System.Web.UI.WebControls.TextBox Content;
 	　　}
 	}
 
+　　//模板文件须在模板目录（/e/templates/）下，否则结束请求
+　　private string TemplateFile()
+　　{
+	　　　　 string root = Path.GetFullPath(Server.MapPath("/e/templates/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+	　　　　 string filename = Path.GetFullPath(Server.MapPath(Request.QueryString["template"]));
+	　　　　 if (!filename.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+	　　　　 {
+	　　　　　　 Response.End();
+	　　　　 }
+	　　　　 return filename;
+	}
+
 　　private void LoadConfig()
 　　{
-	　　　　 　　　　　string filename = Server.MapPath(Request.QueryString["template"]);
+	　　　　 　　　　　string filename = TemplateFile();
 	　　　　 　　　　　Encoding code = Encoding.GetEncoding("UTF-8");
 	　　　　 　　　　　FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
 	　　　　 　　　　　StreamReader sr = new StreamReader(fs, code);
@@ -48,7 +60,7 @@ protected System.Web.UI.WebControls.TextBox Content;
 	　　　　if (Request.QueryString["template"] != "")
 	　　　　{
 	　　　　　　　　　
-	　　　　　　string filename = Server.MapPath(Request.QueryString["template"]);
+	　　　　　　string filename = TemplateFile();
 	　　　　　　　　　Encoding code = Encoding.GetEncoding("UTF-8");
 	　　　　　　　　　FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write);
 	　　　　　　　　　StreamWriter sw = new StreamWriter(fs, code);

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Data.OleDb;
 using System.Web;
 
 namespace PA
@@ -52,8 +53,8 @@ namespace PA
             string absolutePath = context.Request.Url.AbsolutePath;
 
 
-            // 不过滤cookie中有 member或master的用户
-            if (context.Request.Cookies[@"Member"] != null || context.Request.Cookies[ @"Master"] != null)
+            // 不过滤已登录的会员或管理员（cookie中的UID与Valicate和数据库中的登录密钥相符）
+            if (IsSignedIn(context.Request.Cookies[@"Member"]) || IsSignedIn(context.Request.Cookies[ @"Master"]))
             {
             }
             else
@@ -79,6 +80,31 @@ namespace PA
                         context.Response.End();
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// cookie中的UID与Valicate是否和数据库中该用户的登录密钥相符（与会员和管理员的登录验证相同）
+        /// </summary>
+        private static bool IsSignedIn(HttpCookie cookie)
+        {
+            int uid;
+            if (cookie == null || cookie.Values["Valicate"] == null || !int.TryParse(cookie.Values["UID"], out uid))
+            {
+                return false;
+            }
+            OleDbConnection conn = new ValsaLia.Conn().OleDbConn();
+            conn.Open();
+            try
+            {
+                OleDbCommand cmd = new OleDbCommand("select login_key from pa_member where id=?", conn);
+                cmd.Parameters.AddWithValue("@id", uid);
+                string key = Convert.ToString(cmd.ExecuteScalar());
+                return key != "" && new ValsaLia.Md5().Get_Md5(key) == cookie.Values["Valicate"];
+            }
+            finally
+            {
+                conn.Close();
             }
         }
 

@@ -87,6 +87,34 @@ namespace ValsaLia.Tests.Bll
             Assert.Equal("对不起，当前账号已被禁用！", Login("secret123").Msg);
         }
 
+        // Admin login (AdminLoginBLL) checks the client address, 127.0.0.1 outside a request, against
+        // System.config's adminIPLimit first: each |-parted entry is a pattern for the whole address.
+        [Fact]
+        public void Admin_login_IP_allow_list_must_match_the_whole_address()
+        {
+            var config = SystemConfig.Get();
+            var limit = config.AdminIPLimit;
+            try
+            {
+                config.AdminIPLimit = "27.0.0.1|127.0.0.10";
+                Assert.Equal("对不起，您的Ip地址被禁止访问！", AdminLogin().Msg);
+                config.AdminIPLimit = "10.0.0.1|127.0.0.*";
+                Assert.NotEqual("对不起，您的Ip地址被禁止访问！", AdminLogin().Msg);
+            }
+            finally
+            {
+                config.AdminIPLimit = limit;
+            }
+        }
+
+        private TipsInfo AdminLogin()
+        {
+            var context = new MvcControllerContext(Db);
+            context.Data["account"] = Unique("a");
+            context.Data["password"] = "wrong1234";
+            return new AdminLoginBLL(Db).Login(context);
+        }
+
         [Fact]
         public void Email_logs_in_only_once_verified()
         {

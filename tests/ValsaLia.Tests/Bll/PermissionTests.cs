@@ -75,6 +75,20 @@ namespace ValsaLia.Tests.Bll
             Assert.Equal(new[] { 1 }, menus.Select(c => c.MenuId));
         }
 
+        // AdminMenuItemBLL.HasPermissions: an administrator that is no super admin runs a controller and
+        // action only through a menu item saved for one of its roles.
+        [Fact]
+        public void Administrator_has_only_the_menu_item_permissions_of_its_roles()
+        {
+            var items = new AdminMenuItemBLL(Db);
+            dynamic item = items.GetList().First();
+            var role = NewId();
+            SaveMenu(MenuPermissionType.AdminRole, role, (int)item.MenuId, true, (int)item.Id);
+            string controller = item.Controller, action = item.Action;
+            Assert.True(items.HasPermissions(new CurrentUser { IsAdministrator = true, RoleIds = role.ToString() }, controller, action));
+            Assert.False(items.HasPermissions(new CurrentUser { IsAdministrator = true, RoleIds = NewId().ToString() }, controller, action));
+        }
+
         private int NewInfoTable()
         {
             var id = Insert("pa_info_table", "name", Unique("info_"), "siteId", 1);
