@@ -291,8 +291,8 @@ namespace ValsaLia
                     btnDelete.Attributes.Add("onclick", "return confirm('确定删除吗？');");
                 }
 
-                // The control ids cross here: the goods total is written to the control found as
-                // "Lb_Amount" and the grand total to the one found as "Lb_TotalAmount".
+                // The goods total is written to the control "Lb_Amount" and the grand total to
+                // "Lb_TotalAmount".
                 grandTotalLabel = (Label)e.Item.FindControl("Lb_TotalAmount");
                 goodsTotalLabel = (Label)e.Item.FindControl("Lb_Amount");
                 Lb_SendEx = (Label)e.Item.FindControl("Lb_SendEx");

@@ -29,9 +29,9 @@ namespace ValsaLia
 			a.Master_Check();
 			Users=a._UserName;
 			SiteId=int.Parse(Request.Cookies["SiteId"].Value);
-			bool notSqlServer;
-		    notSqlServer = !ConfigurationManager.AppSettings["DbType"].ToString().Equals("1");
-			if(!notSqlServer)
+			bool isSqlServer;
+		    isSqlServer = ConfigurationManager.AppSettings["DbType"].ToString().Equals("1");
+			if(isSqlServer)
 				{
 				JsChange="N";
 				}

@@ -280,7 +280,7 @@ namespace ValsaLia
 			string ServerPath;
 			//二进制文件流
 			FileStream fs;
-			// Templates are read and written as UTF-8 regardless of the variable name.
+			// Templates are read and written as UTF-8.
 			System.Text.Encoding utf8=System.Text.Encoding.GetEncoding("UTF-8");
 			ServerPath=Server.MapPath(UrlPath);
 
