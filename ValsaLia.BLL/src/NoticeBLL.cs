@@ -114,7 +114,7 @@ namespace ValsaLia.BLL
             }
             if (!string.IsNullOrEmpty(data))
             {
-                IOHelper.AppendFile(path, data);
+                IOHelper.UpdateFile(path, data);
             }
             else
             {

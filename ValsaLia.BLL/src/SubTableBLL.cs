@@ -190,8 +190,8 @@ namespace ValsaLia.BLL
             keyValueList.Add("subTableType", subTableType);
             keyValueList.Add("remark", remark);
             keyValueList.Add("maxNum", maxNum);
-            _DbContext.SetDbParamter("subTableName", subTableName);
-            DbDataBasicMethod.Update(_DbContext, _Table, keyValueList, "[name]=@subTableName");
+            dbContext.SetDbParamter("subTableName", subTableName);
+            DbDataBasicMethod.Update(dbContext, _Table, keyValueList, "[name]=@subTableName");
         }
 
         /// <summary>

@@ -543,10 +543,9 @@ namespace ValsaLia.Common
         {
 
             string xReq = request.Headers["X-Requested-With"];
-            string origin = request.Headers["Origin"];
-            // Any request carrying an Origin header counts as AJAX, which includes ordinary
-            // cross-site form posts in many browsers.
-            if (xReq != null || origin != null)
+            // Only the X-Requested-With header marks AJAX. Browsers also send Origin with an
+            // ordinary form post, so Origin says nothing here.
+            if (xReq != null)
             {
                 return true;
             }

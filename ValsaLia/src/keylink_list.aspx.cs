@@ -223,17 +223,11 @@ public class keylink_list : System.Web.UI.Page
 		}
    }  
        
-       //删除关键词链接及对应文件
+       //删除关键词链接（关键词链接没有生成的文件）
     private void  JSfile(int id){
         string ssql="delete from pa_keylink where id="+id;
         OleDbCommand command = new OleDbCommand(ssql, cn);
 		command.ExecuteNonQuery();
-		string filePath=Server.MapPath("/e/d/adv_"+id+".js");
-	    if(System.IO.File.Exists(filePath))//如果存在
-	    {
-            System.IO.File.Delete(filePath);
-		}
-
     }
     
 	private void D3()

@@ -57,7 +57,7 @@ myconn.Open();
 mysql="delete from pa_work_node where id="+myid;
 mycom=new OleDbCommand(mysql,myconn);
 mycom.ExecuteNonQuery();
-mysql="delete from pa_issuedata where work_id="+myworkid;
+mysql="delete from pa_issuedata where work_id="+myworkid+" and work_node="+myid;
 mycom=new OleDbCommand(mysql,myconn);
 mycom.ExecuteNonQuery();
 myconn.Close();

@@ -263,14 +263,15 @@ namespace ValsaLia.Web
         {
             if (_TemplateReferenceList == null)
             {
-                _TemplateReferenceList = new List<Assembly>();
+                List<Assembly> templateReferenceList = new List<Assembly>();
 
                 IEnumerable<PluginDescriptor> plugins = PluginManager.GetPlugins();
                 foreach (var item in plugins)
                 {
-                    _TemplateReferenceList.Add(item.Assembly);
+                    templateReferenceList.Add(item.Assembly);
                 }
-
+                // Published only once filled, so a view compiling on another thread never sees a half-filled list.
+                _TemplateReferenceList = templateReferenceList;
                 return _TemplateReferenceList;
             }
             else

@@ -308,6 +308,9 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("热点八", Get(browser, Admin("Tag/PageListData/?tableId=" + tableId)));
                 tag["guid"] = Guid.NewGuid().ToString("N");
                 Assert.Contains("标签已经存在，请重新填写！", Post(browser, Admin("Tag/Add/"), tag));
+                // A plain form post: browsers send Origin with it, which does not make it AJAX.
+                browser.DefaultRequestHeaders.Add("Origin", TestSite.Url("").TrimEnd('/'));
+                Assert.Equal("标签已经存在，请重新填写！", Post(browser, Admin("Tag/Add/"), tag));
                 Assert.Contains("选择标签", Get(browser, Admin("Tag/Select/?tableId=" + tableId)));
             }
         }
