@@ -87,7 +87,15 @@ namespace ValsaLia
         /// </summary>
         private static bool Member_Valid(HttpCookie member)
         {
-            return member != null && member.Values["Valicate"] == new Md5().Jiami(member.Values["UserName"] + "|" + member.Values["M_type"]);
+            return member != null && member.Values["Valicate"] == Member_Key(member.Values["UserName"], member.Values["M_type"]);
+        }
+
+        /// <summary>
+        /// 登录时写入会员Cookie的Valicate：用户名和会员类别的加密串
+        /// </summary>
+        public static string Member_Key(string userName, string mType)
+        {
+            return new Md5().Jiami(userName + "|" + mType);
         }
 
         /// <summary>

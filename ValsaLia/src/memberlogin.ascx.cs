@@ -131,7 +131,7 @@ namespace ValsaLia
             HttpCookie MemberCookies = new HttpCookie("Member");
             MemberCookies.Values.Add("UserName", UserName);   
             MemberCookies.Values.Add("M_type", Mtype);
-            MemberCookies.Values.Add("Valicate", MD5.Jiami(UserName + "|" + Mtype));
+            MemberCookies.Values.Add("Valicate", Valicate.Member_Key(UserName, Mtype));
             Response.AppendCookie(MemberCookies);                    
             //修改用户的最后登录时间
             Update_Member(UserName);
@@ -209,7 +209,7 @@ namespace ValsaLia
             HttpCookie MemberCookies = new HttpCookie("Member");
             MemberCookies.Values.Add("UserName", UserName);   
             MemberCookies.Values.Add("M_type", myread["m_type"].ToString());
-            MemberCookies.Values.Add("Valicate", MD5.Jiami(UserName + "|" + myread["m_type"].ToString()));
+            MemberCookies.Values.Add("Valicate", Valicate.Member_Key(UserName, myread["m_type"].ToString()));
             Response.AppendCookie(MemberCookies);                    
             //修改用户的最后登录时间
             Update_Member(UserName);
