@@ -107,6 +107,8 @@ namespace ValsaLia.Tests.Web
                 Assert.Contains("\"ColumnId\":" + column, Get("Column.GetContentDetail", "id", column));
                 Assert.Contains("\"Name\":\"接口部\"", Get("Department.GetDetail", "id", department));
                 Assert.Contains("\"Name\":\"接口组\"", Get("MemberGroup.GetDetail", "id", group));
+                // The installer's admin is a super admin, whom no menu permission limits.
+                Assert.Contains("\"State\":1,\"HttpCode\":200", admin.GetStringAsync(TestSite.Url("/e/api/index/?method=AdminPermissions.Validate&nameSpace=ValsaLia.Web.Areas.Admin.Controllers&controllerName=Administrator&actionName=Index&requestType=Get")).Result);
             }
         }
 

@@ -11,7 +11,7 @@ namespace ValsaLia.Web.WebApi
         public static string AdminPermissionsGet(HttpRequestBase requestBase)
         {
             var responMsg = new TipsInfo();
-            responMsg.HttpCode = HttpCodeEnum.Unauthorized;
+            responMsg.HttpCode = HttpCodeEnum.OK;
 
             var user = GetUser(requestBase);
             if (user == null)
@@ -49,7 +49,7 @@ namespace ValsaLia.Web.WebApi
             }
 
             var menuBll = new GetMenuPermissionBLL(MenuPermissionType.AdminMenu, user);
-            if (!menuBll.HasMenuItemPermissions(nameSpace, controllerName, actionName, requestType))
+            if (!user.IsSuperAdmin && !menuBll.HasMenuItemPermissions(nameSpace, controllerName, actionName, requestType))
             {
                 responMsg.HttpCode = HttpCodeEnum.Forbidden;
                 responMsg.State = 0;
@@ -63,7 +63,7 @@ namespace ValsaLia.Web.WebApi
         public static string MemberPermissionsGet(HttpRequestBase requestBase)
         {
             var responMsg = new TipsInfo();
-            responMsg.HttpCode = HttpCodeEnum.Unauthorized;
+            responMsg.HttpCode = HttpCodeEnum.OK;
 
             var user = GetUser(requestBase);
             if (user == null)
